@@ -1,0 +1,48 @@
+using UnityEngine.Events;
+
+public class Action_来复枪 : BaseAtkAction, I_Action
+{
+    public void Excute(BattleCommand bc, UnityAction onActionFinish)
+    {
+        OnExcute(bc, onActionFinish, () =>
+        {
+            firepos = bc.user.transform.Find("holdWeapon").GetChild(0).position;
+        });
+    }
+
+    public override void HandleFireAnim(UnityAction onfinish)
+    {
+        {
+            var newobj = UnityEngine.Object.Instantiate(bwc.fireFly);
+            newobj.transform.position = firepos;
+            newobj.GetComponent<I_Anim>().AnimStart(() =>
+            {
+                newobj.SetActive(false);
+                UnityEngine.Object.Destroy(newobj);
+                onfinish();
+            });
+        }
+    }
+
+    public override void HandleFlyAnim(Battler target, UnityAction onfinish)
+    {
+        {
+            var flyobj = UnityEngine.Object.Instantiate(bwc.fireFly2);
+            flyobj.GetComponent<AnimMove>().Init(firepos, target.GetDefAnimPos(), 4f);
+            flyobj.GetComponent<I_Anim>().AnimStart(() =>
+            {
+                flyobj.SetActive(false);
+                UnityEngine.Object.Destroy(flyobj);
+                onfinish();
+            });
+        }
+    }
+
+    public override void HandleDefAnim(Battler target, DamageInput damageInput, UnityAction onfinish)
+    {
+        ActionUtil.HandleDefAnim(target, bwc.defAnim, false, () =>
+        {
+            onfinish();
+        });
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+ 
+
+public class RenownConfig : MonoBehaviour
+{
+    public string id;
+    public int sort;
+    public int maxValue = 10;
+}

@@ -1,0 +1,44 @@
+using System;
+using System.Reflection;
+
+using ILRuntime.CLR.Method;
+using ILRuntime.CLR.Utils;
+using ILRuntime.Other;
+using ILRuntime.Runtime.Enviorment;
+using ILRuntime.Runtime.Intepreter;
+using ILRuntime.Runtime.Stack;
+
+namespace ILRuntime.Runtime.Generated
+{
+    unsafe class GameTujianPanel_Binding
+    {
+        public static void Register(ILRuntime.Runtime.Enviorment.AppDomain app)
+        {
+            BindingFlags flag = BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public;
+            MethodBase method;
+            Type[] args;
+            Type type = typeof(global::GameTujianPanel);
+            args = new Type[]{};
+            method = type.GetMethod("GetInstance", flag, null, args, null);
+            app.RegisterCLRMethodRedirection(method, GetInstance_0);
+
+
+        }
+
+
+        static StackObject* GetInstance_0(ILIntepreter __intp, StackObject* __esp, UncheckedList<object> __mStack, CLRMethod __method, bool isNewObj)
+        {
+            ILRuntime.Runtime.Enviorment.AppDomain __domain = __intp.AppDomain;
+            StackObject* ptr_of_this_method;
+            StackObject* __ret = ILIntepreter.Minus(__esp, 0);
+
+
+            var result_of_this_method = global::GameTujianPanel.GetInstance();
+
+            return ILIntepreter.PushObject(__ret, __mStack, result_of_this_method);
+        }
+
+
+
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+using YooAsset;
+
+[System.Serializable]
+public class LiftData
+{
+    public string id;
+    public string locId;
+    public string tpId;
+}

@@ -1,0 +1,38 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public class Talk_Luoke_qinglv : TalkBase {
+    Sprite headPlayer;
+    string namePlayer;
+
+    public override string OnTalkInit() {
+
+        base.OnTalkInit();
+        headPlayer = SpriteUtil.GetHeadSprite("main1");
+        SavePlayer savePlayer = SaveManager.instance.savePlayer;
+        namePlayer = savePlayer.nameDic["main1"];
+
+        List<TalkItem> talkItems = new List<TalkItem>();
+
+        talkItems.Add(new TalkItem("t0001", "年轻女子", "萝卜烂地里了\n牙坏了\n你媳妇怀孕了。", null, "t0002"));
+        talkItems.Add(new TalkItem("t0002", "年轻女子", "为什么呀？", null, "t0003"));
+        talkItems.Add(new TalkItem("t0003", "年轻男子", "为什么呀？", null, "t0004"));
+        talkItems.Add(new TalkItem("t0004", "年轻女子", "问你呢，为什么！", null, "t0005"));
+        talkItems.Add(new TalkItem("t0005", "年轻男子", "拔晚了呀！", null, "t0006"));
+
+        foreach (TalkItem ti in talkItems) {
+            talkDic.Add(ti.talkId, ti);
+        }
+
+        return "t0001";
+    }
+
+
+    public override void OnTalkEnd() {
+        base.OnTalkEnd();
+    }
+
+
+}

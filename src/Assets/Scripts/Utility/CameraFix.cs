@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class CameraFix : MonoBehaviour
+{
+    private void Awake()
+    {
+    }
+}

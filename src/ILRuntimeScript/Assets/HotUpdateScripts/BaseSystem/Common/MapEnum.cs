@@ -1,0 +1,6 @@
+public enum ConveyerType
+{
+    None,
+    LeftRight,
+    UpDown
+}

@@ -1,0 +1,7 @@
+using System.Collections.Generic;
+
+[System.Serializable]
+public sealed class GuanghuanStories
+{
+    public List<StoryDto> stories;
+}

@@ -1,0 +1,4 @@
+public static class TeamRules
+{
+    public static bool CanUseLure = true;
+}

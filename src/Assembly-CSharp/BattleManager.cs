@@ -9,7 +9,7 @@ using UnityEngine.UI;
 
 public partial class BattleManager : MonoBehaviour
 {
-    private float _matePlaybackWaitFrom;
+    // _matePlaybackWaitFrom is declared once, in Assets/Scripts/Battle/Core/BattleManager.cs.
 
     void EnsureIdleTip()
     {

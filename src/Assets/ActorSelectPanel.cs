@@ -5,7 +5,8 @@ using UnityEngine.UI;
 
 public enum ActorSelectPanelOpenType {
     ShowStatus,
-    UseRecover
+    UseRecover,
+    UseItem
 }
 
 public class ActorSelectPanel : MonoBehaviour

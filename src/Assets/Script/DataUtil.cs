@@ -120,7 +120,7 @@ public class DataUtil : MonoBehaviour
         {
             return;
         }
-        List<XmlNode> nodes = XmlUtil.GetList("/Xml/names.xml", "/Names/Name");
+        List<XmlNode> nodes = XmlUtil.GetList("/Xml/names.xml", "/Names/Name").Cast<XmlNode>().ToList();
         foreach (var c in nodes)
         {
             string id = c.Attributes["id"].Value;

@@ -8,10 +8,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.Video;
 using UnityEngine.XR;
 
-public interface I_Anim
-{
-    public void AnimStart(Action OnFinishAction);
-}
+// I_Anim is declared once, in ILRuntimeScript/Assets/HotUpdateScripts/BaseSystem/Common/Interfaces.cs.
 
 public class AnimMove : MonoBehaviour, I_Anim
 {

@@ -90,7 +90,7 @@ public class TankEquipListPanel : MonoBehaviour
 
     private ItemType[] GetItemTypes() {
         switch(openType) {
-            case TankEquipListPanelOpenType.TankEngine:
+            case TankEquipListPanelOpenType.Engine:
                 return new ItemType[]{ItemType.TankEngine};
         }
         return null;
@@ -295,7 +295,7 @@ public class TankEquipListPanel : MonoBehaviour
         var item = lsit[cursorIndex].Item1;
         
         
-        if(openType == TankEquipListPanelOpenType.TankEngine) { // 引擎强化
+        if(openType == TankEquipListPanelOpenType.Engine) { // 引擎强化
             UpgradeEnginePanel.GetInstance().Open(item, 0);
         }
 

@@ -17,8 +17,4 @@ public enum ActorProfession
     Bear,//狩熊者
     All
 }
-public enum ActorSelectPanelOpenType
-{
-    UseItem,
-    UseRecover
-}
+// ActorSelectPanelOpenType is declared once, in Assets/ActorSelectPanel.cs (with UseItem).

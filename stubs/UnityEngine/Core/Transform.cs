@@ -113,7 +113,6 @@ namespace UnityEngine
         }
         public Vector3 right { get { return rotation * Vector3.right; } }
         public Vector3 up { get { return rotation * Vector3.up; } }
-        public Vector3 forward { get { return rotation * Vector3.forward; } }
 
         public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
         public void Rotate(Vector3 eulers) { m_LocalRotation = m_LocalRotation * Quaternion.Euler(eulers); }
@@ -215,10 +214,9 @@ namespace UnityEngine
 
         public void SetSizeWithCurrentAnchors(Axis axis, float size)
         {
-            int i = (int)axis;
-            var s = m_SizeDelta;
-            s[i] = size - ParentRect.size[i] * (m_AnchorMax[i] - m_AnchorMin[i]);
-            m_SizeDelta = s;
+            var p = ParentRect.size;
+            if (axis == Axis.Horizontal) m_SizeDelta.x = size - p.x * (m_AnchorMax.x - m_AnchorMin.x);
+            else m_SizeDelta.y = size - p.y * (m_AnchorMax.y - m_AnchorMin.y);
         }
 
         public void GetWorldCorners(Vector3[] corners)

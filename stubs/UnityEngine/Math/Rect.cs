@@ -33,6 +33,7 @@ namespace UnityEngine
         public float yMax => y + height;
         public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
         public Vector2 size => new Vector2(width, height);
+        public Vector2 min => new Vector2(x, y);
 
         public Vector2 position
         {

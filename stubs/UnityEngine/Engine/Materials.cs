@@ -116,7 +116,7 @@ namespace UnityEngine
         public float GetFloat(string name) { return m_Properties.GetFloat(Shader.PropertyToID(name)); }
         public void SetColor(int nameID, Color value) { m_Properties.SetColor(nameID, value); }
         public Color GetColor(string name) { return m_Properties.GetColor(Shader.PropertyToID(name)); }
-        public void SetTexture(string name, Texture value) { m_Properties.SetTexture(Shader.PropertyToID(name), value); }
+        void SetTexture(string name, Texture value) { m_Properties.SetTexture(Shader.PropertyToID(name), value); }
         public Texture GetTexture(string name) { return m_Properties.GetTexture(Shader.PropertyToID(name)); }
     }
 

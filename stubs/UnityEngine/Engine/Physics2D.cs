@@ -163,7 +163,7 @@ namespace UnityEngine
         public static void SyncTransforms() { }
 
         public static Collider2D[] OverlapPointAll(Vector2 point) { return OverlapPointAll(point, DefaultRaycastLayers); }
-        public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask)
+        static Collider2D[] OverlapPointAll(Vector2 point, int layerMask)
         {
             var region = Rect.MinMaxRect(point.x, point.y, point.x, point.y);
             return Colliders(layerMask).Where(c => ShapesOf(c, region).Any(s => Geometry.ContainsPoint(s, point))).ToArray();
@@ -177,7 +177,7 @@ namespace UnityEngine
         }
 
         public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle) { return OverlapBoxAll(point, size, angle, DefaultRaycastLayers); }
-        public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle, int layerMask)
+        static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle, int layerMask)
         {
             var box = Geometry.Box(point, size, angle);
             var region = Shape2D.Polygon(box).Aabb;
@@ -187,7 +187,7 @@ namespace UnityEngine
         /// <summary>All colliders the ray meets, nearest first. A ray that starts inside a collider hits it at its origin,
         /// so a zero direction finds the colliders under the point.</summary>
         public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction) { return RaycastAll(origin, direction, float.PositiveInfinity, DefaultRaycastLayers); }
-        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance, int layerMask)
+        static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance, int layerMask)
         {
             var hits = new List<RaycastHit2D>();
             float len = direction.magnitude;
@@ -279,22 +279,35 @@ namespace UnityEngine
             var all = Object.FindObjectsOfType<Collider2D>().Where(c => c.enabled).ToList();
             var bodies = new Dictionary<Collider2D, Rigidbody2D>();
             var shapes = new Dictionary<Collider2D, List<Shape2D>>();
-            foreach (var c in all) bodies[c] = c.attachedBody;
+            var boxes = new Dictionary<Collider2D, Rect>();
+            var everywhere = Rect.MinMaxRect(float.MinValue, float.MinValue, float.MaxValue, float.MaxValue);
+            foreach (var c in all)
+            {
+                bodies[c] = c.attachedBody;
+                if (c is Tilemaps.TilemapCollider2D && bodies[c] == null) continue;   // static tilemaps: only the cells near a body
+                var list = ShapesOf(c, everywhere);
+                shapes[c] = list;
+                if (list.Count > 0) boxes[c] = list.Select(x => x.Aabb).Aggregate(Geometry.Union);
+            }
 
             var now = new List<Contact>();
             foreach (var a in all)
             {
                 var ra = bodies[a];
-                if (ra == null) continue;
-                if (!shapes.TryGetValue(a, out var sa)) shapes[a] = sa = ShapesOf(a, Rect.MinMaxRect(float.MinValue, float.MinValue, float.MaxValue, float.MaxValue));
-                if (sa.Count == 0) continue;
-                var region = Geometry.Inflate(sa.Select(s => s.Aabb).Aggregate(Geometry.Union), 0.01f);
+                if (ra == null || !boxes.TryGetValue(a, out var boxA)) continue;
+                var sa = shapes[a];
+                var region = Geometry.Inflate(boxA, 0.01f);
                 foreach (var b in all)
                 {
                     if (b == a || bodies[b] == ra) continue;
                     // a pair of two bodies is looked at once, from the collider with the lower id
                     if (bodies[b] != null && b.GetInstanceID() < a.GetInstanceID()) continue;
-                    var sb = ShapesOf(b, region);
+                    List<Shape2D> sb;
+                    if (shapes.TryGetValue(b, out sb))
+                    {
+                        if (!boxes.TryGetValue(b, out var boxB) || !Geometry.AabbOverlap(region, boxB)) continue;
+                    }
+                    else sb = ShapesOf(b, region);
                     if (!sa.Any(x => sb.Any(y => Geometry.Overlaps(x, y)))) continue;
                     now.Add(new Contact { a = a, b = b, trigger = a.isTrigger || b.isTrigger });
                 }

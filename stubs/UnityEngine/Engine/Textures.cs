@@ -86,8 +86,8 @@ namespace UnityEngine
             m_Format = format;
         }
 
-        public int depth { get { return m_Depth; } set { m_Depth = value; } }
-        public RenderTextureFormat format { get { return m_Format; } set { m_Format = value; } }
+        public int depth { get { return m_Depth; } }
+        public RenderTextureFormat format { get { return m_Format; } }
         public int antiAliasing { get { return m_AntiAliasing; } set { m_AntiAliasing = value; } }
         public bool useMipMap { get { return m_UseMipMap; } set { m_UseMipMap = value; } }
         public bool autoGenerateMips { get { return m_AutoGenerateMips; } set { m_AutoGenerateMips = value; } }

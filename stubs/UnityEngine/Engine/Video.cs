@@ -111,6 +111,12 @@ namespace UnityEngine.Video
             m_Frame = -1;
         }
 
+        // Unity starts a player with playOnAwake when it becomes active with a clip
+        void OnEnable()
+        {
+            if (m_PlayOnAwake && m_Clip != null) Play();
+        }
+
         void Update()
         {
             if (m_Preparing)

@@ -66,7 +66,10 @@ namespace UnityEngine
                 if (value) Lifecycle.Enable(this); else Lifecycle.Disable(this);
             }
         }
-        public bool isActiveAndEnabled { get { return m_Enabled && m_GameObject != null && m_GameObject.activeInHierarchy && m_Awoken; } }
+        public bool isActiveAndEnabled
+        {
+            get { return m_Enabled && m_GameObject != null && m_GameObject.activeInHierarchy && (m_Awoken || !(this is MonoBehaviour)); }
+        }
     }
 
     public class MonoBehaviour : Behaviour

@@ -1,5 +1,5 @@
-// Part of the engine stand-in: the frame loop that Unity's player runs (FixedUpdate, Start, Update, coroutines,
-// Invoke, LateUpdate, end of frame, Destroy), on a simulated clock. The Player (stubs/Player) calls RunFrame;
+// Part of the engine stand-in: the frame loop that Unity's player runs (FixedUpdate and 2D contacts, Start, Update,
+// coroutines, Invoke, LateUpdate, canvas update, OnGUI, end of frame, Destroy), on a simulated clock. The Player (stubs/Player) calls RunFrame;
 // async continuations posted to the main thread run inside the frame, as with Unity's synchronization context.
 using System;
 using System.Collections;
@@ -63,6 +63,7 @@ namespace UnityEngine
                 s_FixedAccum -= Time.fixedDeltaTime;
                 Time.fixedTime += Time.fixedDeltaTime;
                 Broadcast("FixedUpdate");
+                Physics2D.UpdateContacts();
                 ResumeCoroutines(Coroutine.Wait.FixedUpdate);
             }
 
@@ -73,6 +74,8 @@ namespace UnityEngine
             Context?.Drain();
             SceneManagement.SceneRegistry.ProcessAsync();
             Broadcast("LateUpdate");
+            Canvas.SendWillRenderCanvases();
+            Broadcast("OnGUI");
             ResumeCoroutines(Coroutine.Wait.EndOfFrame);
             RunDestroys();
         }

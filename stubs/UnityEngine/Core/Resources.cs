@@ -115,7 +115,9 @@ namespace UnityEngine
 
         static Object Placeholder(string path, Type type)
         {
-            if (!typeof(IArtAsset).IsAssignableFrom(type) || type.IsAbstract) return null;
+            if (!typeof(IArtAsset).IsAssignableFrom(type)) return null;
+            if (type.IsAbstract) type = typeof(Object).Assembly.GetTypes().FirstOrDefault(t => type.IsAssignableFrom(t) && !t.IsAbstract);
+            if (type == null) return null;
             var o = (Object)Activator.CreateInstance(type, true);
             o.name = Path.GetFileName(path);
             return o;

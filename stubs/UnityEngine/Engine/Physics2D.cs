@@ -136,6 +136,7 @@ namespace UnityEngine
             return names;
         }
 
+        public int value;
         public static int NameToLayer(string layerName) { return Array.IndexOf(s_Names, layerName); }
     }
 

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Grid, GridLayout and BoundsInt and for UnityEngine.Tilemaps (Tilemap, Tile, TileBase,
+// Stand-in for UnityEngine's Grid and GridLayout and for UnityEngine.Tilemaps (Tilemap, Tile, TileBase,
 // TilemapRenderer, TilemapCollider2D). A tilemap keeps its tiles per cell (copied by Instantiate, settable from a view
 // through its "m_Cells" list); cell/world conversions use the tilemap's transform and the parent Grid's cell size.
 // A TilemapCollider2D answers Physics2D queries with the cells whose tiles collide.
@@ -8,17 +8,6 @@ using UnityEngine.Tilemaps;
 
 namespace UnityEngine
 {
-    public struct BoundsInt
-    {
-        Vector3Int m_Position, m_Size;
-        internal BoundsInt(Vector3Int position, Vector3Int size) { m_Position = position; m_Size = size; }
-
-        public int xMin { get { return m_Position.x; } }
-        public int yMin { get { return m_Position.y; } }
-        public int xMax { get { return m_Position.x + m_Size.x; } }
-        public int yMax { get { return m_Position.y + m_Size.y; } }
-    }
-
     public class GridLayout : Behaviour
     {
         internal GridLayout() { }
@@ -171,7 +160,7 @@ namespace UnityEngine.Tilemaps
         {
             get
             {
-                if (m_Cells.Count == 0) return new BoundsInt(new Vector3Int(0, 0, 0), new Vector3Int(0, 0, 0));
+                if (m_Cells.Count == 0) return new BoundsInt();
                 var min = m_Cells[0].position;
                 var max = min;
                 foreach (var c in m_Cells)
@@ -180,7 +169,7 @@ namespace UnityEngine.Tilemaps
                     min = new Vector3Int(Math.Min(min.x, p.x), Math.Min(min.y, p.y), Math.Min(min.z, p.z));
                     max = new Vector3Int(Math.Max(max.x, p.x), Math.Max(max.y, p.y), Math.Max(max.z, p.z));
                 }
-                return new BoundsInt(min, new Vector3Int(max.x - min.x + 1, max.y - min.y + 1, max.z - min.z + 1));
+                return new BoundsInt { position = min, size = new Vector3Int(max.x - min.x + 1, max.y - min.y + 1, max.z - min.z + 1) };
             }
         }
 

@@ -34,6 +34,7 @@ namespace UnityEngine
         public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
         public Vector2 size => new Vector2(width, height);
         public Vector2 min => new Vector2(x, y);
+        public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
 
         public Vector2 position
         {

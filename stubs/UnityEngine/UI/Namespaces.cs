@@ -1,12 +1,3 @@
-// Stand-ins for I2 Localization (I2.Loc) and UnityEngine.UIElements: src only imports these namespaces
-// (`using I2.Loc;`, `using UnityEngine.UIElements;`) and calls nothing in them. C# needs one type in a namespace
-// for the import to resolve, so each holds its best-known type, empty.
-namespace I2.Loc
-{
-    public static class LocalizationManager { }
-}
-
-namespace UnityEngine.UIElements
-{
-    public class VisualElement { }
-}
+// Stand-in for I2 Localization (I2.Loc): src only imports the namespace (`using I2.Loc;`) and calls nothing in it.
+// C# needs one type in a namespace for the import to resolve, so it holds one internal marker type.
+namespace I2.Loc { internal static class I2LocNamespaceMarker { } }

@@ -56,7 +56,7 @@ public class AreaPaoContorl : MonoBehaviour {
         Vector2 pos = TransformUtil.GetPlayerAroundRandomPos();
         if (polygonCollider2D.OverlapPoint(pos)) {
             GameObject go = GameObject.Instantiate(animObj);
-            Transform player = GameManager.GetInstance().player;
+            Transform player = GameManager.GetInstance().player.transform;
             go.transform.position = pos;
             AudioSEManager.GetInstance().OnPao();
             go.transform.GetChild(0).GetComponent<I_Anim>().AnimStart(delegate ()     //动画结束 击杀

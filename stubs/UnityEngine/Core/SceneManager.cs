@@ -127,6 +127,9 @@ namespace UnityEngine.SceneManagement
             Populate(Active, LoadSceneMode.Single);
         }
 
+        /// <summary>For the Player: the root objects of every loaded scene, DontDestroyOnLoad included.</summary>
+        public static GameObject[] AllRootObjects() { return AllRoots().ToArray(); }
+
         internal static IEnumerable<GameObject> AllRoots()
         {
             return Loaded.SelectMany(s => s.roots.ToArray()).Where(Object.IsAlive);

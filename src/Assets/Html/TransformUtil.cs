@@ -71,7 +71,7 @@ public class TransformUtil
         }
         return (false, false);
     }
-    internal static bool CanMove(Vector3 startpos, Vector2 direction, int[] ignoreLayer = null)
+    internal static bool CanMove(Vector3 startpos, Vector2 direction, params int[] ignoreLayer)
     {
         if(!SoluChapterRuntime.CanStep(startpos - (Vector3)direction, startpos))
         {

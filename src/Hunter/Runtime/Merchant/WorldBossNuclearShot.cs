@@ -328,8 +328,8 @@ namespace TorsaVia.WorldBoss
                 {
                     var launch = ApprovedVehicleVisual.RearLaunchPath(muzzle, hit,
                         rearClearance, eased, rearDirection);
-                    missile.transform.SetPositionAndRotation(launch.position,
-                        Quaternion.Euler(0, 0, Mathf.Atan2(launch.direction.y, launch.direction.x) *
+                    missile.transform.SetPositionAndRotation(launch.Position,
+                        Quaternion.Euler(0, 0, Mathf.Atan2(launch.Tangent.y, launch.Tangent.x) *
                             Mathf.Rad2Deg));
                 }
                 else if (arcing)

@@ -1,4 +1,3 @@
-using StarForce;
 using UnityEngine;
 using UnityEngine.Events;
 

@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using ILRuntime.Runtime.Enviorment;
-using GameHotfix;
 
 namespace TorsaVia.WorldBoss
 {

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
-using TorsaVia.Account;
-using TorsaVia.Online;
 
 namespace TorsaVia.WorldBoss
 {

@@ -47,6 +47,33 @@ namespace TorsaVia.WorldBoss
             return true;
         }
 
+        /// <summary>
+        /// 调查战结算回执：新流程（storyFlowVersion≥2）按服务端背包回执还原剧情物品；
+        /// 旧流程在本地发放掉落（无力／愤怒之残念，愤怒残念附带藏宝图）。经验与金币按回执记一次，
+        /// 有改动就写检查点。同一张回执（receipt）重复应用不会重复发放。
+        /// </summary>
+        public static bool ApplyBattle(SavePlayer save, DzResult result, string receipt, Action checkpoint)
+        {
+            if (save == null || result == null || string.IsNullOrEmpty(receipt))
+                throw new WbException(-3, "调查结算回执不完整，请重新查询任务");
+            bool changed = false;
+            if (result.storyFlowVersion >= 2)
+                changed = Apply(save, result.storyFlowVersion, result.inventoryRevision, result.bagItems, result.grantedInstances);
+            else if (!string.IsNullOrEmpty(result.dropItemId) && save.GetEventStat("wb_prelude_drop_" + receipt) == 0)
+            {
+                save.items ??= new();
+                foreach (string id in result.dropItemId == "wb_remnant_anger" && !result.treasureClaimed
+                    ? new[] { result.dropItemId, "wb_shadow_treasure_map" } : new[] { result.dropItemId })
+                    if (!save.items.Any(i => i != null && i.id == id && i.num > 0)) save.items.Add(new ItemInstance(id, 1, false, 0, 0));
+                save.UpdateEventStat("wb_prelude_drop_" + receipt, 1);
+                changed = true;
+            }
+            if (result.ok && (result.expGranted > 0 || result.goldGranted > 0)
+                && WorldBossReceiptCheckpoint.ApplyExperience(save, result, receipt, checkpoint)) return true;
+            if (changed) checkpoint?.Invoke();
+            return changed;
+        }
+
         static bool Owned(SavePlayer save, string id) =>
             save.items.Concat(save.warehouseList).Any(i => i != null && i.instanceId == id)
             || save.actors.Any(a => a != null && a.equiped.Any(i => i != null && i.instanceId == id))

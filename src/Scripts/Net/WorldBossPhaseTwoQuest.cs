@@ -19,7 +19,7 @@ namespace TorsaVia.WorldBoss
                 changed=true;
             }
             var expected=state.campaignEnded?state.campaignResult=="victory"?"1":state.campaignResult=="failed"||state.campaignResult=="failure"?"2":"3":"0";
-            var expectedStat=state.campaignEnded?TaskStat.DONE:TaskStat.IN_PROGRESS;
+            var expectedStat=state.campaignEnded?TaskStat.Finished:TaskStat.Normal;
             if(task.eventSessionId!=state.sessionId||task.taskStat!=expectedStat||task.taskName!=Name||task.taskList==null||task.taskList.Count!=1||task.taskList[0].id!=expected||task.taskList[0].isFinished!=state.campaignEnded){
                 task.eventSessionId=state.sessionId;task.taskName=Name;task.taskStat=expectedStat;
                 task.taskList=new List<TaskItemInstance>{new TaskItemInstance{id=expected,isFinished=state.campaignEnded}};

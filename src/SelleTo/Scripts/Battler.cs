@@ -1423,7 +1423,7 @@ public class Battler : MonoBehaviour
     {
         spriteRenderer.sprite = battleArr[index];
     }
-    internal Vector3 GetDefAnimPos(bool isFeet)
+    internal Vector3 GetDefAnimPos(bool isFeet = false)
     {
         Vector3 modelOffset = DiamondTankPresentation.BattleModelOffset(this);
         return (isFeet ? this.transform.position : centerPos) + modelOffset;

@@ -240,7 +240,7 @@ namespace TorsaVia.WorldBoss {
                 var task=save.tasks.Find(x=>x.id==TaskId);
                 if(task==null){task=new TaskInstance{id=TaskId,taskName="朋友的礼物"};save.tasks.Add(task);changed=true;}
                 string visible=State.giftClaimed?"done":State.agentTalked?"chest":"agent";
-                if(task.taskList==null||task.taskList.Count!=1||task.taskList[0].id!=visible){task.taskList=new List<TaskItemInstance>{new TaskItemInstance{id=visible,isFinished=State.giftClaimed}};task.taskStat=State.giftClaimed?TaskStat.Success:TaskStat.InProgress;changed=true;}
+                if(task.taskList==null||task.taskList.Count!=1||task.taskList[0].id!=visible){task.taskList=new List<TaskItemInstance>{new TaskItemInstance{id=visible,isFinished=State.giftClaimed}};task.taskStat=State.giftClaimed?TaskStat.Finished:TaskStat.Normal;changed=true;}
             }
             if(changed)persist?.Invoke();
         }

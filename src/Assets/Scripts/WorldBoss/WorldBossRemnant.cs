@@ -221,6 +221,39 @@ namespace TorsaVia.WorldBoss
             catch (Exception ex) { Debug.LogWarning("[WorldBoss] 操作结果已落本地，云端同步待重试：" + ex.Message); }
         }
 
+        /// <summary>
+        /// 把服务端回执里发放的经验（以及金币）记入存档：存活队员各得 expGranted，每张回执只记一次，
+        /// 记完后写检查点；写检查点失败则撤回。
+        /// </summary>
+        public static bool ApplyExperience(SavePlayer save, DzResult r, string receipt, Action checkpoint)
+        {
+            if (save == null || r == null || !r.ok || string.IsNullOrEmpty(receipt) || r.expGranted < 0 || r.expGranted > int.MaxValue
+                || r.goldGranted < 0 || r.goldGranted > int.MaxValue - Math.Max(0, save.gold))
+                throw new WbException(-3, "结算经验回执不完整，请查询结果");
+            if (r.expGranted == 0 && r.goldGranted == 0) return false;
+            string stat = "wb_exp_receipt_" + receipt;
+            if (save.GetEventStat(stat) > 0) return false;
+            System.Collections.Generic.List<ActorStat> alive = (save.actors ?? new System.Collections.Generic.List<ActorStat>())
+                .Where(a => a != null && a.hp > 0).ToList();
+            int[] oldExp = alive.Select(a => a.exp).ToArray();
+            int oldGold = save.gold;
+            try
+            {
+                foreach (ActorStat actor in alive) actor.OnAddExp((int)r.expGranted);
+                save.gold += (int)r.goldGranted;
+                save.UpdateEventStat(stat, 1);
+                checkpoint?.Invoke();
+                return true;
+            }
+            catch
+            {
+                for (int i = 0; i < alive.Count; i++) alive[i].exp = oldExp[i];
+                save.gold = oldGold;
+                save.eventDic.Remove(stat);
+                throw;
+            }
+        }
+
         public static bool ApplyTreasure(SavePlayer save, WbTreasureStatus status, WbTreasureReceipt r,
             string request, Action checkpoint)
         {
@@ -359,7 +392,7 @@ namespace TorsaVia.WorldBoss
         private IEnumerator Attack(BattleCommand command, UnityAction done)
         {
             BattleManager bm = BattleManager.GetInstance();
-            System.Collections.Generic.List<Battler> targets = bm.battlers.Where(b => b.battlerTeam == BattlerTeam.Left && b.GetHp() > 0).ToList();
+            System.Collections.Generic.List<Battler> targets = bm.battlers.Where(b => b.battlerTeam == BattlerTeam.Player && b.GetHp() > 0).ToList();
             if (hospital && targets.Count > 0) targets = new System.Collections.Generic.List<Battler> { targets[UnityEngine.Random.Range(0, targets.Count)] };
             command.targets = targets;
             yield return WorldBossRemnantVisual.Play(command.user, targets, hospital ? AttackProperty.Fire : AttackProperty.Laser);

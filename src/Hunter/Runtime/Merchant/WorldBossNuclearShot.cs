@@ -197,7 +197,7 @@ namespace TorsaVia.WorldBoss
                 yield return rearBay.OpenCrimsonBay();
                 if (caster == null || !caster.gameObject.activeInHierarchy)
                     yield break;
-                muzzle = rearBay.Muzzle().position;
+                muzzle = rearBay.Muzzle(2).position;
                 rearDirection = rearBay.CrimsonLaunchDirection;
             }
             var shell = new GameObject("815 muzzle charge");
@@ -328,8 +328,8 @@ namespace TorsaVia.WorldBoss
                 {
                     var launch = ApprovedVehicleVisual.RearLaunchPath(muzzle, hit,
                         rearClearance, eased, rearDirection);
-                    missile.transform.SetPositionAndRotation(launch.position,
-                        Quaternion.Euler(0, 0, Mathf.Atan2(launch.direction.y, launch.direction.x) *
+                    missile.transform.SetPositionAndRotation(launch.Position,
+                        Quaternion.Euler(0, 0, Mathf.Atan2(launch.Tangent.y, launch.Tangent.x) *
                             Mathf.Rad2Deg));
                 }
                 else if (arcing)

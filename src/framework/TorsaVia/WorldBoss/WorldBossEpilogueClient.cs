@@ -6,7 +6,6 @@ using UnityEngine.Events;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using UnityEngine.Tilemaps;
-using SimpleJSON;
 
 namespace TorsaVia.WorldBoss
 {

@@ -81,7 +81,7 @@ namespace TorsaVia.WorldBoss
             if (Shield > 0)
             {
                 if (miss) { kind = 5; return 0; }
-                if (property == AttackProperty.Ordinary || property != Property) { kind = 2; return 0; }
+                if (property == AttackProperty.Normal || property != Property) { kind = 2; return 0; }
                 kind = 1; Shield = 0; return 0;
             }
             if (miss) { kind = 5; return 0; }

@@ -278,7 +278,7 @@ namespace TorsaVia.WorldBoss
             task.taskList = new System.Collections.Generic.List<TaskItemInstance> {
                 new TaskItemInstance { id = Model.State.step.ToString(), isFinished = Model.Step == WbPreludeStep.Complete }
             };
-            task.taskStat = (Model.Step == WbPreludeStep.Complete) ? TaskStat.Done : TaskStat.Start;
+            task.taskStat = (Model.Step == WbPreludeStep.Complete) ? TaskStat.Finished : TaskStat.Normal;
             persist?.Invoke();
         }
         public static bool DialogueAvailable => WorldBossOnlineServices.Current?.Energy is { } room
@@ -430,7 +430,7 @@ namespace TorsaVia.WorldBoss
                 return;
             }
             if (matching) MessageDialogue(step, advanceDialogue);
-            else if (headquarters && step >= WbPreludeStep.GatherElements)
+            else if (headquarters && step >= WbPreludeStep.CollectElements)
                 Message("收集进度：人员 " + WorldBossElements.Scan(owner).HumanAll.Count + "/6　战车 " + WorldBossElements.Scan(owner).All.Count + "/6");
             else Message(WorldBossPrelude.RepeatDialogue(step, office, rock));
         }
@@ -514,7 +514,7 @@ namespace TorsaVia.WorldBoss
         }
         public static void Investigate(bool hospital)
         {
-            if (!Active || battlePending || Model.Step != (hospital ? WbPreludeStep.HospitalSearch : WbPreludeStep.SwampSearch)) return;
+            if (!Active || battlePending || Model.Step != (hospital ? WbPreludeStep.Hospital : WbPreludeStep.Swamp)) return;
             Message(WorldBossPrelude.Dialogue(Model.Step), () =>
             {
                 if (SaveManager.OnlineMode) WorldBossPreludeNetwork.Current?.Investigate(hospital);

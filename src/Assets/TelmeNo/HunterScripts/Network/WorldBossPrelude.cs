@@ -101,7 +101,7 @@ namespace TorsaVia.WorldBoss {
 
         public bool Investigation(bool hospital, bool won, bool escaped, string receipt) {
             WbPreludeStep expected = hospital ? WbPreludeStep.Hospital : WbPreludeStep.Swamp;
-            if (Step != expected || escaped || string.IsNullOrEmpty(receipt) || Config.battleCompletion == WbInvestigationResult.None || Config.battleCompletion == WbInvestigationResult.Win && !won) return false;
+            if (Step != expected || escaped || string.IsNullOrEmpty(receipt) || Config.battleCompletion == WbInvestigationResult.Unspecified || Config.battleCompletion == WbInvestigationResult.Win && !won) return false;
             if (!Advance(expected, hospital ? WbPreludeStep.HospitalReport : WbPreludeStep.SwampReport)) return false;
             if (hospital) State.hospitalReceipt = receipt; else State.swampReceipt = receipt;
             return true;
@@ -136,7 +136,7 @@ namespace TorsaVia.WorldBoss {
         }
 
         public bool FinishCollection(SavePlayer save) {
-            if (Config.elementScope == WbElementScope.None) return false;
+            if (Config.elementScope == WbElementScope.Unspecified) return false;
             WorldBossElements.Ownership ownership = WorldBossElements.Scan(save);
             var all = Config.elementScope == WbElementScope.CarriedAndWarehouse ? ownership.All : ownership.carried;
             var human = Config.elementScope == WbElementScope.CarriedAndWarehouse ? ownership.HumanAll : ownership.humanCarried;

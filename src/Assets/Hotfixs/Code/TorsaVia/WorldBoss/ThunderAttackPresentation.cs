@@ -98,11 +98,11 @@ namespace TorsaVia.WorldBoss {
             // Thunder-only recolor shader; desert cannon art has fixed colors.
             var shader = desert ? null : Resources.Load<Shader>("VehicleSkins/ThunderCharge");
             foreach (var x in WorldBossVehicleSkinFx.VisualParts(command, category)) {
-                var r = x.transform.GetComponent<SpriteRenderer>();
-                var part = new Part { transform = x.transform, renderer = r, position = x.transform.localPosition, scale = x.transform.localScale, rotation = x.transform.localRotation, source = x.partIndex, original = r ? r.sharedMaterial : null };
+                var r = x.part.GetComponent<SpriteRenderer>();
+                var part = new Part { transform = x.part, renderer = r, position = x.part.localPosition, scale = x.part.localScale, rotation = x.part.localRotation, source = x.source, original = r ? r.sharedMaterial : null };
                 if (r && shader) {
                     part.charge = part.original ? new Material(part.original) : new Material(shader);
-                    part.charge.shader = shader; part.charge.SetFloat("_Part", x.partIndex + 1);
+                    part.charge.shader = shader; part.charge.SetFloat("_Part", x.source + 1);
                     r.sharedMaterial = part.charge; ownedMaterials.Add(part.charge);
                 }
                 parts.Add(part);

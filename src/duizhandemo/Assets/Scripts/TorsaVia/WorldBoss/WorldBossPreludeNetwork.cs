@@ -90,13 +90,13 @@ namespace TorsaVia.WorldBoss
                 var cfg = new WbPreludeConfig { enabled = true, cloudProgressSupported = true, requireHumanWeapons = true,
                     collectionBeforeReward = true, suppliesOnReport = progress.storyFlowVersion >= 2,
                     battleCompletion = WbInvestigationResult.Win, elementScope = WbElementScope.CarriedAndWarehouse };
-                var localState = new WbPreludeState { activityId = 1, ownerAccountId = account, step = (WbPreludeStep)mapped, schemaVersion = 3 };
+                var localState = new WbPreludeState { activityId = 1, ownerAccountId = account, step = mapped, schemaVersion = 3 };
                 model = new WorldBossPrelude(1, account, cfg, localState);
-                WorldBossPreludeScene.Configure(model, () => { });
+                WorldBossPreludeScene.Configure(model, () => { }, null);
             }
             else
             {
-                model.State.step = (WbPreludeStep)mapped;
+                model.State.step = mapped;
                 WorldBossPreludeScene.SaveProgress();
             }
             try { var red = await api.Red(); if (Live) Red = red; }
@@ -175,15 +175,15 @@ namespace TorsaVia.WorldBoss
                         WorldBossPreludeApi.ConsumeSubmittedItem(SaveManager.GetSavePlayer(), result, server + 1, submitId);
                     await Refresh(); if (server == 5 && WorldBossOnlineServices.Current?.Live == true) await WorldBossOnlineServices.Current.RefreshEnergyPoints();
                     WorldBossReceiptCheckpoint.Save(SaveManager.GetSavePlayer());
-                    if (Live && (server == 3 || server == 5)) WorldBossPreludeScene.MessageDialogue(server == 3 ? WbPreludeStep.GuildB1FHospital : WbPreludeStep.ElevenWeaponCollecting);
+                    if (Live && (server == 3 || server == 5)) WorldBossPreludeScene.MessageDialogue(server == 3 ? WbPreludeStep.SwampReport : WbPreludeStep.HospitalReport);
                 }, true);
             };
             if (server == 3 || server == 5)
             {
-                WorldBossPreludeScene.SubmitChoice(server == 3 ? WbPreludeStep.GuildB1FHospital : WbPreludeStep.ElevenWeaponCollecting, advance);
+                WorldBossPreludeScene.SubmitChoice(server == 3 ? WbPreludeStep.SwampReport : WbPreludeStep.HospitalReport, advance);
                 return;
             }
-            WorldBossPreludeScene.MessageDialogue(server == 0 ? WbPreludeStep.Office : WbPreludeStep.RockTavern, advance);
+            WorldBossPreludeScene.MessageDialogue(server == 0 ? WbPreludeStep.Rumor : WbPreludeStep.RockTavern, advance);
         }
         async Task Collect()
         {

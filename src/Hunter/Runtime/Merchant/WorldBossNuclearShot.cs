@@ -197,7 +197,7 @@ namespace TorsaVia.WorldBoss
                 yield return rearBay.OpenCrimsonBay();
                 if (caster == null || !caster.gameObject.activeInHierarchy)
                     yield break;
-                muzzle = rearBay.Muzzle().position;
+                muzzle = rearBay.Muzzle(2).position;
                 rearDirection = rearBay.CrimsonLaunchDirection;
             }
             var shell = new GameObject("815 muzzle charge");

@@ -21,7 +21,7 @@ namespace TorsaVia.WorldBoss
         public double ClockOffset { get; private set; } public long Now { get { return (long)(DateTimeOffset.UtcNow.ToUnixTimeSeconds() + ClockOffset); } }
         public WorldBossClient(Func<int, string, Task<NetMsg>> send, NetClient client = null) { request = send; wire = client; if (wire != null) wire.OnServerPush += OnPush; }
 
-        public async Task<T> Call<T>(int op, object payload)
+        public async Task<T> Call<T>(int op, object payload = null)
         {
             if (disposed) throw new WbException(-1, "连接已关闭，请重新打开");
             if (op == (int)WbOp.Energy) await energyChannel.WaitAsync();

@@ -46,6 +46,7 @@ namespace TorsaVia.WorldBoss
         public const int Markers = 82;
         public const int Cooldown = 83;
         public const int Rules = 84;
+        public const int Energy = 104;
         public const int StatePush = 9420;
         public const int Notice = 9421;
     }

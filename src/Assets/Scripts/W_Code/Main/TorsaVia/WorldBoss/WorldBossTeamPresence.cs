@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using UnityEngine;
-using BattleSnapshotFeature;
+using static BattleSnapshotFeature;
 
 namespace TorsaVia.WorldBoss
 {

@@ -44,7 +44,7 @@ public static class BattleMateTag
 
         foreach (var b in bm.battlers)
         {
-            if (b == null || b.battlerTeam != BattlerTeam.MY_TEAM) continue;
+            if (b == null || b.battlerTeam != BattlerTeam.Player) continue;
             Transform bt = b.transform;
             if (bt == null) continue;
 
@@ -79,7 +79,7 @@ public static class BattleMateTag
         for (int i = 0; i < list.Count; i++)
         {
             var b = list[i];
-            if (b == null || b.battlerTeam != BattlerTeam.MY_TEAM) continue;
+            if (b == null || b.battlerTeam != BattlerTeam.Player) continue;
             if (b.transform == null) continue;
             mine.Add(b);
             owners.Add(TeamBattleClient.OwnerOf(b));

@@ -28,7 +28,7 @@ public class Action_来复枪 : BaseAtkAction, I_Action
     {
         {
             var flyobj = UnityEngine.Object.Instantiate(bwc.fireFly2);
-            flyobj.GetComponent<AnimMove>().Init(firepos, target.GetDefAnimPos(), 4f);
+            flyobj.GetComponent<AnimMove>().Init(firepos, target.GetDefAnimPos(false), 4f);
             flyobj.GetComponent<I_Anim>().AnimStart(() =>
             {
                 flyobj.SetActive(false);

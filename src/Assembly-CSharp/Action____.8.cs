@@ -14,7 +14,7 @@ public class Action_狗冷气 : BaseAtkAction, I_Action
     {
         {
             var flyobj = UnityEngine.Object.Instantiate(bwc.fireFly2);
-            flyobj.GetComponent<AnimMoveChangeSprite>().Init(firepos, target.GetDefAnimPos(), 3f);
+            flyobj.GetComponent<AnimMoveChangeSprite>().Init(firepos, target.GetDefAnimPos(false), 3f);
             flyobj.GetComponent<I_Anim>().AnimStart(() =>
             {
                 flyobj.SetActive(false);

@@ -21,7 +21,7 @@ public class Action_大象释放冷气 : MonoBehaviour, I_Action
         {
             bc.user.PlaySE(atkAC);
             var flyobj = UnityEngine.Object.Instantiate(flyAnimObj);
-            flyobj.GetComponent<AnimMoveChangeSprite>().Init(bc.user.GetFirePos(fireposStr), target.GetDefAnimPos(), 3f);
+            flyobj.GetComponent<AnimMoveChangeSprite>().Init(bc.user.GetFirePos(fireposStr), target.GetDefAnimPos(false), 3f);
             flyobj.GetComponent<I_Anim>().AnimStart(() =>
             {
                 flyobj.SetActive(false);

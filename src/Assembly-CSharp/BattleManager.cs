@@ -88,7 +88,7 @@ public partial class BattleManager : MonoBehaviour
         _waitMateTipTimer = 0f;
         _waitMateTipText = text;
         var panel = BattleMsgPanel.GetInstance();
-        if (panel != null) panel.OpenAuto(text, autoClose: true, onConfirm: () => { }, time: 3f, isCenter: false);
+        if (panel != null) panel.OpenAuto(text, true, () => { }, 3f, false);
     }
 
     void ClearWaitMateTip()
@@ -187,7 +187,7 @@ public partial class BattleManager : MonoBehaviour
         _waitMateTipTimer = 0f;
         _waitMateTipText = text;
         var panel = BattleMsgPanel.GetInstance();
-        if (panel != null) panel.OpenAuto(text, autoClose: true, onConfirm: () => { }, time: 3f, isCenter: false);
+        if (panel != null) panel.OpenAuto(text, true, () => { }, 3f, false);
     }
 
     internal void OnBattleEnd(bool isAlive, bool isWin)
@@ -234,7 +234,7 @@ public partial class BattleManager : MonoBehaviour
         if (BattleParam.onWinBattleAction != null) { if (isWin) BattleParam.onWinBattleAction(); BattleParam.onWinBattleAction = null; }
         if (BattleParam.onLoseBattleAction != null) { if (!isWin) BattleParam.onLoseBattleAction(); BattleParam.onLoseBattleAction = null; }
         if (!isWin && BattleParam.enemyGroupPrefab != null && BattleParam.enemyGroupPrefab.name.StartsWith("EG_SOLU_", StringComparison.Ordinal))
-            ServerBattleDropClient.SettleAndGrantNow(victory: false, isAlive: isAlive);
+            ServerBattleDropClient.SettleAndGrantNow(false, isAlive, null);
         ServerBattleDropClient.ConfirmDeliveredDrops();
         BattleParam.OnBattleEnd();
         BattleResult.Fill(isAlive, isWin);

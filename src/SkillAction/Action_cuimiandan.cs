@@ -73,7 +73,7 @@ public class Action_cuimiandan : BaseAtkAction, I_Action
             var ob = templist[0];
             templist.RemoveAt(0);
             if (ob.Item1.GetHp() > 0 && !ob.Item2.isMiss && ob.Item1.battlerTeam == BattlerTeam.Enemy &&
-                ob.Item1.enemyConfig.battlerType == BattlerType.Normal)
+                ob.Item1.enemyConfig.battlerType == BattlerType.Creature)
             {
                 ob.Item1.AddBuffWithIntensity(BuffID.sleep, 1, 1);
                 ob.Item1.AddBuffWithIntensity(BuffID.beituxi, 1, 1);

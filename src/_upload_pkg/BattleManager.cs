@@ -2,12 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using HunterT;
-using HunterT.BuffChange;
-using HunterT.Common;
-using HunterT.Config;
-using HunterT.Core;
-using HunterT.UI.BattleElements;
 using Mirror;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -38,7 +32,7 @@ public partial class BattleManager : MonoBehaviour
             if (damageInput.damage >= num || damageInput.defer.GetHpRate() <= 0.1f)
             {
                 damageInput.defer.AddBuffSimple(BuffID.UnderTheGround, 1);
-                damageInput.defer.AddBuffWithIntensity(BuffID.atkUp, 1);
+                damageInput.defer.AddBuffWithIntensity(BuffID.atkUp, 1, 1);
                 damageInput.defer.UpdateSpriteForIndex(1);
                 BattleMsgPanel.GetInstance().Open(string.Format("{0} 潜入地下！", damageInput.defer.GetBattlerName()), needRefresh, delegate
                 {

@@ -298,7 +298,7 @@ internal static class EquipmentDevourParty {
     internal static void Reset() => rights = null;
 
     internal static void Track(Battler unit, long account) {
-        if (!SaveManager.OnlineMode || BattleRules.PvpMode || unit.battlerTeam != BattlerTeam.MyTeam) {
+        if (!SaveManager.OnlineMode || BattleRules.PvpMode || unit.battlerTeam != BattlerTeam.Player) {
             return;
         }
         void Bind(IEnumerable<ItemInstance> items) {

@@ -247,7 +247,7 @@ public class TransformUtil
     }
     internal static void RenderBattleCommand(BattleCommand battleCommand, Image image, Text text1,Text text2)
     {
-        if (battleCommand.originType == BattleCommanType.TankMove)
+        if (battleCommand.originType == BattleCommanType.HumanWeapon)
         {
             image.sprite = SpriteUtil.GetBattleIcon("battleicon1");
             image.gameObject.GetComponent<RectTransform>().sizeDelta = new Vector2(120, 120);

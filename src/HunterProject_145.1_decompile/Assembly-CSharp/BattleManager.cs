@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using TorsaVia.ServerAuthority;
 using TorsaVia.WorldBoss;
 using UnityEngine;
 using UnityEngine.Events;
@@ -318,7 +317,7 @@ public partial class BattleManager : MonoBehaviour
         eb.id = id;
         eb.battlerTeam = BattlerTeam.Enemy;
         eb.battleSeq = 100 + battlers.Count;
-        eb.InitForEnemy(richViz: true);
+        eb.InitForEnemy(false);
         GoldBattleFacts.NewLife(eb.GetInstanceID());
         if (enemyNameDic.ContainsKey(id))
         {
@@ -511,7 +510,7 @@ public partial class BattleManager : MonoBehaviour
         return msgIndex == 0;
     }
 
-    public void ApplyDamageCommon(DamageInput damageInput, Action onFinishAction, bool needRefresh)
+    public void ApplyDamageCommon(DamageInput damageInput, Action onFinishAction, bool needRefresh = false)
     {
         if (_replayOnly || (damageInput.bc?.arenaReplay ?? false))
         {
@@ -526,18 +525,14 @@ public partial class BattleManager : MonoBehaviour
             Action finish = onFinishAction;
             onFinishAction = delegate
             {
-                if (finish != null)
+                if (damageInput.defer.GetHp() > 0)
+                {
+                    ApplyDamageCommon(damageInput.DevourFollowUp(), finish, needRefresh: false);
+                }
+                else if (finish != null)
                 {
                     finish();
                 }
-                MainThreadMailbox.Post(delegate
-                {
-                    if (damageInput.defer.IsDied() && !damageInput.defer.isEscape)
-                    {
-                        TeamBattleClient.ReportDeath(damageInput.battlerId, TeamBattleClient.WhoOf(damageInput.defer));
-                    }
-                    BattleRoot.GetInstance().bs = BattleStatus.BattleTurnStart;
-                });
             };
         }
         if (WorldBossBattle.HandleHit(damageInput, onFinishAction))
@@ -597,11 +592,11 @@ public partial class BattleManager : MonoBehaviour
                     }
                     TeamBattleClient.FlushPendingFloats();
                     TeamBattleClient.FlushPendingBars();
-                    if (damageInput.defer.IsDied() && !damageInput.defer.isEscape)
+                    if (damageInput.defer.GetHp() <= 0)
                     {
-                        TeamBattleClient.ReportDeath(damageInput.battlerId, TeamBattleClient.WhoOf(damageInput.defer));
+                        ApplyDamageCommonTakeDamageDead(damageInput, onFinishAction, needRefresh);
                     }
-                    BattleRoot.GetInstance().bs = BattleStatus.BattleTurnStart;
+                    else ApplyDamageCommonTakeDamageNotDead(damageInput, onFinishAction, needRefresh);
                 });
                 return;
             }
@@ -611,28 +606,9 @@ public partial class BattleManager : MonoBehaviour
                 msgIndex = num + 1;
                 BattleMsgPanel.GetInstance().Open($"{damageInput.defer.GetBattlerName()}的防御减弱了！", GetApplyDamageNeedRefresh(msgIndex, ref needRefresh), delegate
                 {
-                    if ((bool)damageInput.atker.enableRetaliationShieldBroken && !damageInput.atker.isRetaliationShieldBrokenTriggered && damageInput.skillData != null && damageInput.skillData.atkSE != null && damageInput.skillData.atkSE.Length != 0)
+                    if (onFinishAction != null)
                     {
-                        damageInput.atker.isRetaliationShieldBrokenTriggered = true;
-                        damageInput.atker.PlaySE(damageInput.skillData.atkSE[0], 1f);
-                        DebugManager.DebugMsg("触发被击破反击：" + damageInput.atker.battlerId + " -> " + damageInput.defer.battlerId);
-                        DamageResult damageResult = damageInput.atker.CheckDamage(damageInput.defer, damageInput.skillData, triggerState: false, 1.2f);
-                        DamageInput damageInput2 = new DamageInput
-                        {
-                            skillData = damageInput.skillData,
-                            atkerSkillLv = damageInput.atkerSkillLv,
-                            atkerSkillSlot = damageInput.atkerSkillSlot,
-                            defWeakMultiple = damageInput.defWeakMultiple,
-                            isBaoji = false,
-                            atker = damageInput.atker,
-                            defer = damageInput.defer,
-                            damage = damageResult.damage,
-                            isMiss = damageResult.isMiss,
-                            isShieldBroken = damageResult.isShieldBroken,
-                            healTargetPending = damageResult.healTargetPending,
-                            suppressShieldBrokenKickbackAnim = true
-                        };
-                        ApplyDamageCommon(damageInput2, null, needRefresh: false);
+                        onFinishAction();
                     }
                 });
                 damageInput.AfterApplyDamage();
@@ -653,11 +629,10 @@ public partial class BattleManager : MonoBehaviour
                 }
                 TeamBattleClient.FlushPendingFloats();
                 TeamBattleClient.FlushPendingBars();
-                if (damageInput.defer.IsDied() && !damageInput.defer.isEscape)
+                if (onFinishAction != null)
                 {
-                    TeamBattleClient.ReportDeath(damageInput.battlerId, TeamBattleClient.WhoOf(damageInput.defer));
+                    onFinishAction();
                 }
-                BattleRoot.GetInstance().bs = BattleStatus.BattleTurnStart;
             });
             return;
         }
@@ -681,11 +656,10 @@ public partial class BattleManager : MonoBehaviour
             damageInput.AfterApplyDamage();
             TeamBattleClient.FlushPendingFloats();
             TeamBattleClient.FlushPendingBars();
-            if (damageInput.defer.IsDied() && !damageInput.defer.isEscape)
+            if (onFinishAction != null)
             {
-                TeamBattleClient.ReportDeath(damageInput.battlerId, TeamBattleClient.WhoOf(damageInput.defer));
+                onFinishAction();
             }
-            BattleRoot.GetInstance().bs = BattleStatus.BattleTurnStart;
         });
     }
 

@@ -302,7 +302,7 @@ public partial class BattleManager : MonoBehaviour
                 // 不是这人的装备，丢弃
                 return null;
             }
-            if (battleCommand.originType == BattleCommanType.Bag)
+            if (battleCommand.originType == BattleCommanType.HumanWeapon)
             {
                 bool foundEquip = false;
                 for (int i = 0; i < 3; ++i)

@@ -13,16 +13,16 @@ public class BattleStatPanel : MonoBehaviour
     public void Refresh(Battler battler)
     {
         InitTrans(transform);
-        if (battler.battlerTeam != BattlerTeam.Own)
+        if (battler.battlerTeam != BattlerTeam.Player)
         {
             return;
         }
         if (battler.tankStat == null)
         {
             var actor = DataUtil.GetActorConfigForBattle(battler.actorStat.id);
-            ActorRace race = actor != null ? actor.race : ActorRace.Human;
+            ActorRace race = actor != null ? actor.race : ActorRace.People;
             //猎人
-            if (race == ActorRace.Human)
+            if (race == ActorRace.People)
             {
                 RefreshHuman(battler);
                 return;

@@ -135,7 +135,7 @@ public class BattleTargetPanel : MonoBehaviour
             BattleCanvasManager.GetInstance().ShowTargetName(null, null, null);
             Close();
             List<Battler> battlerList = new List<Battler>();
-            if (battleCommand.originRange == AttackRange.Single || battleCommand.originRange == AttackRange.SingleFriend)
+            if (battleCommand.originRange == AttackRange.SingleEnemy || battleCommand.originRange == AttackRange.SingleFriend)
             {
                 battlerList.Add(list[cursorIndex]);
             }

@@ -22,12 +22,12 @@ public sealed class Action_Shenbao : MonoBehaviour, I_Action
         ActorConfig actorConfig;
         if (command == null || command.originType != BattleCommanType.HumanItem || command.itemInstance == null ||
             command.itemInstance.id != "shenbao" || command.itemInstance.num <= 0 || user == null ||
-            user.battlerTeam != BattlerTeam.My || user.actorStat == null ||
+            user.battlerTeam != BattlerTeam.Player || user.actorStat == null ||
             !DataUtil.TryGetActorConfig(user.actorStat.id, out actorConfig) || actorConfig == null)
         {
             return false;
         }
-        return (actorConfig.race == ActorRace.Human || actorConfig.race == ActorRace.Dog) &&
+        return (actorConfig.race == ActorRace.People || actorConfig.race == ActorRace.Dog) &&
                user.GetHp() > 0 &&
                Uses(user) < 5;
     }

@@ -120,7 +120,7 @@ namespace TorsaVia.WorldBoss
         public static int FishingResistanceBonus(Battler unit)
         {
             if (!SaveManager.OnlineMode || unit == null
-                    || unit.battlerTeam != BattlerTeam.TP_Enemy) return 0;
+                    || unit.battlerTeam != BattlerTeam.Player) return 0;
             long account = Owner(unit);
             if (WorldBossBattle.Active)
                 return battleTitles.TryGetValue(account, out string battleTitle)
@@ -131,7 +131,7 @@ namespace TorsaVia.WorldBoss
 
         public static float FinalTitleCriticalBonus(Battler unit)
         {
-            if (!SaveManager.OnlineMode || unit == null || unit.battlerTeam != BattlerTeam.TP_Enemy
+            if (!SaveManager.OnlineMode || unit == null || unit.battlerTeam != BattlerTeam.Player
                     || unit.actorStat == null) return 0;
             long account = Owner(unit);
             if (WorldBossBattle.Active)

@@ -359,7 +359,7 @@ namespace TorsaVia.WorldBoss
         private IEnumerator Attack(BattleCommand command, UnityAction done)
         {
             BattleManager bm = BattleManager.GetInstance();
-            System.Collections.Generic.List<Battler> targets = bm.battlers.Where(b => b.battlerTeam == BattlerTeam.Left && b.GetHp() > 0).ToList();
+            System.Collections.Generic.List<Battler> targets = bm.battlers.Where(b => b.battlerTeam == BattlerTeam.Player && b.GetHp() > 0).ToList();
             if (hospital && targets.Count > 0) targets = new System.Collections.Generic.List<Battler> { targets[UnityEngine.Random.Range(0, targets.Count)] };
             command.targets = targets;
             yield return WorldBossRemnantVisual.Play(command.user, targets, hospital ? AttackProperty.Fire : AttackProperty.Laser);

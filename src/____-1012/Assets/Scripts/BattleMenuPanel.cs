@@ -214,7 +214,7 @@ public class BattleMenuPanel : MonoBehaviour
                     }
                     else
                     {
-                        if (lastBC.originType == BattleCommanType.Atk || lastBC.originType == BattleCommanType.HumanItem || lastBC.originType == BattleCommanType.HumanSkill)
+                        if (lastBC.originType == BattleCommanType.HumanWeapon || lastBC.originType == BattleCommanType.HumanItem || lastBC.originType == BattleCommanType.HumanSkill)
                         {
                             battleCommand = lastBC;
                         }
@@ -660,7 +660,7 @@ public class BattleMenuPanel : MonoBehaviour
             if ("affix_ermenqishe".Equals(lastBC.originId))
             {
                 int dualShots = 0;
-                int targetShots = lastBC.originUseNum > 0 ? lastBC.originUseNum : 1;
+                int targetShots = lastBC.originTimes > 0 ? lastBC.originTimes : 1;
                 ItemInstance[] holes = lastBC.user != null && lastBC.user.tankStat != null ? lastBC.user.tankStat.holes : null;
                 for (int hi = 0; holes != null && hi < 5 && dualShots < targetShots; hi++)
                 {
@@ -711,7 +711,7 @@ public class BattleMenuPanel : MonoBehaviour
 
             BattleCommand firstBC = null;
             ItemInstance throwItem = lastBC.itemInstance;
-            int throwTimes = lastBC.originUseNum > 0 ? lastBC.originUseNum : 1;
+            int throwTimes = lastBC.originTimes > 0 ? lastBC.originTimes : 1;
             for (int t = 0; t < throwTimes && throwItem != null; t++)
             {
                 BattleCommand bc = BattleCommand.NewForHumanItem(lastBC.user, throwItem);

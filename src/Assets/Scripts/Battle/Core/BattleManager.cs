@@ -174,7 +174,7 @@ public partial class BattleManager : MonoBehaviour
         }
 
         string missNote = "";
-        BattleCommand bc = TakeCommandOfKind(actor, scope, 0, actionId, out missNote, arenaReplay: arenaReplay);
+        BattleCommand bc = TakeCommandOfKind(actor, scope, 0, actionId, out missNote, exactForReplay: arenaReplay);
         if (bc == null)
         {
             // 建不出这条指令 ⇒ 别乱拿一条同类的去代演

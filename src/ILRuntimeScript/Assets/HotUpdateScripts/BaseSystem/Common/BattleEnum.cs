@@ -73,7 +73,8 @@ public enum SkillType
     Repair,
     Human,
     Auto,
-    Recover
+    Recover,
+    None
 }
 
 public enum BattlerTeam

@@ -195,7 +195,7 @@ public class SavePlayer
         int count = 0;
         foreach (ActorStat actorStat in actors)
         {
-            if (actorStat.hp > 0 && DataUtil.actorConfigDic[actorStat.id].race == ActorRace.Human) count++;
+            if (actorStat.hp > 0 && DataUtil.actorConfigDic[actorStat.id].race == ActorRace.People) count++;
         }
         return count;
     }

@@ -113,7 +113,7 @@ public class Action_Huoping : MonoBehaviour, I_Action
                     DamageInput damageInput = target.Item2;
                     if (!damageInput.isMiss)
                     {
-                        var buffins = damageInput.defer.AddBuff(ConstEnumCompose.BuffID.ranshao, 2, damageInput.damage);
+                        var buffins = damageInput.defer.AddBuff(BuffID.ranshao, 2, damageInput.damage);
                         if (buffins != null)
                         {
                             buffins.animId = animId;

@@ -18,7 +18,7 @@ public class Action_JiakechongBigLight : MonoBehaviour, I_Action
                     BattleManager.GetInstance().WaitCommon(0.1f, () =>
                     {
                         JiakechongBigLight.GetInstance().Close();
-                        var buff = bc.user.GetBuffNum(ConstEnumCompose.BuffID.jiakechong);
+                        var buff = bc.user.GetBuffNum(BuffID.jiakechong);
                         if (Random.Range(0.0f, 1.0f) < 0.5f)
                         {
                             buff.turnLeft += 1;
@@ -27,9 +27,9 @@ public class Action_JiakechongBigLight : MonoBehaviour, I_Action
                         {
                             foreach (Battler battler in BattleManager.GetInstance().battlers)
                             {
-                                if (battler.battlerTeam == ConstEnumCompose.Team.Enemy)
+                                if (battler.battlerTeam == BattlerTeam.Enemy)
                                 {
-                                    battler.AddBuffWithIntensity(ConstEnumCompose.BuffID.hitDown, 2, 2);
+                                    battler.AddBuffWithIntensity(BuffID.hitDown, 2, 2);
                                 }
                             }
                             onActionFinish.Invoke();

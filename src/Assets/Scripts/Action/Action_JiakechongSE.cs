@@ -16,7 +16,7 @@ public class Action_JiakechongSE : MonoBehaviour, I_Action
     {
         bc.atkFix = (int)(bc.user.GetEnemyAtk() * damageRate);
         string content = bc.user.GetMsgAtk();
-        if (tiedanLimit && bc.user.GetBuffNum(ConstEnumCompose.BuffID.zhongtiedan) != null)
+        if (tiedanLimit && bc.user.GetBuffNum(BuffID.zhongtiedan) != null)
         {
             BattleMsgPanel.GetInstance().Open(content, true, () =>
             {
@@ -24,8 +24,8 @@ public class Action_JiakechongSE : MonoBehaviour, I_Action
                 {
                     if (Random.Range(0.0f, 1.0f) < 0.6f)
                     {
-                        bc.user.RemoveBuff(ConstEnumCompose.BuffID.zhongtiedan);
-                        bc.user.AddBuff(ConstEnumCompose.BuffID.tiedanFlag, 5, 5);
+                        bc.user.RemoveBuff(BuffID.zhongtiedan);
+                        bc.user.AddBuff(BuffID.tiedanFlag, 5, 5);
                         BattleMsgPanel.GetInstance().Open("装备已被修复，当心！", false, () =>
                         {
                             BattleManager.GetInstance().WaitCommon(0.2f, () =>
@@ -56,7 +56,7 @@ public class Action_JiakechongSE : MonoBehaviour, I_Action
         {
             HandleCommon(bc, () =>
             {
-                var buff = bc.user.GetBuffNum(ConstEnumCompose.BuffID.jiakechong);
+                var buff = bc.user.GetBuffNum(BuffID.jiakechong);
                 if (buff.turnLeft <= 1)
                 {
                     if (Random.Range(0.0f, 1.0f) < 0.5f)
@@ -78,7 +78,7 @@ public class Action_JiakechongSE : MonoBehaviour, I_Action
     {
         //执行FireFly
         //目标选择逻辑，选择一个随机目标
-        List<Battler> postarget = BattleManager.GetInstance().GetTargetListByRange(bc.user, ConstEnumCompose.AttackRange.SingleEnemy);
+        List<Battler> postarget = BattleManager.GetInstance().GetTargetListByRange(bc.user, AttackRange.SingleEnemy);
         Battler posBattler = postarget[Random.Range(0, postarget.Count)];
         (Battler, DamageInput) target = (posBattler, new DamageInput(bc, posBattler, damageType));
         bc.user.PlaySE(atkAC);

@@ -32,7 +32,7 @@ public class Action_huoyanqiang : BaseAtkAction, I_Action
         {
             if (!damageInput.isMiss)
             {
-                var buffins = damageInput.defer.AddBuff(ConstEnumCompose.BuffID.ranshao, 2, damageInput.damage);
+                var buffins = damageInput.defer.AddBuff(BuffID.ranshao, 2, damageInput.damage);
                 if (buffins != null)
                 {
                     buffins.animId = animId;

@@ -11,7 +11,7 @@ public class Action_jianshiqi : MonoBehaviour, I_Action
             Battler battler = child.GetComponent<Battler>();
             if (battler.enemyHp > 0)
             {
-                battler.AddBuffWithIntensity(ConstEnumCompose.BuffID.atkUp2, 1, 1);
+                battler.AddBuffWithIntensity(BuffID.atkUp2, 1, 1);
             }
         }
         string content = bc.user.GetMsgAtkWithText("正在监视我方");

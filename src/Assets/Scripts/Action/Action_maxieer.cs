@@ -3,7 +3,7 @@ using UnityEngine.Events;
 
 public class Action_maxieer : MonoBehaviour, I_Action {
 	void I_Action.Excute(BattleCommand bc, UnityAction onActionFinish) {
-		var buff = bc.user.GetBuffNum(ConstEnumCompose.BuffID.maxieerxutuo);
+		var buff = bc.user.GetBuffNum(BuffID.maxieerxutuo);
 		if (buff == null) {
 			BattleMsgPanel.GetInstance().Open(bc.user.GetMsgAtkWithText("磕了一瓶"), true, () => {
 				if (Random.Range(0.0f, 1.0f) < 0.5f) {
@@ -11,7 +11,7 @@ public class Action_maxieer : MonoBehaviour, I_Action {
 					bc.user.enemyHp += 500;
 					if (bc.user.enemyHp > bc.user.GetEnemyHpMax()) {
 						bc.user.enemyHp = bc.user.GetEnemyHpMax();
-						bc.user.AddBuffWithIntensity(ConstEnumCompose.BuffID.maxieer, 1, 1);
+						bc.user.AddBuffWithIntensity(BuffID.maxieer, 1, 1);
 						TeamBattleClient.BroadcastHeal(bc.user, bc.user.enemyHp, bc.user.enemyHp - prevHp);
 						BattleMsgPanel.GetInstance().Open("肌肉强劲了！", false, () => {
 							BattleManager.GetInstance().WaitCommon(0.3f,()=>{
@@ -30,8 +30,8 @@ public class Action_maxieer : MonoBehaviour, I_Action {
 					}
 				}
 				else {
-					bc.user.AddBuffWithIntensity(ConstEnumCompose.BuffID.maxieer, 1, 1);
-					if (bc.user.GetBuffNum(ConstEnumCompose.BuffID.maxieer).intensity < 6) {
+					bc.user.AddBuffWithIntensity(BuffID.maxieer, 1, 1);
+					if (bc.user.GetBuffNum(BuffID.maxieer).intensity < 6) {
 						BattleMsgPanel.GetInstance().Open("肌肉强劲了！", false, () => {
 							BattleManager.GetInstance().WaitCommon(0.3f,()=>{
 									onActionFinish.Invoke();
@@ -39,8 +39,8 @@ public class Action_maxieer : MonoBehaviour, I_Action {
 						});
 					}
 					else {
-						bc.user.RemoveBuff(ConstEnumCompose.BuffID.maxieer);
-						bc.user.AddBuff(ConstEnumCompose.BuffID.maxieerxutuo, 3);
+						bc.user.RemoveBuff(BuffID.maxieer);
+						bc.user.AddBuff(BuffID.maxieerxutuo, 3);
 						BattleMsgPanel.GetInstance().Open("虚脱了！提不上劲了！", false, () => {
 							BattleManager.GetInstance().WaitCommon(0.3f,()=>{
 									onActionFinish.Invoke();
@@ -52,7 +52,7 @@ public class Action_maxieer : MonoBehaviour, I_Action {
 		}
 		else {
 			int leftTurn = buff.turnLeft;
-			bc.user.ReduceBuff(ConstEnumCompose.BuffID.maxieerxutuo, 1);
+			bc.user.ReduceBuff(BuffID.maxieerxutuo, 1);
 			if (leftTurn == 1) {
 				string content = bc.user.GetMsgAtkWithText("恢复了！当心！");
 				BattleMsgPanel.GetInstance().Open(content, false, () => {

@@ -162,7 +162,7 @@ public partial class BattleManager : MonoBehaviour
     /// </summary>
     internal static void DecideEnemyPick(GameObject enemyGroup)
     {
-        if (_pickDecidedGroup == null && _pickDecidedCount > 0)
+        if ((object)_pickDecidedGroup == null && _pickDecidedCount > 0)
         {
             Debug.Log("[Battle] 本场只数已由发起方指定为 " + _pickDecidedCount + " 只 → 不再重掷");
             return;
@@ -648,6 +648,7 @@ public partial class BattleManager : MonoBehaviour
     {
         var menu = BattleMenuPanel.GetInstance();
         if (menu != null) menu.activeUI = null;
+        AutoRestOfPhase = false;
         _idleBattler = null;
         _idleTimedOut = false;
         _phaseRemoteTurn = true;
@@ -746,7 +747,8 @@ public partial class BattleManager : MonoBehaviour
         _idleTimedOut = true;
         if (IsParticipant)
         {
-            Battler mine = GetSelfBattlerThatNoCommand();
+            // 只有本机正在选招（主机已开窗 / 点到本机）时才替自己托管；等主机开窗时到时只提示
+            Battler mine = _phaseRemoteTurn || _idleBattler == null ? null : GetSelfBattlerThatNoCommand();
             if (mine != null)
             {
                 Debug.Log("[TeamBattle] 出招读秒到时 → 本机剩余单位托管补招（从 " + TeamBattleClient.WhoOf(mine) + " 起）");

@@ -21,7 +21,7 @@ namespace ProgramServer
             m_Ops[7] = SaveArchive;
         }
 
-        internal static string SignKey { get { return Environment.GetEnvironmentVariable("PROGRAM_SAVE_SIGN_KEY") ?? "hunter-local-save-key"; } }
+        internal static string SignKey { get { return Environment.GetEnvironmentVariable("PROGRAM_SAVE_SIGN_KEY") ?? "hunter-cloud-save-v1"; } }
 
         internal static string Sign(string json)
         {

@@ -2,7 +2,7 @@
 // patch root on 127.0.0.1 only. It keeps accounts, tokens, zones, archives and the rest in a JSON file and answers
 // every op the client sends with data computed from what it was sent; it is not the real game's rules.
 // Settings (environment variables): PROGRAM_SERVER_PORT (TCP, default 19000), PROGRAM_PATCH_PORT (HTTP, default 19100),
-// PROGRAM_SERVER_DATA (state folder, default ./server-data), PROGRAM_HOTFIX_DLL (the hot-update DLL to serve,
+// PROGRAM_UDP_PORT (movement side channel, default 19001), PROGRAM_SERVER_DATA (state folder, default ./server-data), PROGRAM_HOTFIX_DLL (the hot-update DLL to serve,
 // default: the GameHotfix build in this checkout), PROGRAM_PATCH_DIR (extra files of the patch root, default
 // stubs/Server/patch).
 using System;
@@ -25,6 +25,7 @@ namespace ProgramServer
             var game = new GameServer(store, tcpPort);
             var patch = new PatchRoot(httpPort, FindRepoRoot());
             game.Start();
+            game.StartUdp();
             patch.Start();
             Console.WriteLine("game server on 127.0.0.1:" + tcpPort + ", patch root on http://127.0.0.1:" + httpPort + "/ (data: " + dataDir + ")");
             var quit = new ManualResetEventSlim();

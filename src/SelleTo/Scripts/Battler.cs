@@ -1127,7 +1127,7 @@ public class Battler : MonoBehaviour
     /// <summary>
     /// 发起方队伍（玩家 / TeamA）和被发起方共享 ActorStat 规则（哨兵 / PVP 对换身份后共用）；怪物（含 companion/world boss，Enemy）专属 EnemyConfig 规则
     /// </summary>
-    internal bool UsesActorBattleRules => battlerTeam == BattlerTeam.TeamA || (BattleRules.LocalArena && actorStat != null);
+    internal bool UsesActorBattleRules => battlerTeam == BattlerTeam.Player || (BattleRules.LocalArena && actorStat != null);
     internal void RefreshTurnSpeed()
     {
         speed = UsesActorBattleRules

@@ -99,7 +99,7 @@ public class TankEquipHideSp
             engineDef = 0;
         maxHp = Mathf.Max(1, (int)((engineDef + tankLevel) * BattleTuning.TankPartHpScale));
         tebroken = -maxHp;
-        if (itemInstance.tankSituation == TankEquipSituation.None) tehp = maxHp;
+        if (itemInstance.tankSituation == TankEquipSituation.OK) tehp = maxHp;
         else tehp = 0;
     }
 
@@ -109,7 +109,7 @@ public class TankEquipHideSp
         isDipan = true;
         int maxHp = Mathf.Max(1, (int)((tankStat.GetDipanDef() + tankLevel) * BattleTuning.TankDipanHpScale));
         tebroken = -maxHp;
-        if (tankStat.tankSituation == TankEquipSituation.None) tehp = maxHp;
+        if (tankStat.tankSituation == TankEquipSituation.OK) tehp = maxHp;
         else tehp = 0;
     }
 

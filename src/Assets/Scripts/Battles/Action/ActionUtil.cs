@@ -75,7 +75,7 @@ public class ActionUtil
         List<Battler> allBattlers = BattleManager.GetInstance().GetTargetListByRange(autoBC.user, autoBC.originRange);
 
         List<Battler> targets = new List<Battler>();
-        if (autoBC.originRange == AttackRange.Single || autoBC.originRange == AttackRange.SingleFriend)
+        if (autoBC.originRange == AttackRange.SingleEnemy || autoBC.originRange == AttackRange.SingleFriend)
         {
             if (targetDefault == null)
             {

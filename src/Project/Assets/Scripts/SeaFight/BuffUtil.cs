@@ -768,7 +768,7 @@ public class BuffUtil
             {
                 if (bc.itemInstance != null)
                 {
-                    if (DataUtil.itemDataDic[bc.itemInstance.id].weaponDistanceType == WeaponDistanceType.Near)
+                    if (DataUtil.itemDataDic[bc.itemInstance.id].weaponDistanceType == WeaponDistanceType.NearDistance)
                     {
                         return 5;
                     }
@@ -1057,7 +1057,7 @@ public class BuffUtil
     internal static void dadengtoukui(Battler atker, Battler defer, BattleCommand bc)
     {
         if (defer != null && atker != null && atker.GetBuffNum(BuffID.dadengtoukui) != null
-            && bc.originDistanceType == WeaponDistanceType.Near
+            && bc.originDistanceType == WeaponDistanceType.NearDistance
             && defer.battlerTeam == BattlerTeam.Enemy
             && defer.enemyConfig != null && defer.enemyConfig.battlerType == BattlerType.Tank)
         {

@@ -98,6 +98,16 @@ namespace ProgramServer
             RegisterArchiveOps();
             RegisterSocialOps();
             RegisterTeamOps();
+            RegisterEconomyOps();
+            RegisterMailOps();
+            RegisterTradeOps();
+            RegisterEquipmentOps();
+            RegisterBattleRunOps();
+            RegisterIncomeOps();
+            RegisterDiamondOps();
+            RegisterRecoveryOps();
+            RegisterFriendOps();
+            RegisterMarketOps();
         }
 
         public void Start()

@@ -5,11 +5,11 @@
 // 111 claim SaveRecoveryClaimReq{username, displayName, newPassword, newPhone, contact, note, deviceId} -> the same
 //     result: take the account back with a new password.
 // 112 status SaveRecoveryStatusReq{accountIds, usernames} -> SaveRecoveryStatusResult{items:[{accountId, username,
-//     status ("pending" | "approved" | "rejected"), note}]}, the latest request of each account asked for.
+//     status ("审核中" | "已通过" | "未通过", shown as is), note}]}, the latest request of each account asked for.
 // The server decides at once when it can: a request from the device the account was registered on (and, for a claim,
-// with the account's display name) is approved — the save becomes the archive (unless the cloud archive is further
-// along) and the new password is set; a request that does not match the account is rejected; anything else waits as
-// "pending" for someone to look at the server's state file.
+// with the account's display name) is approved (已通过) — the save becomes the archive (unless the cloud archive is further
+// along) and the new password is set; a request that does not match the account is refused (未通过); anything else waits
+// (审核中) for someone to look at the server's state file.
 using System;
 using System.Linq;
 using Newtonsoft.Json.Linq;
@@ -18,6 +18,8 @@ namespace ProgramServer
 {
     partial class GameServer
     {
+        const string RecoveryPending = "审核中", RecoveryApproved = "已通过", RecoveryRejected = "未通过";
+
         void RegisterRecoveryOps()
         {
             m_Ops[110] = (s, d) => RecoveryRequest(s, d, true);
@@ -42,20 +44,20 @@ namespace ProgramServer
             if (password.Length > 0 && !GoodPassword(password)) return Reply.Err(1003, "新密码需 6 位以上，含字母和数字");
             var acct = accountId > 0 ? m_Store.ById(accountId) : m_Store.ByName(username);
             string saveJson = (string)d["saveJson"] ?? "";
-            string status = "pending", note = "等待人工审核";
-            if (acct == null) { status = "rejected"; note = "账号不存在"; }
-            else if (username.Length > 0 && !string.Equals(username, acct.username, StringComparison.OrdinalIgnoreCase)) { status = "rejected"; note = "账号与编号不符"; }
+            string status = RecoveryPending, note = "等待人工审核";
+            if (acct == null) { status = RecoveryRejected; note = "账号不存在"; }
+            else if (username.Length > 0 && !string.Equals(username, acct.username, StringComparison.OrdinalIgnoreCase)) { status = RecoveryRejected; note = "账号与编号不符"; }
             else if (withSave && (saveJson.Length == 0 || !string.Equals((string)d["saveHash"] ?? "", ArchiveHash(saveJson), StringComparison.OrdinalIgnoreCase)))
-            { status = "rejected"; note = "存档校验失败"; }
-            else if (withSave && !IsJsonObject(saveJson)) { status = "rejected"; note = "存档格式无法识别"; }
-            else if (Online.Any(x => x.Account?.id == acct.id)) { status = "rejected"; note = "该账号正在线上，请先下线"; }
+            { status = RecoveryRejected; note = "存档校验失败"; }
+            else if (withSave && !IsJsonObject(saveJson)) { status = RecoveryRejected; note = "存档格式无法识别"; }
+            else if (Online.Any(x => x.Account?.id == acct.id)) { status = RecoveryRejected; note = "该账号正在线上，请先下线"; }
             else if (device.Length > 0 && device == acct.deviceId && (withSave || (displayName.Length > 0 && displayName == acct.displayName)))
             {
                 int level = (int?)d["level"] ?? 0;
-                if (withSave && acct.archive != null && acct.archive.level > level) { status = "rejected"; note = "云端存档进度更高，未覆盖"; }
+                if (withSave && acct.archive != null && acct.archive.level > level) { status = RecoveryRejected; note = "云端存档进度更高，未覆盖"; }
                 else
                 {
-                    status = "approved";
+                    status = RecoveryApproved;
                     note = withSave ? "存档已恢复" : "账号已找回";
                     if (withSave)
                         acct.archive = new Archive
@@ -82,9 +84,9 @@ namespace ProgramServer
                 ["fileName"] = (string)d["fileName"] ?? "", ["contact"] = (string)d["contact"] ?? "", ["newPhone"] = (string)d["newPhone"] ?? "",
                 ["userNote"] = (string)d["note"] ?? "", ["deviceId"] = device,
                 // a pending request keeps what an operator needs to finish it
-                ["saveJson"] = status == "pending" ? saveJson : ""
+                ["saveJson"] = status == RecoveryPending ? saveJson : ""
             });
-            if (status == "pending" && password.Length > 0)
+            if (status == RecoveryPending && password.Length > 0)
             {
                 var salt = Store.NewToken();
                 var row = (JObject)list.Last;
@@ -93,7 +95,7 @@ namespace ProgramServer
             }
             while (list.Count > 1000) list.RemoveAt(0);
             Save();
-            return Reply.Ok(new { requestId, message = status == "approved" ? note : status == "rejected" ? "未通过：" + note : "已提交，编号 " + requestId + "，" + note });
+            return Reply.Ok(new { requestId, message = status == RecoveryRejected ? "未通过：" + note : note });
         }
 
         static bool IsJsonObject(string s)

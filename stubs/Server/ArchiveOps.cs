@@ -1,6 +1,7 @@
 // Part of the game-server stand-in: the cloud archive. 8 load {zip} -> {exists, data, zip, gold, level, updatedAtMs,
-// goldIncomeProtocol}; 7 save {data, gold, level, sign, zip, accountId}: the body must belong to the session's account
-// and carry SaveSigner's signature of the uncompressed JSON (SaveCodec's gzip+base64 when zip = 1), else 1301.
+// goldIncomeProtocol, mailCheckpointProtocol, mailCheckpointHash}; 7 save {data, gold, level, sign, zip, accountId}: the body must belong to the session's account
+// and carry SaveSigner's signature of the uncompressed JSON (SaveCodec's gzip+base64 when zip = 1), else 1301;
+// the reply carries marketCheckpointHash (ArchiveHash of the stored JSON).
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -53,7 +54,8 @@ namespace ProgramServer
             return Reply.Ok(new
             {
                 exists = true, data = wantZip ? Compress(json) : json, zip = wantZip ? 1 : 0,
-                gold = a.gold, level = a.level, updatedAtMs = a.updatedAtMs, goldIncomeProtocol = IncomeProtocol
+                gold = a.gold, level = a.level, updatedAtMs = a.updatedAtMs, goldIncomeProtocol = IncomeProtocol,
+                mailCheckpointProtocol = 1, mailCheckpointHash = ArchiveHash(json)
             });
         }
 
@@ -69,7 +71,7 @@ namespace ProgramServer
             if (json.Length == 0 || (string)d["sign"] != Sign(json)) return Reply.Err(1301, "存档签名无效");
             s.Account.archive = new Archive { data = data, zip = zip, sign = (string)d["sign"], gold = (int?)d["gold"] ?? 0, level = (int?)d["level"] ?? 0, updatedAtMs = Store.NowMs() };
             Save();
-            return Reply.Ok(new { updatedAtMs = s.Account.archive.updatedAtMs });
+            return Reply.Ok(new { updatedAtMs = s.Account.archive.updatedAtMs, marketCheckpointHash = ArchiveHash(json) });
         }
     }
 }

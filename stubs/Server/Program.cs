@@ -4,7 +4,8 @@
 // Settings (environment variables): PROGRAM_SERVER_PORT (TCP, default 19000), PROGRAM_PATCH_PORT (HTTP, default 19100),
 // PROGRAM_UDP_PORT (movement side channel, default 19001), PROGRAM_SERVER_DATA (state folder, default ./server-data), PROGRAM_HOTFIX_DLL (the hot-update DLL to serve,
 // default: the GameHotfix build in this checkout), PROGRAM_PATCH_DIR (extra files of the patch root, default
-// stubs/Server/patch).
+// stubs/Server/patch), PROGRAM_START_DIAMONDS (diamonds of a new account, default 0), PROGRAM_SERVER_RESOURCES (the game
+// data the server prices from, default src/Assets/Resources), PROGRAM_SAVE_SIGN_KEY (the cloud-save signing key).
 using System;
 using System.IO;
 using System.Threading;

@@ -165,7 +165,7 @@ public static class TeamBattleClient
             var min = -1;
             foreach (var id in _members.Keys)
             {
-                if (_offline.Contains(id)) continue;
+                if (_offline.Contains(id) || !_ready.Contains(id)) continue;
                 _matePlayed.TryGetValue(id, out var s);
                 if (min < 0 || s < min) min = s;
             }
@@ -173,7 +173,7 @@ public static class TeamBattleClient
         }
     }
 
-    /// <summary>主机：在线队友都已播完本机发出的全部回放帧。</summary>
+    /// <summary>主机：已入场且在线的队友都已播完本机发出的全部回放帧（还没报到的队友不挡开窗，入场后按倍速追上）。</summary>
     public static bool MatePlaybackCaughtUp
     {
         get
@@ -181,7 +181,7 @@ public static class TeamBattleClient
             if (_participant || _roomId <= 0) return true;
             foreach (var id in _members.Keys)
             {
-                if (_offline.Contains(id)) continue;
+                if (_offline.Contains(id) || !_ready.Contains(id)) continue;
                 if (!_matePlayed.TryGetValue(id, out var s) || s < LastSentSeq) return false;
             }
             return true;
@@ -339,8 +339,13 @@ public static class TeamBattleClient
     {
         EnsurePushHook();
         TickTeamState();
-        TickOncePerFrame();
         TickFinalize();
+        TickOncePerFrame();
+    }
+
+    /// <summary>房间的超时类事务（世界与战斗里都跑，一帧一次）。</summary>
+    static void TickRoom()
+    {
         var now = FrameNow();
         if (_roomId <= 0) return;
         if (!_participant)
@@ -411,7 +416,6 @@ public static class TeamBattleClient
             }
         }
         if (_abortAtTurn && _participant && bm.battlers != null && bm.battlers.Count > 0) ConsumeAbortAtTurn();
-        if (_participant) TickRoomClosedGrace(now);
     }
 
     static void TickOncePerFrame()
@@ -425,6 +429,7 @@ public static class TeamBattleClient
         }
         TeamBattleRemote.RetryEnterTick();
         TeamBattleRemote.DeferredReentryTick();
+        TickRoom();
     }
 
     static void TickFinalize()

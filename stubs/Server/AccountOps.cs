@@ -117,6 +117,7 @@ namespace ProgramServer
             s.Account = acct;
             s.InZone = true;
             s.ServerId = ZoneId;
+            RoomMemberBack(s);
             return Reply.Ok(new { accountId = acct.id, username = acct.username, serverId = ZoneId });
         }
 

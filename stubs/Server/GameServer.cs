@@ -98,6 +98,7 @@ namespace ProgramServer
             RegisterArchiveOps();
             RegisterSocialOps();
             RegisterTeamOps();
+            RegisterBattleRoomOps();
             RegisterEconomyOps();
             RegisterMailOps();
             RegisterTradeOps();

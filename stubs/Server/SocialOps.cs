@@ -121,6 +121,7 @@ namespace ProgramServer
         void Leave(Session s)
         {
             if (s.Scene != null && s.Account != null) PushScene(s, 5);
+            if (s.Account != null && s.InZone) RoomMemberLost(s.Account.id);
             s.Scene = null;
             s.InZone = false;
         }

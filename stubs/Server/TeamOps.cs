@@ -52,7 +52,7 @@ namespace ProgramServer
                     var sc = SessionOf(id)?.Scene;
                     bool sameMap = me != null && sc != null && (string)me["locId"] == (string)sc["locId"];
                     float dist = sameMap ? (float)Math.Sqrt(Math.Pow((float)me["x"] - (float)sc["x"], 2) + Math.Pow((float)me["y"] - (float)sc["y"], 2)) : -1f;
-                    return new { accountId = id, name = NameOf(a), isLeader = id == t.leader, locId = (string)sc?["locId"] ?? "", inRange = sameMap && dist <= TeamRange, distance = dist };
+                    return new { accountId = id, name = NameOf(a), isLeader = id == t.leader ? 1 : 0, locId = (string)sc?["locId"] ?? "", inRange = sameMap && dist <= TeamRange ? 1 : 0, distance = dist };
                 }).ToArray()
             };
         }

@@ -145,8 +145,8 @@ public static class CloudSaveManager
                 if (item != null && string.IsNullOrEmpty(item.instanceId))
                 {
                     int type = (int)item.itemType;
-                    if ((type >= (int)ItemType.head && type <= (int)ItemType.feet)
-                        || (type >= (int)ItemType.bat && type <= (int)ItemType.trunk))
+                    if ((type >= (int)ItemType.HumanWeapon && type <= (int)ItemType.HumanJewelry)
+                        || (type >= (int)ItemType.TankMain && type <= (int)ItemType.TankEngine))
                         rows[path + "[" + i + "]"] = item;
                 }
             }

@@ -68,7 +68,7 @@ public class Talk支线花蜜业务 : TalkBase
             }));
 
         }
-        else if (taskItemState == TaskItemStat.Doing)
+        else if (taskItemState == TaskItemStat.NotFinish)
         {
 
             var collects = SaveManager.GetSavePlayer().items.Where(b=>b.id.Equals("zhaozehuami")&&b.num>=5).ToList();

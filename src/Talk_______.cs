@@ -52,7 +52,7 @@ public class Talk支线锄禾日当午 : TalkBase
             talkitems.Add(new TalkItem("t1000", "大叔", "哈哈，\n可不能反悔哦。", null, "t9999"));
 
         }
-        else if (taskItemState == TaskItemStat.Doing)
+        else if (taskItemState == TaskItemStat.NotFinish)
         {
 
             var num = SaveManager.GetSavePlayer().GetEventStat("maijiwadi");

@@ -160,7 +160,7 @@ public class ActorSelectPanel : MonoBehaviour
         ItemData itemData = DataUtil.itemDataDic[item.id];
         ActorStat actorStat = SaveManager.GetSavePlayer().actors[cursorIndex];
 
-        if(itemData.itemType == ItemType.Formula || itemData.itemType == ItemType.HumanTool || itemData.itemType == ItemType.HumanImportant){
+        if(itemData.itemType == ItemType.HumanNormal || itemData.itemType == ItemType.HumanTool || itemData.itemType == ItemType.HumanImportant){
             MenuPanel.GetInstance().activeUI = null;
             RefreshCursor();
             if("region_detector".Equals(itemData.id)){

@@ -102,7 +102,7 @@ public class ItemInstance
     // 决定该物品类型是否需要实例Id
     internal static bool NeedsInstanceId(ItemType type)
     {
-        return ItemType.TankEngine == type || ItemType.TankComputer == type || ItemType.TankWeapon == type
+        return ItemType.TankEngine == type || ItemType.TankComputer == type || DataUtil.IsTankWeapon(type)
             || ItemType.HumanWeapon == type || ItemType.HumanHelmet == type || ItemType.HumanArmor == type
             || ItemType.HumanCloth == type || ItemType.HumanGlove == type || ItemType.HumanShoe == type
             || ItemType.HumanJewelry == type;

@@ -34,7 +34,7 @@ public class RepairListPanel : MonoBehaviour
 
     void RefreshBottom()
     {
-        if (openType == RepairListOpenType.Repair)
+        if (openType == RepairListOpenType.Posunxiuli)
         {
             SkillListPanel.GetInstance().skillAsidePanel.Open("要修理哪一个装备？", () =>
             {
@@ -142,7 +142,7 @@ public class RepairListPanel : MonoBehaviour
         {
             if (lsit.Count > 0)
             {
-                if (this.openType == RepairListOpenType.Repair)
+                if (this.openType == RepairListOpenType.Posunxiuli)
                 {
                     AudioSEManager.GetInstance().OnCursorOK();
                     OnPressEnter();
@@ -207,7 +207,7 @@ public class RepairListPanel : MonoBehaviour
         MenuPanel.GetInstance().activeUI = null;
         RefreshCursor();
         RepairListItem repairListItem = lsit[cursorIndex];
-        if (this.openType == RepairListOpenType.Repair)
+        if (this.openType == RepairListOpenType.Posunxiuli)
         {
             if (skillInstance.useTimesLeft <= 0)
             {

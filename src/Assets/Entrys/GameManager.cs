@@ -442,7 +442,7 @@ public class GameManager : MonoBehaviour {
                 prefab.transform.GetComponent<TeamFollowerControl>().Init(lastmemberobj, teamorderlist[i].id, teamorderlist[i].tankId);
             }
             else {
-                prefab.transform.GetComponent<TeamFollowerControl>().Init(lastmemberobj, teamorderlist[i].id);
+                prefab.transform.GetComponent<TeamFollowerControl>().Init(lastmemberobj, teamorderlist[i].id, null);
             }
             lastmemberobj = prefab;
             prefab.transform.position = player.transform.position;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System.Xml;
-using HotUpdate.Steam;
 using System;
 using System.IO;
 using System.Text.RegularExpressions;
@@ -1047,10 +1046,6 @@ public class DataUtil : MonoBehaviour
     {
         switch (itemType)
         {
-            case (ItemType.TankEquipLine):
-                return true;
-            case (ItemType.TankEquipZuzhi):
-                return true;
 
             case ItemType.TankMain:
                 return true;
@@ -1062,8 +1057,6 @@ public class DataUtil : MonoBehaviour
                 return true;
             case ItemType.TankEngine:
                 return true;
-            case ItemType.TankQuestMaterial:
-                return true;
             default:
                 return false;
         }
@@ -1073,10 +1066,6 @@ public class DataUtil : MonoBehaviour
     {
         switch (itemType)
         {
-            case (ItemType.TankEquipLine):
-                return true;
-            case (ItemType.TankEquipZuzhi):
-                return true;
             case ItemType.TankMain:
                 return true;
             case ItemType.TankSecond:
@@ -1131,10 +1120,6 @@ public class DataUtil : MonoBehaviour
             case ItemType.HumanJewelry:
                 return true;
             case ItemType.HumanWeapon:
-                return true;
-            case (ItemType.TankEquipLine):
-                return true;
-            case (ItemType.TankEquipZuzhi):
                 return true;
             case ItemType.TankMain:
                 return true;
@@ -1243,15 +1228,9 @@ public class DataUtil : MonoBehaviour
     {
         switch (itemType)
         {
-            case (ItemType.HumanCheat):
+            case (ItemType.HumanBattle):
                 return true;
-            case (ItemType.HumanHealHp):
-                return true;
-            case (ItemType.HumanHealStatus):
-                return true;
-            case (ItemType.HumanReduceAp):
-                return true;
-            case (ItemType.HumanSpUp):
+            case (ItemType.HumanRecover):
                 return true;
             default:
                 return false;
@@ -1276,15 +1255,9 @@ public class DataUtil : MonoBehaviour
                 return true;
             case ItemType.HumanWeapon:
                 return true;
-            case (ItemType.HumanCheat):
+            case (ItemType.HumanBattle):
                 return true;
-            case (ItemType.HumanHealHp):
-                return true;
-            case (ItemType.HumanHealStatus):
-                return true;
-            case (ItemType.HumanReduceAp):
-                return true;
-            case (ItemType.HumanSpUp):
+            case (ItemType.HumanRecover):
                 return true;
             default:
                 return false;
@@ -1536,7 +1509,7 @@ public class DataUtil : MonoBehaviour
             tankStat.locId = "拉多南火山B2";
             tankStat.locX = -5.5f;
             tankStat.locY = -6.5f;
-            tankStat.directionRecord = DirectionType.Down.ToString();
+            tankStat.directionRecord = Direction.Down.ToString();
         }
         //寒
         if (index == 1)
@@ -1544,7 +1517,7 @@ public class DataUtil : MonoBehaviour
             tankStat.locId = "环保工厂2F";
             tankStat.locX = 12.5f;
             tankStat.locY = 21.5f;
-            tankStat.directionRecord = DirectionType.Down.ToString();
+            tankStat.directionRecord = Direction.Down.ToString();
         }
         //冰
         if (index == 2)
@@ -1552,7 +1525,7 @@ public class DataUtil : MonoBehaviour
             tankStat.locId = "无敌医院B1";
             tankStat.locX = 9.5f;
             tankStat.locY = -2.5f;
-            tankStat.directionRecord = DirectionType.Right.ToString();
+            tankStat.directionRecord = Direction.Right.ToString();
         }
     }
     internal static int GetZhoumuPower(int zhoumuNum)

@@ -227,7 +227,7 @@ public class ItemDetailPanel : MonoBehaviour
         i++;
         propertiesTrans.GetChild(6).GetChild(0).GetComponent<Text>().text = string.Format("穴四：{0}", StringUtil.GetHoleTypeName(tankStat.holeTypes[i]));
         propertiesTrans.GetChild(7).GetChild(0).GetComponent<Text>().text = string.Format("车种：{0}", StringUtil.GetTankRaceName(tankConfig.tankRace));
-        if(tankConfig.tankCEType == TankCEType.Engine)
+        if(tankConfig.tankCEType == TankCEType.CE)
         {
             i++;
             propertiesTrans.GetChild(8).GetChild(0).GetComponent<Text>().text = string.Format("穴五：{0}", StringUtil.GetHoleTypeName(tankStat.holeTypes[i]));

@@ -52,7 +52,7 @@ public class Talk感冒的男朋友:TalkBase
 					})
 				}));
 				itemList.Add(new TalkItem("t1000", "女子", "好的，\n那就拜托你啦，\n小勇士。", null, "t9999"));
-			}else if (taskItemStat0==TaskItemStat.Doing)
+			}else if (taskItemStat0==TaskItemStat.NotFinish)
 			{
 				var items = SaveManager.GetSavePlayer().items.Where(b => b.id.Equals("huoshangen") && b.num >= 5).ToList();
 				if (items.Count>0) //如果任务情况：进行中&背包里有5个火山根

@@ -51,7 +51,7 @@ public class Talk支线滑溜溜特饮 : TalkBase
 					})
 				}));
 				itemList.Add(new TalkItem("t1000", "酒馆老板", "好的，\n我在这里\n等你好消息", null, "t9999"));
-			}else if (taskItemStat0==TaskItemStat.Doing)
+			}else if (taskItemStat0==TaskItemStat.NotFinish)
 			{
 				var items = SaveManager.GetSavePlayer().items.Where(b => b.id.Equals("hualiuliuxibao") && b.num >= 10).ToList();
 				if (items.Count>0) //如果任务情况：进行中&背包里有10个滑溜溜细胞

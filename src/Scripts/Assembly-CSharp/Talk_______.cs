@@ -51,7 +51,7 @@ public class Talk支线勤劳的标本:TalkBase
 					})
 				}));
 				itemList.Add(new TalkItem("t1000", "老师", "好的，\n路上小心！", null, "t9999"));
-			}else if (taskItemStat0==TaskItemStat.Doing)
+			}else if (taskItemStat0==TaskItemStat.NotFinish)
 			{
 
 				var items = SaveManager.GetSavePlayer().items.Where(b => b.id.Equals("fengchi") && b.num >= 5).ToList();

@@ -46,7 +46,7 @@ public class Talk支线美味章鱼烧 : TalkBase
             talkitems.Add(new TalkItem("t1000", "厨师", "好的，\n快去快回！", null, "t9999"));
 
         }
-        else if (taskItemState == TaskItemStat.Doing)
+        else if (taskItemState == TaskItemStat.NotFinish)
         {
 
             var collects = SaveManager.GetSavePlayer().items.Where(b=>b.id.Equals("zhangyuxu")&&b.num>=10).ToList();

@@ -131,7 +131,7 @@ public class EnemyListPanel : MonoBehaviour
             return;
         }
 
-        JoystickController joystick = InputManager.GetInstance().myJoystickController;
+        MyJoystickController joystick = InputManager.GetInstance().myJoystickController;
         if (joystick.xBtn.IsClick())
         {
 

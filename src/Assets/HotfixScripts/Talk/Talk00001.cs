@@ -16,7 +16,7 @@ public class Talk00001 : TalkBase
 		SavePlayer savePlayer = SaveManager.instance.savePlayer;
 		namePlayer = savePlayer.nameDic["main1"];
 		List<TalkItem> list = new List<TalkItem>();
-		if (TaskHelper.GetTaskItemStat(TaskID.MQ001, "0002") == TaskItemStat.Unlocked)
+		if (TaskHelper.GetTaskItemStat(TaskID.MQ001, "0002") == TaskItemStat.NotFinish)
 		{
 			list.Add(new TalkItem("t0001", namePlayer, "镇长，\n你知道404避难所吗？", headPlayer, "t0002"));
 			list.Add(new TalkItem("t0002", "镇长巴斯", "什么？\n你再说一遍，没听清。", null, "t0003"));

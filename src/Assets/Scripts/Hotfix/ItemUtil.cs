@@ -181,11 +181,11 @@ public class ItemUtil : MonoBehaviour {
     }
 
     public static bool IsHumanItem(ItemType itemType) {
-        return itemType <= ItemType.EquipEngine;
+        return itemType <= ItemType.HumanJewelry;
     }
 
     public static bool IsTankItem(ItemType itemType) {
-        return ItemType.Tank <= itemType && itemType <= ItemType.SchPart;
+        return ItemType.TankArmor <= itemType && itemType <= ItemType.TankAmmo;
     }
 
     internal static bool AddItemInstanceToTankId(ItemInstance itemcopy, string id, bool ignoreLimit = false) {

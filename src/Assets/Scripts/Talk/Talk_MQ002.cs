@@ -17,7 +17,7 @@ public class Talk_MQ002 : TalkBase
         namePlayer = savePlayer.nameDic["main1"];
         namePlayer2 = StringUtil.GetNameById("main2");
 
-        RoleController player = GameManager.GetInstance().player;
+        GameObject player = GameManager.GetInstance().player;
 
         List<TalkItem> talks = new List<TalkItem>();
 
@@ -130,7 +130,7 @@ public class Talk_MQ002A : TalkBase
         namePlayer = savePlayer.nameDic["main1"];
         namePlayer2 = StringUtil.GetNameById("main2");
 
-        RoleController player = GameManager.GetInstance().player;
+        GameObject player = GameManager.GetInstance().player;
 
         List<TalkItem> talks = new List<TalkItem>();
 

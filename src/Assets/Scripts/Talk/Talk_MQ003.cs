@@ -13,7 +13,7 @@ public class Talk_MQ003 : TalkBase
         SavePlayer savePlayer = SaveManager.instance.savePlayer;
         namePlayer = savePlayer.nameDic["main1"];
 
-        RoleController player = GameManager.GetInstance().player;
+        GameObject player = GameManager.GetInstance().player;
 
         List<TalkItem> talks = new List<TalkItem>();
         var taskCode = TaskHelper.GetTaskStatCode(TaskID.MQ003);
@@ -126,7 +126,7 @@ public class Talk_MQ003A : TalkBase
         SavePlayer savePlayer = SaveManager.instance.savePlayer;
         namePlayer = savePlayer.nameDic["main1"];
 
-        RoleController player = GameManager.GetInstance().player;
+        GameObject player = GameManager.GetInstance().player;
 
         List<TalkItem> talks = new List<TalkItem>();
         var taskCode = TaskHelper.GetTaskStatCode(TaskID.MQ003);
@@ -176,7 +176,7 @@ public class Talk_MQ003B : TalkBase
         SavePlayer savePlayer = SaveManager.instance.savePlayer;
         namePlayer = savePlayer.nameDic["main1"];
 
-        RoleController player = GameManager.GetInstance().player;
+        GameObject player = GameManager.GetInstance().player;
 
         List<TalkItem> talks = new List<TalkItem>();
         var taskCode = TaskHelper.GetTaskStatCode(TaskID.MQ003);

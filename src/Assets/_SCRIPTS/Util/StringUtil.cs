@@ -365,7 +365,7 @@ public class StringUtil
     internal static string GetSiduationWithColor(TankEquipSituation tankSituation)
     {
         string result = null;
-        if (tankSituation == TankEquipSituation.Normal)
+        if (tankSituation == TankEquipSituation.OK)
         {
             result = GetColorTextGreenTanksiduation("OK");
         }
@@ -383,7 +383,7 @@ public class StringUtil
     // 按装备状态给传入文字上色（正常=绿 / 受损=黄 / 损坏=红）。
     internal static string GetSiduationWithColor(TankEquipSituation tankSituation, string text)
     {
-        if (tankSituation == TankEquipSituation.Normal)
+        if (tankSituation == TankEquipSituation.OK)
         {
             text = GetColorTextGreenTanksiduation(text);
         }

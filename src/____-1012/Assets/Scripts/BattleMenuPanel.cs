@@ -1,4 +1,3 @@
-using Hunter.IXVOVAN;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -175,7 +175,7 @@ public class ActorStat
         else 
             return actorConfig.race switch
             {
-                ActorRase.Human => true,
+                ActorRace.People => true,
                 _ => false
             };
     }

@@ -11,7 +11,6 @@
       {
           public static void Register(ILRuntime.Runtime.Enviorment.AppDomain app)
           {
-              TorsaVia.NetSession instance_of_this_method;
               System.Reflection.BindingFlags flag = System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.DeclaredOnly;
               Type type = typeof(TorsaVia.NetSession);
               System.Reflection.FieldInfo field;

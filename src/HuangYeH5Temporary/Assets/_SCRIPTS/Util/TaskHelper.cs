@@ -69,7 +69,7 @@ public class TaskHelper
     internal static void OnTask(string taskId, string taskChildId, string nextId = null)
     {
         TaskInstance tid = GetTaskInstance(taskId);
-        if (tid != null && tid.taskStat == TaskStat.NotFinish)
+        if (tid != null && tid.taskStat == TaskStat.Normal)
         {
             foreach (TaskItemInstance _tmpT in tid.taskList)
             {

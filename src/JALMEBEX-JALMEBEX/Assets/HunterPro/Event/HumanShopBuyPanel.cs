@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Hunter.Hotfix;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -187,7 +186,7 @@ public class HumanShopBuyPanel : MonoBehaviour
             if (curItemData.itemType == ItemType.HumanRecover ||
                 curItemData.itemType == ItemType.HumanTool ||
                 curItemData.itemType == ItemType.HumanBattle ||
-                curItemData.itemType == ItemType.HumanMapProp)
+                curItemData.itemType == ItemType.HumanNormal)
             {
                 RenderRightNormal(rightTrans, curItemData);
             }
@@ -232,7 +231,7 @@ public class HumanShopBuyPanel : MonoBehaviour
         if (itemData.itemType == ItemType.HumanRecover ||
             itemData.itemType == ItemType.HumanBattle ||
             itemData.itemType == ItemType.HumanTool||
-            itemData.itemType == ItemType.HumanMapProp)
+            itemData.itemType == ItemType.HumanNormal)
         {
             int maxNum = SaveManager.GetSavePlayer().gold / gold;
             SelectNumPanel.GetInstance().Open(StringUtil.GetNameById(id), gold, maxNum, SelectOne);

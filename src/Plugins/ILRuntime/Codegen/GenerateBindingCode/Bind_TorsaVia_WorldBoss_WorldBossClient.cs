@@ -25,9 +25,12 @@ namespace ILRuntime.Runtime.Generated
         static unsafe StackObject* get_Now_0(ILIntepreter __intp, StackObject* __esp, ILRuntime.Other.UncheckedList<object> __mStack, CLRMethod __method, bool isNewObj)
         {
             ILRuntime.Runtime.Enviorment.AppDomain __domain = __intp.AppDomain;
-            StackObject* __ret = ILIntepreter.Minus(__esp, 0);
+            StackObject* __ret = ILIntepreter.Minus(__esp, 1);
 
-            var result_of_this_method = global::TorsaVia.WorldBoss.WorldBossClient.Now;
+            StackObject* ptr_of_this_method = ILIntepreter.Minus(__esp, 1);
+            var instance_of_this_method = (global::TorsaVia.WorldBoss.WorldBossClient)typeof(global::TorsaVia.WorldBoss.WorldBossClient).CheckCLRTypes(StackObject.ToObject(ptr_of_this_method, __domain, __mStack));
+            __intp.Free(ptr_of_this_method);
+            var result_of_this_method = instance_of_this_method.Now;
 
             __ret->ObjectType = ObjectTypes.Long;
             *(long*)&__ret->Value = result_of_this_method;

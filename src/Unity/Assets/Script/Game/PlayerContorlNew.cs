@@ -284,7 +284,7 @@ public class PlayerContorlNew : MonoBehaviour
             if(haveItem) break;
             if (!string.IsNullOrEmpty(actorStat.tankId))
             {
-                TankInstance tankStat = SaveManager.GetSavePlayer().GetTankStatById(actorStat.tankId);
+                TankStat tankStat = SaveManager.GetSavePlayer().GetTankStatById(actorStat.tankId);
                 foreach (ItemInstance itemInstance in tankStat.items)
                 {
                     if (itemInstance.id.Equals("tt_0001"))

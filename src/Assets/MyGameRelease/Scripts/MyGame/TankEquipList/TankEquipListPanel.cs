@@ -277,7 +277,7 @@ public class TankEquipListPanel : MonoBehaviour
     //更新金钱
     private void RefreshMoney()
     {
-        PlayerStatus xm = SaveManager.GetSavePlayer();
+        SavePlayer xm = SaveManager.GetSavePlayer();
         transform.Find("Money").GetChild(0).GetComponent<Text>().text = xm.legend + "";
     }
 

@@ -1,4 +1,3 @@
-using TorsaVia.Frontier;
 using TorsaVia.WorldBoss;
 using UnityEngine;
 using UnityEngine.UI;

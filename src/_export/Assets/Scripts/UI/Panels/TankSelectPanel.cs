@@ -56,7 +56,7 @@ public class TankSelectPanel : MonoBehaviour
     {
         Transform childrenTrans = transform;
 
-        SaveObject save = SaveManager.GetSavePlayer();
+        SavePlayer save = SaveManager.GetSavePlayer();
         if(i < tanks.Count)
         {
             string tankId = tanks[i];
@@ -71,7 +71,7 @@ public class TankSelectPanel : MonoBehaviour
 
             childrenTrans.GetChild(i).Find("Name").GetComponent<Text>().text = StringUtil.GetTankName(tankStat.id);
 
-            if (openType == TankSelectPanelOpenType.UseItem)
+            if (openType == TankSelectPanelOpenType.UseArmor)
             {
                 childrenTrans.GetChild(i).Find("Title").gameObject.SetActive(true);
                 childrenTrans.GetChild(i).Find("Value1").gameObject.SetActive(true);
@@ -120,7 +120,7 @@ public class TankSelectPanel : MonoBehaviour
     {
         maxCount = 0;
         tanks = new List<string>();
-        SaveObject save = SaveManager.GetSavePlayer();
+        SavePlayer save = SaveManager.GetSavePlayer();
         for (int i = 0; i < save.actors.Count; i++)
         {
             string tankId = save.actors[i].tankId;
@@ -136,7 +136,7 @@ public class TankSelectPanel : MonoBehaviour
                         tanks.Add(tankId);
                     }
                 }
-                if(openType == TankSelectPanelOpenType.UseItem){
+                if(openType == TankSelectPanelOpenType.UseArmor){
                     maxCount++;
                     tanks.Add(tankId);
                 }
@@ -160,7 +160,7 @@ public class TankSelectPanel : MonoBehaviour
                 tanks.Add(save.qianyinTankId);
             }
         }
-        if(openType == TankSelectPanelOpenType.UseItem){
+        if(openType == TankSelectPanelOpenType.UseArmor){
             AsidePanel.GetInstance().Open(string.Format("对哪辆战车使用{0}?",StringUtil.GetNameById(item.id)),()=>{},()=>{},false);
         }
         else if(openType == TankSelectPanelOpenType.GiveItem)
@@ -244,7 +244,7 @@ public class TankSelectPanel : MonoBehaviour
 
         TankStat tankStat = null;
         TankStat tankStatCurrentSelected = SaveManager.GetSavePlayer().GetTankStatById(tanks[cursorIndex]);
-        if(openType == TankSelectPanelOpenType.UseItem){
+        if(openType == TankSelectPanelOpenType.UseArmor){
             tankStat = SaveManager.GetSavePlayer().GetTankStatById(originTankId);
             
             MenuPanel.GetInstance().activeUI = null;

@@ -581,7 +581,7 @@ public class SavePlayer
         return (selectedItemList, pageTotal);
     }
 
-    internal (List<string>, int) GetCallListByPage(int pageNum, int pageCount, string actorId)
+    internal (List<string> list, int pageMax) GetCallListByPage(int pageNum, int pageCount, string actorId)
     {
         List<string> items = new List<string>();
         foreach (string callId in calls)
@@ -862,18 +862,18 @@ public class SavePlayer
         List<RepairListItem> items = new List<RepairListItem>();
         foreach (TankStat tankStat in GetTankStatListUsingAndQianyin())
         {
-            if (tankStat.tankSituation != TankSituation.Normal) items.Add(new RepairListItem(tankStat));
+            if (tankStat.tankSituation != TankEquipSituation.OK) items.Add(new RepairListItem(tankStat));
             foreach (ItemInstance hole in tankStat.holes)
             {
-                if (hole != null && hole.tankSituation != TankSituation.Normal) items.Add(new RepairListItem(hole, tankStat.id));
+                if (hole != null && hole.tankSituation != TankEquipSituation.OK) items.Add(new RepairListItem(hole, tankStat.id));
             }
             foreach (ItemInstance computer in tankStat.computer)
             {
-                if (computer != null && computer.tankSituation != TankSituation.Normal) items.Add(new RepairListItem(computer, tankStat.id));
+                if (computer != null && computer.tankSituation != TankEquipSituation.OK) items.Add(new RepairListItem(computer, tankStat.id));
             }
             foreach (ItemInstance engine in tankStat.engine)
             {
-                if (engine != null && engine.tankSituation != TankSituation.Normal) items.Add(new RepairListItem(engine, tankStat.id));
+                if (engine != null && engine.tankSituation != TankEquipSituation.OK) items.Add(new RepairListItem(engine, tankStat.id));
             }
         }
         if (items.Count == 0) return (new List<RepairListItem>(), 1, 0);

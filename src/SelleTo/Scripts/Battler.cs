@@ -940,7 +940,7 @@ public class Battler : MonoBehaviour
     /// </summary>
     internal (List<BattleCommand>, int) GetBattleCommandPageSkill(int pageNum, int pageCount)
     {
-        List<SkillInstance> siList = actorStat.skills.Where(s => s.type != SkillType.Auto && s.type != SkillType.None && s.type != SkillType.Repair).ToList();
+        List<SkillInstance> siList = actorStat.skills.Where(s => s.type != SkillType.Auto && s.type != SkillType.Move && s.type != SkillType.Repair).ToList();
         int startIndex = pageNum * pageCount;
         int endIndex = Mathf.Min(siList.Count, (pageNum + 1) * pageCount);
 

@@ -5,8 +5,8 @@ using UnityEngine.UI;
 /// <summary>
 /// Wide layout of the equipment panels while refinement is shown: every name label that
 /// EquipmentDevourPresentation.Row splits into name / star / level columns gets the star and
-/// level columns added to its width (and the panel grows by the widest of them), so the name
-/// keeps its original width. Original sizes are remembered and restored when refinement is off.
+/// level columns added to its width, so the name keeps its original width.
+/// Original sizes are remembered and restored when refinement is off.
 /// </summary>
 internal static class EquipmentWideLayout
 {
@@ -16,19 +16,20 @@ internal static class EquipmentWideLayout
     {
         if (panel == null) return;
         var wide = EquipmentDevourPresentation.Active;
-        float grow = 0;
         foreach (var text in panel.GetComponentsInChildren<Text>(true))
         {
-            if (!IsNameLabel(text)) continue;
-            var extra = Resize(text.rectTransform, wide ? ColumnsWidth(text) : 0);
-            grow = Mathf.Max(grow, extra);
+            if (IsNameLabel(text)) Resize(text.rectTransform, wide ? ColumnsWidth(text) : 0);
         }
-        Resize(panel.transform as RectTransform, grow);
     }
 
-    // Row() is called on "Name" labels, and on the "Title" labels of the tank equipment rows.
+    // Row() is called on "Name" labels, and on the "Title" labels of the tank equipment rows;
+    // the parts Row() builds itself (under EquipmentProgress / NameClip) are sized by Row().
     private static bool IsNameLabel(Text text)
-        => text.name == "Name" || text.name == "Title" && text.transform.parent != null && text.transform.parent.Find("Value1") != null;
+    {
+        var parent = text.transform.parent;
+        if (parent == null || parent.name == "EquipmentProgress" || parent.name == "NameClip") return false;
+        return text.name == "Name" || text.name == "Title" && parent.Find("Value1") != null;
+    }
 
     // Same column widths as EquipmentDevourPresentation.Row: star 1.65 em, level 1.75 em, 8 px gaps.
     private static float ColumnsWidth(Text label)
@@ -41,15 +42,13 @@ internal static class EquipmentWideLayout
         return fontSize * (1.65f + 1.75f) + 8;
     }
 
-    private static float Resize(RectTransform rect, float extra)
+    private static void Resize(RectTransform rect, float extra)
     {
-        if (rect == null) return 0;
         if (!homes.TryGetValue(rect, out var home))
         {
             home = rect.sizeDelta;
             homes[rect] = home;
         }
         rect.sizeDelta = new Vector2(home.x + extra, home.y);
-        return extra;
     }
 }

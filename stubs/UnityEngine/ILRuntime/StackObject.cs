@@ -14,6 +14,7 @@ namespace ILRuntime.Runtime.Stack
         Null,
         Integer,
         Long,
+        Float,
         StackObjectReference,
         StaticFieldReference,
         Object,

@@ -26,7 +26,7 @@ public class TankDataFix : MonoBehaviour
 		}
 		if (!SaveManager.OnlineMode)
 		{
-			TankStat tankStat = new TankStat(tankId, equip: false);
+			TankStat tankStat = new TankStat(tankId, false);
 			if (!savePlayer.nameDic.ContainsKey(tankId))
 			{
 				DataUtil.InitTankData(tankIndex, tankStat);
@@ -43,7 +43,7 @@ public class TankDataFix : MonoBehaviour
 		{
 			return;
 		}
-		TankStat tank = new TankStat(tankId, equip: false);
+		TankStat tank = new TankStat(tankId, false);
 		DataUtil.InitTankData(tankIndex, tank);
 		long account = NetSession.AccountId;
 		int zone = NetSession.ServerId;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
+using TorsaVia.Battle;
 using Newtonsoft.Json;
 
 namespace TorsaVia.WorldBoss

@@ -31,7 +31,7 @@ public class SkillInstance
         }
     }
 
-    internal void RecoverUseTimes(int v) {
+    internal void RecoverUseTimes(int v = 1) {
         SkillConfig skillConfig = DataUtil.skillConfigDic[id];
         if (skillConfig.type == SkillType.Auto) {
 

@@ -512,7 +512,7 @@ public class HumanShopBuyPanel : MonoBehaviour
 
                 MenuPanel.GetInstance().activeUI = null;
                 RefreshCursor();
-                ItemDetailPanel.GetInstance().Open(new ItemInstance(pageList[cursorIndex]), ItemDetailPanelOpenType.HumanShopBuyPanel);
+                ItemDetailPanel.GetInstance().Open(new ItemInstance(pageList[cursorIndex], 1), ItemDetailPanelOpenType.HumanShopBuyPanel);
             }
             return;
         }

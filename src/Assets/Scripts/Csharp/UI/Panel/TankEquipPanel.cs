@@ -188,7 +188,7 @@ public class TankEquipPanel : MonoBehaviour
                         MenuPanel.GetInstance().activeUI = gameObject;
                         RefreshCursor();
                     }
-                }, "拆装甲", "贴装甲", "仔细看");
+                }, new[] { "拆装甲", "贴装甲", "仔细看" });
                 return;
             }
 

@@ -73,8 +73,7 @@ public enum SkillType
     Repair,
     Human,
     Auto,
-    Recover,
-    None
+    Recover
 }
 
 public enum BattlerTeam

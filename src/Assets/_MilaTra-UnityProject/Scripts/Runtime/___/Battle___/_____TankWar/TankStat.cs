@@ -296,7 +296,7 @@ public class TankStat
         return num;
     }
 
-    internal float GetWeightNow(bool includeSp)
+    internal float GetWeightNow(bool includeSp = true)
     {
         float num = 0f;
         if (includeSp)

@@ -23,11 +23,12 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-static class Program
+public static class Program
 {
     const float FrameTime = 1f / 60f;
     static readonly Stopwatch s_Clock = Stopwatch.StartNew();
     static double s_SimSeconds;
+    public static bool Fast { get { return s_Fast; } set { s_Fast = value; } }
     static bool s_Fast;
 
     static int Main(string[] args)
@@ -68,7 +69,7 @@ static class Program
 
     /// <summary>Unity's start-up order: SubsystemRegistration, AfterAssembliesLoaded, BeforeSplashScreen,
     /// BeforeSceneLoad, the first scene (Awake/OnEnable, sceneLoaded), then AfterSceneLoad.</summary>
-    static void Boot(Assembly game, string firstScene)
+    public static void Boot(Assembly game, string firstScene)
     {
         var methods = new List<(MethodInfo m, RuntimeInitializeLoadType t)>();
         foreach (var type in game.GetTypes())
@@ -95,7 +96,7 @@ static class Program
         RunPhase(RuntimeInitializeLoadType.AfterSceneLoad);
     }
 
-    static void Frame()
+    public static void Frame()
     {
         EngineLoop.RunFrame(FrameTime);
         s_SimSeconds += FrameTime;
@@ -146,14 +147,14 @@ static class Program
             foreach (var g in Walk(go.transform.GetChild(i).gameObject)) yield return g;
     }
 
-    static string PathOf(GameObject go)
+    public static string PathOf(GameObject go)
     {
         var names = new List<string>();
         for (var t = go.transform; t != null; t = t.parent) names.Insert(0, t.name);
         return string.Join("/", names);
     }
 
-    static GameObject Find(string path)
+    public static GameObject Find(string path)
     {
         foreach (var root in SceneRegistry.AllRootObjects())
             foreach (var go in Walk(root))
@@ -162,7 +163,7 @@ static class Program
         return null;
     }
 
-    static void Show()
+    public static void Show()
     {
         foreach (var root in SceneRegistry.AllRootObjects())
             foreach (var go in Walk(root))
@@ -196,7 +197,7 @@ static class Program
         return null;
     }
 
-    static void Click(string path)
+    public static void Click(string path)
     {
         var go = Find(path);
         if (go == null) return;
@@ -212,7 +213,7 @@ static class Program
         Frame();
     }
 
-    static void Type(string path, string text)
+    public static void Type(string path, string text)
     {
         var go = Find(path);
         if (go == null) return;

@@ -74,7 +74,7 @@ namespace ProgramServer
                 other.Push(9001, "", "账号已在其他设备登录，你被顶下线了");
                 Leave(other);
                 other.Account = null;
-                other.Close();
+                CloseSoon(other);
             }
             foreach (var t in m_Tokens.Where(kv => kv.Value == acct.id).Select(kv => kv.Key).ToList()) m_Tokens.Remove(t);
             var token = Store.NewToken();
@@ -93,7 +93,7 @@ namespace ProgramServer
             {
                 other.Push(9001, "", "账号已在其他设备登录，你被顶下线了");
                 Leave(other);
-                other.Close();
+                CloseSoon(other);
             }
             s.Account = acct;
             s.Token = token;

@@ -177,5 +177,8 @@ namespace ProgramServer
         void Save() { m_Store.Save(); }
 
         static Reply NeedLogin() { return Reply.Err(1103, "请先登录"); }
+
+        /// <summary>Closes a pushed-out session a moment after its kick notice, so the client reads the notice first.</summary>
+        static void CloseSoon(Session s) { Task.Delay(1000).ContinueWith(_ => s.Close()); }
     }
 }

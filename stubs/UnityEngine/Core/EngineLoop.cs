@@ -106,8 +106,10 @@ namespace UnityEngine
 
         static void Broadcast(string message)
         {
-            foreach (var mb in s_Behaviours.ToArray())
-                if (mb.m_Started && !mb.m_Destroyed && mb.isActiveAndEnabled) Lifecycle.Send(mb, message);
+            // Unity's rule: only the behaviours enabled when the phase starts get it; one switched on during the
+            // phase (a panel opened by another's Update) waits for the next frame.
+            foreach (var mb in s_Behaviours.Where(b => b.m_Started && !b.m_Destroyed && b.isActiveAndEnabled).ToArray())
+                if (!mb.m_Destroyed && mb.isActiveAndEnabled) Lifecycle.Send(mb, message);
         }
 
         // ---- destroy ----

@@ -109,6 +109,12 @@ namespace ProgramServer
             RegisterRecoveryOps();
             RegisterFriendOps();
             RegisterMarketOps();
+            RegisterWorldBossOps();
+            RegisterWorldBossEnergyOps();
+            RegisterWorldBossSkinOps();
+            RegisterWorldBossPreludeOps();
+            RegisterSoluChapterOps();
+            RegisterArenaOps();
         }
 
         public void Start()

@@ -5,7 +5,8 @@ namespace TorsaVia
     /// 即时通道（替身、战斗快照）：这些 op 的回包不走请求队列，按 op 找 SendRealtime 登记的回调：
     ///   PetSet = 12 进图（替身上屏）、PetSpeedSet = 13 移动、HunterPetSet = 14 车辆/随行状态、
     ///   EquipSet = 3 心跳（NetManager 用 SendRealtime 发）、BattleSync = 41 战斗快照上报。
-    /// FriendSyncResult / PveTeamSyncResult：服务端主动下发的好友列表 / 队伍状态（op &lt; 9000 也按推送转给热更层）。
+    /// FriendSyncResult / PveTeamSyncResult：服务端主动下发的好友列表 / PvE 组队开战（世界 BOSS 组队开战 WbOp.Team，
+    /// op &lt; 9000 也按推送转给 WorldBossClient.OnPush 与热更层）。
     /// </summary>
     public enum OpCode
     {
@@ -15,7 +16,7 @@ namespace TorsaVia
         PetSpeedSet = 13,
         HunterPetSet = 14,
         FriendSyncResult = 16,
-        PveTeamSyncResult = 26,
+        PveTeamSyncResult = 76,
         BattleSync = 41,
     }
 

@@ -74,9 +74,9 @@ namespace TorsaVia.WorldBoss
             }
         }
         public Task<WbReconnect> Reconnect(string id) { return Call<WbReconnect>((int)WbOp.Reconnect, new bl<string>(id)); }
-        /// <param name="count">开箱次数，只能为 1 或 10。</param>
+        /// <param name="count">开箱次数，只能为 1、5 或 10。</param>
         public Task<WbChest> Chest(int count, string reqId = null) {
-            if (count != 1 && count != 10) throw new ArgumentOutOfRangeException("count");
+            if (count != 1 && count != 5 && count != 10) throw new ArgumentOutOfRangeException("count");
             if (reqId == null) reqId = "oc-" + Guid.NewGuid().ToString("N");
             if (string.IsNullOrWhiteSpace(reqId)) throw new ArgumentException("开箱请求凭据无效");
             return Call<WbChest>((int)WbOp.Chest, new bn<int, string>(count, reqId));

@@ -355,6 +355,7 @@ public class SaveManager {
     {
         instance = new SaveManager(saveIndex);
         instance.savePlayer.saveVersion = ConstantSet.SAVE_VERSION_LIMIT;
+        if(OnlineMode) SaveOwnerAccountId = OnlineAccountId;
     }
 
     internal static void DeleteSave(int saveIndex)

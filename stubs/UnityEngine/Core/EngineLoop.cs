@@ -87,7 +87,11 @@ namespace UnityEngine
             Application.RaiseQuitting();
         }
 
-        static void Prune() { s_Behaviours.RemoveAll(b => b.m_Destroyed); }
+        static void Prune()
+        {
+            foreach (var b in s_Behaviours.Where(b => b.m_Destroyed).ToArray()) s_Order.Remove(b);
+            s_Behaviours.RemoveAll(b => b.m_Destroyed);
+        }
 
         static void RunStarts()
         {
@@ -107,9 +111,20 @@ namespace UnityEngine
         static void Broadcast(string message)
         {
             // Unity's rule: only the behaviours enabled when the phase starts get it; one switched on during the
-            // phase (a panel opened by another's Update) waits for the next frame.
-            foreach (var mb in s_Behaviours.Where(b => b.m_Started && !b.m_Destroyed && b.isActiveAndEnabled).ToArray())
+            // phase (a panel opened by another's Update) waits for the next frame. Within an execution order they
+            // run in hierarchy order (a menu before the sub-panels under it, as the game's input handling expects).
+            var list = new List<MonoBehaviour>();
+            foreach (var root in SceneManagement.SceneRegistry.AllRoots()) Collect(root, list);
+            foreach (var mb in list.OrderBy(b => s_Order[b]).ToArray())
                 if (!mb.m_Destroyed && mb.isActiveAndEnabled) Lifecycle.Send(mb, message);
+        }
+
+        static void Collect(GameObject go, List<MonoBehaviour> list)
+        {
+            if (!go.activeInHierarchy) return;
+            foreach (var c in go.m_Components)
+                if (c is MonoBehaviour mb && mb.m_Started && !mb.m_Destroyed && mb.m_Enabled && s_Order.ContainsKey(mb)) list.Add(mb);
+            foreach (var child in go.transform.m_Children) Collect(child.gameObject, list);
         }
 
         // ---- destroy ----

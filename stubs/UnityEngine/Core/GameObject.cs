@@ -111,12 +111,13 @@ namespace UnityEngine
             CollectChildren(this, type, includeInactive, list);
             return list.ToArray();
         }
-        static void CollectChildren(GameObject go, Type type, bool includeInactive, List<Component> list)
+        // Without includeInactive the search skips the children switched off below the object it starts on; the object
+        // itself and its parents' activity do not count (a hidden button still finds its own label, as the game expects).
+        static void CollectChildren(GameObject go, Type type, bool includeInactive, List<Component> list, bool root = true)
         {
-            if (!includeInactive && !go.activeInHierarchy && !go.m_IsPrefab) return;
-            if (!includeInactive && go.m_IsPrefab && !go.m_ActiveSelf) return;
+            if (!includeInactive && !root && !go.m_ActiveSelf) return;
             foreach (var c in go.m_Components) if (IsAlive(c) && type.IsInstanceOfType(c)) list.Add(c);
-            foreach (var child in go.m_Transform.m_Children.ToArray()) CollectChildren(child.gameObject, type, includeInactive, list);
+            foreach (var child in go.m_Transform.m_Children.ToArray()) CollectChildren(child.gameObject, type, includeInactive, list, false);
         }
 
         public T GetComponentInParent<T>() { return GetComponentInParent<T>(false); }

@@ -2,8 +2,9 @@
 // [RuntimeInitializeOnLoadMethod] methods in Unity's order around the first scene, and runs frames on a simulated
 // clock at 60 frames a second, paced to real time (the game talks to real servers). It stands in for the screen,
 // keyboard and touch screen on the console: commands come from standard input or a script file (one per line):
-//   key NAME          press a key (KeyCode name, e.g. A, X, Escape, UpArrow) for one frame
-//   hold NAME on|off  hold or release a key
+//   key NAME          press a key for one frame: a button of the game's pad (A, B, X, Y, L, R, Up, Down, Left, Right:
+//                     the keyboard key the game's own key map binds to it) or any other KeyCode name (Escape, F3 ...)
+//   hold NAME on|off  hold or release a key (same names)
 //   click PATH        press the button (pointer handler) at that hierarchy path
 //   type PATH TEXT    fill the input field at that path
 //   wait SECONDS      run frames for that long
@@ -118,7 +119,8 @@ public static class Program
                 return true;
             case "key":
             case "hold":
-                if (parts.Length < 2 || !Enum.TryParse<KeyCode>(parts[1], true, out var key)) { Console.WriteLine("? no key " + (parts.Length > 1 ? parts[1] : "")); return true; }
+                var key = parts.Length < 2 ? KeyCode.None : KeyOf(parts[1]);
+                if (key == KeyCode.None) { Console.WriteLine("? no key " + (parts.Length > 1 ? parts[1] : "")); return true; }
                 if (parts[0] == "key") InputDevice.PressKey(key);
                 else InputDevice.HoldKey(key, parts.Length < 3 || parts[2] != "off");
                 Frame();
@@ -137,6 +139,17 @@ public static class Program
                 Console.WriteLine("? unknown command: " + line);
                 return true;
         }
+    }
+
+    /// <summary>A pad button goes through the game's own key map (InputMap.GetKey, when the game has one); any other
+    /// name is a KeyCode.</summary>
+    public static KeyCode KeyOf(string name)
+    {
+        var map = System.Type.GetType("InputMap, Assembly-CSharp");
+        var actions = map?.GetField("Actions", BindingFlags.Public | BindingFlags.Static)?.GetValue(null) as string[];
+        var action = actions?.FirstOrDefault(a => string.Equals(a, name, StringComparison.OrdinalIgnoreCase));
+        if (action != null) return (KeyCode)map.GetMethod("GetKey", new[] { typeof(string) }).Invoke(null, new object[] { action });
+        return Enum.TryParse<KeyCode>(name, true, out var key) ? key : KeyCode.None;
     }
 
     // ---- the screen: paths, show, click, type ----

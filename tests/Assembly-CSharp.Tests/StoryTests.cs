@@ -1,0 +1,212 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The NPC and talk driving the story tests share: an NPC in front of the hero (as the maps place them), and a talk
+// played through with the keys (X advances a line, so the closing press does not reach the hero's A; Z picks a choice).
+file static class Talks
+{
+    public static GameObject NpcInFront(System.Action<GameObject> dress, int layer = 7)
+    {
+        var player = GameManager.GetInstance().player;
+        var pc = player.GetComponent<PlayerContorlNew>();
+        Game.Until(() => pc.MoveableNow, 10);
+        var dir = pc.directionRecord == "Up" ? Vector3.up : pc.directionRecord == "Left" ? Vector3.left
+            : pc.directionRecord == "Right" ? Vector3.right : Vector3.down;
+        var npc = new GameObject("Npc");
+        npc.SetActive(false);
+        npc.layer = layer;
+        npc.transform.position = player.transform.position + dir;
+        npc.AddComponent<BoxCollider2D>().size = new Vector2(1, 1);
+        new GameObject("Sprite").AddComponent<SpriteRenderer>().transform.SetParent(npc.transform, false);
+        dress(npc);
+        npc.SetActive(true);
+        Game.Frames(2);
+        return npc;
+    }
+
+    /// <summary>Presses A at the NPC, then plays the talk to its end; returns every line shown. At the n-th choice
+    /// panel option picks[n] is taken (the last one with B, as a pick that ends the talk with A would reach the hero's
+    /// A in the same frame and open the talk again).</summary>
+    public static List<string> Play(params int[] picks)
+    {
+        Game.Key(KeyCode.Z);
+        Assert.NotNull(TalkBase.Current);
+        return PlayOn(picks);
+    }
+
+    public static List<string> PlayOn(params int[] picks)
+    {
+        var shown = new List<string>();
+        int c = 0;
+        for (int i = 0; i < 80 && TalkBase.Current != null; i++)
+        {
+            if (ChoicePanel.GetInstance().gameObject.activeSelf)
+            {
+                var options = Game.Texts("Canvas/ChoicePanel");
+                shown.Add("?" + string.Join("/", options));
+                int pick = picks[c++];
+                if (pick == options.Count - 1) { Game.Key(KeyCode.X, 10); continue; }   // B picks the last option
+                for (int k = 0; k < pick; k++) Game.Key(KeyCode.DownArrow);
+                Game.Key(KeyCode.Z, 10);
+                continue;
+            }
+            var tip = TalkPanel.GetInstance().transform.Find("Main").Find("Tip").gameObject;
+            Game.Until(() => tip.activeInHierarchy || !TalkPanel.GetInstance().gameObject.activeSelf, 10);   // the line types out
+            if (TalkPanel.GetInstance().gameObject.activeSelf) shown.Add(string.Join("|", Game.Texts("Canvas/TalkPanel")));
+            if (!ChoicePanel.GetInstance().gameObject.activeSelf) Game.Key(KeyCode.X, 10);
+        }
+        Assert.Null(TalkBase.Current);
+        return shown;
+    }
+}
+
+// Job 60: the opening prologue. SC_GameStart on a save without the gameStartTalk flag plays Talk_GameStart (the
+// father wakes the hero); at its end the hero holds 《机械师的自我修养》, the flag is set and the father is gone.
+public class PrologueTests
+{
+    static GameObject Stage(out GameObject baba)
+    {
+        baba = new GameObject("baba");
+        var go = new GameObject("SC_GameStart");
+        go.SetActive(false);
+        go.AddComponent<SC_GameStart>().babaStory = baba;
+        go.SetActive(true);
+        Game.Frames(2);
+        return go;
+    }
+
+    [Fact]
+    public void TheFathersTalkGivesTheBookAndSetsTheFlagOnce()
+    {
+        var save = Game.NewGame();
+        Stage(out var baba);
+        Assert.True(baba.activeSelf);
+        var lines = Talks.PlayOn();
+        Assert.Contains("爸爸|这本《机械师的自我修养》,\n你给我好好拿去读一百遍,\n背不完今晚没饭吃！", lines);
+        Assert.Contains(lines, l => l.StartsWith("阿尔|我刚才明明在驾驶一辆"));
+        Game.Wait(3);
+        Assert.Equal(1, save.items.Count(i => i.id == "book_jixieshi"));
+        Assert.Equal(1, save.GetEventStat("gameStartTalk"));
+        Assert.False(baba.activeSelf);
+        Assert.False(GameManager.GetInstance().isPause);
+
+        Stage(out var again);
+        Assert.Null(TalkBase.Current);
+        Assert.False(again.activeSelf);
+        Assert.Equal(1, save.items.Count(i => i.id == "book_jixieshi"));
+    }
+}
+
+// Job 61: quests. The side quest 感冒的男朋友: the woman's talk gives it (TaskHelper.AddTask); with five 火山根 the
+// next talk takes them and turns it in (TaskHelper.OnTask → TaskConfig.OnFinishChildId "ge" → the reward flow).
+public class QuestTests
+{
+    const string Quest = "支线感冒的男朋友";
+
+    [Fact]
+    public void TheWomansQuestIsTakenThenTurnedInWithFiveRootsForItsReward()
+    {
+        var save = Game.NewGame();
+        Talks.NpcInFront(npc => { npc.AddComponent<NpcControl>().facePlayerOnTalk = false; npc.AddComponent<Talk感冒的男朋友>(); });
+        int gold = save.gold;
+        var lines = Talks.Play(0);
+        Assert.Contains("?小事一桩/我爸叫我回家吃饭", lines);
+        Assert.Equal(TaskItemStat.NotFinish, TaskHelper.GetTaskItemStat(Quest, "0001"));
+
+        save.items.Add(new ItemInstance("huoshangen", 4, false, 0, 0));
+        Assert.Contains(Talks.Play(), l => l.Contains("找齐了吗"));
+        Assert.Equal(TaskStat.Normal, TaskHelper.GetTaskStat(Quest));
+
+        save.items.First(i => i.id == "huoshangen").num = 6;
+        Talks.Play();
+        Game.Wait(1);
+        Assert.Equal(new[] { "完成了「感冒的男朋友」!\n获得了30分经验值！\n300G到手了！" }, Game.Texts("Canvas/AsidePanel").Take(1));
+        Assert.Equal(TaskStat.Finished, TaskHelper.GetTaskStat(Quest));
+        Assert.Equal(gold + 300, save.gold);
+        Assert.Equal(1, save.items.First(i => i.id == "huoshangen").num);
+        for (int i = 0; i < 20 && GameManager.GetInstance().isPause; i++) Game.Key(KeyCode.X, 60);
+        Assert.False(GameManager.GetInstance().isPause);
+        Assert.Contains(Talks.Play(), l => l.Contains("谢谢你"));
+    }
+
+    [Fact]
+    public void OnTaskMovesOnlyTheOpenStepOfANormalQuest()
+    {
+        Game.NewGame();
+        TaskHelper.OnTask(Quest, "0001");
+        Assert.Equal(TaskStat.NotGet, TaskHelper.GetTaskStat(Quest));
+        TaskHelper.AddTask(Quest);
+        TaskHelper.AddTask(Quest);
+        Assert.Single(SaveManager.GetSavePlayer().tasks, t => t.id == Quest);
+
+        TaskHelper.OnTask(Quest, "0001", "0002");
+        Assert.Equal("0002", TaskHelper.GetTaskStatCode(Quest));
+        Assert.Equal(TaskItemStat.Finished, TaskHelper.GetTaskItemStat(Quest, "0001"));
+        TaskHelper.OnTask(Quest, "0001", "0003");
+        Assert.Equal("0002", TaskHelper.GetTaskStatCode(Quest));
+
+        TaskHelper.OnTask(Quest, "0002", "be");
+        Assert.Equal(TaskStat.Failed, TaskHelper.GetTaskStat(Quest));
+        TaskHelper.OnTask(Quest, "0002", "ge");
+        Assert.Equal(TaskStat.Failed, TaskHelper.GetTaskStat(Quest));
+    }
+}
+
+// Job 62: hot-configured stories. A story registered in HotStoryRegistry (as HotContentRegistry does from HotConfig)
+// plays through TalkManager.StartTalk and the TalkData prefab: conditional lines and choices (HotStoryRegistry.Check)
+// and the actions (flag, gold, task) run as the lines are said; a hot event override sends a machine to a story.
+public class HotStoryTests
+{
+    static StoryDto InfoSeller()
+    {
+        return Newtonsoft.Json.JsonConvert.DeserializeObject<StoryDto>(@"{
+          id: 'hs_info', speaker: '情报贩子',
+          lines: [
+            { id: 'again', cond: { event: 'hs_bought', op: '==', value: 1 }, text: '情报卖完了。', next: 'release' },
+            { id: 'hello', text: '要买情报吗？', choices: [
+                { text: '买（100G）', cond: { minGold: 100 }, next: 'sold',
+                  actions: [ { type: 'gold', num: -100 }, { type: 'flag', id: 'hs_bought' },
+                             { type: 'task', taskId: '支线感冒的男朋友', addTask: true } ] },
+                { text: '不买', next: 'release' } ] },
+            { id: 'sold', text: '去南火山洞穴找火山根吧。', actions: [ { type: 'flag', id: 'hs_told', value: 2 } ] }
+          ] }");
+    }
+
+    [Fact]
+    public void ARegisteredStoryPlaysItsConditionsChoicesAndActions()
+    {
+        var save = Game.NewGame();
+        HotStoryRegistry.Register(InfoSeller());
+        Talks.NpcInFront(npc => { var c = npc.AddComponent<NpcControl>(); c.facePlayerOnTalk = false; c.talkId = "hs_info"; });
+
+        save.gold = 60;
+        Assert.Equal(new[] { "情报贩子|要买情报吗？", "?不买" }, Talks.Play(0));
+        Assert.Equal(60, save.gold);
+
+        save.gold = 150;
+        var lines = Talks.Play(0);
+        Assert.Equal(new[] { "情报贩子|要买情报吗？", "?买（100G）/不买", "情报贩子|去南火山洞穴找火山根吧。" }, lines);
+        Assert.Equal(50, save.gold);
+        Assert.Equal(1, save.GetEventStat("hs_bought"));
+        Assert.Equal(2, save.GetEventStat("hs_told"));
+        Assert.Equal(TaskStat.Normal, TaskHelper.GetTaskStat("支线感冒的男朋友"));
+
+        Assert.Equal(new[] { "情报贩子|情报卖完了。" }, Talks.Play());
+    }
+
+    [Fact]
+    public void AHotEventOverrideSendsTheVendingMachineToItsStory()
+    {
+        Game.NewGame();
+        HotStoryRegistry.Register(InfoSeller());
+        HotContentRegistry.eventOverrides["自动售货机"] = "hs_info";
+        try
+        {
+            Talks.NpcInFront(m => { m.name = "自动售货机"; m.AddComponent<Event_AutoSeller>(); }, 12);
+            Assert.Equal(new[] { "情报贩子|要买情报吗？", "?不买" }, Talks.Play(0));
+        }
+        finally { HotContentRegistry.eventOverrides.Remove("自动售货机"); }
+    }
+}

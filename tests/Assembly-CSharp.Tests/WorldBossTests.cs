@@ -1,0 +1,222 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using TorsaVia;
+using TorsaVia.WorldBoss;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The game server with the event 断章之影 four days into its campaign (the hunt, phase two, is on), so the
+/// world-boss tests do not depend on today's date; new accounts start with diamonds for the shops and the lottery.</summary>
+public sealed class WorldBossServer : IDisposable
+{
+    public readonly GameServerFixture Server;
+    int m_Accounts;
+
+    public WorldBossServer() : this(3500000) { }
+
+    protected WorldBossServer(long bossHp)
+    {
+        var settings = new[] { ("PROGRAM_WB_ANCHOR", (DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 4 * 86400).ToString()),
+            ("PROGRAM_START_DIAMONDS", "50000"), ("PROGRAM_WB_BOSS_HP", bossHp.ToString()) };
+        foreach (var (k, v) in settings) Environment.SetEnvironmentVariable(k, v);
+        try { Server = new GameServerFixture(); }
+        finally { foreach (var (k, _) in settings) Environment.SetEnvironmentVariable(k, null); }
+        EngineLoop.Init();
+    }
+
+    /// <summary>A new account logged in and in the zone, as LoginPanel leaves it (ops 1, 2, 6).</summary>
+    public (NetClient net, long id) Hunter(string name = null)
+    {
+        name = name ?? "hunter" + (++m_Accounts);
+        var c = new NetClient();
+        Assert.True(GameServerFixture.Pump(c.ConnectAsync("127.0.0.1", Server.Port)));
+        Assert.Equal(0, Request(c, 1, new RegisterReq { username = name, password = "abc123", deviceId = "dev-" + name }).code);
+        var login = JsonUtility.FromJson<LoginResult>(Request(c, 2, new LoginReq { username = name, password = "abc123" }).data);
+        var zone = JsonUtility.FromJson<EnterZoneResult>(Request(c, 6, new EnterZoneReq { token = login.token }).data);
+        return (c, zone.accountId);
+    }
+
+    public static NetMsg Request(NetClient c, int op, object payload)
+    {
+        var done = new TaskCompletionSource<NetMsg>();
+        c.Send(op, payload, m => done.TrySetResult(m));
+        return GameServerFixture.Pump(done.Task);
+    }
+
+    /// <summary>The world-boss client over the connection, as WorldBossFeature makes it over NetManager.</summary>
+    public static WorldBossClient Client(NetClient c)
+    {
+        return new WorldBossClient((op, json) =>
+        {
+            var done = new TaskCompletionSource<NetMsg>();
+            c.Send(op, json, m => done.TrySetResult(m));
+            return done.Task;
+        }, c);
+    }
+
+    public static T Run<T>(Task<T> task) { return GameServerFixture.Pump(task); }
+
+    public static WbException Fails(Func<Task> call)
+    {
+        var task = call();
+        try { GameServerFixture.Pump(task.ContinueWith(t => t)); } catch (TimeoutException) { throw; }
+        var e = Assert.IsType<WbException>(task.Exception?.GetBaseException());
+        return e;
+    }
+
+    /// <summary>A full solo fight: 25 rounds with one hit each of the given damage, then the settlement.</summary>
+    public static WbEnd SoloFight(WorldBossClient wb, long id, long hit = 1000)
+    {
+        var start = Run(wb.Solo(0));
+        for (int round = 1; round <= start.bossData.maxRounds; round++)
+        {
+            Run(wb.Damage(start.sessionId, round, hit, round, id));
+            Run(wb.CompleteRound(start.sessionId, round));
+        }
+        return Run(wb.End(start.sessionId, start.bossData.maxRounds, hit * start.bossData.maxRounds));
+    }
+
+    public void Dispose() { Server.Dispose(); }
+}
+
+// Job 67: the world-boss hub reads the activity, the personal record, the ranking, the history and a campaign's
+// detail (ops 70-74) through WorldBossClient; the client keeps the server clock and one call per op at a time.
+public class WorldBossHubTests : IClassFixture<WorldBossServer>
+{
+    readonly WorldBossServer m_Wb;
+    public WorldBossHubTests(WorldBossServer wb) { m_Wb = wb; }
+
+    [Fact]
+    public void TheHubShowsTheRunningHuntAndTheRanking()
+    {
+        var (net, id) = m_Wb.Hunter();
+        var wb = WorldBossServer.Client(net);
+        var activity = WorldBossServer.Run(wb.Activity());
+        Assert.Equal(1, activity.status);
+        Assert.Equal(3500000, activity.maxHp);
+        Assert.Equal("断章之影·陆青鱼", activity.bossName);
+        Assert.InRange(wb.Now - activity.serverTime, 0, 2);
+        Assert.True(activity.endTime > activity.serverTime && activity.startTime < activity.serverTime);
+
+        WorldBossServer.SoloFight(wb, id, 2000);
+        var personal = WorldBossServer.Run(wb.Personal(activity.activityId));
+        Assert.Equal(50000, personal.soloDamage);
+        Assert.Equal(50000, personal.soloLastDamage);
+        Assert.Equal(1, personal.chestCount);
+
+        var (net2, id2) = m_Wb.Hunter();
+        var wb2 = WorldBossServer.Client(net2);
+        WorldBossServer.SoloFight(wb2, id2, 3000);
+        var rank = WorldBossServer.Run(wb.Rank(activity.activityId, 1));
+        Assert.Equal(new[] { id2, id }, rank.rankList.Select(r => r.accountId).Take(2));
+        Assert.Equal(2, rank.myRank);
+        Assert.Equal(50000, rank.myDamage);
+        Assert.Equal(1, WorldBossServer.Run(wb.Detail(activity.activityId)).type);
+        Assert.Equal(0, WorldBossServer.Run(wb.History(1)).totalCount);
+        Assert.Equal(3500000 - 125000, WorldBossServer.Run(wb2.Activity()).curHp);
+    }
+
+    [Fact]
+    public void TheClientRefusesASecondCallOfTheSameOpWhileTheFirstIsOut()
+    {
+        var (net, _) = m_Wb.Hunter();
+        var wb = WorldBossServer.Client(net);
+        var first = wb.Rank(0, 1);
+        Assert.Equal(-2, WorldBossServer.Fails(() => wb.Rank(0, 2)).Code);
+        WorldBossServer.Run(first);
+        Assert.Equal(2107, WorldBossServer.Fails(() => wb.Reconnect("wb-nope")).Code);
+        wb.Dispose();
+        Assert.Equal(-1, WorldBossServer.Fails(() => wb.Activity()).Code);
+    }
+}
+
+// Job 70: a world-boss fight (ops 75-79): hits are taken in sequence (a repeat is "duplicated", a gap is 2110), the
+// round close counts rounds, a full fight settles with one activity chest, a second settlement is a replay, and the
+// reconnect state agrees with what was confirmed.
+public class WorldBossFightTests : IClassFixture<WorldBossServer>
+{
+    readonly WorldBossServer m_Wb;
+    public WorldBossFightTests(WorldBossServer wb) { m_Wb = wb; }
+
+    [Fact]
+    public void ASoloFightCountsHitsInSequenceAndSettlesOnceWithAChest()
+    {
+        var (net, id) = m_Wb.Hunter();
+        var wb = WorldBossServer.Client(net);
+        var start = WorldBossServer.Run(wb.Solo(0));
+        Assert.Equal(25, start.bossData.maxRounds);
+        Assert.True(start.bossData.isWorldBoss);
+        string s = start.sessionId;
+
+        var hit = WorldBossServer.Run(wb.Damage(s, 1, 5000, 1, id));
+        Assert.Equal(5000, hit.acceptedDamage);
+        Assert.Equal(start.bossData.curHp - 5000, hit.curHp);
+        var again = WorldBossServer.Run(wb.Damage(s, 1, 5000, 1, id));
+        Assert.True(again.duplicated);
+        Assert.Equal(5000, again.sessionDamage);
+        Assert.Equal(2110, WorldBossServer.Fails(() => wb.Damage(s, 1, 5000, 3, id)).Code);
+        Assert.Equal(2111, WorldBossServer.Fails(() => wb.Damage(s, 26, 5000, 2, id)).Code);
+        Assert.Equal(2113, WorldBossServer.Fails(() => wb.Damage(s, 1, 5000, 2, id + 999)).Code);
+
+        var early = WorldBossServer.Run(wb.End(s, 1, 5000));
+        Assert.Equal(0, early.chestGranted);
+        Assert.True(early.settled);
+        Assert.Equal(2112, WorldBossServer.Fails(() => wb.Damage(s, 2, 5000, 2, id)).Code);
+
+        var full = WorldBossServer.SoloFight(wb, id);
+        Assert.Equal(1, full.chestGranted);
+        Assert.Equal(25, full.rounds);
+        Assert.Equal(30000, full.soloDamage);
+        var state = WorldBossServer.Run(wb.Reconnect(s));
+        Assert.Equal("Settled", state.battleState);
+        Assert.False(state.canResume);
+        Assert.Equal(5000, state.confirmedDamage);
+    }
+
+    [Fact]
+    public void ASecondSettlementAnswersTheFirstAsAReplay()
+    {
+        var (net, id) = m_Wb.Hunter();
+        var wb = WorldBossServer.Client(net);
+        var start = WorldBossServer.Run(wb.Solo(0));
+        for (int r = 1; r <= 25; r++) WorldBossServer.Run(wb.CompleteRound(start.sessionId, r));
+        var first = WorldBossServer.Run(wb.End(start.sessionId, 25, 0));
+        var second = WorldBossServer.Run(wb.End(start.sessionId, 25, 0));
+        Assert.False(first.replay);
+        Assert.True(second.replay);
+        Assert.Equal(1, second.chestGranted);
+        Assert.Equal(1, WorldBossServer.Run(wb.Personal(0)).chestCount);
+    }
+}
+
+// Job 71: activity chests (op 80): only 1, 5 or 10 at a time (the client refuses other counts), never more than are
+// held (2108); five chests open into five rewards sent by mail, and a repeated request id answers the same receipt.
+public class WorldBossChestTests : IClassFixture<WorldBossServer>
+{
+    readonly WorldBossServer m_Wb;
+    public WorldBossChestTests(WorldBossServer wb) { m_Wb = wb; }
+
+    [Fact]
+    public void FiveChestsOpenAtOnceIntoMailedRewards()
+    {
+        var (net, id) = m_Wb.Hunter();
+        var wb = WorldBossServer.Client(net);
+        Assert.IsType<ArgumentOutOfRangeException>(Record.Exception(() => { wb.Chest(3); }));
+        Assert.Equal(2108, WorldBossServer.Fails(() => wb.Chest(1)).Code);
+        for (int i = 0; i < 5; i++) WorldBossServer.SoloFight(wb, id, 10);
+        Assert.Equal(5, WorldBossServer.Run(wb.Personal(0)).chestCount);
+
+        var opened = WorldBossServer.Run(wb.Chest(5, "oc-five"));
+        Assert.Equal(0, opened.chestLeft);
+        long pieces = opened.rewardList.Sum(r => r.itemId == "gold" ? r.count / 20000 : r.itemId == "legend" ? r.count / 100 : r.itemId == "diamond" ? r.count / 5 : r.count);
+        Assert.Equal(5, pieces);
+        var replay = WorldBossServer.Run(wb.Chest(5, "oc-five"));
+        Assert.Equal(opened.rewardList.Select(r => r.itemId + r.count), replay.rewardList.Select(r => r.itemId + r.count));
+        Assert.Equal(2108, WorldBossServer.Fails(() => wb.Chest(5)).Code);
+
+        var mail = JsonUtility.FromJson<MailListResult>(WorldBossServer.Request(net, 35, new MailListReq { page = 1, size = 10 }).data);
+        Assert.Equal("活动宝箱奖励", mail.list.Single().title);
+        Assert.Equal(1, mail.unclaimed);
+    }
+}

@@ -220,3 +220,80 @@ public class WorldBossChestTests : IClassFixture<WorldBossServer>
         Assert.Equal(1, mail.unclaimed);
     }
 }
+
+// Job 68: the prelude investigation (Dz ops 2501-2509 through WorldBossPreludeApi): rumor at a bar → association →
+// the swamp shadow's battle (a win drops 无力之残念) → report (the server takes it and the client removes it from the
+// bag) → the hospital after the rock-town clue → headquarters → the six-and-six weapon collection completes it.
+public class WorldBossPreludeTests : IClassFixture<WorldBossServer>
+{
+    readonly WorldBossServer m_Wb;
+    public WorldBossPreludeTests(WorldBossServer wb) { m_Wb = wb; }
+
+    static DzResult Fight(WorldBossPreludeApi api, int index, bool win)
+    {
+        var engage = WorldBossServer.Run(api.Engage(index));
+        Assert.True(engage.ok);
+        var result = WorldBossServer.Run(api.Result(index, engage.token, win, 3));
+        Assert.True(WorldBossPreludeApi.ValidBattleResult(win, result));
+        return result;
+    }
+
+    [Fact]
+    public void TheStepsGoInOrderFromTheRightPlacesAndALostBattleLeavesTheShadowAway()
+    {
+        var (net, _) = m_Wb.Hunter();
+        var api = new WorldBossPreludeApi(WorldBossServer.Client(net));
+        var activity = WorldBossServer.Run(api.Activity());
+        Assert.True(activity.enabled && activity.inWindow);
+        Assert.Equal(0, WorldBossServer.Run(api.Progress()).step);
+        Assert.True(WorldBossServer.Run(api.Red()).red);
+
+        Assert.Equal(2523, WorldBossServer.Fails(() => api.Step(1, "guild")).Code);
+        Assert.Equal(2522, WorldBossServer.Fails(() => api.Step(2, "guild")).Code);
+        Assert.Equal(1, WorldBossServer.Run(api.Step(1, "bar")).step);
+        Assert.Equal(2, WorldBossServer.Run(api.Step(2, "guild")).step);
+        Assert.Equal(2525, WorldBossServer.Fails(() => api.Engage(1)).Code);
+
+        var lost = Fight(api, 0, false);
+        Assert.Equal(2, lost.step);
+        Assert.Equal(2526, WorldBossServer.Fails(() => api.Engage(0)).Code);
+        Assert.Equal(1, WorldBossServer.Run(api.Shadows()).shadows.Single(s => s.index == 0).state);
+    }
+
+    [Fact]
+    public void TheInvestigationRunsFromTheSwampToTheCompletedCollection()
+    {
+        var save = Game.NewGame();
+        var (net, _) = m_Wb.Hunter();
+        var api = new WorldBossPreludeApi(WorldBossServer.Client(net));
+        WorldBossServer.Run(api.Step(1, "bar"));
+        WorldBossServer.Run(api.Step(2, "guild"));
+        var engage = WorldBossServer.Run(api.Engage(0));
+        var won = WorldBossServer.Run(api.Result(0, engage.token, true, 3));
+        Assert.Equal("wb_remnant_weak", won.dropItemId);
+        Assert.Equal(3, won.step);
+        Assert.True(WorldBossServer.Run(api.Result(0, engage.token, true, 3)).replay);
+        Assert.Equal(2521, WorldBossServer.Fails(() => api.Result(0, "stale", true, 3)).Code);
+
+        save.items.Add(new ItemInstance("wb_remnant_weak", 1, false, 0, 0));
+        var report = WorldBossServer.Run(api.Step(4, "guild"));
+        Assert.Equal(1, WorldBossPreludeApi.ConsumeSubmittedItem(save, report, 4, "wb_remnant_weak"));
+        Assert.DoesNotContain(save.items, i => i.id == "wb_remnant_weak");
+        Assert.Equal(0, WorldBossPreludeApi.ConsumeSubmittedItem(save, report, 4, "wb_remnant_weak"));
+
+        Assert.Equal(2525, WorldBossServer.Fails(() => api.Engage(1)).Code);
+        Assert.True(WorldBossServer.Run(api.Step(4, "rock")).ok);
+        Assert.True(WorldBossServer.Run(api.Progress()).hospitalClue);
+        Assert.Equal("wb_remnant_anger", Fight(api, 1, true).dropItemId);
+        Assert.Equal(6, WorldBossServer.Run(api.Step(6, "hq")).step);
+
+        var all = new[] { AttackProperty.Fire, AttackProperty.Ice, AttackProperty.Electricity, AttackProperty.Sound, AttackProperty.Gas, AttackProperty.Laser };
+        var half = WorldBossServer.Run(api.Collection(all, all.Take(5)));
+        Assert.False(half.complete);
+        Assert.Equal(new[] { "laser" }, half.tankMissing);
+        var done = WorldBossServer.Run(api.Collection(all.Append(AttackProperty.Normal), all));
+        Assert.True(done.complete);
+        Assert.Equal(8, done.step);
+        Assert.False(WorldBossServer.Run(api.Red()).red);
+    }
+}

@@ -77,7 +77,31 @@ public sealed class WorldBossServer : IDisposable
         return Run(wb.End(start.sessionId, start.bossData.maxRounds, hit * start.bossData.maxRounds));
     }
 
-    public void Dispose() { Server.Dispose(); }
+    /// <summary>Runs the prelude to its report at headquarters, which opens phase two (energy, ammo) to the account.</summary>
+    public static void Unlock(WorldBossClient wb)
+    {
+        var api = new WorldBossPreludeApi(wb);
+        Run(api.Step(1, "bar"));
+        Run(api.Step(2, "guild"));
+        Run(api.Result(0, Run(api.Engage(0)).token, true, 3));
+        Run(api.Step(4, "guild"));
+        Run(api.Step(4, "rock"));
+        Run(api.Result(1, Run(api.Engage(1)).token, true, 3));
+        Assert.Equal(6, Run(api.Step(6, "hq")).step);
+    }
+
+    /// <summary>The event services of the account, published as WorldBossFeature publishes them for the scenes and menus.</summary>
+    public static WorldBossOnlineServices Services(WorldBossClient wb, long id, SavePlayer save)
+    {
+        NetSession.AccountId = id;
+        NetSession.ServerId = 1;
+        var services = new WorldBossOnlineServices(wb, id, save, new WorldBossRequestJournal(id, null, _ => { }), () => true, () => { }, true);
+        var failed = Run(services.Refresh().ContinueWith(t => t.Exception?.GetBaseException()));
+        Assert.Null(failed);
+        return services;
+    }
+
+    public void Dispose() { Server.Dispose(); NetSession.Reset(); }
 }
 
 // Job 67: the world-boss hub reads the activity, the personal record, the ranking, the history and a campaign's
@@ -295,5 +319,48 @@ public class WorldBossPreludeTests : IClassFixture<WorldBossServer>
         Assert.True(done.complete);
         Assert.Equal(8, done.step);
         Assert.False(WorldBossServer.Run(api.Red()).red);
+    }
+}
+
+// Job 69: the energy phase through WorldBossOnlineServices: phase two opens with the prelude's report; a talk shadow,
+// investigated with the server's ticket (PrepareInvestigation), adds 40-60 to the server-wide energy and cannot be
+// investigated again; a lost battle with a battle shadow adds nothing and leaves it there.
+public class WorldBossEnergyTests : IClassFixture<WorldBossServer>
+{
+    readonly WorldBossServer m_Wb;
+    public WorldBossEnergyTests(WorldBossServer wb) { m_Wb = wb; }
+
+    [Fact]
+    public void ShadowsAddEnergyOnceWithTheirTicketAndALostBattleAddsNone()
+    {
+        var save = Game.NewGame();
+        var (net, id) = m_Wb.Hunter();
+        var wb = WorldBossServer.Client(net);
+        var closed = WorldBossServer.Services(wb, id, save);
+        Assert.Equal(0, closed.Energy.open);
+        Assert.False(closed.CanInvestigate(closed.Shadows?.shadows?.FirstOrDefault()));
+        closed.Dispose();
+
+        WorldBossServer.Unlock(wb);
+        var services = WorldBossServer.Services(wb, id, save);
+        Assert.Equal(1, services.Energy.open);
+        Assert.Contains(save.warehouseList, i => i.id == "tb_wb_sonic" && !string.IsNullOrEmpty(i.instanceId));
+        var talk = services.Shadows.shadows.First(s => s.type == 1);
+        Assert.True(services.CanInvestigate(talk));
+        Assert.Equal(-3, WorldBossServer.Fails(() => services.Contribute(talk, true)).Code);
+
+        WorldBossServer.Run(services.PrepareInvestigation(talk).ContinueWith(t => 0));
+        WorldBossServer.Run(services.Contribute(talk, true).ContinueWith(t => 0));
+        Assert.InRange(services.Energy.energy, 40, 60);
+        Assert.False(services.CanInvestigate(talk));
+        Assert.Equal(-3, WorldBossServer.Fails(() => services.Contribute(talk, true)).Code);
+
+        long energy = services.Energy.energy;
+        var battle = services.Shadows.shadows.First(s => s.type == 2 && s.state == 0);
+        WorldBossServer.Run(services.PrepareInvestigation(battle).ContinueWith(t => 0));
+        WorldBossServer.Run(services.Contribute(battle, false).ContinueWith(t => 0));
+        Assert.Equal(energy, services.Energy.energy);
+        Assert.Equal(0, services.Shadows.shadows.Single(s => s.shadowKey == battle.shadowKey).state);
+        services.Dispose();
     }
 }

@@ -18,7 +18,7 @@ public sealed class WorldBossServer : IDisposable
     protected WorldBossServer(long bossHp)
     {
         var settings = new[] { ("PROGRAM_WB_ANCHOR", (DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 4 * 86400).ToString()),
-            ("PROGRAM_START_DIAMONDS", "50000"), ("PROGRAM_WB_BOSS_HP", bossHp.ToString()) };
+            ("PROGRAM_START_DIAMONDS", "200000"), ("PROGRAM_WB_BOSS_HP", bossHp.ToString()) };
         foreach (var (k, v) in settings) Environment.SetEnvironmentVariable(k, v);
         try { Server = new GameServerFixture(); }
         finally { foreach (var (k, _) in settings) Environment.SetEnvironmentVariable(k, null); }
@@ -362,5 +362,141 @@ public class WorldBossEnergyTests : IClassFixture<WorldBossServer>
         Assert.Equal(energy, services.Energy.energy);
         Assert.Equal(0, services.Shadows.shadows.Single(s => s.shadowKey == battle.shadowKey).state);
         services.Dispose();
+    }
+}
+
+// Job 72: the 破影弹 wallet (WorldBossPoyingWallet, opened by the merchant and headquarters): buying ammo costs
+// 3 diamonds each, the bought ammo is refundable at 3 diamonds each, and the balances shown are the server's.
+public class WorldBossAmmoWalletTests : IClassFixture<WorldBossServer>
+{
+    readonly WorldBossServer m_Wb;
+    public WorldBossAmmoWalletTests(WorldBossServer wb) { m_Wb = wb; }
+
+    static void Settle(Func<bool> done)
+    {
+        var sw = System.Diagnostics.Stopwatch.StartNew();
+        while (!done() && sw.ElapsedMilliseconds < 10000) { Program.Frame(); System.Threading.Thread.Sleep(2); }
+        Assert.True(done());
+    }
+
+    static string Shown() { return Game.Texts("Canvas/AsidePanel").FirstOrDefault() ?? ""; }
+    static System.Collections.Generic.List<string> Options() { return Game.Texts("Canvas/ChoicePanel"); }
+
+    static void Pick(string option)
+    {
+        int index = Options().IndexOf(option);
+        Assert.True(index >= 0, option + " not in " + string.Join("/", Options()));
+        for (int i = 0; i < index; i++) Game.Key(KeyCode.DownArrow, 1);
+        Game.Key(KeyCode.Z, 2);
+    }
+
+    long Diamonds(NetClient net)
+    {
+        return (long)Newtonsoft.Json.Linq.JObject.Parse(WorldBossServer.Request(net, 22, "{}").data)["diamond"];
+    }
+
+    [Fact]
+    public void AmmoBoughtForDiamondsIsRefundedAtThreeEach()
+    {
+        var save = Game.NewGame();
+        var (net, id) = m_Wb.Hunter();
+        var wb = WorldBossServer.Client(net);
+        WorldBossServer.Unlock(wb);
+        var services = WorldBossServer.Services(wb, id, save);
+        try
+        {
+            WorldBossPoyingWallet.Open(false);
+            Settle(() => Shown().StartsWith("付费破影弹："));
+            Assert.StartsWith("付费破影弹：0发\n残念破影弹：0发\n可退付费余弹：0发", Shown());
+            Assert.Equal(new[] { "买1发：3钻", "买10发：30钻", "买100发：300钻", "残念兑换", "返回" }, Options());
+
+            Pick("买10发：30钻");
+            Assert.Equal("确认购买10发破影弹？", Shown());
+            Pick("确认");
+            Settle(() => WorldBossPoyingWallet.Of(id)?.paid == 10);
+            Assert.Equal(200000 - 30, Diamonds(net));
+
+            Settle(() => Options().Contains("返回") && !Shown().StartsWith("确认"));
+            Pick("返回");
+            Settle(() => Shown().StartsWith("付费破影弹：10发"));
+            Assert.Contains("退10发：返30钻", Options());
+            Pick("退1发：返3钻");
+            Assert.Equal("退还付费破影弹1发，返还3钻。", Shown());
+            Pick("确认");
+            Settle(() => WorldBossPoyingWallet.Of(id)?.paid == 9);
+            Settle(() => Shown().Contains("返还钻石：3"));
+            Assert.Equal(9, WorldBossPoyingWallet.Of(id).refundable);
+            Assert.Equal(200000 - 27, Diamonds(net));
+            Pick("返回");
+            Settle(() => Shown().StartsWith("付费破影弹：9发"));
+            Pick("返回");
+            Assert.False(GameManager.GetInstance().isPause);
+        }
+        finally { services.Dispose(); }
+    }
+}
+
+// Job 73: the vehicle-skin lottery (WorldBossOnlineServices.SkinLottery, online in zone 1): one free draw a day,
+// paid draws count toward the pity; the paid draw that brings the count to 1980 diamonds is the machine's top skin and
+// costs only the rest, a top resets the count; a repeated request answers the same receipt without charging again.
+public class WorldBossSkinLotteryTests : IClassFixture<WorldBossServer>
+{
+    readonly WorldBossServer m_Wb;
+    public WorldBossSkinLotteryTests(WorldBossServer wb) { m_Wb = wb; }
+
+    [Fact]
+    public void ThePaidDrawReachingNineteenEightyIsTheTopSkinForTheRest()
+    {
+        var save = Game.NewGame();
+        var (net, id) = m_Wb.Hunter();
+        var feature = NetManager.Instance?.GetComponent<WorldBossFeature>();
+        if (feature != null) feature.enabled = false;
+        SaveManager.OnlineMode = true;
+        var services = WorldBossServer.Services(WorldBossServer.Client(net), id, save);
+        try
+        {
+            var state = WorldBossServer.Run(services.SkinLottery("thunder"));
+            Assert.Equal(1, state.freeLeft);
+            Assert.Equal(1980, state.pityDiamond);
+            var free = WorldBossServer.Run(services.SkinLottery("thunder", "lottery-draw", "sl-free", 1, 0, state.policyVersion));
+            Assert.Equal(0, free.costDiamond);
+            Assert.Equal(0, free.paidSinceTop);
+            Assert.Equal(1599, WorldBossServer.Fails(() => services.SkinLottery("thunder", "lottery-draw", "sl-free2", 1, 0, state.policyVersion)).Code);
+            Assert.Equal(1592, WorldBossServer.Fails(() => services.SkinLottery("thunder", "lottery-draw", "sl-old", 1, 1, "lp-0")).Code);
+
+            long diamonds = free.diamond;
+            int paid = 0;
+            WbSkinLotteryResult pity = null;
+            for (int call = 0; call < 500 && pity == null; call++)
+            {
+                var draw = WorldBossServer.Run(services.SkinLottery("thunder", "lottery-draw", "sl-" + call, 10, 1, state.policyVersion));
+                Assert.InRange(draw.costDiamond, 1, 315);
+                Assert.Equal(diamonds - draw.costDiamond, draw.diamond);
+                diamonds = draw.diamond;
+                foreach (var r in draw.results)
+                {
+                    if (r.guaranteed) { Assert.Equal(1980 - paid, r.charge); pity = r; }
+                    paid = r.tier == "top" ? 0 : paid + r.charge;
+                    Assert.InRange(paid, 0, 1979);
+                    if (r.tier == "top") Assert.Equal("thunder", r.family);
+                }
+                Assert.Equal(paid, draw.paidSinceTop);
+                if (pity != null)
+                {
+                    var again = WorldBossServer.Run(services.SkinLottery("thunder", "lottery-draw", "sl-" + call, 10, 1, state.policyVersion));
+                    Assert.Equal(draw.results.Select(x => x.name), again.results.Select(x => x.name));
+                    Assert.Equal(diamonds, WorldBossServer.Run(services.SkinLottery("thunder")).diamond);
+                }
+            }
+            Assert.NotNull(pity);
+            Assert.Equal("top", pity.tier);
+            Assert.Contains(services.VehicleSkins.skins, s => s.id == pity.skinId);
+        }
+        finally
+        {
+            services.Dispose();
+            SaveManager.OnlineMode = false;
+            if (feature != null) feature.enabled = true;
+        }
     }
 }

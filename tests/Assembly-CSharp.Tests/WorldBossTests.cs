@@ -8,7 +8,7 @@ using Xunit;
 
 /// <summary>The game server with the event 断章之影 four days into its campaign (the hunt, phase two, is on), so the
 /// world-boss tests do not depend on today's date; new accounts start with diamonds for the shops and the lottery.</summary>
-public sealed class WorldBossServer : IDisposable
+public class WorldBossServer : IDisposable
 {
     public readonly GameServerFixture Server;
     int m_Accounts;
@@ -102,6 +102,20 @@ public sealed class WorldBossServer : IDisposable
     }
 
     public void Dispose() { Server.Dispose(); NetSession.Reset(); }
+}
+
+/// <summary>The same server with a boss of 60 000 HP, which one hunter can finish.</summary>
+public sealed class WorldBossVictoryServer : WorldBossServer
+{
+    public WorldBossVictoryServer() : base(60000) { }
+
+    /// <summary>The hunter deals the final hit: the campaign ends in victory.</summary>
+    public static void Kill(WorldBossClient wb, long id)
+    {
+        var start = Run(wb.Solo(0));
+        Assert.True(Run(wb.Damage(start.sessionId, 1, 60000, 1, id)).isKilled);
+        Assert.True(Run(wb.End(start.sessionId, 1, 60000)).isBossKilled);
+    }
 }
 
 // Job 67: the world-boss hub reads the activity, the personal record, the ranking, the history and a campaign's
@@ -498,5 +512,114 @@ public class WorldBossSkinLotteryTests : IClassFixture<WorldBossServer>
             SaveManager.OnlineMode = false;
             if (feature != null) feature.enabled = true;
         }
+    }
+}
+
+// Job 74: cosmetics chosen from Settings (WorldBossCosmeticMenu.OpenTitles): the final-hit title, owned by the
+// hunter who killed the boss, is worn by the hero and taken off again; a title not owned cannot be worn.
+public class WorldBossCosmeticTests : IClassFixture<WorldBossVictoryServer>
+{
+    readonly WorldBossVictoryServer m_Wb;
+    public WorldBossCosmeticTests(WorldBossVictoryServer wb) { m_Wb = wb; }
+
+    static void Settle(Func<bool> done)
+    {
+        var sw = System.Diagnostics.Stopwatch.StartNew();
+        while (!done() && sw.ElapsedMilliseconds < 10000) { Program.Frame(); System.Threading.Thread.Sleep(2); }
+        Assert.True(done(), string.Join("/", Options()) + " | " + Shown());
+    }
+
+    static string Shown() { return Game.Texts("Canvas/AsidePanel").FirstOrDefault() ?? ""; }
+    static System.Collections.Generic.List<string> Options() { return Game.Texts("Canvas/ChoicePanel"); }
+
+    static void Pick(string option)
+    {
+        Settle(() => Options().Contains(option));
+        int index = Options().IndexOf(option);
+        for (int i = 0; i < index; i++) Game.Key(KeyCode.DownArrow, 1);
+        Game.Key(KeyCode.Z, 2);
+    }
+
+    [Fact]
+    public void TheFinalHitTitleIsWornAndTakenOff()
+    {
+        var save = Game.NewGame();
+        var (net, id) = m_Wb.Hunter();
+        var wb = WorldBossServer.Client(net);
+        WorldBossVictoryServer.Kill(wb, id);
+        var services = WorldBossServer.Services(wb, id, save);
+        bool returned = false;
+        try
+        {
+            WorldBossCosmeticMenu.OpenTitles(() => returned = true);
+            Settle(() => Options().Count == 4);
+            Assert.Equal(new[] { "钓鱼佬（未获得）", "最后一击（已获得）", "灾难的重组（未获得）", "返回" }, Options());
+            Pick("钓鱼佬（未获得）");
+            Settle(() => Shown().Contains("未获得"));
+            Pick("返回");
+            Pick("最后一击（已获得）");
+            Settle(() => Shown().EndsWith("未穿戴</size>"));
+            Pick("穿戴");
+            Settle(() => Shown().Contains("称号已穿戴"));
+            Assert.Equal("main1", services.Energy.finalHitTitleActorId);
+            Pick("返回");
+            Settle(() => Shown().EndsWith("已穿戴</size>") && Options().Contains("卸下"));
+            Pick("卸下");
+            Settle(() => Shown().Contains("称号已卸下"));
+            Assert.Equal("", services.Energy.finalHitTitleActorId);
+            Pick("返回");
+            Pick("返回");
+            Pick("返回");
+            Assert.True(returned);
+        }
+        finally { services.Dispose(); }
+    }
+}
+
+// Job 75: the event epilogue (op 104 through WorldBossEpilogueClient): after the campaign the hunter took part in has
+// ended, the association's letter arrives (into the bag), reading it starts the quest 朋友的礼物, the talk with the
+// agent moves it to the chest, and the gift is mailed once; each step needs the one before it.
+public class WorldBossEpilogueTests : IClassFixture<WorldBossVictoryServer>
+{
+    readonly WorldBossVictoryServer m_Wb;
+    public WorldBossEpilogueTests(WorldBossVictoryServer wb) { m_Wb = wb; }
+
+    [Fact]
+    public void TheLetterTheTalkAndTheGiftFollowTheEndedCampaignInOrder()
+    {
+        var save = Game.NewGame();
+        var (net, id) = m_Wb.Hunter();
+        var wb = WorldBossServer.Client(net);
+        var epilogue = new WorldBossEpilogueClient(action => wb.Call<WbEpilogue>(104, new { action }), () => true, save, () => { });
+        Assert.False(WorldBossServer.Run(epilogue.Action("epilogue-state")).eligible);
+        Assert.Equal(2163, WorldBossServer.Fails(() => epilogue.Action("epilogue-seen")).Code);
+
+        WorldBossVictoryServer.Kill(wb, id);
+        var state = WorldBossServer.Run(epilogue.Action("epilogue-state"));
+        Assert.True(state.eligible);
+        Assert.True(state.normal.available);
+        Assert.Equal(1, state.normal.rank);
+        Assert.Equal(60000, state.normal.damage);
+        Assert.False(state.extra.available);
+        Assert.Equal(2160, WorldBossServer.Fails(() => epilogue.Action("epilogue-read")).Code);
+
+        WorldBossServer.Run(epilogue.Action("epilogue-seen"));
+        Assert.Single(save.items, i => i.id == WorldBossEpilogueClient.LetterId);
+        Assert.Equal(2161, WorldBossServer.Fails(() => epilogue.Action("epilogue-talk")).Code);
+        WorldBossServer.Run(epilogue.Action("epilogue-read"));
+        var task = save.tasks.Single(t => t.id == WorldBossEpilogueClient.TaskId);
+        Assert.Equal("agent", task.taskList[0].id);
+        Assert.Equal("到共创者广场找代理人", WorldBossEpilogueClient.Objective(task));
+        Assert.Equal(2162, WorldBossServer.Fails(() => epilogue.Action("epilogue-gift")).Code);
+        WorldBossServer.Run(epilogue.Action("epilogue-talk"));
+        Assert.Equal("打开共创者广场宝箱领取礼物", WorldBossEpilogueClient.Objective(save.tasks.Single(t => t.id == WorldBossEpilogueClient.TaskId)));
+
+        var gift = WorldBossServer.Run(epilogue.Action("epilogue-gift"));
+        Assert.True(gift.giftMailId > 0);
+        Assert.False(gift.giftClaimed);
+        Assert.Equal(gift.giftMailId, WorldBossServer.Run(epilogue.Action("epilogue-gift")).giftMailId);
+        var mail = JsonUtility.FromJson<MailListResult>(WorldBossServer.Request(net, 35, new MailListReq { page = 1, size = 10 }).data);
+        Assert.Single(mail.list, m => m.id == gift.giftMailId && m.title == "共创者的礼物");
+        epilogue.Dispose();
     }
 }

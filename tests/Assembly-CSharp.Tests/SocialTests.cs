@@ -119,3 +119,171 @@ public class ChatTests : IClassFixture<WorldBossServer>
         }
     }
 }
+
+// Job 77: friends (ops 15-17, push 9301, FriendApplyReq / FriendHandleReq / FriendListResult): an application shows
+// on both sides and is pushed to the other, accepting makes both friends (online), removing ends it for both; a second
+// application (1311) and an unknown name (1310) are refused, and two players asking each other are friends at once.
+public class FriendTests : IClassFixture<WorldBossServer>
+{
+    readonly WorldBossServer m_Server;
+    public FriendTests(WorldBossServer server) { m_Server = server; }
+
+    static NetMsg Ask(NetClient c, int op, object payload) { return WorldBossServer.Request(c, op, payload); }
+    static FriendDto[] List(NetClient c) { return JsonUtility.FromJson<FriendListResult>(Ask(c, 16, "{}").data).list; }
+
+    [Fact]
+    public void AnApplicationAcceptedMakesFriendsOnBothSidesUntilRemoved()
+    {
+        var (al, alId) = m_Server.Hunter("fr_al");
+        var (bo, boId) = m_Server.Hunter("fr_bo");
+        var toBo = Online.Pushes(bo, 9301);
+        var toAl = Online.Pushes(al, 9301);
+
+        Assert.Equal(0, Ask(al, 15, new FriendApplyReq { targetName = "fr_bo" }).code);
+        Online.Settle(() => toBo.Count == 1);
+        var asked = JsonUtility.FromJson<FriendPushMsg>(toBo[0].data);
+        Assert.Equal(1, asked.action);
+        Assert.Equal(alId, asked.friend.accountId);
+        Assert.Equal(2, List(bo).Single().type);
+        Assert.Equal(3, List(al).Single().type);
+        Assert.Equal(1311, Ask(al, 15, new FriendApplyReq { targetName = "fr_bo" }).code);
+        Assert.Equal(1310, Ask(al, 15, new FriendApplyReq { targetName = "nobody_here" }).code);
+
+        Assert.Equal(0, Ask(bo, 17, new FriendHandleReq { action = 1, targetId = alId }).code);
+        Online.Settle(() => toAl.Count == 1);
+        Assert.Equal(2, JsonUtility.FromJson<FriendPushMsg>(toAl[0].data).action);
+        var friend = List(al).Single();
+        Assert.Equal((boId, 1, "在线"), (friend.accountId, friend.type, friend.online));
+        Assert.Equal(1311, Ask(bo, 15, new FriendApplyReq { targetName = "fr_al" }).code);
+
+        Assert.Equal(0, Ask(al, 17, new FriendHandleReq { action = 3, targetId = boId }).code);
+        Online.Settle(() => toBo.Count == 2);
+        Assert.Equal(4, JsonUtility.FromJson<FriendPushMsg>(toBo[1].data).action);
+        Assert.Empty(List(al));
+        Assert.Empty(List(bo));
+        Assert.Equal(1310, Ask(bo, 17, new FriendHandleReq { action = 1, targetId = alId }).code);
+
+        Ask(bo, 15, new FriendApplyReq { targetName = "fr_al" });
+        Ask(al, 15, new FriendApplyReq { targetName = "fr_bo" });
+        Assert.Equal(1, List(al).Single().type);
+        Assert.Equal(1, List(bo).Single().type);
+    }
+}
+
+// Job 78: parties (ops 23-28, push 9401, TeamStateResult): an invitation accepted makes a party of two led by the
+// inviter; leadership moves with a transfer, only the leader invites or kicks, and a kicked member is out of it.
+public class PartyTests : IClassFixture<WorldBossServer>
+{
+    readonly WorldBossServer m_Server;
+    public PartyTests(WorldBossServer server) { m_Server = server; }
+
+    static NetMsg Ask(NetClient c, int op, object payload) { return WorldBossServer.Request(c, op, payload); }
+    static TeamStateResult State(NetClient c) { return JsonUtility.FromJson<TeamStateResult>(Ask(c, 26, "{}").data); }
+    static string Member(long id) { return "{\"accountId\":" + id + "}"; }
+
+    [Fact]
+    public void InvitedPlayersJoinThenLeadershipMovesAndTheOldLeaderIsKicked()
+    {
+        var (al, alId) = m_Server.Hunter("pt_al");
+        var (bo, boId) = m_Server.Hunter("pt_bo");
+        var (cy, cyId) = m_Server.Hunter("pt_cy");
+        var toAl = Online.Pushes(al, 9401);
+        var toBo = Online.Pushes(bo, 9401);
+        var toCy = Online.Pushes(cy, 9401);
+        Assert.Equal(1305, Ask(al, 23, new TeamInviteReq { targetName = "pt_al" }).code);
+        Assert.Equal(1304, Ask(al, 23, new TeamInviteReq { targetName = "nobody_here" }).code);
+
+        Assert.Equal(0, Ask(al, 23, new TeamInviteReq { targetName = "pt_bo" }).code);
+        Online.Settle(() => toBo.Count == 1);
+        var invite = JsonUtility.FromJson<TeamPushMsg>(toBo[0].data);
+        Assert.Equal(1, invite.action);
+        Assert.Equal(0, Ask(bo, 24, new TeamRespondReq { teamId = invite.teamId, accept = true }).code);
+        Assert.Equal(1301, Ask(bo, 24, new TeamRespondReq { teamId = invite.teamId, accept = true }).code);
+        Online.Settle(() => Actions(toAl).Contains(2));
+        Assert.Equal(1301, Ask(bo, 23, new TeamInviteReq { targetName = "pt_cy" }).code);
+        Assert.Equal(0, Ask(al, 23, new TeamInviteReq { targetName = "pt_cy" }).code);
+        Online.Settle(() => toCy.Count == 1);
+        Assert.Equal(0, Ask(cy, 24, new TeamRespondReq { teamId = invite.teamId, accept = true }).code);
+        var team = State(bo);
+        Assert.Equal(invite.teamId, team.teamId);
+        Assert.Equal(new[] { alId, boId, cyId }, team.members.Select(m => m.accountId).OrderBy(x => x));
+        Assert.Equal(alId, team.members.Single(m => m.isLeader == 1).accountId);
+
+        Assert.Equal(0, Ask(al, 28, Member(boId)).code);
+        Online.Settle(() => Actions(toCy).Contains(5));
+        Assert.Equal(boId, State(cy).members.Single(m => m.isLeader == 1).accountId);
+        Assert.Equal(1301, Ask(al, 27, Member(cyId)).code);
+        Assert.Equal(1310, Ask(bo, 27, Member(boId)).code);
+        Assert.Equal(0, Ask(bo, 27, Member(alId)).code);
+        Online.Settle(() => Actions(toAl).Contains(4));
+        Assert.Equal(0, State(al).teamId);
+        Assert.Equal(2, State(cy).members.Length);
+
+        Assert.Equal(0, Ask(bo, 25, "{}").code);
+        Online.Settle(() => Actions(toCy).Contains(6));
+        Assert.Equal(0, State(cy).teamId);
+    }
+
+    static List<int> Actions(List<NetMsg> pushes) { lock (pushes) return pushes.Select(m => JsonUtility.FromJson<TeamPushMsg>(m.data).action).ToList(); }
+}
+
+// Job 79: the players' market (ops 18-21, 34, push 9302): a piece listed for diamonds costs a 5% fee, shows in the
+// list and the keyword search (MarketListReq), is bought at its price by another player (the seller is told by push
+// and the price waits in the seller's market wallet until claimed); a sold piece cannot be bought again (1321).
+public class MarketTests : IClassFixture<WorldBossServer>
+{
+    readonly WorldBossServer m_Server;
+    public MarketTests(WorldBossServer server) { m_Server = server; }
+
+    static Newtonsoft.Json.Linq.JObject Ask(NetClient c, int op, object payload, int code = 0)
+    {
+        var r = WorldBossServer.Request(c, op, payload);
+        Assert.True(code == r.code, op + ": " + r.code + " " + r.msg);
+        return string.IsNullOrEmpty(r.data) ? null : Newtonsoft.Json.Linq.JObject.Parse(r.data);
+    }
+
+    static string Sell(string itemJson, long price, int currency)
+    {
+        return new Newtonsoft.Json.Linq.JObject { ["itemJson"] = itemJson, ["itemName"] = "露营用具", ["itemColor"] = 0, ["category"] = 3,
+            ["price"] = price, ["currency"] = currency }.ToString();
+    }
+
+    static string Id(long id) { return "{\"id\":" + id + "}"; }
+
+    [Fact]
+    public void APieceListedForDiamondsIsBoughtAndItsPriceClaimed()
+    {
+        Game.NewGame();
+        var (al, _) = m_Server.Hunter("mk_al");
+        var (bo, _) = m_Server.Hunter("mk_bo");
+        var sold = Online.Pushes(al, 9302);
+        string item = JsonUtility.ToJson(new ItemInstance("tt_0003", 1, false, 0, 0));
+
+        Ask(al, 19, Sell(item, 0, 1), 1301);
+        Ask(al, 19, Sell(item, 300, 0), 1322);
+        var listed = Ask(al, 19, Sell(item, 300, 1));
+        Assert.Equal(15, (long)listed["fee"]);
+        Assert.Equal(200000 - 15, (long)Ask(al, 22, "{}")["diamond"]);
+
+        var found = Ask(bo, 18, new MarketListReq { page = 1, size = 10, keyword = "露营" });
+        var row = JsonUtility.FromJson<MarketItemDto>(found["list"].Single().ToString());
+        Assert.Equal(((long)listed["id"], 300L, 1, "mk_al"), (row.id, row.price, row.currency, row.sellerName));
+        Assert.Empty(Ask(bo, 18, new MarketListReq { page = 1, size = 10, keyword = "战车" })["list"]);
+        Ask(bo, 18, new MarketListReq { page = 1, size = 10, keyword = new string('长', 21) }, 1323);
+        Ask(al, 21, Id(row.id), 1301);
+
+        var bought = Ask(bo, 21, Id(row.id));
+        Assert.Equal("tt_0003", JsonUtility.FromJson<ItemInstance>((string)bought["itemJson"]).id);
+        Assert.Equal(200000 - 300, (long)Ask(bo, 22, "{}")["diamond"]);
+        Ask(bo, 21, Id(row.id), 1321);
+        Ask(bo, 21, Id(9999), 1320);
+        Online.Settle(() => sold.Count == 1);
+        Assert.Equal(300, (long)Newtonsoft.Json.Linq.JObject.Parse(sold[0].data)["price"]);
+
+        Assert.Equal(300, (long)Ask(al, 22, "{}")["marketDiamond"]);
+        Ask(al, 34, Id(0));
+        var wallet = Ask(al, 22, "{}");
+        Assert.Equal((0L, 200000L - 15 + 300), ((long)wallet["marketDiamond"], (long)wallet["diamond"]));
+        Ask(al, 34, Id(0), 1301);
+    }
+}

@@ -287,3 +287,65 @@ public class MarketTests : IClassFixture<WorldBossServer>
         Ask(al, 34, Id(0), 1301);
     }
 }
+
+// Job 80: mail (ops 35-38, push 9303). A sale to an NPC mails its proceeds; the list shows the unclaimed mail, and the
+// hot-update DLL's MailFeature.Claim (served by the patch root, run through ILRuntime as the epilogue's gift chest runs
+// it) claims it with a checkpoint of the save: the gold goes into the save once, a second claim fails; claimed mail is
+// deleted by op 38.
+public class MailTests : IClassFixture<WorldBossServer>
+{
+    readonly WorldBossServer m_Server;
+    public MailTests(WorldBossServer server) { m_Server = server; }
+
+    static MailListResult List() { return JsonUtility.FromJson<MailListResult>(Online.Ask(35, new MailListReq { page = 1, size = 20 }).data); }
+
+    /// <summary>The hot-update DLL as HotfixBootstrap loads it: version.json and the file from the patch root.</summary>
+    ILRuntime.Runtime.Enviorment.AppDomain HotDomain()
+    {
+        using var http = new System.Net.Http.HttpClient();
+        string root = "http://127.0.0.1:" + m_Server.Server.PatchPort + "/";
+        var manifest = Newtonsoft.Json.Linq.JObject.Parse(http.GetStringAsync(root + "version.json").Result);
+        var bytes = http.GetByteArrayAsync(root + (string)manifest["files"][0]["path"]).Result;
+        var domain = new ILRuntime.Runtime.Enviorment.AppDomain(ILRuntime.Runtime.Enviorment.ILRuntimeJITFlags.JITOnDemand);
+        domain.LoadAssembly(new System.IO.MemoryStream(bytes));
+        return domain;
+    }
+
+    bool Claim(ILRuntime.Runtime.Enviorment.AppDomain domain, long mailId)
+    {
+        bool? result = null;
+        domain.Invoke("GameHotfix.MailFeature", "Claim", null, mailId, new Action<bool>(ok => result = ok));
+        Online.Settle(() => result != null, 10000);
+        return result.Value;
+    }
+
+    [Fact]
+    public void TheProceedsMailIsClaimedIntoTheSaveOnceThroughTheHotDll()
+    {
+        var domain = HotDomain();
+        EngineLoop.Init();
+        var (_, save) = Online.Enter(m_Server, "ml_al");
+        try
+        {
+            var sell = new NpcTradeClient.TradeReq { kind = 1, biz = 1, reqId = "sell-1",
+                items = new List<NpcTradeClient.TradeItem> { new NpcTradeClient.TradeItem { id = "tt_0003", num = 1 } } };
+            Assert.Equal(0, Online.Ask(57, sell).code);
+            var box = List();
+            var mail = box.list.Single();
+            Assert.Equal(("NPC 收购款", false, 1), (mail.title, mail.claimed, box.unclaimed));
+
+            int gold = save.gold;
+            Assert.True(Claim(domain, mail.id));
+            Assert.Equal(gold + 200, save.gold);
+            box = List();
+            Assert.True(box.list.Single().claimed);
+            Assert.Equal(0, box.unclaimed);
+            Assert.False(Claim(domain, mail.id));
+            Assert.Equal(gold + 200, save.gold);
+
+            Assert.Equal(0, Online.Ask(38, "{}").code);
+            Assert.Empty(List().list);
+        }
+        finally { Online.Leave(); }
+    }
+}

@@ -6,56 +6,6 @@ using TorsaVia;
 using UnityEngine;
 using Xunit;
 
-// The game online as LoginPanel leaves it after entering a zone: NetManager connected to the test server, the session
-// (NetSession), the save bound to the account (SaveManager.EnterOnlineCloud). The world-boss feature stays off so that
-// it does not talk to the server on its own while a test runs.
-file static class Online
-{
-    public static (long id, SavePlayer save) Enter(WorldBossServer server, string name)
-    {
-        var save = Game.NewGame();
-        var net = NetManager.Instance;
-        net.GetComponent<TorsaVia.WorldBoss.WorldBossFeature>().enabled = false;
-        Assert.True(WorldBossServer.Run(net.ConnectToZoneAsync("127.0.0.1", server.Server.Port)));
-        Assert.Equal(0, Ask(1, new RegisterReq { username = name, password = "abc123", deviceId = "dev-" + name }).code);
-        var login = JsonUtility.FromJson<LoginResult>(Ask(2, new LoginReq { username = name, password = "abc123" }).data);
-        var zone = JsonUtility.FromJson<EnterZoneResult>(Ask(6, new EnterZoneReq { token = login.token }).data);
-        NetSession.Username = name; NetSession.Token = login.token; NetSession.AccountId = zone.accountId;
-        NetSession.ServerId = zone.serverId; NetSession.ResumeToken = zone.resumeToken;
-        SaveManager.BindOnlineAccount(zone.accountId);
-        CloudSaveManager.ResetSessionState();
-        SaveManager.EnterOnlineCloud(save);
-        return (zone.accountId, save);
-    }
-
-    public static NetMsg Ask(int op, object payload) { return WorldBossServer.Run(NetManager.Instance.RequestAsync(op, payload)); }
-
-    public static void Leave()
-    {
-        var net = NetManager.Instance;
-        if (net.Connected) WorldBossServer.Run(net.Client.DisconnectAsync().ContinueWith(t => 0));
-        SaveManager.OnlineMode = false;
-        NetSession.Reset();
-        net.GetComponent<TorsaVia.WorldBoss.WorldBossFeature>().enabled = true;
-    }
-
-    /// <summary>Runs frames (and waits for the server) until the condition holds.</summary>
-    public static void Settle(Func<bool> done, int ms = 5000)
-    {
-        var sw = System.Diagnostics.Stopwatch.StartNew();
-        while (!done() && sw.ElapsedMilliseconds < ms) { Program.Frame(); System.Threading.Thread.Sleep(2); }
-        Assert.True(done());
-    }
-
-    /// <summary>The pushes a plain client gets with the given op.</summary>
-    public static List<NetMsg> Pushes(NetClient c, int op)
-    {
-        var list = new List<NetMsg>();
-        c.OnServerPush += m => { if (m.op == op) lock (list) list.Add(m); };
-        return list;
-    }
-}
-
 // Job 76: chat through ChatLogic.SendMessage (op 9) between the game and a second player: a world message reaches
 // both (push 9100 → ChatLogic.OnMessage), a whisper reaches only the two, the history (op 10) keeps world messages;
 // the client refuses empty, over-long and closed-channel messages, and the server's codes come back as errors
@@ -299,31 +249,10 @@ public class MailTests : IClassFixture<WorldBossServer>
 
     static MailListResult List() { return JsonUtility.FromJson<MailListResult>(Online.Ask(35, new MailListReq { page = 1, size = 20 }).data); }
 
-    /// <summary>The hot-update DLL as HotfixBootstrap loads it: version.json and the file from the patch root.</summary>
-    ILRuntime.Runtime.Enviorment.AppDomain HotDomain()
-    {
-        using var http = new System.Net.Http.HttpClient();
-        string root = "http://127.0.0.1:" + m_Server.Server.PatchPort + "/";
-        var manifest = Newtonsoft.Json.Linq.JObject.Parse(http.GetStringAsync(root + "version.json").Result);
-        var bytes = http.GetByteArrayAsync(root + (string)manifest["files"][0]["path"]).Result;
-        var domain = new ILRuntime.Runtime.Enviorment.AppDomain(ILRuntime.Runtime.Enviorment.ILRuntimeJITFlags.JITOnDemand);
-        domain.LoadAssembly(new System.IO.MemoryStream(bytes));
-        return domain;
-    }
-
-    bool Claim(ILRuntime.Runtime.Enviorment.AppDomain domain, long mailId)
-    {
-        bool? result = null;
-        domain.Invoke("GameHotfix.MailFeature", "Claim", null, mailId, new Action<bool>(ok => result = ok));
-        Online.Settle(() => result != null, 10000);
-        return result.Value;
-    }
-
     [Fact]
     public void TheProceedsMailIsClaimedIntoTheSaveOnceThroughTheHotDll()
     {
-        var domain = HotDomain();
-        EngineLoop.Init();
+        var domain = Online.HotDomain(m_Server);
         var (_, save) = Online.Enter(m_Server, "ml_al");
         try
         {
@@ -335,12 +264,12 @@ public class MailTests : IClassFixture<WorldBossServer>
             Assert.Equal(("NPC 收购款", false, 1), (mail.title, mail.claimed, box.unclaimed));
 
             int gold = save.gold;
-            Assert.True(Claim(domain, mail.id));
+            Assert.True(Online.Claim(domain, mail.id));
             Assert.Equal(gold + 200, save.gold);
             box = List();
             Assert.True(box.list.Single().claimed);
             Assert.Equal(0, box.unclaimed);
-            Assert.False(Claim(domain, mail.id));
+            Assert.False(Online.Claim(domain, mail.id));
             Assert.Equal(gold + 200, save.gold);
 
             Assert.Equal(0, Online.Ask(38, "{}").code);

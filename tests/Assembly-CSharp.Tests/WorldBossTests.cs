@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using TorsaVia;
@@ -22,7 +23,15 @@ public class WorldBossServer : IDisposable
         foreach (var (k, v) in settings) Environment.SetEnvironmentVariable(k, v);
         try { Server = new GameServerFixture(); }
         finally { foreach (var (k, _) in settings) Environment.SetEnvironmentVariable(k, null); }
-        EngineLoop.Init();
+        UseMainContext();
+    }
+
+    /// <summary>Runs this thread's continuations on the engine's main-thread context, made once: a second
+    /// EngineLoop.Init would orphan the context the booted game (its NetManager's NetClient) posts to.</summary>
+    public static void UseMainContext()
+    {
+        if (EngineLoop.Context == null) EngineLoop.Init();
+        else System.Threading.SynchronizationContext.SetSynchronizationContext(EngineLoop.Context);
     }
 
     /// <summary>A new account logged in and in the zone, as LoginPanel leaves it (ops 1, 2, 6).</summary>
@@ -116,6 +125,82 @@ public sealed class WorldBossVictoryServer : WorldBossServer
         Assert.True(Run(wb.Damage(start.sessionId, 1, 60000, 1, id)).isKilled);
         Assert.True(Run(wb.End(start.sessionId, 1, 60000)).isBossKilled);
     }
+}
+
+// The game online as LoginPanel leaves it after entering a zone: NetManager connected to the test server, the session
+// (NetSession), the save bound to the account (SaveManager.EnterOnlineCloud). The world-boss feature stays off so that
+// it does not talk to the server on its own while a test runs.
+internal static class Online
+{
+    public static (long id, SavePlayer save) Enter(WorldBossServer server, string name)
+    {
+        var save = Game.NewGame();
+        WorldBossServer.UseMainContext();
+        var net = NetManager.Instance;
+        // A test class that called EngineLoop.Init after the game booted has left the game's NetClient posting its
+        // callbacks to an orphaned context: point it at the one the frames run.
+        var posted = typeof(NetClient).GetField("_mainContext", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        if (posted.GetValue(net.Client) != EngineLoop.Context) posted.SetValue(net.Client, EngineLoop.Context);
+        net.GetComponent<TorsaVia.WorldBoss.WorldBossFeature>().enabled = false;
+        Assert.True(WorldBossServer.Run(net.ConnectToZoneAsync("127.0.0.1", server.Server.Port)));
+        Assert.Equal(0, Ask(1, new RegisterReq { username = name, password = "abc123", deviceId = "dev-" + name }).code);
+        var login = JsonUtility.FromJson<LoginResult>(Ask(2, new LoginReq { username = name, password = "abc123" }).data);
+        var zone = JsonUtility.FromJson<EnterZoneResult>(Ask(6, new EnterZoneReq { token = login.token }).data);
+        NetSession.Username = name; NetSession.Token = login.token; NetSession.AccountId = zone.accountId;
+        NetSession.ServerId = zone.serverId; NetSession.ResumeToken = zone.resumeToken;
+        SaveManager.BindOnlineAccount(zone.accountId);
+        CloudSaveManager.ResetSessionState();
+        SaveManager.EnterOnlineCloud(save);
+        return (zone.accountId, save);
+    }
+
+    public static NetMsg Ask(int op, object payload) { return WorldBossServer.Run(NetManager.Instance.RequestAsync(op, payload)); }
+
+    public static void Leave()
+    {
+        var net = NetManager.Instance;
+        if (net.Connected) WorldBossServer.Run(net.Client.DisconnectAsync().ContinueWith(t => 0));
+        SaveManager.OnlineMode = false;
+        NetSession.Reset();
+        net.GetComponent<TorsaVia.WorldBoss.WorldBossFeature>().enabled = true;
+    }
+
+    /// <summary>Runs frames (and waits for the server) until the condition holds.</summary>
+    public static void Settle(Func<bool> done, int ms = 5000)
+    {
+        var sw = System.Diagnostics.Stopwatch.StartNew();
+        while (!done() && sw.ElapsedMilliseconds < ms) { Program.Frame(); System.Threading.Thread.Sleep(2); }
+        Assert.True(done());
+    }
+
+    /// <summary>The pushes a plain client gets with the given op.</summary>
+    public static List<NetMsg> Pushes(NetClient c, int op)
+    {
+        var list = new List<NetMsg>();
+        c.OnServerPush += m => { if (m.op == op) lock (list) list.Add(m); };
+        return list;
+    }
+    /// <summary>The hot-update DLL as HotfixBootstrap loads it: version.json and the file from the patch root.</summary>
+    public static ILRuntime.Runtime.Enviorment.AppDomain HotDomain(WorldBossServer server)
+    {
+        using var http = new System.Net.Http.HttpClient();
+        string root = "http://127.0.0.1:" + server.Server.PatchPort + "/";
+        var manifest = Newtonsoft.Json.Linq.JObject.Parse(http.GetStringAsync(root + "version.json").Result);
+        var bytes = http.GetByteArrayAsync(root + (string)manifest["files"][0]["path"]).Result;
+        var domain = new ILRuntime.Runtime.Enviorment.AppDomain(ILRuntime.Runtime.Enviorment.ILRuntimeJITFlags.JITOnDemand);
+        domain.LoadAssembly(new System.IO.MemoryStream(bytes));
+        return domain;
+    }
+
+    /// <summary>MailFeature.Claim of the hot-update DLL (as WorldBossEpilogueClient.Chest invokes it); true when claimed.</summary>
+    public static bool Claim(ILRuntime.Runtime.Enviorment.AppDomain domain, long mailId)
+    {
+        bool? result = null;
+        domain.Invoke("GameHotfix.MailFeature", "Claim", null, mailId, new Action<bool>(ok => result = ok));
+        Settle(() => result != null, 10000);
+        return result.Value;
+    }
+
 }
 
 // Job 67: the world-boss hub reads the activity, the personal record, the ranking, the history and a campaign's
@@ -576,9 +661,10 @@ public class WorldBossCosmeticTests : IClassFixture<WorldBossVictoryServer>
     }
 }
 
-// Job 75: the event epilogue (op 104 through WorldBossEpilogueClient): after the campaign the hunter took part in has
-// ended, the association's letter arrives (into the bag), reading it starts the quest 朋友的礼物, the talk with the
-// agent moves it to the chest, and the gift is mailed once; each step needs the one before it.
+// Job 75: the event epilogue (op 104 through WorldBossEpilogueClient, with the world-boss client over NetManager as
+// WorldBossFeature makes them): after the campaign the hunter took part in has ended, the association's letter arrives
+// (into the bag), reading it starts the quest 朋友的礼物, the talk with the agent moves it to the chest, and the gift is
+// mailed once and claimed through the hot DLL's MailFeature into the bag; each step needs the one before it.
 public class WorldBossEpilogueTests : IClassFixture<WorldBossVictoryServer>
 {
     readonly WorldBossVictoryServer m_Wb;
@@ -587,39 +673,42 @@ public class WorldBossEpilogueTests : IClassFixture<WorldBossVictoryServer>
     [Fact]
     public void TheLetterTheTalkAndTheGiftFollowTheEndedCampaignInOrder()
     {
-        var save = Game.NewGame();
-        var (net, id) = m_Wb.Hunter();
-        var wb = WorldBossServer.Client(net);
+        var domain = Online.HotDomain(m_Wb);
+        var (id, save) = Online.Enter(m_Wb, "ep_al");
+        var manager = NetManager.Instance;
+        var wb = new WorldBossClient((op, json) => manager.RequestAsync(op, json, 8000), manager.Client);
         var epilogue = new WorldBossEpilogueClient(action => wb.Call<WbEpilogue>(104, new { action }), () => true, save, () => { });
-        Assert.False(WorldBossServer.Run(epilogue.Action("epilogue-state")).eligible);
-        Assert.Equal(2163, WorldBossServer.Fails(() => epilogue.Action("epilogue-seen")).Code);
+        try
+        {
+            Assert.False(WorldBossServer.Run(epilogue.Action("epilogue-state")).eligible);
+            Assert.Equal(2163, WorldBossServer.Fails(() => epilogue.Action("epilogue-seen")).Code);
 
-        WorldBossVictoryServer.Kill(wb, id);
-        var state = WorldBossServer.Run(epilogue.Action("epilogue-state"));
-        Assert.True(state.eligible);
-        Assert.True(state.normal.available);
-        Assert.Equal(1, state.normal.rank);
-        Assert.Equal(60000, state.normal.damage);
-        Assert.False(state.extra.available);
-        Assert.Equal(2160, WorldBossServer.Fails(() => epilogue.Action("epilogue-read")).Code);
+            WorldBossVictoryServer.Kill(wb, id);
+            var state = WorldBossServer.Run(epilogue.Action("epilogue-state"));
+            Assert.True(state.eligible);
+            Assert.Equal((true, 1, 60000L), (state.normal.available, state.normal.rank, state.normal.damage));
+            Assert.False(state.extra.available);
+            Assert.Equal(2160, WorldBossServer.Fails(() => epilogue.Action("epilogue-read")).Code);
 
-        WorldBossServer.Run(epilogue.Action("epilogue-seen"));
-        Assert.Single(save.items, i => i.id == WorldBossEpilogueClient.LetterId);
-        Assert.Equal(2161, WorldBossServer.Fails(() => epilogue.Action("epilogue-talk")).Code);
-        WorldBossServer.Run(epilogue.Action("epilogue-read"));
-        var task = save.tasks.Single(t => t.id == WorldBossEpilogueClient.TaskId);
-        Assert.Equal("agent", task.taskList[0].id);
-        Assert.Equal("到共创者广场找代理人", WorldBossEpilogueClient.Objective(task));
-        Assert.Equal(2162, WorldBossServer.Fails(() => epilogue.Action("epilogue-gift")).Code);
-        WorldBossServer.Run(epilogue.Action("epilogue-talk"));
-        Assert.Equal("打开共创者广场宝箱领取礼物", WorldBossEpilogueClient.Objective(save.tasks.Single(t => t.id == WorldBossEpilogueClient.TaskId)));
+            WorldBossServer.Run(epilogue.Action("epilogue-seen"));
+            Assert.Single(save.items, i => i.id == WorldBossEpilogueClient.LetterId);
+            Assert.Equal(2161, WorldBossServer.Fails(() => epilogue.Action("epilogue-talk")).Code);
+            WorldBossServer.Run(epilogue.Action("epilogue-read"));
+            Assert.Equal("到共创者广场找代理人", WorldBossEpilogueClient.Objective(save.tasks.Single(t => t.id == WorldBossEpilogueClient.TaskId)));
+            Assert.Equal(2162, WorldBossServer.Fails(() => epilogue.Action("epilogue-gift")).Code);
+            WorldBossServer.Run(epilogue.Action("epilogue-talk"));
+            Assert.Equal("打开共创者广场宝箱领取礼物", WorldBossEpilogueClient.Objective(save.tasks.Single(t => t.id == WorldBossEpilogueClient.TaskId)));
 
-        var gift = WorldBossServer.Run(epilogue.Action("epilogue-gift"));
-        Assert.True(gift.giftMailId > 0);
-        Assert.False(gift.giftClaimed);
-        Assert.Equal(gift.giftMailId, WorldBossServer.Run(epilogue.Action("epilogue-gift")).giftMailId);
-        var mail = JsonUtility.FromJson<MailListResult>(WorldBossServer.Request(net, 35, new MailListReq { page = 1, size = 10 }).data);
-        Assert.Single(mail.list, m => m.id == gift.giftMailId && m.title == "共创者的礼物");
-        epilogue.Dispose();
+            var gift = WorldBossServer.Run(epilogue.Action("epilogue-gift"));
+            Assert.True(gift.giftMailId > 0 && !gift.giftClaimed);
+            Assert.Equal(gift.giftMailId, WorldBossServer.Run(epilogue.Action("epilogue-gift")).giftMailId);
+            Assert.True(DataUtil.itemDataDic.ContainsKey(WorldBossEpilogueClient.GiftItemId));
+            Assert.True(Online.Claim(domain, gift.giftMailId));
+            Assert.Single(save.items, i => i.id == WorldBossEpilogueClient.GiftItemId && !string.IsNullOrEmpty(i.instanceId));
+            Assert.True(WorldBossServer.Run(epilogue.Action("epilogue-state")).giftClaimed);
+            var task = save.tasks.Single(t => t.id == WorldBossEpilogueClient.TaskId);
+            Assert.Equal(("done", TaskStat.Finished), (task.taskList[0].id, task.taskStat));
+        }
+        finally { epilogue.Dispose(); wb.Dispose(); Online.Leave(); }
     }
 }

@@ -5,7 +5,7 @@ using Xunit;
 
 // The NPC and talk driving the story tests share: an NPC in front of the hero (as the maps place them), and a talk
 // played through with the keys (X advances a line, so the closing press does not reach the hero's A; Z picks a choice).
-file static class Talks
+internal static class Talks
 {
     public static GameObject NpcInFront(System.Action<GameObject> dress, int layer = 7)
     {

@@ -118,3 +118,121 @@ public class YierTownTests
         Assert.StartsWith("城镇地图数据不完整", Assert.Throws<System.InvalidOperationException>(() => Map(Layout("[true]")).ValidateForArrival("a")).Message);
     }
 }
+
+// Job 65: the Wuge village chapter. The dock's ferry (YierInteraction "wuge-dock" → WugeDockMission) is held by
+// Varu's gang until they are beaten (offline: the chapter's own win record), then offers the crossing; a mine
+// (WugeVillageStory.ApplyMineArmorDamage) takes 100 armor from every tank in use, never below 0, and spares the others.
+public class WugeVillageTests
+{
+    static YierTownMap Dock()
+    {
+        var go = new GameObject("无歌村码头");
+        go.SetActive(false);
+        go.AddComponent<YierTownMap>().layout = new TextAsset(@"{ mapId: '无歌村码头', width: 2, height: 1, nativeTileSet: 'YierTown/Tiles',
+            cells: [0,0], walkable: [true,true], anchors: [ { id: 'entry', col: 0, row: 0 } ] }") { name = "无歌村码头" };
+        go.SetActive(true);
+        Game.Frames(5);
+        return go.GetComponent<YierTownMap>();
+    }
+
+    static System.Collections.Generic.List<string> Said()
+    {
+        var lines = new System.Collections.Generic.List<string>();
+        Game.Key(KeyCode.Z, 60);
+        for (int i = 0; i < 10 && AsidePanel.GetInstance().gameObject.activeSelf && !ChoicePanel.GetInstance().gameObject.activeSelf; i++)
+        {
+            lines.Add(Game.Texts("Canvas/AsidePanel").FirstOrDefault());
+            Game.Key(KeyCode.X, 60);
+        }
+        return lines;
+    }
+
+    [Fact]
+    public void TheFerryWaitsForVarusGangToBeBeaten()
+    {
+        var save = Game.NewGame();
+        var dock = Dock();
+        Talks.NpcInFront(go => { var i = go.AddComponent<YierInteraction>(); i.map = dock; i.kind = "wuge-dock"; }, 12);
+        Assert.Equal(new[] { "瓦鲁一伙霸占着码头。", "现在开不了船。" }, Said());
+        Assert.False(GameManager.GetInstance().isPause);
+
+        SoluChapterClient.MarkOfflineWin("varu");
+        Assert.Equal(1, save.GetEventStat("wuge-dock-won"));
+        Assert.Equal(new[] { "前往对岸？" }, Said());
+        Assert.Equal(new[] { "是", "否" }, Game.Texts("Canvas/ChoicePanel"));
+        Game.Key(KeyCode.X, 10);
+        Assert.False(GameManager.GetInstance().isPause);
+    }
+
+    [Fact]
+    public void AMineDamagesTheArmorOfTheTanksInUseOnly()
+    {
+        var save = Game.NewGame();
+        var tanks = save.tanks.Take(3).ToList();
+        save.actors[0].tankId = tanks[0].id;
+        save.qianyinTankId = tanks[1].id;
+        tanks[0].sp = 250; tanks[1].sp = 60; tanks[2].sp = 250;
+        WugeVillageStory.ApplyMineArmorDamage(save);
+        Assert.Equal(new[] { 150, 0, 250 }, tanks.Select(t => t.sp));
+    }
+}
+
+// Job 66: the Solu chapter's state lives on the server (SoluChapterClient, ops 2601/2602): the game reads the flags,
+// an action's receipt is applied once (a chest's item is not given again when the action is answered as a replay),
+// flags become the save's story switches, and an action the story does not allow yet is refused with the server's
+// message.
+public class SoluChapterTests : IClassFixture<WorldBossServer>
+{
+    readonly WorldBossServer m_Server;
+    public SoluChapterTests(WorldBossServer server) { m_Server = server; }
+
+    /// <summary>Runs the action; returns "" when done, else the refusal the game shows (closed with B).</summary>
+    static string Act(string action)
+    {
+        bool? result = null;
+        string shown = "";
+        SoluChapterClient.Act(null, action, ok => result = ok);
+        Online.Settle(() => result != null || AsidePanel.GetInstance().gameObject.activeSelf);
+        if (result == null)
+        {
+            Game.Frames(60);
+            shown = Game.Texts("Canvas/AsidePanel").FirstOrDefault();
+            Game.Key(KeyCode.X, 10);
+        }
+        Online.Settle(() => result != null);
+        Assert.Equal(shown == "", result.Value);
+        return shown;
+    }
+
+    [Fact]
+    public void ChapterActionsAreAppliedOnceFromTheServersState()
+    {
+        var (_, save) = Online.Enter(m_Server, "solu_al");
+        try
+        {
+            Assert.False(SoluChapterClient.Ready);
+            bool? refreshed = null;
+            SoluChapterClient.Refresh(null, ok => refreshed = ok);
+            Online.Settle(() => refreshed != null);
+            Assert.True(refreshed.Value && SoluChapterClient.Ready);
+            Assert.True(SoluChapterClient.CanChallenge("varu"));
+
+            Assert.Equal("", Act("henchman-1"));
+            Assert.Equal(1, SoluChapterClient.Flag("henchman-1"));
+            Assert.Equal(1, save.GetEventStat("solu-henchman-1"));
+            Assert.Equal("", Act("pump"));
+            Assert.Equal(1, save.GetEventStat("solu-var-317"));
+
+            Assert.Equal("", Act("chest-6"));
+            Assert.Single(save.items, i => i.id == "solu_glasses");
+            Assert.Equal("", Act("chest-6"));
+            Assert.Single(save.items, i => i.id == "solu_glasses");
+
+            Assert.Equal("神秘人还没有被击败", Act("bounty-claim"));
+            Assert.Equal("得先干掉下水道里的怪物", Act("car-claim"));
+            Assert.Equal(0, SoluChapterClient.Flag("car-claim"));
+            Assert.False(GameManager.GetInstance().isPause);
+        }
+        finally { Online.Leave(); }
+    }
+}

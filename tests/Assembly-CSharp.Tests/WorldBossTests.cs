@@ -66,12 +66,12 @@ public class WorldBossServer : IDisposable
 
     public static T Run<T>(Task<T> task) { return GameServerFixture.Pump(task); }
 
+    /// <summary>The WbException the call ends with (the client's own codes are negative, the server's positive).</summary>
     public static WbException Fails(Func<Task> call)
     {
         var task = call();
-        try { GameServerFixture.Pump(task.ContinueWith(t => t)); } catch (TimeoutException) { throw; }
-        var e = Assert.IsType<WbException>(task.Exception?.GetBaseException());
-        return e;
+        GameServerFixture.Pump(task.ContinueWith(t => t));
+        return Assert.IsType<WbException>(task.Exception?.GetBaseException());
     }
 
     /// <summary>A full solo fight: 25 rounds with one hit each of the given damage, then the settlement.</summary>

@@ -9,7 +9,7 @@ namespace ProgramServer
 {
     partial class GameServer
     {
-        const int ChatMaxLength = 100;
+        const int ChatMaxLength = 200;
         const int ChatHistorySize = 50;
         const int SceneRoomSize = 30;
         readonly Dictionary<long, long> m_LastChatMs = new Dictionary<long, long>();

@@ -15,10 +15,10 @@ public static class Game
 
     public static void Boot()
     {
+        EngineLoop.Init();   // the test's thread posts to the frame loop, as the game's main thread does
         if (s_Booted) return;
         s_Booted = true;
         UseFreshData();
-        EngineLoop.Init();
         Program.Fast = true;
         Program.Boot(typeof(GameManager).Assembly, "Title");
         Frames(2);

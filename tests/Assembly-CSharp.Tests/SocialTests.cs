@@ -9,7 +9,7 @@ using Xunit;
 // Job 76: chat through ChatLogic.SendMessage (op 9) between the game and a second player: a world message reaches
 // both (push 9100 → ChatLogic.OnMessage), a whisper reaches only the two, the history (op 10) keeps world messages;
 // the client refuses empty, over-long and closed-channel messages, and the server's codes come back as errors
-// (1303 longer than 100, 1307 faster than one a second, 1304 whisper to someone offline).
+// (1307 faster than one a second, 1304 whisper to someone offline).
 public class ChatTests : IClassFixture<WorldBossServer>
 {
     readonly WorldBossServer m_Server;
@@ -39,14 +39,11 @@ public class ChatTests : IClassFixture<WorldBossServer>
             ChatLogic.SendMessage(1, "再说一遍");
             Online.Settle(() => errors.Count == 1);
             Assert.Equal("发言太快了", errors[0]);
-            ChatLogic.SendMessage(2, new string('长', 150));
-            Online.Settle(() => errors.Count == 2);
-            Assert.Equal("消息太长了", errors[1]);
             ChatLogic.SendMessage(1, new string('长', 201));
             ChatLogic.SendMessage(1, "   ");
             ChatLogic.SendMessage(3, "队伍里有人吗");
             ChatLogic.SendMessage(5, "悄悄话");
-            Assert.Equal(new[] { "消息过长（上限 200 字）", "消息不能为空", "队伍/军团频道将在对应系统上线后开放", "请选择或输入私聊对象的名字" }, errors.Skip(2));
+            Assert.Equal(new[] { "消息过长（上限 200 字）", "消息不能为空", "队伍/军团频道将在对应系统上线后开放", "请选择或输入私聊对象的名字" }, errors.Skip(1));
 
             System.Threading.Thread.Sleep(1000);
             ChatLogic.SendMessage(5, "只告诉你", "chat_bob");
@@ -55,8 +52,8 @@ public class ChatTests : IClassFixture<WorldBossServer>
             Assert.Equal(5, JsonUtility.FromJson<ChatMessage>(heard[1].data).channel);
             System.Threading.Thread.Sleep(1000);
             ChatLogic.SendMessage(5, "在吗", "nobody_here");
-            Online.Settle(() => errors.Count == 7);
-            Assert.Equal("对方不在线", errors[6]);
+            Online.Settle(() => errors.Count == 6);
+            Assert.Equal("对方不在线", errors[5]);
 
             ChatLogic.RequestHistory(1);
             Online.Settle(() => history.Count > 0);

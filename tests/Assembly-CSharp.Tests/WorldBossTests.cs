@@ -26,12 +26,10 @@ public class WorldBossServer : IDisposable
         UseMainContext();
     }
 
-    /// <summary>Runs this thread's continuations on the engine's main-thread context, made once: a second
-    /// EngineLoop.Init would orphan the context the booted game (its NetManager's NetClient) posts to.</summary>
+    /// <summary>Runs this thread's continuations on the engine's main-thread context.</summary>
     public static void UseMainContext()
     {
-        if (EngineLoop.Context == null) EngineLoop.Init();
-        else System.Threading.SynchronizationContext.SetSynchronizationContext(EngineLoop.Context);
+        EngineLoop.Init();
     }
 
     /// <summary>A new account logged in and in the zone, as LoginPanel leaves it (ops 1, 2, 6).</summary>
@@ -137,10 +135,6 @@ internal static class Online
         var save = Game.NewGame();
         WorldBossServer.UseMainContext();
         var net = NetManager.Instance;
-        // A test class that called EngineLoop.Init after the game booted has left the game's NetClient posting its
-        // callbacks to an orphaned context: point it at the one the frames run.
-        var posted = typeof(NetClient).GetField("_mainContext", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-        if (posted.GetValue(net.Client) != EngineLoop.Context) posted.SetValue(net.Client, EngineLoop.Context);
         net.GetComponent<TorsaVia.WorldBoss.WorldBossFeature>().enabled = false;
         Assert.True(WorldBossServer.Run(net.ConnectToZoneAsync("127.0.0.1", server.Server.Port)));
         Assert.Equal(0, Ask(1, new RegisterReq { username = name, password = "abc123", deviceId = "dev-" + name }).code);

@@ -31,10 +31,10 @@ namespace UnityEngine
 
         public static MainThreadContext Context { get; private set; }
 
-        /// <summary>Makes the calling thread the main thread: async continuations posted to it run in RunFrame.</summary>
+        /// <summary>Makes the calling thread a main thread: async continuations posted to it run in RunFrame.</summary>
         public static void Init()
         {
-            Context = new MainThreadContext();
+            if (Context == null) Context = new MainThreadContext();
             SynchronizationContext.SetSynchronizationContext(Context);
         }
 

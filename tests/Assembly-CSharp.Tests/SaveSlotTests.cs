@@ -104,4 +104,17 @@ public class SaveSlotTests
         Assert.True(AtTitle);
         Assert.Equal("重装机兵：沉默", Title);
     }
+
+    [Fact]
+    public void EachSlotShowsItsOwnHerosName()
+    {
+        TitleLogin.OnMainThread();
+        Game.NewGame("阿尔");
+        SaveManager.Save();
+        SaveManager.Copy(0, 1);         // slot 2 keeps 阿尔
+        SaveManager.GetSavePlayer().nameDic["main1"] = "巴特";
+        SaveManager.Save();             // slot 1, the one loaded, is renamed 巴特
+        OpenSavePanel();
+        Assert.Equal(new[] { "1.巴特 LV:1", "2.阿尔 LV:1", "3. LV:" }, Slots());
+    }
 }

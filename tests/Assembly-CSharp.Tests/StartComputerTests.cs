@@ -62,4 +62,20 @@ public class StartComputerTests
         Assert.Equal("BaduoPark", save.tanks[0].locId);
         Assert.Contains("baduo", save.arrivedTownIdList);
     }
+
+    [Fact]
+    public void ABountyAlreadyCollectedIsNotPaidAgain()
+    {
+        var save = NewGameFacingAComputer(1);
+        int bounty = DataUtil.wantedConfigDic["Wanted_0001"].gold;
+        int gold = save.gold;
+        for (int i = 0; i < 2; i++)
+        {
+            Ask();
+            Game.Key(KeyCode.UpArrow);
+            Game.Key(KeyCode.Z);                    // 是
+            Game.Key(KeyCode.X);
+        }
+        Assert.Equal(gold + bounty, save.gold);
+    }
 }

@@ -125,7 +125,7 @@ namespace ProgramServer
         {
             if (s.Account == null) return NeedLogin();
             var name = ((string)d["name"] ?? "").Trim();
-            if (name.Length == 0 || name.Length > 12) return Reply.Err(1301, "名字需 1-12 个字");
+            if (name.Length == 0 || name.Length > 16) return Reply.Err(1301, "名字需 1-16 个字");
             var owner = m_Store.ByDisplayName(name);
             if (owner != null && owner.id != s.Account.id) return Reply.Err(1308, "该名字已被使用");
             s.Account.displayName = name;

@@ -319,7 +319,7 @@ public class SaveManager {
             {
                 var file = File.Open(GetSaveFile(i), FileMode.Open);
                 var savePlayer = formatter.Deserialize(file) as SavePlayer;
-                string name = (i + 1) + "." + ActorNameLookup.Of("main1"), lv = "LV:" + savePlayer.actors[0].level;
+                string name = (i + 1) + "." + (savePlayer.nameDic.TryGetValue("main1", out var heroName) ? heroName : ActorNameLookup.Of("main1")), lv = "LV:" + savePlayer.actors[0].level;
                 info.Add((name, lv));
                 file.Close();
             }

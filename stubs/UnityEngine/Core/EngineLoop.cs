@@ -52,6 +52,7 @@ namespace UnityEngine
         // ---- the frame ----
         public static void RunFrame(float dt)
         {
+            if (Context != null) SynchronizationContext.SetSynchronizationContext(Context);   // the thread that runs frames is the main thread
             Time.BeginFrame(dt);
             SceneManagement.SceneRegistry.ProcessPending();
             Prune();

@@ -319,7 +319,7 @@ public class Event_StartComputer : MonoBehaviour, I_Event
     {
         foreach (var wantedRecord in SaveManager.GetSavePlayer().wantedRecords)
         {
-            if (VerifiedIncomeClient.Enabled && wantedRecord.receiveGold) continue;
+            if (wantedRecord.receiveGold) continue;
 
             wantedRecord.receiveGold = true;
 

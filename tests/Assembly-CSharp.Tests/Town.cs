@@ -1,0 +1,154 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using TorsaVia;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The town-service tests (jobs 41–59) walk up to a service NPC on the test map 测试镇 (Resources/Prefab/GameScene):
+// every NPC stands on row y = 2.5 with a TP_END "<name>Spot" right below it; the player arrives there facing up and
+// presses A, the way PlayerContorlNew reaches NpcControl.OnStartTalk (or the machine's I_Event).
+// Online, the game joins the server stand-in as LoginPanel and ServerSelectLogic do (connect, register, log in,
+// enter the zone), then starts the new game, so the save belongs to that account.
+internal static class Town
+{
+    public const string Map = "测试镇";
+
+    /// <summary>Arrives below the NPC (or machine) on the test map facing it, and presses A.</summary>
+    public static void TalkTo(string npc)
+    {
+        var gm = GameManager.GetInstance();
+        if (gm.activeGameSceneId == Map && gm.player != null)
+            gm.OnTPSameScene(GameObject.Find(npc + "Spot").transform.position, "Up");
+        else
+        {
+            gm.player.GetComponent<PlayerContorlNew>().directionRecord = "Up";
+            gm.OnTP(Map, npc + "Spot", false);
+        }
+        Game.Until(() => gm.player != null && gm.player.GetComponent<PlayerContorlNew>().MoveableNow, 5);
+        Game.Frames(2);
+        Game.Key(KeyCode.Z, 5);
+    }
+
+    /// <summary>Walks one cell at a time with the arrow key (held until the step starts, as a player taps it).</summary>
+    public static void Walk(KeyCode arrow, int cells)
+    {
+        var gm = GameManager.GetInstance();
+        for (int i = 0; i < cells; i++)
+        {
+            Game.Until(() => gm.player.GetComponent<PlayerContorlNew>().MoveableNow, 5);
+            Vector3 start = gm.player.transform.position;
+            InputDevice.HoldKey(arrow, true);
+            try { Game.Until(() => gm.player.transform.position != start, 2); }
+            finally { InputDevice.HoldKey(arrow, false); }
+            Game.Until(() => Vector3.Distance(gm.player.transform.position, start) >= 0.999f, 2);
+            Game.Frames(2);
+        }
+    }
+
+    /// <summary>Turns toward a blocked cell (an NPC) and presses A.</summary>
+    public static void FaceAndTalk(KeyCode arrow)
+    {
+        InputDevice.HoldKey(arrow, true);
+        Game.Frames(4);
+        InputDevice.HoldKey(arrow, false);
+        Game.Frames(5);
+        Game.Key(KeyCode.Z, 5);
+    }
+
+    /// <summary>The texts of the open choice box, in order.</summary>
+    public static string[] Choices()
+    {
+        var panel = ChoicePanel.GetInstance();
+        if (panel == null || !panel.gameObject.activeInHierarchy) return new string[0];
+        return panel.transform.GetChild(0).GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
+    }
+
+    /// <summary>Waits for the choice, moves the cursor onto it and presses A.</summary>
+    public static void Choose(string text)
+    {
+        try { Game.Until(() => Choices().Contains(text), 10); }
+        catch (TimeoutException)
+        {
+            var gm = GameManager.GetInstance();
+            var pc = gm.player.GetComponent<PlayerContorlNew>();
+            throw new TimeoutException($"no choice {text}: choices=[{string.Join(",", Choices())}] said={Said()} pause={gm.isPause} pos={gm.player.transform.position} dir={pc.directionRecord} mv={pc.MoveableNow} op={pc.canOperate} scene={gm.activeGameSceneId} ui={MenuPanel.GetInstance().activeUI}");
+        }
+        int index = Array.IndexOf(Choices(), text);
+        for (int i = 0; i < index; i++) Game.Key(KeyCode.DownArrow, 1);
+        Game.Key(KeyCode.Z, 5);
+    }
+
+    /// <summary>What the talk box says now (empty when it is closed).</summary>
+    public static string Said()
+    {
+        var panel = TalkPanel.GetInstance();
+        if (panel == null || !panel.gameObject.activeInHierarchy) return "";
+        return string.Join("\n", panel.transform.Find("Main").Find("Content").GetComponentsInChildren<Text>().Select(t => t.text));
+    }
+
+    /// <summary>Waits until the talk box has shown all of a line that contains the fragment.</summary>
+    public static void WaitSaid(string fragment)
+    {
+        try { Game.Until(() => Said().Contains(fragment) && TalkPanel.GetInstance().transform.Find("Main").Find("Tip").gameObject.activeSelf, 10); }
+        catch (TimeoutException) { throw new TimeoutException("the talk never said \"" + fragment + "\"; it says \"" + Said() + "\", choices [" + string.Join(",", Choices()) + "]"); }
+    }
+
+    /// <summary>Waits for the line to finish, then goes on. The talk box takes A or B alike; B is pressed, because an
+    /// A that ends the talk also reaches the player in the same frame and starts the talk again.</summary>
+    public static void Next(string fragment = "")
+    {
+        WaitSaid(fragment);
+        Game.Key(KeyCode.X, 5);
+    }
+
+    public static bool Talking => TalkPanel.GetInstance().gameObject.activeInHierarchy;
+
+    /// <summary>Texts under a UI path, joined.</summary>
+    public static string Shown(string path) => string.Join("|", Game.Texts(path));
+
+    /// <summary>Runs frames in real time until done (the server answers on its own threads).</summary>
+    public static void Settle(Func<bool> done, int ms = 10000)
+    {
+        var sw = Stopwatch.StartNew();
+        while (!done() && sw.ElapsedMilliseconds < ms) { Game.Frames(1); Thread.Sleep(1); }
+        if (!done()) throw new TimeoutException("the game did not get there in " + ms + "ms");
+    }
+
+    static T Await<T>(Task<T> task) { Settle(() => task.IsCompleted); return task.Result; }
+
+    /// <summary>A new game of a new account on the server stand-in, zone 1.</summary>
+    public static SavePlayer OnlineNewGame(GameServerFixture server)
+    {
+        Game.Boot();
+        var net = NetManager.Instance;
+        Assert.True(Await(net.ConnectToZoneAsync("127.0.0.1", server.Port)));
+        string user = "tf" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        Assert.Equal(0, Await(net.RequestAsync(1, new RegisterReq { username = user, password = "abc123", deviceId = "tf" })).code);
+        var login = JsonUtility.FromJson<LoginResult>(Await(net.RequestAsync(2, new LoginReq { username = user, password = "abc123", version = "0.1" })).data);
+        NetSession.AccountId = login.accountId;
+        NetSession.Username = login.username;
+        NetSession.Token = login.token;
+        SaveManager.BindOnlineAccount(login.accountId);
+        SaveManager.OnlineMode = true;
+        ServerSelectLogic.SelectZone(new ZoneInfo { serverId = 1, name = "1区", host = "127.0.0.1", port = server.Port });
+        Settle(() => EquipmentGrantClient.Available && NetSession.ServerId == 1);
+        return Game.NewGame();
+    }
+
+    /// <summary>Leaves the server so the next test plays offline again.</summary>
+    public static void GoOffline()
+    {
+        SaveManager.OnlineMode = false;
+        EquipmentGrantClient.SetSupported(false);
+        ServerBattleDropClient.SetServerDropSupported(false);
+        RealtimeUdpClient.Start(null, 0, null);
+        NetSession.Reset();
+        var client = NetManager.Instance == null ? null : NetManager.Instance.Client;
+        if (client != null && client.Connected) client.ForceClose();
+        Game.Frames(2);
+    }
+}

@@ -101,7 +101,7 @@ public class TankServiceTests
     {
         var save = InTank(1000);
         var tank = save.tanks[0];
-        tank.engine[0] = new ItemInstance("te_0001", 1);
+        tank.engine[0] = new ItemInstance("te_0003", 1);
         tank.holes[0] = new ItemInstance("ta_0008", 1) { ammoNum = 4 };
         tank.sp = tank.GetSpMax() - 95;
         Town.TalkTo("FullService");

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using TorsaVia;
@@ -139,9 +140,36 @@ internal static class Town
         return Game.NewGame();
     }
 
+    /// <summary>
+    /// Loads the hot-update world (GameHotfix.dll) from the server's patch root through the game's own update check
+    /// (HotfixBootstrap.RetryFailedCheck → HotfixUpdater). The harness booted against an unreachable patch root and the
+    /// game reads its address settings once, so the test points them at the server and lets the game read them again.
+    /// </summary>
+    public static void LoadHotWorld(GameServerFixture server)
+    {
+        PointAt("http://127.0.0.1:" + server.PatchPort);
+        HotfixBootstrap.RetryFailedCheck();
+        Settle(() => HotfixBootstrap.Domain != null, 20000);
+    }
+
+    static void PointAt(string patchRoot)
+    {
+        Environment.SetEnvironmentVariable("PROGRAM_PATCH_ROOT", patchRoot);
+        typeof(ServerAddressConfig).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+    }
+
+    /// <summary>Unloads the hot-update world again, so the next tests run on the native fallbacks as booted.</summary>
+    static void UnloadHotWorld()
+    {
+        if (HotfixBootstrap.Domain == null) return;
+        typeof(HotfixBootstrap).GetProperty("Domain").SetValue(null, null);
+        PointAt("http://127.0.0.1:1");
+    }
+
     /// <summary>Leaves the server so the next test plays offline again.</summary>
     public static void GoOffline()
     {
+        UnloadHotWorld();
         SaveManager.OnlineMode = false;
         EquipmentGrantClient.SetSupported(false);
         ServerBattleDropClient.SetServerDropSupported(false);

@@ -1,0 +1,83 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// Job 52: engine upgrade (TalkEngineUpgrade → TankEquipListPanel → UpgradeEnginePanel). The next models come from
+// ItemData.upgradeEngineId; a model change costs 1.5× the price difference and each armour level
+// MathUtil.GetUpgradeEngineDefMoney. Online the engine must carry a server instance id and the change is reported
+// (EquipmentOperationReporter, op 94), kept on disk until the server answers.
+public class EngineUpgradeTests : IClassFixture<GameServerFixture>, IDisposable
+{
+    readonly GameServerFixture m_Server;
+    public EngineUpgradeTests(GameServerFixture server) { m_Server = server; }
+    public void Dispose() { Town.GoOffline(); }
+
+    static ItemInstance WithEngine(SavePlayer save, int gold, string instanceId = null)
+    {
+        save.actors[0].tankId = save.tanks[0].id;
+        save.gold = gold;
+        var engine = new ItemInstance("te_0003", 1) { instanceId = instanceId };
+        save.tanks[0].engine[0] = engine;
+        Town.TalkTo("EngineShop");
+        Town.Choose("改造");
+        Game.Key(KeyCode.Z);
+        Assert.True(UpgradeEnginePanel.GetInstance().gameObject.activeInHierarchy);
+        return engine;
+    }
+
+    static string Talk => Town.Shown("Canvas/UpgradeEnginePanel/Bottom");
+
+    [Fact]
+    public void TheEngineIsRebuiltAsTheNextModelAndArmourLevelForTheirPrice()
+    {
+        var save = Game.NewGame();
+        var engine = WithEngine(save, 4000);
+        Game.Key(KeyCode.DownArrow, 1);
+        Game.Key(KeyCode.RightArrow, 1);
+        Assert.Contains("3110G", Town.Shown("Canvas/UpgradeEnginePanel/Center"));
+        Game.Key(KeyCode.Z);
+        Town.Choose("确定");
+
+        Assert.Equal(("te_0004", 1), (engine.id, engine.engineLevel));
+        Assert.Equal(890, save.gold);
+        Assert.Contains("te_0004", save.tujianItems);
+    }
+
+    [Fact]
+    public void NothingIsRebuiltWithoutAChangeOrWithShortGold()
+    {
+        var save = Game.NewGame();
+        var engine = WithEngine(save, 3109);
+        Game.Key(KeyCode.Z);
+        Assert.Contains("要准备改什么", Talk);
+
+        Game.Key(KeyCode.DownArrow, 1);
+        Game.Key(KeyCode.RightArrow, 1);
+        Game.Key(KeyCode.Z);
+        Assert.Contains("钱不够", Talk);
+        Assert.Empty(Town.Choices());
+        Assert.Equal(("te_0003", 0, 3109), (engine.id, engine.engineLevel, save.gold));
+    }
+
+    [Fact]
+    public void OnlineTheChangeIsReportedAndAnEngineWithoutAnInstanceIdIsRefused()
+    {
+        var save = Town.OnlineNewGame(m_Server);
+        var engine = WithEngine(save, 4000, "EQ-engine-1");
+        Game.Key(KeyCode.DownArrow, 1);
+        Game.Key(KeyCode.Z);
+        Town.Choose("确定");
+        Assert.Equal(("te_0004", 1000), (engine.id, save.gold));
+        string pending = Path.Combine(Application.persistentDataPath, "equipment-operations-1-" + TorsaVia.NetSession.AccountId + ".json");
+        Town.Settle(() => File.Exists(pending) && File.ReadAllText(pending) == "[]", 25000);
+        Game.Key(KeyCode.X);
+        Game.Key(KeyCode.X);
+
+        engine = WithEngine(save, 4000);
+        Game.Key(KeyCode.DownArrow, 1);
+        Game.Key(KeyCode.Z);
+        Assert.Empty(Town.Choices());
+        Assert.Equal("te_0003", engine.id);
+    }
+}

@@ -1,12 +1,14 @@
 using System;
 using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
 // Job 52: engine upgrade (TalkEngineUpgrade → TankEquipListPanel → UpgradeEnginePanel). The next models come from
 // ItemData.upgradeEngineId; a model change costs 1.5× the price difference and each armour level
 // MathUtil.GetUpgradeEngineDefMoney. Online the engine must carry a server instance id and the change is reported
-// (EquipmentOperationReporter, op 94), kept on disk until the server answers.
+// (EquipmentOperationReporter, op 94); the server records it.
 public class EngineUpgradeTests : IClassFixture<GameServerFixture>, IDisposable
 {
     readonly GameServerFixture m_Server;
@@ -24,6 +26,18 @@ public class EngineUpgradeTests : IClassFixture<GameServerFixture>, IDisposable
         Game.Key(KeyCode.Z);
         Assert.True(UpgradeEnginePanel.GetInstance().gameObject.activeInHierarchy);
         return engine;
+    }
+
+    /// <summary>Whether the server's state holds the reported operation (its equipmentOps record).</summary>
+    bool ServerRecorded(string op, string instanceId)
+    {
+        try
+        {
+            var state = JObject.Parse(File.ReadAllText(Path.Combine(m_Server.DataDir, "state.json")));
+            return state.Descendants().OfType<JObject>().Any(o => (string)o["op"] == op && (string)o["instanceId"] == instanceId);
+        }
+        catch (IOException) { return false; }
+        catch (Newtonsoft.Json.JsonException) { return false; }
     }
 
     static string Talk => Town.Shown("Canvas/UpgradeEnginePanel/Bottom");
@@ -69,8 +83,7 @@ public class EngineUpgradeTests : IClassFixture<GameServerFixture>, IDisposable
         Game.Key(KeyCode.Z);
         Town.Choose("确定");
         Assert.Equal(("te_0004", 1000), (engine.id, save.gold));
-        string pending = Path.Combine(Application.persistentDataPath, "equipment-operations-1-" + TorsaVia.NetSession.AccountId + ".json");
-        Town.Settle(() => File.Exists(pending) && File.ReadAllText(pending) == "[]", 25000);
+        Town.Settle(() => ServerRecorded("engine", "EQ-engine-1"), 25000);
         Game.Key(KeyCode.X);
         Game.Key(KeyCode.X);
 

@@ -7,9 +7,15 @@ using Xunit;
 // from the bag, the warehouse and the tanks' cargo into legend factors (legendDropLevel × star each). Composing
 // (LegendComposePanel) moves the affix of a legend piece onto a plain piece of the same type at star 1 for
 // 3 × legendDropLevel factors and gold; the legend piece is used up. Forging (LegendSmithPanel) raises the star for
-// 3 × legendDropLevel × star factors and gold, up to 1 + legendDropLevel×(1+周目)/10.
-public class LegendServiceTests
+// 3 × legendDropLevel × star factors and gold, up to 1 + legendDropLevel×(1+周目)/10. One-key decomposing is handed
+// to the hot-update world (HotfixBridge "onekey_decompose" → GameHotfix.OneKeyDecompose), which submits every legend
+// piece to the server (op 57, decompose); the factors are mailed.
+public class LegendServiceTests : IClassFixture<GameServerFixture>, IDisposable
 {
+    readonly GameServerFixture m_Server;
+    public LegendServiceTests(GameServerFixture server) { m_Server = server; }
+    public void Dispose() { Town.GoOffline(); }
+
     static ItemInstance Legend(string id, int star) => new ItemInstance(id, 1) { affixId = "affix_xuli", affixStar = star };
 
     static void Open(string service)
@@ -89,5 +95,23 @@ public class LegendServiceTests
         Game.Key(KeyCode.Z);
         Assert.Contains("已达上限", Town.Shown("Canvas/LegendSmithPanel/Bottom"));
         Assert.Equal(3, gun.affixStar);
+    }
+
+    [Fact]
+    public void OneKeyDecomposingHandsEveryLegendPieceToTheServer()
+    {
+        var save = Town.OnlineNewGame(m_Server);
+        Town.LoadHotWorld(m_Server);
+        var plain = new ItemInstance("ea_0005", 1);
+        var legend = Legend("ea_0005", 2);
+        var stored = Legend("ea_0002", 1);
+        save.items.AddRange(new[] { plain, legend });
+        save.warehouseList.Add(stored);
+        Open("一键分解");
+        Town.Settle(() => save.legendDecomposeNum == 2);
+
+        Assert.Equal(new[] { plain }, save.items.Where(i => i.id == "ea_0005"));
+        Assert.Empty(save.warehouseList);
+        Assert.Equal(0, save.legend);
     }
 }

@@ -51,8 +51,7 @@ public class TankRentalTests : IClassFixture<GameServerFixture>, IDisposable
         Town.Choose("还车");
         Town.Choose("租赁战车");
         Town.Next("无法归还");
-        Town.Choose("没事");
-        Town.Next();
+        Town.Leave();
         Assert.Contains(tank, save.tanks);
 
         save.actors[0].tankId = null;

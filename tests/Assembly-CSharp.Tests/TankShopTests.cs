@@ -117,8 +117,9 @@ public class TankShopTests : IClassFixture<GameServerFixture>, IDisposable
     {
         InTank(1000);
         Town.TalkTo("HumanShop");
-        Town.Choose("没事！");
+        Town.Leave();
         Town.TalkTo("TankShop");
+        Town.WaitSaid("这里经营着战车道具和装备");
         Game.Until(() => Town.Choices().Length > 0, 10);
         Assert.Contains("买炮弹", Town.Choices());
     }

@@ -83,6 +83,15 @@ internal static class Town
         Game.Key(KeyCode.Z, 5);
     }
 
+    /// <summary>Leaves the talk with B on its choices (the last choice, "没事"). An A that ends the talk would also
+    /// reach the player in the same frame and start the talk again.</summary>
+    public static void Leave()
+    {
+        Game.Until(() => Choices().Length > 0, 10);
+        Game.Key(KeyCode.X, 5);
+        Assert.False(Talking);
+    }
+
     /// <summary>What the talk box says now (empty when it is closed).</summary>
     public static string Said()
     {
@@ -166,6 +175,25 @@ internal static class Town
         PointAt("http://127.0.0.1:1");
     }
 
+    /// <summary>
+    /// Saves to the cloud and enters the game again with that save, as LoginPanel.EnterGameFlow does for an account
+    /// that has one (CloudSaveManager.PullAsync → SaveManager.EnterOnlineCloud → the Game scene).
+    /// </summary>
+    public static SavePlayer ReturnWithCloudSave()
+    {
+        SaveManager.Save();
+        CloudSaveManager.PushCheckpointNow();
+        Settle(() => !CloudSaveManager.UploadInFlight && !CloudSaveManager.LocalHasUnsyncedChanges);
+        var pull = Await(CloudSaveManager.PullAsync());
+        Assert.True(pull.Ok && pull.Exists, pull.Message);
+        var before = GameManager.GetInstance();
+        SaveManager.EnterOnlineCloud(pull.SavePlayer);
+        UnityEngine.SceneManagement.SceneManager.LoadScene(SceneID.Game);
+        Game.Until(() => GameManager.GetInstance() != null && GameManager.GetInstance() != before && GameManager.GetInstance().player != null, 10);
+        Game.Frames(10);
+        return SaveManager.GetSavePlayer();
+    }
+
     /// <summary>Leaves the server so the next test plays offline again.</summary>
     public static void GoOffline()
     {
@@ -179,4 +207,20 @@ internal static class Town
         if (client != null && client.Connected) client.ForceClose();
         Game.Frames(2);
     }
+}
+
+/// <summary>The server stand-in giving every new account 1000 diamonds (PROGRAM_START_DIAMONDS), for the jobs that
+/// spend them (the diamond tank, diamond refinement).</summary>
+public sealed class RichServerFixture : IDisposable
+{
+    public readonly GameServerFixture Server;
+
+    public RichServerFixture()
+    {
+        Environment.SetEnvironmentVariable("PROGRAM_START_DIAMONDS", "1000");
+        try { Server = new GameServerFixture(); }
+        finally { Environment.SetEnvironmentVariable("PROGRAM_START_DIAMONDS", null); }
+    }
+
+    public void Dispose() { Server.Dispose(); }
 }

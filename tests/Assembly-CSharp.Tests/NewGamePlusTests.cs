@@ -1,0 +1,64 @@
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// Job 58: new game+ (Talk周目). With no rented tank out and every bounty done (none configured here), the next 周目
+// keeps the hero, items (but the important ones), tanks and gold, and resets the rest (SavePlayer.OnNewZhoumu: party,
+// names, events, quests, bounties, renown, position, 周目+1); the game is saved and quits.
+public class NewGamePlusTests
+{
+    static void AskNextCycle()
+    {
+        Town.TalkTo("Zhoumu");
+        Town.Choose("下一周目");
+    }
+
+    [Fact]
+    public void TheNextCycleKeepsPartyItemsAndTanksResetsTheRestAndQuits()
+    {
+        var save = Game.NewGame();
+        var tool = new ItemInstance("tt_0003", 1);
+        var note = new ItemInstance("hf_zhangyushao", 1) { itemType = ItemType.HumanImportant };
+        save.items.Add(tool);
+        save.items.Add(note);
+        save.gold = 777;
+        save.actors[0].tankId = save.tanks[0].id;
+        save.nameDic[save.tanks[0].id] = "战车1";
+        save.UpdateEventStat("hideshopatm", 1);
+        save.renownDic["laduo"] = 5;
+        int tanks = save.tanks.Count;
+        AskNextCycle();
+        Town.Next("游戏将会退出");
+
+        try
+        {
+            Assert.True(EngineLoop.QuitRequested);
+            Assert.Equal(1, save.gameZhoumu);
+            Assert.Equal(new[] { "main1" }, save.actors.Select(a => a.id));
+            Assert.Null(save.actors[0].tankId);
+            Assert.Equal(new[] { "main1" }, save.nameDic.Keys);
+            Assert.Contains(tool, save.items);
+            Assert.DoesNotContain(note, save.items);
+            Assert.Equal((777, tanks), (save.gold, save.tanks.Count));
+            Assert.Empty(save.eventDic);
+            Assert.Empty(save.renownDic);
+            Assert.Equal(("主角家", -4.5f, 1.5f), (save.locId, save.locX, save.locY));
+        }
+        finally
+        {
+            typeof(EngineLoop).GetProperty("QuitRequested").SetValue(null, false);
+        }
+    }
+
+    [Fact]
+    public void ARentedTankStillOutBlocksTheNextCycle()
+    {
+        var save = Game.NewGame();
+        save.tanks.Add(new TankStat("tank_rent01", true) { isRent = true });
+        AskNextCycle();
+        Town.Next("还有租车没还");
+        Assert.Equal(0, save.gameZhoumu);
+        Assert.False(EngineLoop.QuitRequested);
+    }
+}

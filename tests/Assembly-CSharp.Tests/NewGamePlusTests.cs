@@ -3,7 +3,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// Job 58: new game+ (Talk周目). With no rented tank out and every bounty done (none configured here), the next 周目
+// Job 58: new game+ (Talk周目). With no rented tank out and every bounty (DataUtil.wantedConfigDic) done, the next 周目
 // keeps the hero, items (but the important ones), tanks and gold, and resets the rest (SavePlayer.OnNewZhoumu: party,
 // names, events, quests, bounties, renown, position, 周目+1); the game is saved and quits.
 public class NewGamePlusTests
@@ -28,6 +28,7 @@ public class NewGamePlusTests
         save.UpdateEventStat("hideshopatm", 1);
         save.renownDic["laduo"] = 5;
         int tanks = save.tanks.Count;
+        foreach (var wanted in DataUtil.wantedConfigDic.Keys) save.wantedRecords.Add(new WantedRecord(wanted, 1));
         AskNextCycle();
         Town.Next("游戏将会退出");
 
@@ -43,6 +44,7 @@ public class NewGamePlusTests
             Assert.Equal((777, tanks), (save.gold, save.tanks.Count));
             Assert.Empty(save.eventDic);
             Assert.Empty(save.renownDic);
+        Assert.Empty(save.wantedRecords);
             Assert.Equal(("主角家", -4.5f, 1.5f), (save.locId, save.locX, save.locY));
         }
         finally
@@ -52,12 +54,18 @@ public class NewGamePlusTests
     }
 
     [Fact]
-    public void ARentedTankStillOutBlocksTheNextCycle()
+    public void ARentedTankStillOutOrABountyLeftBlocksTheNextCycle()
     {
         var save = Game.NewGame();
-        save.tanks.Add(new TankStat("tank_rent01", true) { isRent = true });
+        var rented = new TankStat("tank_rent01", true) { isRent = true };
+        save.tanks.Add(rented);
         AskNextCycle();
         Town.Next("还有租车没还");
+
+        save.tanks.Remove(rented);
+        Assert.NotEmpty(DataUtil.wantedConfigDic);
+        AskNextCycle();
+        Town.Next("还有赏金首没有消灭");
         Assert.Equal(0, save.gameZhoumu);
         Assert.False(EngineLoop.QuitRequested);
     }

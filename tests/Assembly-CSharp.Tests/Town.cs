@@ -1,9 +1,5 @@
 using System;
-using System.Diagnostics;
 using System.Linq;
-using System.Reflection;
-using System.Threading;
-using System.Threading.Tasks;
 using TorsaVia;
 using UnityEngine;
 using UnityEngine.UI;
@@ -12,8 +8,7 @@ using Xunit;
 // The town-service tests (jobs 41–59) walk up to a service NPC on the test map 测试镇 (Resources/Prefab/GameScene):
 // every NPC stands on row y = 2.5 with a TP_END "<name>Spot" right below it; the player arrives there facing up and
 // presses A, the way PlayerContorlNew reaches NpcControl.OnStartTalk (or the machine's I_Event).
-// Online, the game joins the server stand-in as LoginPanel and ServerSelectLogic do (connect, register, log in,
-// enter the zone), then starts the new game, so the save belongs to that account.
+// Online, the game joins the server stand-in through the title's login form (TitleLogin).
 internal static class Town
 {
     public const string Map = "测试镇";
@@ -72,12 +67,7 @@ internal static class Town
     public static void Choose(string text)
     {
         try { Game.Until(() => Choices().Contains(text), 10); }
-        catch (TimeoutException)
-        {
-            var gm = GameManager.GetInstance();
-            var pc = gm.player.GetComponent<PlayerContorlNew>();
-            throw new TimeoutException($"no choice {text}: choices=[{string.Join(",", Choices())}] said={Said()} pause={gm.isPause} pos={gm.player.transform.position} dir={pc.directionRecord} mv={pc.MoveableNow} op={pc.canOperate} scene={gm.activeGameSceneId} ui={MenuPanel.GetInstance().activeUI}");
-        }
+        catch (TimeoutException) { throw new TimeoutException("no choice \"" + text + "\": choices [" + string.Join(",", Choices()) + "], the talk says \"" + Said() + "\""); }
         int index = Array.IndexOf(Choices(), text);
         for (int i = 0; i < index; i++) Game.Key(KeyCode.DownArrow, 1);
         Game.Key(KeyCode.Z, 5);
@@ -121,92 +111,47 @@ internal static class Town
     public static string Shown(string path) => string.Join("|", Game.Texts(path));
 
     /// <summary>Runs frames in real time until done (the server answers on its own threads).</summary>
-    public static void Settle(Func<bool> done, int ms = 10000)
-    {
-        var sw = Stopwatch.StartNew();
-        while (!done() && sw.ElapsedMilliseconds < ms) { Game.Frames(1); Thread.Sleep(1); }
-        if (!done()) throw new TimeoutException("the game did not get there in " + ms + "ms");
-    }
+    public static void Settle(Func<bool> done, int ms = 10000) { TitleLogin.Pump(done, ms / 1000f); }
 
-    static T Await<T>(Task<T> task) { Settle(() => task.IsCompleted); return task.Result; }
+    static string s_User;
 
-    /// <summary>A new game of a new account on the server stand-in, zone 1.</summary>
+    /// <summary>A new account's new game, through the title's login form against the server stand-in
+    /// (TitleLogin: register, log in, zone 1, name the hero); returns in town, online.</summary>
     public static SavePlayer OnlineNewGame(GameServerFixture server)
     {
-        Game.Boot();
-        var net = NetManager.Instance;
-        Assert.True(Await(net.ConnectToZoneAsync("127.0.0.1", server.Port)));
-        string user = "tf" + Guid.NewGuid().ToString("N").Substring(0, 10);
-        Assert.Equal(0, Await(net.RequestAsync(1, new RegisterReq { username = user, password = "abc123", deviceId = "tf" })).code);
-        var login = JsonUtility.FromJson<LoginResult>(Await(net.RequestAsync(2, new LoginReq { username = user, password = "abc123", version = "0.1" })).data);
-        NetSession.AccountId = login.accountId;
-        NetSession.Username = login.username;
-        NetSession.Token = login.token;
-        SaveManager.BindOnlineAccount(login.accountId);
-        SaveManager.OnlineMode = true;
-        ServerSelectLogic.SelectZone(new ZoneInfo { serverId = 1, name = "1区", host = "127.0.0.1", port = server.Port });
-        Settle(() => EquipmentGrantClient.Available && NetSession.ServerId == 1);
-        return Game.NewGame();
+        TitleLogin.Point(server);
+        string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+        s_User = "tf" + tag;
+        return TitleLogin.NewOnlineHero(s_User, "阿尔" + tag);   // hero names are unique on a server
     }
 
     /// <summary>
-    /// Loads the hot-update world (GameHotfix.dll) from the server's patch root through the game's own update check
-    /// (HotfixBootstrap.RetryFailedCheck → HotfixUpdater). The harness booted against an unreachable patch root and the
-    /// game reads its address settings once, so the test points them at the server and lets the game read them again.
-    /// </summary>
-    public static void LoadHotWorld(GameServerFixture server)
-    {
-        PointAt("http://127.0.0.1:" + server.PatchPort);
-        HotfixBootstrap.RetryFailedCheck();
-        Settle(() => HotfixBootstrap.Domain != null, 20000);
-    }
-
-    static void PointAt(string patchRoot)
-    {
-        Environment.SetEnvironmentVariable("PROGRAM_PATCH_ROOT", patchRoot);
-        typeof(ServerAddressConfig).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-    }
-
-    /// <summary>Unloads the hot-update world again, so the next tests run on the native fallbacks as booted.</summary>
-    static void UnloadHotWorld()
-    {
-        if (HotfixBootstrap.Domain == null) return;
-        typeof(HotfixBootstrap).GetProperty("Domain").SetValue(null, null);
-        PointAt("http://127.0.0.1:1");
-    }
-
-    /// <summary>
-    /// Saves to the cloud and enters the game again with that save, as LoginPanel.EnterGameFlow does for an account
-    /// that has one (CloudSaveManager.PullAsync → SaveManager.EnterOnlineCloud → the Game scene).
+    /// Saves to the cloud and logs in again through the title with that account: LoginPanel.EnterGameFlow pulls the
+    /// cloud save (CloudSaveManager.PullAsync) and enters the game with it.
     /// </summary>
     public static SavePlayer ReturnWithCloudSave()
     {
         SaveManager.Save();
         CloudSaveManager.PushCheckpointNow();
         Settle(() => !CloudSaveManager.UploadInFlight && !CloudSaveManager.LocalHasUnsyncedChanges);
-        var pull = Await(CloudSaveManager.PullAsync());
-        Assert.True(pull.Ok && pull.Exists, pull.Message);
         var before = GameManager.GetInstance();
-        SaveManager.EnterOnlineCloud(pull.SavePlayer);
-        UnityEngine.SceneManagement.SceneManager.LoadScene(SceneID.Game);
-        Game.Until(() => GameManager.GetInstance() != null && GameManager.GetInstance() != before && GameManager.GetInstance().player != null, 10);
-        Game.Frames(10);
+        TitleLogin.OpenTitle();
+        TitleLogin.LogIn(s_User, "abc123");
+        TitleLogin.Pump(() => TitleLogin.InTown && GameManager.GetInstance() != before);
+        TitleLogin.Frames(10);
         return SaveManager.GetSavePlayer();
     }
 
-    /// <summary>Leaves the server so the next test plays offline again.</summary>
-    public static void GoOffline()
+    /// <summary>Loads the hot-update world (GameHotfix.dll) from the server's patch root through the game's own
+    /// update check (TitleLogin.EnsureHotfix → HotfixBootstrap.RetryFailedCheck).</summary>
+    public static void LoadHotWorld(GameServerFixture server)
     {
-        UnloadHotWorld();
-        SaveManager.OnlineMode = false;
-        EquipmentGrantClient.SetSupported(false);
-        ServerBattleDropClient.SetServerDropSupported(false);
-        RealtimeUdpClient.Start(null, 0, null);
-        NetSession.Reset();
-        var client = NetManager.Instance == null ? null : NetManager.Instance.Client;
-        if (client != null && client.Connected) client.ForceClose();
-        Game.Frames(2);
+        TitleLogin.SetAddress(server.Port, "http://127.0.0.1:" + server.PatchPort);
+        TitleLogin.EnsureHotfix();
     }
+
+    /// <summary>Leaves the server so the next test plays offline again.</summary>
+    public static void GoOffline() { TitleLogin.Leave(); }
 }
 
 /// <summary>The server stand-in giving every new account 1000 diamonds (PROGRAM_START_DIAMONDS), for the jobs that

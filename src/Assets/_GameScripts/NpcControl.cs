@@ -89,6 +89,7 @@ public class NpcControl : MonoBehaviour {
         }
 
         if (talkBase != null) {
+            shopList = npcShopList != null ? npcShopList.GetItemList() : new List<string>();
             TalkManager.GetInstance().StartTalkNotInstantiate(gameObject, () => {
                 if (npcStep != null) {
                     npcStep.enabled = true;

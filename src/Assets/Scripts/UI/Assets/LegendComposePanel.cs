@@ -93,7 +93,7 @@ public class LegendComposePanel : MonoBehaviour
         if (selectedItem == null)
         {
             RenderResult("先选择一件非传说装备");
-            pageRes = SaveManager.GetSavePlayer().GetLegendItemByPage(pageIndex, 7);
+            pageRes = SaveManager.GetSavePlayer().GetLegendItemByPage(pageIndex, 7, false);
         }
         else
         {

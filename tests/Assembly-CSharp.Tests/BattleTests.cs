@@ -1,0 +1,204 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Part E of the player's jobs (battle), through the yard of 主角家 (an encounter zone with EG_00001, the 巨蚁), the ant
+// standing in the yard (a fixed map enemy) and the clinic 拉多明奇. The battle menu: Z confirms, X cancels, left/right
+// move between 攻击 乘降 特技 工具 辅助 逃跑.
+
+// Job 32: a random battle in the yard; the hero attacks until the ant falls, gets its EXP and gold and is back where he
+// stood; escaping ends the battle with nothing won; defending is announced and guards the hero for the round.
+public class RandomBattleTests
+{
+    [Fact]
+    public void AttackingTheYardAntWinsItsExpAndGoldAndTheHeroWalksOnFromTheSameCell()
+    {
+        var save = Game.NewGame();
+        var hero = save.actors[0];
+        Vector3 at = Fight.StepIntoTheYardUntilAnEncounter();
+        Assert.Contains("攻击", Fight.Shown());
+        Assert.Contains("逃跑", Fight.Shown());
+
+        Fight.AttackUntilTheBattleEnds();
+
+        Assert.Equal(6, hero.exp);
+        Assert.Equal(12, save.gold);
+        Assert.True(hero.hp > 0 && hero.hp <= hero.GetHpMax());
+        Assert.Equal("主角家", GameManager.GetInstance().activeGameSceneId);
+        Assert.True(Vector3.Distance(at, Fight.Player.transform.position) < 0.01f);
+        Assert.False(GameManager.GetInstance().isPause);
+        Assert.Equal(1, save.killedEnmeyNum);
+    }
+
+    [Fact]
+    public void EscapingEndsTheBattleWithoutSpoilsAndDefendingIsAnnounced()
+    {
+        var save = Game.NewGame();
+        var hero = save.actors[0];
+        Fight.StepIntoTheYardUntilAnEncounter();
+
+        Fight.Choose(4);                       // 辅助 → 防御
+        Game.Key(KeyCode.Z, 10);
+        Fight.WaitForTheMenu();
+        Assert.Contains(Fight.Messages(), t => t.Contains("阿尔在防御"));
+
+        UnityEngine.Random.InitState(7);
+        for (int round = 0; round < 10 && Fight.InBattle; round++)
+        {
+            Fight.Choose(5);                   // 逃跑
+            Fight.WaitForTheMenu();
+        }
+        Assert.False(Fight.InBattle);
+        Game.Until(() => !GameManager.GetInstance().isPause, 5);
+        Assert.Equal(0, hero.exp);
+        Assert.Equal(0, save.gold);
+        Assert.Equal("主角家", GameManager.GetInstance().activeGameSceneId);
+    }
+}
+
+// Job 33: the ant standing in the yard starts a fight when talked to; no escape from it; beaten, it is gone for good.
+public class MapEnemyTests
+{
+    [Fact]
+    public void TheYardAntFightsWhenTalkedToCannotBeEscapedAndStaysGoneOnceBeaten()
+    {
+        var save = Game.NewGame();
+        Fight.Walk(KeyCode.DownArrow, 2);
+        Fight.Walk(KeyCode.RightArrow, 8);
+        Fight.Walk(KeyCode.DownArrow, 2);
+        Fight.Face(KeyCode.DownArrow);
+        Fight.Seen.Clear();
+        Game.Key(KeyCode.Z, 5);
+        Fight.WaitForTheMenu();
+        Assert.True(Fight.InBattle);
+
+        Fight.Choose(5);                       // 逃跑 is refused
+        Fight.WaitForTheMenu();
+        Assert.Contains(Fight.Messages(), t => t.Contains("被怪物包围了"));
+        Assert.True(Fight.InBattle);
+
+        Fight.AttackUntilTheBattleEnds();
+        Assert.Equal(1, save.GetEventStat("主角家-Ant"));
+        Assert.False(GameObject.FindObjectsOfType<Event_MapEnemyNormal>().Any());
+        Assert.Equal(6, save.actors[0].exp);
+    }
+}
+
+// Job 34: a party wiped out wakes up in the clinic 拉多明奇, brought back by 明奇's shock at full HP.
+public class PartyWipeTests
+{
+    [Fact]
+    public void AWipedPartyIsShockedBackToFullHpByMingqiInTheClinic()
+    {
+        var save = Game.NewGame();
+        var hero = save.actors[0];
+        hero.hp = 1;
+        Fight.StepIntoTheYardUntilAnEncounter();
+        for (int round = 0; round < 20 && Fight.InBattle; round++)
+        {
+            Fight.Choose(4);                   // 辅助 → 防御 until the ant gets through
+            Game.Key(KeyCode.Z, 10);
+            Fight.WaitForTheMenu();
+        }
+        Game.Until(() => GameManager.GetInstance().activeGameSceneId == "拉多明奇", 10);
+        Game.Until(() => TalkPanel.GetInstance().gameObject.activeSelf, 10);
+        Assert.Contains("明奇", Fight.Shown());
+
+        for (int i = 0; i < 10 && TalkPanel.GetInstance().gameObject.activeSelf; i++) Game.Key(KeyCode.Z, 90);
+        Game.Until(() => !GameManager.GetInstance().isPause, 30);
+        Assert.Equal(hero.GetHpMax(), hero.hp);
+        Assert.Equal(1, save.mingqiTimes);
+        Assert.Equal(0, hero.exp);
+        var before = Fight.Player.transform.position;
+        Fight.Walk(KeyCode.LeftArrow, 1);
+        Assert.Equal(before + Vector3.left, Fight.Player.transform.position);
+    }
+}
+
+file static class Fight
+{
+    internal static PlayerContorlNew Player => GameManager.GetInstance().player.GetComponent<PlayerContorlNew>();
+    internal static bool InBattle => GameManager.GetInstance().BattleSceneBusy();
+
+    internal static void Walk(KeyCode key, int n)
+    {
+        Game.Until(() => Player.MoveableNow && !GameManager.GetInstance().isPause, 5);
+        for (int i = 0; i < n; i++)
+        {
+            var before = Player.targetPosition;
+            InputDevice.HoldKey(key, true);
+            for (int f = 0; f < 60 && Player.targetPosition == before; f++) Game.Frames(1);
+            InputDevice.HoldKey(key, false);
+            Game.Frames(20);
+        }
+    }
+
+    internal static void Face(KeyCode key)
+    {
+        InputDevice.HoldKey(key, true);
+        Game.Frames(3);
+        InputDevice.HoldKey(key, false);
+        Game.Frames(3);
+    }
+
+    /// <summary>Walks into the yard and up and down in it until the ant turns up (each step adds 0.025–0.05 of an
+    /// encounter, so it takes at most 40); returns the cell the hero stood on, with the battle menu open.</summary>
+    internal static Vector3 StepIntoTheYardUntilAnEncounter()
+    {
+        Walk(KeyCode.DownArrow, 2);
+        Walk(KeyCode.RightArrow, 6);
+        for (int i = 0; i < 60 && !InBattle; i++) Walk(i % 2 == 0 ? KeyCode.DownArrow : KeyCode.UpArrow, 1);
+        Assert.True(InBattle);
+        Seen.Clear();
+        var at = Player.targetPosition;
+        WaitForTheMenu();
+        return at;
+    }
+
+    /// <summary>Runs the battle until the command menu waits for the hero, or the battle is over.</summary>
+    internal static void WaitForTheMenu()
+    {
+        Game.Until(() =>
+        {
+            Note();
+            if (!InBattle) return true;
+            var menu = BattleMenuPanel.GetInstance();
+            if (menu != null && menu.activeUI == menu.gameObject) return true;
+            var msg = BattleMsgPanel.GetInstance();
+            if (msg != null && msg.gameObject.activeInHierarchy && Game.Find("BattleCanvas/BattleMsgPanel") != null) InputDevice.PressKey(KeyCode.Z);
+            return false;
+        }, 60);
+        Game.Frames(2);
+    }
+
+    /// <summary>Moves the menu cursor from 攻击 to the n-th command and confirms it.</summary>
+    internal static void Choose(int n)
+    {
+        for (int i = 0; i < n; i++) Game.Key(KeyCode.RightArrow, 2);
+        Game.Key(KeyCode.Z, 1);
+        for (int i = 0; i < 10; i++) { Game.Frames(1); Note(); }
+    }
+
+    internal static void AttackUntilTheBattleEnds()
+    {
+        for (int round = 0; round < 30 && InBattle; round++)
+        {
+            Game.Key(KeyCode.Z, 10);           // 攻击 → the target
+            Game.Key(KeyCode.Z, 10);           // the ant
+            WaitForTheMenu();
+        }
+        Assert.False(InBattle);
+        Game.Until(() => !GameManager.GetInstance().isPause, 10);
+    }
+
+    internal static System.Collections.Generic.List<string> Shown() => Game.Texts("Canvas").Concat(Game.Texts("BattleCanvas")).ToList();
+    /// <summary>Every battle message shown since the battle began.</summary>
+    internal static readonly System.Collections.Generic.List<string> Seen = new System.Collections.Generic.List<string>();
+    static void Note()
+    {
+        var last = BattleMsgPanel.LastMsg;
+        if (!string.IsNullOrEmpty(last) && (Seen.Count == 0 || Seen[Seen.Count - 1] != last)) Seen.Add(last);
+    }
+    internal static System.Collections.Generic.List<string> Messages() { Note(); return Seen; }
+}

@@ -112,6 +112,123 @@ public class LootTests
     }
 }
 
+// Job 25: the tank fax (R) needs someone aboard a tank that carries a 战车传真; it lists only the towns visited and sends
+// the party to the chosen town's landing point on the world map.
+public class TeleportTests
+{
+    [Fact]
+    public void TheTankFaxNeedsATankAndAFaxAndSendsThePartyToAVisitedTown()
+    {
+        var save = Game.NewGame();
+        var gm = GameManager.GetInstance();
+        Game.Until(() => Walker.Player.MoveableNow, 5);
+        Game.Key(KeyCode.E, 60);
+        Assert.Contains("没有乘坐战车,\n无法使用传真！", Walker.Shown());
+        Game.Key(KeyCode.X, 10);
+        Assert.False(gm.isPause);
+
+        var tank = save.tanks.First(t => t.id == "tank_meikawa");
+        save.actors[0].tankId = tank.id;
+        Game.Key(KeyCode.E, 60);
+        Assert.Contains("没有战车携带传真", Walker.Shown());
+        Game.Key(KeyCode.X, 10);
+
+        tank.items.Add(new ItemInstance("tt_0001", 1, false));
+        Game.Key(KeyCode.E, 10);
+        Assert.True(TeleportPanel.GetInstance().gameObject.activeSelf);
+        Assert.DoesNotContain("拉多", Game.Texts("Canvas/TeleportPanel/Main"));
+        Game.Key(KeyCode.X, 10);
+        Assert.False(TeleportPanel.GetInstance().gameObject.activeSelf);
+        Assert.False(gm.isPause);
+
+        save.OnArriveTown("laduo");              // as the walk into the clinic does
+        Game.Key(KeyCode.E, 10);
+        Assert.Equal(new[] { "拉多" }, Game.Texts("Canvas/TeleportPanel/Main"));
+        Game.Key(KeyCode.Z, 10);
+        Game.Until(() => Walker.Map == "大地图" && !gm.isPause, 5);
+        Assert.Equal(new Vector2(0.5f, 0.5f), (Vector2)Walker.Player.transform.position);
+    }
+}
+
+// Job 28: a tank nobody has named yet is named when the hero first presses A on it; the name can't be empty.
+public class NewTankTests
+{
+    [Fact]
+    public void AnUnnamedTankAsksForANameAndIsTheHeroesOnceNamed()
+    {
+        var save = Game.NewGame();
+        var gm = GameManager.GetInstance();
+        var tank = save.tanks.First(t => t.id == "tank_meikawa");
+        tank.locId = "主角家"; tank.locX = -4.5f; tank.locY = -0.5f; tank.directionRecord = "Down";
+        gm.OnChangeGameSceneCreateStopTank();   // as entering the map does for the tanks parked on it
+        Walker.Walk(KeyCode.DownArrow, 2);
+        Game.Key(KeyCode.Z, 10);
+
+        Assert.True(GetnamePanel.GetInstance().gameObject.activeSelf);
+        Assert.Contains("请为新战车取个名字", Walker.Shown());
+        Program.Type("Canvas/GetnamePanel/InputField", "  ");
+        Program.Click("Canvas/GetnamePanel/Yes");
+        Assert.Contains("名字不能为空", Walker.Shown());
+        Assert.False(save.nameDic.ContainsKey(tank.id));
+
+        Program.Type("Canvas/GetnamePanel/InputField", " 红狼号 ");
+        Program.Click("Canvas/GetnamePanel/Yes");
+        Game.Frames(5);
+        Assert.False(GetnamePanel.GetInstance().gameObject.activeSelf);
+        Assert.Equal("红狼号", save.nameDic[tank.id]);
+        Assert.False(gm.isPause);
+
+        // named now: A on it only says whose it is
+        Game.Key(KeyCode.Z, 60);
+        Assert.Contains(Walker.Shown(), t => t.Contains("有 红狼号"));
+    }
+}
+
+// Job 29: a mine hidden in the floor goes off once, hurting the party on foot fully and a tank's SP by a fifth; acid
+// in the body eats HP every fourth step but never kills.
+public class MapHazardTests
+{
+    [Fact]
+    public void AHiddenMineHurtsOnceAndIsGoneForGood()
+    {
+        var save = Game.NewGame();
+        var hero = save.actors[0];
+        int hp = hero.hp;
+        Walker.Walk(KeyCode.DownArrow, 3);
+        Walker.Walk(KeyCode.LeftArrow, 2);
+        Game.Until(() => !GameManager.GetInstance().isPause, 5);
+        Assert.Equal(hp - 10, hero.hp);
+        Assert.Equal(1, save.GetEventStat("主角家-Mine"));
+        Assert.Null(GameObject.Find("Mine"));
+
+        Walker.Walk(KeyCode.RightArrow, 1);
+        Walker.Walk(KeyCode.LeftArrow, 1);
+        Assert.Equal(hp - 10, hero.hp);
+    }
+
+    [Fact]
+    public void MapDamageHitsTanksForAFifthAndAcidNeverKills()
+    {
+        var save = Game.NewGame();
+        var gm = GameManager.GetInstance();
+        var hero = save.actors[0];
+        var tank = save.tanks.First(t => t.id == "tank_meikawa");
+        hero.tankId = tank.id;
+        tank.sp = 100;
+        int hp = hero.hp;
+        Assert.True(gm.OnGetMapDamage(50));
+        Assert.Equal((hp, 90), (hero.hp, tank.sp));
+        hero.tankId = null;
+
+        hero.zhongsuan = 7;
+        hero.hp = 10;
+        Walker.Walk(KeyCode.DownArrow, 4);
+        Assert.Equal(3, hero.hp);
+        Walker.Walk(KeyCode.UpArrow, 4);
+        Assert.Equal(1, hero.hp);
+    }
+}
+
 file static class Walker
 {
     internal static PlayerContorlNew Player => GameManager.GetInstance().player.GetComponent<PlayerContorlNew>();

@@ -229,6 +229,43 @@ public class MapHazardTests
     }
 }
 
+// Job 30: the mechanic waiting in the house joins when spoken to: the party grows, he is named, follows the hero, and
+// the join is remembered so he is not offered again.
+public class RecruitTests
+{
+    [Fact]
+    public void TheMechanicJoinsIsNamedAndFollowsTheHero()
+    {
+        var save = Game.NewGame();
+        var gm = GameManager.GetInstance();
+        Walker.Walk(KeyCode.DownArrow, 1);
+        Walker.Walk(KeyCode.LeftArrow, 1);
+        Walker.Face(KeyCode.LeftArrow);
+        Game.Key(KeyCode.Z, 60);
+        Assert.Contains("新的伙伴加入了!", Walker.Shown());
+        Game.Key(KeyCode.Z, 10);
+        Game.Until(() => Walker.Shown().Contains("请确认伙伴名字！"), 10);
+        Game.Key(KeyCode.Z, 10);
+        Assert.True(GetnamePanel.GetInstance().gameObject.activeSelf);
+        Assert.Equal("机械师", Game.Find("Canvas/GetnamePanel/InputField").GetComponent<UnityEngine.UI.InputField>().text);
+        Program.Type("Canvas/GetnamePanel/InputField", "小明");
+        Program.Click("Canvas/GetnamePanel/Yes");
+        Game.Frames(10);
+
+        Assert.Equal(new[] { "main1", "main2" }, save.actors.Select(a => a.id));
+        Assert.Equal("小明", save.nameDic["main2"]);
+        Assert.Equal(1, save.GetEventStat("JoinTeam_main2"));
+        Assert.Single(gm.teamFollower);
+        Assert.False(gm.isPause);
+        Assert.Null(GameObject.Find("Mechanic"));
+
+        // he follows: one step on, he stands where the hero was
+        var was = Walker.Player.transform.position;
+        Walker.Walk(KeyCode.RightArrow, 1);
+        Assert.True(Vector2.Distance(was, gm.teamFollower[0].transform.position) < 0.01f);
+    }
+}
+
 file static class Walker
 {
     internal static PlayerContorlNew Player => GameManager.GetInstance().player.GetComponent<PlayerContorlNew>();

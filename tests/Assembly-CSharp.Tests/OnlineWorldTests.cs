@@ -1,0 +1,220 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using TorsaVia;
+using UnityEngine;
+using Xunit;
+
+// Parts D and E online: a new hero's game logs in and enters zone 1 of the server stand-in (GameServerFixture) and
+// plays in 主角家; other devices are raw NetClients of the same server.
+
+// Job 31: two players in the same map see each other. Another device of another account enters 主角家 too (ops 12/13):
+// its reply lists the hero where he stands, the game draws the other player (push 9200) and moves him as he moves, and
+// the other device sees the hero step.
+public class SameScreenTests : IClassFixture<GameServerFixture>, IDisposable
+{
+    readonly GameServerFixture m_Server;
+    public SameScreenTests(GameServerFixture server) { m_Server = server; Online.Point(server); }
+    public void Dispose() { Online.Leave(); }
+
+    [Fact]
+    public void TwoPlayersInTheSameMapSeeEachOtherAndTheOtherWalks()
+    {
+        var other = NewDevice("hunter_s2");
+        Online.NewHero("hunter_s1", register: true);
+        Online.Pump(() => GameManager.GetInstance().player.GetComponent<PlayerContorlNew>().MoveableNow);
+        long me = NetSession.AccountId;
+        var hero = GameManager.GetInstance().player.transform.position;
+
+        var enter = Online.Request(other, 12, new EnterSceneReq { locId = "主角家", x = -2.5f, y = -0.5f, dir = "Down", unitId = "main1" });
+        Assert.Equal(0, enter.code);
+        var seen = JsonUtility.FromJson<EnterSceneResult>(enter.data).players.Single(p => p.accountId == me);
+        Assert.Equal((hero.x, hero.y), (seen.x, seen.y));
+
+        GameObject avatar = null;
+        Online.Pump(() => (avatar = GameObject.Find("Remote_" + OtherId)) != null);
+        Assert.Equal(new Vector2(-2.5f, -0.5f), (Vector2)avatar.transform.position);
+
+        Assert.Equal(0, Online.Request(other, 13, new SceneMoveReq { x = -1.5f, y = -0.5f, dir = "Right", unitId = "main1", seq = 1 }).code);
+        Online.Pump(() => Vector2.Distance(avatar.transform.position, new Vector2(-1.5f, -0.5f)) < 0.01f);
+
+        // and the other device sees the hero step
+        var moved = new TaskCompletionSource<ScenePlayerInfo>();
+        other.OnServerPush += m =>
+        {
+            if (m.op != 9200) return;
+            var push = JsonUtility.FromJson<ScenePushMsg>(m.data);
+            if (push.player.accountId == me && push.player.x > hero.x + 0.5f) moved.TrySetResult(push.player);
+        };
+        var player = GameManager.GetInstance().player.GetComponent<PlayerContorlNew>();
+        InputDevice.HoldKey(KeyCode.RightArrow, true);
+        Online.Pump(() => player.targetPosition != hero);
+        InputDevice.HoldKey(KeyCode.RightArrow, false);
+        Online.Pump(() => moved.Task.IsCompleted);
+        Assert.Equal(("主角家", hero.x + 1, hero.y), (moved.Task.Result.locId, moved.Task.Result.x, moved.Task.Result.y));
+
+        // a device in another map is not drawn
+        var third = NewDevice("hunter_s3");
+        Assert.Equal(0, Online.Request(third, 12, new EnterSceneReq { locId = "拉多明奇", x = 0.5f, y = -2.5f, dir = "Down", unitId = "main1" }).code);
+        Online.Pump(() => false, 1, throwOnTimeout: false);
+        Assert.Null(GameObject.Find("Remote_" + ThirdId));
+    }
+
+    long OtherId, ThirdId;
+
+    NetClient NewDevice(string user)
+    {
+        var (c, id) = Online.Device(m_Server, user, register: true);
+        if (OtherId == 0) OtherId = id; else ThirdId = id;
+        return c;
+    }
+}
+
+// Job 39: a battle cut off (the game closed mid-fight) is stored on the server each round (op 41); on the next entry
+// to the zone the game asks for it (op 42), rebuilds the enemies with the HP they had left and carries on; the end of
+// the battle clears it on the server.
+public class BattleSnapshotTests : IClassFixture<GameServerFixture>, IDisposable
+{
+    readonly GameServerFixture m_Server;
+    public BattleSnapshotTests(GameServerFixture server)
+    {
+        m_Server = server;
+        Online.Point(server);
+        // the game asks once per zone and process: this test is a fresh start of the game
+        typeof(BattleSnapshotFeature).GetField("_askedForServer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, -1L);
+    }
+    public void Dispose() { Online.Leave(); }
+
+    [Fact]
+    public void ABattleLeftOffIsResumedWithTheEnemiesHpLeftAndClearedWhenItEnds()
+    {
+        var (device, _) = Online.Device(m_Server, "hunter_b1", register: true);
+        var cut = new BattleSnapshotFeature.BattleSnapshotDto { tag = "", turn = 3, enemies = "Enemy_0001@0@20", hp = "5", names = "受伤的巨蚁", pos = "0.00,0.00" };
+        Assert.Equal(0, Online.Request(device, 41, new BattleSnapshotFeature.BattleSnapshotReqDto { data = JsonUtility.ToJson(cut) }).code);
+        device.ForceClose();
+
+        Online.NewHero("hunter_b1", register: false);
+        Online.Pump(() => BattleManager.GetInstance() != null && BattleManager.GetInstance().battlers.Any(b => b.battlerTeam == BattlerTeam.Enemy), 20);
+        Online.Pump(() => BattleMsgPanel.LastMsg == "战斗继续！", 20);
+        var ant = BattleManager.GetInstance().battlers.Single(b => b.battlerTeam == BattlerTeam.Enemy);
+        Assert.Equal(("Enemy_0001", 5, 20, "受伤的巨蚁"), (ant.id, ant.enemyHp, ant.enemyHpMax, ant.battlerName));
+
+        var save = SaveManager.GetSavePlayer();
+        for (int round = 0; round < 20 && GameManager.GetInstance().BattleSceneBusy(); round++)
+        {
+            var menu = BattleMenuPanel.GetInstance();
+            if (menu != null && menu.activeUI == menu.gameObject) { Online.Key(KeyCode.Z); Online.Key(KeyCode.Z); }
+            else Online.Key(KeyCode.Z);
+        }
+        Assert.False(GameManager.GetInstance().BattleSceneBusy());
+        Assert.Equal(6, save.actors[0].exp);
+
+        var (again, _) = Online.Device(m_Server, "hunter_b1", register: false);
+        Online.Pump(() => false, 1, throwOnTimeout: false);
+        var left = JsonUtility.FromJson<BattleSnapshotFeature.BattleSnapshotResultDto>(Online.Request(again, 42, null).data);
+        Assert.True(string.IsNullOrEmpty(left.data));
+    }
+}
+
+file static class Online
+{
+    internal static void Point(GameServerFixture server)
+    {
+        Game.Boot();
+        Environment.SetEnvironmentVariable("PROGRAM_DATA", Path.Combine(Path.GetTempPath(), "program-tests-" + Guid.NewGuid().ToString("N")));
+        PlayerPrefs.Reload();
+        SetAddress(server.Port, "http://127.0.0.1:" + server.PatchPort);
+    }
+
+    internal static void Leave()
+    {
+        var net = NetManager.Instance;
+        if (net != null && net.Connected) net.Client.ForceClose();
+        if (net != null) net.ClearKicked();
+        KickNoticeDialog.Close();
+        NetSession.Reset();
+        SaveManager.OnlineMode = false;
+        SaveManager.BindOnlineAccount(0);
+        CloudSaveManager.ResetSessionState();
+        EquipmentGrantClient.SetSupported(false);
+        SetAddress(1, "http://127.0.0.1:1");
+        Pump(() => false, 0.1f, throwOnTimeout: false);
+    }
+
+    /// <summary>Another device: connects, (registers,) logs in and enters the zone; returns it and its account id.</summary>
+    internal static (NetClient, long) Device(GameServerFixture server, string user, bool register)
+    {
+        var c = new NetClient();
+        Assert.True(GameServerFixture.Pump(c.ConnectAsync("127.0.0.1", server.Port)));
+        if (register) Assert.Equal(0, Request(c, 1, new RegisterReq { username = user, password = "abc123", deviceId = "dev-" + user }).code);
+        var login = Request(c, 2, new LoginReq { username = user, password = "abc123", version = "0.1" });
+        var result = JsonUtility.FromJson<LoginResult>(login.data);
+        Assert.Equal(0, Request(c, 6, new EnterZoneReq { token = result.token }).code);
+        return (c, result.accountId);
+    }
+
+    internal static void Key(KeyCode key)
+    {
+        InputDevice.PressKey(key);
+        Pump(() => false, 0.5f, throwOnTimeout: false);
+    }
+
+    internal static NetMsg Request(NetClient c, int op, object payload)
+    {
+        var done = new TaskCompletionSource<NetMsg>();
+        c.Send(op, payload, m => done.TrySetResult(m));
+        return GameServerFixture.Pump(done.Task);
+    }
+
+    internal static void SetAddress(int port, string patchRoot)
+    {
+        var a = ServerAddressConfig.Current;
+        a.Host = "127.0.0.1";
+        a.Port = port;
+        a.Root = patchRoot;
+    }
+
+    /// <summary>Runs frames, with a short real pause each for the server's replies, until done.</summary>
+    internal static void Pump(Func<bool> done, float seconds = 20, bool throwOnTimeout = true)
+    {
+        var sw = Stopwatch.StartNew();
+        while (!done())
+        {
+            if (sw.Elapsed.TotalSeconds > seconds)
+            {
+                if (throwOnTimeout) throw new TimeoutException("the game did not get there in " + seconds + "s");
+                return;
+            }
+            Program.Frame();
+            Thread.Sleep(1);
+        }
+    }
+
+    /// <summary>A new hero (offline, in 主角家) whose game then logs in and enters zone 1 of the server the way the
+    /// title's login and ServerSelectLogic do (ops 1, 2, 6), so it plays online from here.</summary>
+    internal static SavePlayer NewHero(string user, bool register)
+    {
+        var save = Game.NewGame();
+        var mgr = NetManager.Instance;
+        Assert.True(GameServerFixture.Pump(mgr.EnsureConnectedAsync()));
+        if (register) Assert.Equal(0, GameServerFixture.Pump(mgr.RequestAsync(1, new RegisterReq { username = user, password = "abc123", deviceId = "dev-" + user })).code);
+        var login = JsonUtility.FromJson<LoginResult>(GameServerFixture.Pump(mgr.RequestAsync(2, new LoginReq { username = user, password = "abc123", version = "0.1" })).data);
+        NetSession.Username = user;
+        NetSession.Token = login.token;
+        var zone = GameServerFixture.Pump(mgr.RequestAsync(6, new EnterZoneReq { token = login.token }));
+        Assert.Equal(0, zone.code);
+        var entered = JsonUtility.FromJson<EnterZoneResult>(zone.data);
+        NetSession.AccountId = entered.accountId;
+        NetSession.ServerId = entered.serverId > 0 ? entered.serverId : 1;
+        NetSession.ServerName = "1区";
+        NetSession.ResumeToken = entered.resumeToken ?? "";
+        NetSession.ZoneHost = "127.0.0.1";
+        NetSession.UdpPort = entered.udpPort;
+        RealtimeUdpClient.Start(NetSession.ZoneHost, NetSession.UdpPort, NetSession.ResumeToken);
+        SaveManager.OnlineMode = true;
+        return save;
+    }
+}

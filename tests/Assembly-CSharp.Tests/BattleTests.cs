@@ -11,6 +11,8 @@ using Xunit;
 // stood; escaping ends the battle with nothing won; defending is announced and guards the hero for the round.
 public class RandomBattleTests
 {
+    public RandomBattleTests() { Fight.FreshStart(); }
+
     [Fact]
     public void AttackingTheYardAntWinsItsExpAndGoldAndTheHeroWalksOnFromTheSameCell()
     {
@@ -60,6 +62,8 @@ public class RandomBattleTests
 // Job 33: the ant standing in the yard starts a fight when talked to; no escape from it; beaten, it is gone for good.
 public class MapEnemyTests
 {
+    public MapEnemyTests() { Fight.FreshStart(); }
+
     [Fact]
     public void TheYardAntFightsWhenTalkedToCannotBeEscapedAndStaysGoneOnceBeaten()
     {
@@ -88,6 +92,8 @@ public class MapEnemyTests
 // Job 34: a party wiped out wakes up in the clinic 拉多明奇, brought back by 明奇's shock at full HP.
 public class PartyWipeTests
 {
+    public PartyWipeTests() { Fight.FreshStart(); }
+
     [Fact]
     public void AWipedPartyIsShockedBackToFullHpByMingqiInTheClinic()
     {
@@ -106,7 +112,7 @@ public class PartyWipeTests
         Assert.Contains("明奇", Fight.Shown());
 
         for (int i = 0; i < 10 && TalkPanel.GetInstance().gameObject.activeSelf; i++) Game.Key(KeyCode.Z, 90);
-        Game.Until(() => !GameManager.GetInstance().isPause, 30);
+        Game.Until(() => !StoryHelper.GetInstance().isStorying && Fight.Player.MoveableNow && !GameManager.GetInstance().isPause, 30);
         Assert.Equal(hero.GetHpMax(), hero.hp);
         Assert.Equal(1, save.mingqiTimes);
         Assert.Equal(0, hero.exp);
@@ -116,8 +122,120 @@ public class PartyWipeTests
     }
 }
 
+// Job 35: the hunter office in the house gives the intel on the wanted 巨蚁 and pays its bounty (gold and 拉多 renown)
+// once it has been killed, and only once.
+public class BountyTests
+{
+    public BountyTests() { Fight.FreshStart(); }
+
+    [Fact]
+    public void TheOfficeTellsOfTheAntAndPaysItsBountyOnceItIsKilled()
+    {
+        var save = Game.NewGame();
+        Fight.Walk(KeyCode.DownArrow, 2);
+        Fight.Walk(KeyCode.RightArrow, 7);
+        Fight.Walk(KeyCode.UpArrow, 3);
+        Fight.Face(KeyCode.UpArrow);
+        Game.Key(KeyCode.Z, 90);
+        Assert.Contains("这里是猎人事务所，\n有什么事吗？", Fight.Shown());
+        Game.Key(KeyCode.Z, 90);                  // 听情报！
+        Game.Key(KeyCode.Z, 120);                 // 巨蚁
+        Assert.Contains(Fight.Shown(), t => t.StartsWith("巨蚁在主角家的院子里出没"));
+        Game.Key(KeyCode.Z, 90);
+        Game.Key(KeyCode.X, 90);                  // 不听了！
+        Game.Key(KeyCode.DownArrow, 2);
+        Game.Key(KeyCode.Z, 120);                 // 领赏金！ before the kill
+        Assert.Contains(Fight.Shown(), t => t.Contains("还没有可以领取的赏金"));
+        Game.Key(KeyCode.X, 30);
+        Assert.False(GameManager.GetInstance().isPause);
+
+        Fight.Walk(KeyCode.DownArrow, 4);
+        Fight.EncounterHere();
+        Fight.AttackUntilTheBattleEnds();
+        var record = save.wantedRecords.Single();
+        Assert.Equal(("Enemy_0001", false), (record.wantedId, record.receiveGold));
+
+        Fight.Walk(KeyCode.UpArrow, (int)Math.Round(2.5f - Fight.Player.transform.position.y));
+        Fight.Face(KeyCode.UpArrow);
+        int gold = save.gold;
+        Game.Key(KeyCode.Z, 90);
+        Game.Key(KeyCode.DownArrow, 2);
+        Game.Key(KeyCode.Z, 150);                 // 领赏金！
+        Assert.Contains(Fight.Shown(), t => t.StartsWith("打败巨蚁啦！恭喜恭喜！\n赏金300收好了！"));
+        Assert.Equal(gold + 300, save.gold);
+        Assert.Equal(10, save.GetRenownValue("laduo"));
+        Assert.True(record.receiveGold);
+        for (int i = 0; i < 5 && GameManager.GetInstance().isPause; i++) Game.Key(KeyCode.X, 60);
+        Assert.False(GameManager.GetInstance().isPause);
+
+        Game.Key(KeyCode.Z, 90);
+        Game.Key(KeyCode.DownArrow, 2);
+        Game.Key(KeyCode.Z, 120);
+        Assert.Contains(Fight.Shown(), t => t.Contains("还没有可以领取的赏金"));
+        Assert.Equal(gold + 300, save.gold);
+        Game.Key(KeyCode.X, 30);
+        Assert.False(GameManager.GetInstance().isPause);
+    }
+}
+
+// Job 36: Garvimex shows up for a hunter who has every bounty; his random legend challenge is a battle of legend
+// enemies, counted against a daily limit that turns the hunter away once used up.
+public class GarvimexTests
+{
+    public GarvimexTests() { Fight.FreshStart(); }
+
+    [Fact]
+    public void GarvimexOffersALegendBattleUntilTheDailyLimitIsUsed()
+    {
+        var save = Game.NewGame();
+        Assert.False(GameObject.Find("Garvimex") != null);
+        save.OnKillWanted("Enemy_0001");          // every bounty of the game is done
+        Fight.Walk(KeyCode.DownArrow, 5);
+        Fight.Walk(KeyCode.LeftArrow, 1);         // through the clinic and back: the house is laid out anew
+        Game.Until(() => GameManager.GetInstance().activeGameSceneId == "拉多明奇" && Fight.Player.MoveableNow, 5);
+        Fight.Walk(KeyCode.DownArrow, 1);
+        Game.Until(() => GameManager.GetInstance().activeGameSceneId == "主角家" && Fight.Player.MoveableNow, 5);
+        Assert.NotNull(GameObject.Find("Garvimex"));
+
+        Fight.Walk(KeyCode.UpArrow, 3);
+        Fight.Walk(KeyCode.RightArrow, 8);
+        Fight.Walk(KeyCode.UpArrow, 3);
+        Fight.Face(KeyCode.UpArrow);
+
+        for (int i = 0; i < RuntimeTuning.LegendChallengeDailyLimit; i++) save.AddDailyStat("legendChallenge");
+        Game.Key(KeyCode.Z, 90);
+        Assert.Contains("找我有什么事情？", Fight.Shown());
+        Game.Key(KeyCode.Z, 90);                  // 随机传说挑战
+        Assert.Contains(Fight.Shown(), t => t.Contains("今天的次数用完啦"));
+        Game.Key(KeyCode.X, 30);
+        Assert.False(Fight.InBattle);
+
+        save.dailyStatDic["legendChallenge"] = RuntimeTuning.LegendChallengeDailyLimit - 1;
+        Game.Key(KeyCode.Z, 90);
+        Game.Key(KeyCode.Z, 90);
+        Game.Key(KeyCode.Z, 30);                  // 当心了！
+        Fight.WaitForTheMenu();
+        Assert.True(Fight.InBattle);
+        Assert.Equal(RuntimeTuning.LegendChallengeDailyLimit, save.GetDailyStat("legendChallenge"));
+        Assert.All(BattleManager.GetInstance().battlers.Where(b => b.battlerTeam == BattlerTeam.Enemy), b => Assert.True(b.legendLevel > 0));
+
+        UnityEngine.Random.InitState(3);
+        for (int round = 0; round < 20 && Fight.InBattle; round++)
+        {
+            Fight.Choose(5);
+            Fight.WaitForTheMenu();
+        }
+        Assert.False(Fight.InBattle);
+        Game.Until(() => !GameManager.GetInstance().isPause, 10);
+    }
+}
+
 file static class Fight
 {
+    /// <summary>A battle leaves its return point in BattleParam.locId, which the next GameManager.Start takes for the
+    /// hero's position; each test starts as a fresh process would.</summary>
+    internal static void FreshStart() { BattleParam.locId = null; }
+
     internal static PlayerContorlNew Player => GameManager.GetInstance().player.GetComponent<PlayerContorlNew>();
     internal static bool InBattle => GameManager.GetInstance().BattleSceneBusy();
 
@@ -154,6 +272,15 @@ file static class Fight
         var at = Player.targetPosition;
         WaitForTheMenu();
         return at;
+    }
+
+    /// <summary>Steps up and down from a yard cell until the ant turns up; the battle menu open.</summary>
+    internal static void EncounterHere()
+    {
+        for (int i = 0; i < 60 && !InBattle; i++) Walk(i % 2 == 0 ? KeyCode.UpArrow : KeyCode.DownArrow, 1);
+        Assert.True(InBattle);
+        Seen.Clear();
+        WaitForTheMenu();
     }
 
     /// <summary>Runs the battle until the command menu waits for the hero, or the battle is over.</summary>

@@ -9,6 +9,8 @@ using Xunit;
 // and cell; a map that can't be had keeps the player where he is.
 public class MapTravelTests
 {
+    public MapTravelTests() { Walker.FreshStart(); }
+
     [Fact]
     public void WalkingOntoTheExitTakesThePlayerToTheClinicAndTheSaveRemembersIt()
     {
@@ -47,6 +49,8 @@ public class MapTravelTests
 // Job 26: A in front of an NPC starts its talk; the sister at home offers a rest and lets the hero go when he declines.
 public class NpcTalkTests
 {
+    public NpcTalkTests() { Walker.FreshStart(); }
+
     [Fact]
     public void TheSisterGreetsTheHeroByNameAndOffersARest()
     {
@@ -75,6 +79,8 @@ public class NpcTalkTests
 // says so and stays closed for a later try.
 public class LootTests
 {
+    public LootTests() { Walker.FreshStart(); }
+
     [Fact]
     public void AGoldChestPaysOnceAndRemembersItWasOpened()
     {
@@ -116,6 +122,8 @@ public class LootTests
 // the party to the chosen town's landing point on the world map.
 public class TeleportTests
 {
+    public TeleportTests() { Walker.FreshStart(); }
+
     [Fact]
     public void TheTankFaxNeedsATankAndAFaxAndSendsThePartyToAVisitedTown()
     {
@@ -153,6 +161,8 @@ public class TeleportTests
 // Job 28: a tank nobody has named yet is named when the hero first presses A on it; the name can't be empty.
 public class NewTankTests
 {
+    public NewTankTests() { Walker.FreshStart(); }
+
     [Fact]
     public void AnUnnamedTankAsksForANameAndIsTheHeroesOnceNamed()
     {
@@ -188,6 +198,8 @@ public class NewTankTests
 // in the body eats HP every fourth step but never kills.
 public class MapHazardTests
 {
+    public MapHazardTests() { Walker.FreshStart(); }
+
     [Fact]
     public void AHiddenMineHurtsOnceAndIsGoneForGood()
     {
@@ -233,6 +245,8 @@ public class MapHazardTests
 // the join is remembered so he is not offered again.
 public class RecruitTests
 {
+    public RecruitTests() { Walker.FreshStart(); }
+
     [Fact]
     public void TheMechanicJoinsIsNamedAndFollowsTheHero()
     {
@@ -245,6 +259,7 @@ public class RecruitTests
         Assert.Contains("新的伙伴加入了!", Walker.Shown());
         Game.Key(KeyCode.Z, 10);
         Game.Until(() => Walker.Shown().Contains("请确认伙伴名字！"), 10);
+        Game.Frames(10);
         Game.Key(KeyCode.Z, 10);
         Assert.True(GetnamePanel.GetInstance().gameObject.activeSelf);
         Assert.Equal("机械师", Game.Find("Canvas/GetnamePanel/InputField").GetComponent<UnityEngine.UI.InputField>().text);
@@ -268,6 +283,10 @@ public class RecruitTests
 
 file static class Walker
 {
+    /// <summary>A battle leaves its return point in BattleParam.locId, which the next GameManager.Start takes for the
+    /// hero's position; each test starts as a fresh process would.</summary>
+    internal static void FreshStart() { BattleParam.locId = null; }
+
     internal static PlayerContorlNew Player => GameManager.GetInstance().player.GetComponent<PlayerContorlNew>();
     internal static string Map => GameManager.GetInstance().activeGameSceneId;
 

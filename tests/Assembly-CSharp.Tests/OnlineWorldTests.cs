@@ -124,6 +124,7 @@ file static class Online
     internal static void Point(GameServerFixture server)
     {
         Game.Boot();
+        BattleParam.locId = null;               // a battle's return point left by an earlier test (see BattleTests)
         Environment.SetEnvironmentVariable("PROGRAM_DATA", Path.Combine(Path.GetTempPath(), "program-tests-" + Guid.NewGuid().ToString("N")));
         PlayerPrefs.Reload();
         SetAddress(server.Port, "http://127.0.0.1:" + server.PatchPort);

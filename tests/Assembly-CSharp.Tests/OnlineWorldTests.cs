@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using TorsaVia;
 using UnityEngine;
 using Xunit;
@@ -119,6 +120,54 @@ public class BattleSnapshotTests : IClassFixture<GameServerFixture>, IDisposable
     }
 }
 
+// Job 37: co-op battle. With a party mate standing near him in the same map, the hero's encounter opens a battle room
+// on the server (op 29) that invites the mate (push 9402); when the mate leaves the room (op 30) the host fights on
+// alone and wins the battle as usual.
+public class TeamBattleTests : IClassFixture<GameServerFixture>, IDisposable
+{
+    readonly GameServerFixture m_Server;
+    public TeamBattleTests(GameServerFixture server) { m_Server = server; Online.Point(server); }
+    public void Dispose() { Online.Leave(); }
+
+    [Fact]
+    public void AnEncounterInvitesTheMateNearbyAndTheHostFinishesAloneWhenHeLeaves()
+    {
+        var (mate, _) = Online.Device(m_Server, "hunter_t2", register: true);
+        var pushes = new System.Collections.Concurrent.ConcurrentQueue<NetMsg>();
+        mate.OnServerPush += m => pushes.Enqueue(m);
+        var save = Online.NewHero("hunter_t1", register: true);
+        var gm = GameManager.GetInstance();
+        var player = gm.player.GetComponent<PlayerContorlNew>();
+        Online.Pump(() => player.MoveableNow);
+        Assert.Equal(0, Online.Request(mate, 12, new EnterSceneReq { locId = "主角家", x = -1.5f, y = -0.5f, dir = "Down", unitId = "main1" }).code);
+
+        // the party: the hero invites the mate (op 23, as the party window of the hot-update side does), who accepts
+        var invite = GameServerFixture.Pump(NetManager.Instance.RequestAsync(23, "{\"targetName\":\"hunter_t2\"}"));
+        Assert.Equal(0, invite.code);
+        long teamId = (long)JObject.Parse(invite.data)["teamId"];
+        Assert.Equal(0, Online.Request(mate, 24, "{\"teamId\":" + teamId + ",\"accept\":true}").code);
+        Online.Pump(() => TeamBattleClient.TeamMateCount == 1);
+
+        // into the yard until the ant turns up: the room opens and the mate is invited
+        Online.Walk(KeyCode.DownArrow, 2);
+        Online.Walk(KeyCode.RightArrow, 6);
+        for (int i = 0; i < 60 && !gm.BattleSceneBusy(); i++) Online.Walk(i % 2 == 0 ? KeyCode.DownArrow : KeyCode.UpArrow, 1);
+        Online.Pump(() => TeamBattleClient.CurrentRoomId > 0);
+        long room = TeamBattleClient.CurrentRoomId;
+        Assert.True(TeamBattleClient.HasRemoteMate);
+        Online.Pump(() => pushes.Any(m => m.op == 9402 && (int)JObject.Parse(m.data)["action"] == 1));
+        var invitation = JObject.Parse(pushes.First(m => m.op == 9402).data);
+        Assert.Equal(room, (long)invitation["roomId"]);
+
+        // the mate leaves; the host finishes the fight alone
+        Assert.Equal(0, Online.Request(mate, 30, "{\"roomId\":" + room + ",\"reason\":\"leave\",\"text\":\"离开\"}").code);
+        for (int round = 0; round < 40 && gm.BattleSceneBusy(); round++) Online.Key(KeyCode.Z);
+        Assert.False(gm.BattleSceneBusy());
+        Assert.Equal(6, save.actors[0].exp);
+        Assert.Equal(12, save.gold);
+    }
+}
+
 file static class Online
 {
     internal static void Point(GameServerFixture server)
@@ -155,6 +204,19 @@ file static class Online
         var result = JsonUtility.FromJson<LoginResult>(login.data);
         Assert.Equal(0, Request(c, 6, new EnterZoneReq { token = result.token }).code);
         return (c, result.accountId);
+    }
+
+    internal static void Walk(KeyCode key, int n)
+    {
+        var player = GameManager.GetInstance().player.GetComponent<PlayerContorlNew>();
+        for (int i = 0; i < n; i++)
+        {
+            var before = player.targetPosition;
+            InputDevice.HoldKey(key, true);
+            for (int f = 0; f < 60 && player.targetPosition == before; f++) Game.Frames(1);
+            InputDevice.HoldKey(key, false);
+            Pump(() => false, 0.3f, throwOnTimeout: false);
+        }
     }
 
     internal static void Key(KeyCode key)

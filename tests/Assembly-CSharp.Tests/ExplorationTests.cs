@@ -75,8 +75,8 @@ public class NpcTalkTests
     }
 }
 
-// Job 27: chests give their content once (an eventDic flag); equipment needs the server's op 61, so offline the chest
-// says so and stays closed for a later try.
+// Job 27: chests and things hidden underfoot give their content once (an eventDic flag); equipment needs the server's
+// op 61, so offline the chest says so and stays closed for a later try; a tank part needs a tank to carry it.
 public class LootTests
 {
     public LootTests() { Walker.FreshStart(); }
@@ -115,6 +115,31 @@ public class LootTests
         Assert.False(GameManager.GetInstance().isPause);
         Assert.Equal(0, save.GetEventStat("主角家-WeaponChest"));
         Assert.Equal(items, save.items.Count);
+    }
+
+    [Fact]
+    public void ATankPartHiddenUnderfootWaitsForATankAndThenGoesIntoItsCargo()
+    {
+        var save = Game.NewGame();
+        Walker.Walk(KeyCode.UpArrow, 2);
+        Walker.Walk(KeyCode.RightArrow, 1);
+        Game.Key(KeyCode.Z, 90);
+        Assert.Contains(Walker.Shown(), t => t.Contains("找到了战车传真！\n没有战车，无法拿取！"));
+        Game.Key(KeyCode.X, 30);
+        Assert.Equal(0, save.GetEventStat("主角家-Floorboard"));
+
+        var tank = save.tanks.First(t => t.id == "tank_meikawa");
+        save.nameDic[tank.id] = "红狼号";
+        save.actors[0].tankId = tank.id;
+        Game.Key(KeyCode.Z, 90);
+        Assert.Contains(Walker.Shown(), t => t.Contains("放进了红狼号的货仓！"));
+        Game.Key(KeyCode.X, 30);
+        Assert.Single(tank.items, i => i.id == "tt_0001");
+        Assert.Equal(1, save.GetEventStat("主角家-Floorboard"));
+
+        Game.Key(KeyCode.Z, 30);
+        Assert.False(GameManager.GetInstance().isPause);
+        Assert.Single(tank.items, i => i.id == "tt_0001");
     }
 }
 
@@ -194,8 +219,8 @@ public class NewTankTests
     }
 }
 
-// Job 29: a mine hidden in the floor goes off once, hurting the party on foot fully and a tank's SP by a fifth; acid
-// in the body eats HP every fourth step but never kills.
+// Job 29: a mine hidden in the floor goes off once, hurting the party on foot fully and a tank's SP by a fifth; a locked
+// door opens only with its card and stays open; acid in the body eats HP every fourth step but never kills.
 public class MapHazardTests
 {
     public MapHazardTests() { Walker.FreshStart(); }
@@ -216,6 +241,33 @@ public class MapHazardTests
         Walker.Walk(KeyCode.RightArrow, 1);
         Walker.Walk(KeyCode.LeftArrow, 1);
         Assert.Equal(hp - 10, hero.hp);
+    }
+
+    [Fact]
+    public void TheStoreDoorOpensOnlyWithItsCardAndStaysOpen()
+    {
+        var save = Game.NewGame();
+        Walker.Walk(KeyCode.UpArrow, 2);
+        Walker.Walk(KeyCode.RightArrow, 3);
+        Walker.Face(KeyCode.RightArrow);
+        Game.Key(KeyCode.Z, 60);
+        Assert.Contains(Walker.Shown(), t => t.Contains("前方储藏室的门挡住了路。"));
+        Assert.Contains("离开", Walker.Shown());
+        Assert.DoesNotContain(Walker.Shown(), t => t.StartsWith("使用"));
+        Game.Key(KeyCode.X, 30);
+        Assert.False(GameManager.GetInstance().isPause);
+        Walker.Walk(KeyCode.RightArrow, 1);
+        Assert.Equal(-1.5f, Walker.Player.transform.position.x, 3);
+
+        save.items.Add(new ItemInstance("ic_0001", 1, false));
+        Game.Key(KeyCode.Z, 60);
+        Assert.Contains("使用储藏室门卡", Walker.Shown());
+        Game.Key(KeyCode.Z, 60);
+        Assert.Contains(Walker.Shown(), t => t.Contains("储藏室的门被打开了！"));
+        Game.Key(KeyCode.X, 30);
+        Assert.Equal(1, save.GetEventStat("主角家-StoreDoor"));
+        Walker.Walk(KeyCode.RightArrow, 1);
+        Assert.Equal(-0.5f, Walker.Player.transform.position.x, 3);
     }
 
     [Fact]

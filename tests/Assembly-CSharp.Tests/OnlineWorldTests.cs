@@ -113,9 +113,8 @@ public class BattleSnapshotTests : IClassFixture<GameServerFixture>, IDisposable
         Assert.False(GameManager.GetInstance().BattleSceneBusy());
         Assert.Equal(6, save.actors[0].exp);
 
-        var (again, _) = Online.Device(m_Server, "hunter_b1", register: false);
         Online.Pump(() => false, 1, throwOnTimeout: false);
-        var left = JsonUtility.FromJson<BattleSnapshotFeature.BattleSnapshotResultDto>(Online.Request(again, 42, null).data);
+        var left = JsonUtility.FromJson<BattleSnapshotFeature.BattleSnapshotResultDto>(GameServerFixture.Pump(NetManager.Instance.RequestAsync(42, null)).data);
         Assert.True(string.IsNullOrEmpty(left.data));
     }
 }
@@ -173,6 +172,13 @@ file static class Online
     internal static void Point(GameServerFixture server)
     {
         Game.Boot();
+        // The game's NetClient posts its replies to the context it was made on (at boot); a later EngineLoop.Init
+        // (NetClientTests) gives the frame loop a new one, so the replies would never be run: give it back.
+        var client = NetManager.Instance != null ? NetManager.Instance.Client : null;
+        var made = client == null ? null : typeof(NetClient).GetField("_mainContext", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(client);
+        if (made is MainThreadContext ctx && ctx != EngineLoop.Context)
+            typeof(EngineLoop).GetProperty("Context").SetValue(null, ctx);
+        System.Threading.SynchronizationContext.SetSynchronizationContext(EngineLoop.Context);
         BattleParam.locId = null;               // a battle's return point left by an earlier test (see BattleTests)
         Environment.SetEnvironmentVariable("PROGRAM_DATA", Path.Combine(Path.GetTempPath(), "program-tests-" + Guid.NewGuid().ToString("N")));
         PlayerPrefs.Reload();
@@ -182,11 +188,11 @@ file static class Online
     internal static void Leave()
     {
         var net = NetManager.Instance;
+        NetSession.Reset();                     // offline first, so the dropped connection is not reconnected
+        SaveManager.OnlineMode = false;
         if (net != null && net.Connected) net.Client.ForceClose();
         if (net != null) net.ClearKicked();
         KickNoticeDialog.Close();
-        NetSession.Reset();
-        SaveManager.OnlineMode = false;
         SaveManager.BindOnlineAccount(0);
         CloudSaveManager.ResetSessionState();
         EquipmentGrantClient.SetSupported(false);

@@ -336,8 +336,13 @@ public class RecruitTests
 file static class Walker
 {
     /// <summary>A battle leaves its return point in BattleParam.locId, which the next GameManager.Start takes for the
-    /// hero's position; each test starts as a fresh process would.</summary>
-    internal static void FreshStart() { BattleParam.locId = null; }
+    /// hero's position; each test starts as a fresh process would, its thread posting the game's async work to the
+    /// frame loop.</summary>
+    internal static void FreshStart()
+    {
+        BattleParam.locId = null;
+        System.Threading.SynchronizationContext.SetSynchronizationContext(EngineLoop.Context);
+    }
 
     internal static PlayerContorlNew Player => GameManager.GetInstance().player.GetComponent<PlayerContorlNew>();
     internal static string Map => GameManager.GetInstance().activeGameSceneId;

@@ -8,7 +8,7 @@ using Xunit;
 // move between 攻击 乘降 特技 工具 辅助 逃跑.
 
 // Job 32: a random battle in the yard; the hero attacks until the ant falls, gets its EXP and gold and is back where he
-// stood; escaping ends the battle with nothing won; defending is announced and guards the hero for the round.
+// stood; escaping ends the battle with nothing won; defending is announced.
 public class RandomBattleTests
 {
     public RandomBattleTests() { Fight.FreshStart(); }

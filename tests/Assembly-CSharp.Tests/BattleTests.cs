@@ -31,6 +31,17 @@ public class RandomBattleTests
         Assert.True(Vector3.Distance(at, Fight.Player.transform.position) < 0.01f);
         Assert.False(GameManager.GetInstance().isPause);
         Assert.Equal(1, save.killedEnmeyNum);
+        Assert.Contains("Enemy_0001", save.tujianEnemys);   // the encyclopedia (job 23) learns the ant
+    }
+
+    [Fact]
+    public void AfterABattleTheNextGameStartsAtItsOwnStartingPoint()
+    {
+        Game.NewGame();
+        Fight.StepIntoTheYardUntilAnEncounter();
+        Fight.AttackUntilTheBattleEnds();
+        Game.NewGame();
+        Assert.Equal(new Vector2(GameSetting.START_POS_X, GameSetting.START_POS_Y), (Vector2)Fight.Player.transform.position);
     }
 
     [Fact]

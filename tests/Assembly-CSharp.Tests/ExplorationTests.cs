@@ -271,6 +271,22 @@ public class MapHazardTests
     }
 
     [Fact]
+    public void AMineThatKillsThePartyTakesItToMingqiInTheClinic()
+    {
+        var save = Game.NewGame();
+        var hero = save.actors[0];
+        hero.hp = 5;
+        Walker.Walk(KeyCode.DownArrow, 3);
+        Walker.Walk(KeyCode.LeftArrow, 2);
+        Game.Until(() => Walker.Shown().Any(t => t.Contains("全体阵亡")), 5);
+        Game.Key(KeyCode.Z, 30);
+        Game.Until(() => Walker.Map == "拉多明奇" && TalkPanel.GetInstance().gameObject.activeSelf, 5);
+        for (int i = 0; i < 10 && TalkPanel.GetInstance().gameObject.activeSelf; i++) Game.Key(KeyCode.Z, 90);
+        Game.Until(() => !GameManager.GetInstance().isPause, 30);
+        Assert.Equal(hero.GetHpMax(), hero.hp);
+    }
+
+    [Fact]
     public void MapDamageHitsTanksForAFifthAndAcidNeverKills()
     {
         var save = Game.NewGame();

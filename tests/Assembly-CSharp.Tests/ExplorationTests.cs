@@ -1,0 +1,390 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Part D of the player's jobs (world and exploration), through the first map 主角家 and the clinic 拉多明奇: the hero
+// walks with the arrow keys, interacts with Z (A) and reads what the panels show.
+
+// Job 24: walking onto an exit changes the map and puts the hero on the exit's landing point; the save records the map
+// and cell; a map that can't be had keeps the player where he is.
+public class MapTravelTests
+{
+    public MapTravelTests() { Walker.FreshStart(); }
+
+    [Fact]
+    public void WalkingOntoTheExitTakesThePlayerToTheClinicAndTheSaveRemembersIt()
+    {
+        var save = Game.NewGame();
+        Walker.Walk(KeyCode.DownArrow, 5);
+        Assert.Equal("主角家", Walker.Map);
+        Walker.Walk(KeyCode.LeftArrow, 1);
+        Game.Until(() => Walker.Map == "拉多明奇" && Walker.Player.MoveableNow, 5);
+        Assert.Equal(new Vector2(1.5f, -4.5f), (Vector2)Walker.Player.transform.position);
+
+        // what a save records (PositionSync, run by every online save): the map and the hero's cell
+        PositionSync.Apply(save);
+        Assert.Equal(("拉多明奇", 1.5f, -4.5f), (save.locId, save.locX, save.locY));
+
+        // and back through the clinic's exit to the house door
+        Walker.Walk(KeyCode.DownArrow, 1);
+        Game.Until(() => Walker.Map == "主角家" && Walker.Player.MoveableNow, 5);
+        Assert.Equal(new Vector2(-4.5f, -3.5f), (Vector2)Walker.Player.transform.position);
+    }
+
+    [Fact]
+    public void ATeleportToAMapThatIsNotThereLeavesThePlayerOnHisMapAndFreeToWalk()
+    {
+        Game.NewGame();
+        var gm = GameManager.GetInstance();
+        var before = Walker.Player.transform.position;
+        gm.OnTP("没有这张图", "Door");
+        Game.Wait(2);
+        Assert.Equal("主角家", Walker.Map);
+        Assert.Equal(before, Walker.Player.transform.position);
+        Walker.Walk(KeyCode.DownArrow, 1);
+        Assert.Equal(before + Vector3.down, Walker.Player.transform.position);
+    }
+}
+
+// Job 26: A in front of an NPC starts its talk; the sister at home offers a rest and lets the hero go when he declines.
+public class NpcTalkTests
+{
+    public NpcTalkTests() { Walker.FreshStart(); }
+
+    [Fact]
+    public void TheSisterGreetsTheHeroByNameAndOffersARest()
+    {
+        var save = Game.NewGame("阿尔");
+        int rests = save.restTimes;
+        Walker.Walk(KeyCode.RightArrow, 2);
+        Walker.Face(KeyCode.UpArrow);
+        Game.Key(KeyCode.Z, 120);
+
+        Assert.True(GameManager.GetInstance().isPause);
+        Assert.Contains("姐姐", Walker.Shown());
+        Assert.Contains(Walker.Shown(), t => t.StartsWith("阿尔回来啦！"));
+        Assert.Contains("好的！", Walker.Shown());
+        Assert.Contains("不用！", Walker.Shown());
+
+        // B picks the last choice, 不用！
+        Game.Key(KeyCode.X, 30);
+        Assert.DoesNotContain("好的！", Walker.Shown());
+        Assert.False(GameManager.GetInstance().isPause);
+        Assert.Equal(rests, save.restTimes);
+        Assert.Null(TalkBase.Current);
+    }
+}
+
+// Job 27: chests and things hidden underfoot give their content once (an eventDic flag); equipment needs the server's
+// op 61, so offline the chest says so and stays closed for a later try; a tank part needs a tank to carry it.
+public class LootTests
+{
+    public LootTests() { Walker.FreshStart(); }
+
+    [Fact]
+    public void AGoldChestPaysOnceAndRemembersItWasOpened()
+    {
+        var save = Game.NewGame();
+        save.gold = 0;
+        Walker.Walk(KeyCode.UpArrow, 2);
+        Walker.Walk(KeyCode.LeftArrow, 2);
+        Walker.Face(KeyCode.LeftArrow);
+        Game.Key(KeyCode.Z, 90);
+        Assert.Contains(Walker.Shown(), t => t.Contains("找到了100G"));
+        Assert.Equal(100, save.gold);
+        Assert.Equal(1, save.GetEventStat("主角家-Chest"));
+        Game.Key(KeyCode.Z, 30);
+        Assert.False(GameManager.GetInstance().isPause);
+
+        Game.Key(KeyCode.Z, 60);
+        Assert.Equal(100, save.gold);
+        Assert.False(GameManager.GetInstance().isPause);
+    }
+
+    [Fact]
+    public void OfflineAnEquipmentChestCannotBeEmptiedAndStaysClosed()
+    {
+        var save = Game.NewGame();
+        int items = save.items.Count;
+        Walker.Walk(KeyCode.UpArrow, 1);
+        Walker.Walk(KeyCode.LeftArrow, 2);
+        Walker.Face(KeyCode.LeftArrow);
+        Game.Key(KeyCode.Z, 120);
+        Assert.Contains(Walker.Shown(), t => t.Contains("网络异常，未能取得装备"));
+        Game.Key(KeyCode.X, 30);
+        Assert.False(GameManager.GetInstance().isPause);
+        Assert.Equal(0, save.GetEventStat("主角家-WeaponChest"));
+        Assert.Equal(items, save.items.Count);
+    }
+
+    [Fact]
+    public void ATankPartHiddenUnderfootWaitsForATankAndThenGoesIntoItsCargo()
+    {
+        var save = Game.NewGame();
+        Walker.Walk(KeyCode.UpArrow, 2);
+        Walker.Walk(KeyCode.RightArrow, 1);
+        Game.Key(KeyCode.Z, 90);
+        Assert.Contains(Walker.Shown(), t => t.Contains("找到了战车传真！\n没有战车，无法拿取！"));
+        Game.Key(KeyCode.X, 30);
+        Assert.Equal(0, save.GetEventStat("主角家-Floorboard"));
+
+        var tank = save.tanks.First(t => t.id == "tank_meikawa");
+        save.nameDic[tank.id] = "红狼号";
+        save.actors[0].tankId = tank.id;
+        Game.Key(KeyCode.Z, 90);
+        Assert.Contains(Walker.Shown(), t => t.Contains("放进了红狼号的货仓！"));
+        Game.Key(KeyCode.X, 30);
+        Assert.Single(tank.items, i => i.id == "tt_0001");
+        Assert.Equal(1, save.GetEventStat("主角家-Floorboard"));
+
+        Game.Key(KeyCode.Z, 30);
+        Assert.False(GameManager.GetInstance().isPause);
+        Assert.Single(tank.items, i => i.id == "tt_0001");
+    }
+}
+
+// Job 25: the tank fax (R) needs someone aboard a tank that carries a 战车传真; it lists only the towns visited and sends
+// the party to the chosen town's landing point on the world map.
+public class TeleportTests
+{
+    public TeleportTests() { Walker.FreshStart(); }
+
+    [Fact]
+    public void TheTankFaxNeedsATankAndAFaxAndSendsThePartyToAVisitedTown()
+    {
+        var save = Game.NewGame();
+        var gm = GameManager.GetInstance();
+        Game.Until(() => Walker.Player.MoveableNow, 5);
+        Game.Key(KeyCode.E, 60);
+        Assert.Contains("没有乘坐战车,\n无法使用传真！", Walker.Shown());
+        Game.Key(KeyCode.X, 10);
+        Assert.False(gm.isPause);
+
+        var tank = save.tanks.First(t => t.id == "tank_meikawa");
+        save.actors[0].tankId = tank.id;
+        Game.Key(KeyCode.E, 60);
+        Assert.Contains("没有战车携带传真", Walker.Shown());
+        Game.Key(KeyCode.X, 10);
+
+        tank.items.Add(new ItemInstance("tt_0001", 1, false));
+        Game.Key(KeyCode.E, 10);
+        Assert.True(TeleportPanel.GetInstance().gameObject.activeSelf);
+        Assert.DoesNotContain("拉多", Game.Texts("Canvas/TeleportPanel/Main"));
+        Game.Key(KeyCode.X, 10);
+        Assert.False(TeleportPanel.GetInstance().gameObject.activeSelf);
+        Assert.False(gm.isPause);
+
+        save.OnArriveTown("laduo");              // as the walk into the clinic does
+        Game.Key(KeyCode.E, 10);
+        Assert.Equal(new[] { "拉多" }, Game.Texts("Canvas/TeleportPanel/Main"));
+        Game.Key(KeyCode.Z, 10);
+        Game.Until(() => Walker.Map == "大地图" && !gm.isPause, 5);
+        Assert.Equal(new Vector2(0.5f, 0.5f), (Vector2)Walker.Player.transform.position);
+    }
+}
+
+// Job 28: a tank nobody has named yet is named when the hero first presses A on it; the name can't be empty.
+public class NewTankTests
+{
+    public NewTankTests() { Walker.FreshStart(); }
+
+    [Fact]
+    public void AnUnnamedTankAsksForANameAndIsTheHeroesOnceNamed()
+    {
+        var save = Game.NewGame();
+        var gm = GameManager.GetInstance();
+        var tank = save.tanks.First(t => t.id == "tank_meikawa");
+        tank.locId = "主角家"; tank.locX = -4.5f; tank.locY = -0.5f; tank.directionRecord = "Down";
+        gm.OnChangeGameSceneCreateStopTank();   // as entering the map does for the tanks parked on it
+        Walker.Walk(KeyCode.DownArrow, 2);
+        Game.Key(KeyCode.Z, 10);
+
+        Assert.True(GetnamePanel.GetInstance().gameObject.activeSelf);
+        Assert.Contains("请为新战车取个名字", Walker.Shown());
+        Program.Type("Canvas/GetnamePanel/InputField", "  ");
+        Program.Click("Canvas/GetnamePanel/Yes");
+        Assert.Contains("名字不能为空", Walker.Shown());
+        Assert.False(save.nameDic.ContainsKey(tank.id));
+
+        Program.Type("Canvas/GetnamePanel/InputField", " 红狼号 ");
+        Program.Click("Canvas/GetnamePanel/Yes");
+        Game.Frames(5);
+        Assert.False(GetnamePanel.GetInstance().gameObject.activeSelf);
+        Assert.Equal("红狼号", save.nameDic[tank.id]);
+        Assert.False(gm.isPause);
+
+        // named now: A on it only says whose it is
+        Game.Key(KeyCode.Z, 60);
+        Assert.Contains(Walker.Shown(), t => t.Contains("有 红狼号"));
+    }
+}
+
+// Job 29: a mine hidden in the floor goes off once, hurting the party on foot fully and a tank's SP by a fifth; a locked
+// door opens only with its card and stays open; acid in the body eats HP every fourth step but never kills.
+public class MapHazardTests
+{
+    public MapHazardTests() { Walker.FreshStart(); }
+
+    [Fact]
+    public void AHiddenMineHurtsOnceAndIsGoneForGood()
+    {
+        var save = Game.NewGame();
+        var hero = save.actors[0];
+        int hp = hero.hp;
+        Walker.Walk(KeyCode.DownArrow, 3);
+        Walker.Walk(KeyCode.LeftArrow, 2);
+        Game.Until(() => !GameManager.GetInstance().isPause, 5);
+        Assert.Equal(hp - 10, hero.hp);
+        Assert.Equal(1, save.GetEventStat("主角家-Mine"));
+        Assert.Null(GameObject.Find("Mine"));
+
+        Walker.Walk(KeyCode.RightArrow, 1);
+        Walker.Walk(KeyCode.LeftArrow, 1);
+        Assert.Equal(hp - 10, hero.hp);
+    }
+
+    [Fact]
+    public void TheStoreDoorOpensOnlyWithItsCardAndStaysOpen()
+    {
+        var save = Game.NewGame();
+        Walker.Walk(KeyCode.UpArrow, 2);
+        Walker.Walk(KeyCode.RightArrow, 3);
+        Walker.Face(KeyCode.RightArrow);
+        Game.Key(KeyCode.Z, 60);
+        Assert.Contains(Walker.Shown(), t => t.Contains("前方储藏室的门挡住了路。"));
+        Assert.Contains("离开", Walker.Shown());
+        Assert.DoesNotContain(Walker.Shown(), t => t.StartsWith("使用"));
+        Game.Key(KeyCode.X, 30);
+        Assert.False(GameManager.GetInstance().isPause);
+        Walker.Walk(KeyCode.RightArrow, 1);
+        Assert.Equal(-1.5f, Walker.Player.transform.position.x, 3);
+
+        save.items.Add(new ItemInstance("ic_0001", 1, false));
+        Game.Key(KeyCode.Z, 60);
+        Assert.Contains("使用储藏室门卡", Walker.Shown());
+        Game.Key(KeyCode.Z, 60);
+        Assert.Contains(Walker.Shown(), t => t.Contains("储藏室的门被打开了！"));
+        Game.Key(KeyCode.X, 30);
+        Assert.Equal(1, save.GetEventStat("主角家-StoreDoor"));
+        Walker.Walk(KeyCode.RightArrow, 1);
+        Assert.Equal(-0.5f, Walker.Player.transform.position.x, 3);
+    }
+
+    [Fact]
+    public void AMineThatKillsThePartyTakesItToMingqiInTheClinic()
+    {
+        var save = Game.NewGame();
+        var hero = save.actors[0];
+        hero.hp = 5;
+        Walker.Walk(KeyCode.DownArrow, 3);
+        Walker.Walk(KeyCode.LeftArrow, 2);
+        Game.Until(() => Walker.Shown().Any(t => t.Contains("全体阵亡")), 5);
+        Game.Key(KeyCode.Z, 30);
+        Game.Until(() => Walker.Map == "拉多明奇" && TalkPanel.GetInstance().gameObject.activeSelf, 5);
+        for (int i = 0; i < 10 && TalkPanel.GetInstance().gameObject.activeSelf; i++) Game.Key(KeyCode.Z, 90);
+        Game.Until(() => !GameManager.GetInstance().isPause, 30);
+        Assert.Equal(hero.GetHpMax(), hero.hp);
+    }
+
+    [Fact]
+    public void MapDamageHitsTanksForAFifthAndAcidNeverKills()
+    {
+        var save = Game.NewGame();
+        var gm = GameManager.GetInstance();
+        var hero = save.actors[0];
+        var tank = save.tanks.First(t => t.id == "tank_meikawa");
+        hero.tankId = tank.id;
+        tank.sp = 100;
+        int hp = hero.hp;
+        Assert.True(gm.OnGetMapDamage(50));
+        Assert.Equal((hp, 90), (hero.hp, tank.sp));
+        hero.tankId = null;
+
+        hero.zhongsuan = 7;
+        hero.hp = 10;
+        Walker.Walk(KeyCode.DownArrow, 4);
+        Assert.Equal(3, hero.hp);
+        Walker.Walk(KeyCode.UpArrow, 4);
+        Assert.Equal(1, hero.hp);
+    }
+}
+
+// Job 30: the mechanic waiting in the house joins when spoken to: the party grows, he is named, follows the hero, and
+// the join is remembered so he is not offered again.
+public class RecruitTests
+{
+    public RecruitTests() { Walker.FreshStart(); }
+
+    [Fact]
+    public void TheMechanicJoinsIsNamedAndFollowsTheHero()
+    {
+        var save = Game.NewGame();
+        var gm = GameManager.GetInstance();
+        Walker.Walk(KeyCode.DownArrow, 1);
+        Walker.Walk(KeyCode.LeftArrow, 1);
+        Walker.Face(KeyCode.LeftArrow);
+        Game.Key(KeyCode.Z, 60);
+        Assert.Contains("新的伙伴加入了!", Walker.Shown());
+        Game.Key(KeyCode.Z, 10);
+        Game.Until(() => Walker.Shown().Contains("请确认伙伴名字！"), 10);
+        Game.Frames(10);
+        Game.Key(KeyCode.Z, 10);
+        Assert.True(GetnamePanel.GetInstance().gameObject.activeSelf);
+        Assert.Equal("机械师", Game.Find("Canvas/GetnamePanel/InputField").GetComponent<UnityEngine.UI.InputField>().text);
+        Program.Type("Canvas/GetnamePanel/InputField", "小明");
+        Program.Click("Canvas/GetnamePanel/Yes");
+        Game.Frames(10);
+
+        Assert.Equal(new[] { "main1", "main2" }, save.actors.Select(a => a.id));
+        Assert.Equal("小明", save.nameDic["main2"]);
+        Assert.Equal(1, save.GetEventStat("JoinTeam_main2"));
+        Assert.Single(gm.teamFollower);
+        Assert.False(gm.isPause);
+        Assert.Null(GameObject.Find("Mechanic"));
+
+        // he follows: one step on, he stands where the hero was
+        var was = Walker.Player.transform.position;
+        Walker.Walk(KeyCode.RightArrow, 1);
+        Assert.True(Vector2.Distance(was, gm.teamFollower[0].transform.position) < 0.01f);
+    }
+}
+
+file static class Walker
+{
+    /// <summary>A battle leaves its return point in BattleParam.locId, which the next GameManager.Start takes for the
+    /// hero's position; each test starts as a fresh process would, its thread posting the game's async work to the
+    /// frame loop.</summary>
+    internal static void FreshStart()
+    {
+        BattleParam.locId = null;
+        System.Threading.SynchronizationContext.SetSynchronizationContext(EngineLoop.Context);
+    }
+
+    internal static PlayerContorlNew Player => GameManager.GetInstance().player.GetComponent<PlayerContorlNew>();
+    internal static string Map => GameManager.GetInstance().activeGameSceneId;
+
+    /// <summary>Holds an arrow key until the hero starts one step, then lets him arrive; n times.</summary>
+    internal static void Walk(KeyCode key, int n)
+    {
+        Game.Until(() => Player.MoveableNow && !GameManager.GetInstance().isPause, 5);
+        for (int i = 0; i < n; i++)
+        {
+            var before = Player.targetPosition;
+            InputDevice.HoldKey(key, true);
+            for (int f = 0; f < 60 && Player.targetPosition == before; f++) Game.Frames(1);
+            InputDevice.HoldKey(key, false);
+            Game.Frames(20);
+        }
+    }
+
+    /// <summary>Turns the hero towards something he can't walk into.</summary>
+    internal static void Face(KeyCode key)
+    {
+        InputDevice.HoldKey(key, true);
+        Game.Frames(3);
+        InputDevice.HoldKey(key, false);
+        Game.Frames(3);
+    }
+
+    internal static System.Collections.Generic.List<string> Shown() => Game.Texts("Canvas");
+}

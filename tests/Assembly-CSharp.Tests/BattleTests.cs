@@ -200,7 +200,7 @@ public class GarvimexTests
     {
         var save = Game.NewGame();
         Assert.False(GameObject.Find("Garvimex") != null);
-        save.OnKillWanted("Enemy_0001");          // every bounty of the game is done
+        foreach (var wanted in DataUtil.wantedConfigDic.Keys) save.OnKillWanted(wanted);   // every bounty of the game is done
         Fight.Walk(KeyCode.DownArrow, 5);
         Fight.Walk(KeyCode.LeftArrow, 1);         // through the clinic and back: the house is laid out anew
         Game.Until(() => GameManager.GetInstance().activeGameSceneId == "拉多明奇" && Fight.Player.MoveableNow, 5);

@@ -1133,6 +1133,7 @@ public class GameManager : MonoBehaviour {
         GetComponent<AudioSource>().mute = true;
     }
     internal void OnBattleEnd(bool isAlive, bool isWin) {
+        BattleParam.locId = null;   // 战斗现在是叠加场景：世界没重载，别让下次进游戏（新档/重登）落到这场战斗的格子上
         // 胜利后跨场景兑现的回调先摘走，回到世界后再决定是否调用
         var afterBattleReturn = BattleParam.onWinBattleActionAfterChangeScene;
         BattleParam.onWinBattleActionAfterChangeScene = null;
@@ -1560,7 +1561,7 @@ public class GameManager : MonoBehaviour {
             GetInstance().isPause = true;
             AsidePanel.GetInstance().Open("全体阵亡！", () => { }, () => {
                 AsidePanel.GetInstance().Close();
-                string sceneid = "BaduoMingqi";
+                string sceneid = "拉多明奇";
                 var nowobj = PrefabUtil.GetGameSceneObj(sceneid);
                 ChangeBgmOnChangeGameScene(nowobj, true);
                 HandleAllDeadToMingqi(sceneid, nowobj);

@@ -843,13 +843,7 @@ public partial class BattleManager : MonoBehaviour
         SavePlayer sp = SaveManager.GetSavePlayer();
         if (!BattleRules.Friendly && !BattleRules.PvpMode && !BattleRules.LocalArena)
         {
-            if (sp != null)
-            {
-                sp.killedEnmeyNum++;
-                if (enemy.legendLevel == 1) sp.killedLegendEnmeyNum1++;
-                else if (enemy.legendLevel == 2) sp.killedLegendEnmeyNum2++;
-                else if (enemy.legendLevel >= 3) sp.killedLegendEnmeyNum3++;
-            }
+            if (sp != null) sp.OnKillEnemy(enemy.legendLevel, config.id);
             if (DataUtil.wantedConfigDic.ContainsKey(enemy.id) && !beKilledWantedList.Contains(enemy.id))
                 beKilledWantedList.Add(enemy.id);
         }

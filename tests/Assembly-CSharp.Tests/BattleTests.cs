@@ -11,7 +11,6 @@ using Xunit;
 // stood; escaping ends the battle with nothing won; defending is announced.
 public class RandomBattleTests
 {
-    public RandomBattleTests() { Fight.FreshStart(); }
 
     [Fact]
     public void AttackingTheYardAntWinsItsExpAndGoldAndTheHeroWalksOnFromTheSameCell()
@@ -73,16 +72,15 @@ public class RandomBattleTests
 // Job 33: the ant standing in the yard starts a fight when talked to; no escape from it; beaten, it is gone for good.
 public class MapEnemyTests
 {
-    public MapEnemyTests() { Fight.FreshStart(); }
 
     [Fact]
     public void TheYardAntFightsWhenTalkedToCannotBeEscapedAndStaysGoneOnceBeaten()
     {
         var save = Game.NewGame();
-        Fight.Walk(KeyCode.DownArrow, 2);
-        Fight.Walk(KeyCode.RightArrow, 8);
-        Fight.Walk(KeyCode.DownArrow, 2);
-        Fight.Face(KeyCode.DownArrow);
+        Game.Walk(KeyCode.DownArrow, 2);
+        Game.Walk(KeyCode.RightArrow, 8);
+        Game.Walk(KeyCode.DownArrow, 2);
+        Game.Face(KeyCode.DownArrow);
         Fight.Seen.Clear();
         Game.Key(KeyCode.Z, 5);
         Fight.WaitForTheMenu();
@@ -103,7 +101,6 @@ public class MapEnemyTests
 // Job 34: a party wiped out wakes up in the clinic 拉多明奇, brought back by 明奇's shock at full HP.
 public class PartyWipeTests
 {
-    public PartyWipeTests() { Fight.FreshStart(); }
 
     [Fact]
     public void AWipedPartyIsShockedBackToFullHpByMingqiInTheClinic()
@@ -128,7 +125,7 @@ public class PartyWipeTests
         Assert.Equal(1, save.mingqiTimes);
         Assert.Equal(0, hero.exp);
         var before = Fight.Player.transform.position;
-        Fight.Walk(KeyCode.LeftArrow, 1);
+        Game.Walk(KeyCode.LeftArrow, 1);
         Assert.Equal(before + Vector3.left, Fight.Player.transform.position);
     }
 }
@@ -137,16 +134,15 @@ public class PartyWipeTests
 // once it has been killed, and only once.
 public class BountyTests
 {
-    public BountyTests() { Fight.FreshStart(); }
 
     [Fact]
     public void TheOfficeTellsOfTheAntAndPaysItsBountyOnceItIsKilled()
     {
         var save = Game.NewGame();
-        Fight.Walk(KeyCode.DownArrow, 2);
-        Fight.Walk(KeyCode.RightArrow, 7);
-        Fight.Walk(KeyCode.UpArrow, 3);
-        Fight.Face(KeyCode.UpArrow);
+        Game.Walk(KeyCode.DownArrow, 2);
+        Game.Walk(KeyCode.RightArrow, 7);
+        Game.Walk(KeyCode.UpArrow, 3);
+        Game.Face(KeyCode.UpArrow);
         Game.Key(KeyCode.Z, 90);
         Assert.Contains("这里是猎人事务所，\n有什么事吗？", Fight.Shown());
         Game.Key(KeyCode.Z, 90);                  // 听情报！
@@ -160,14 +156,14 @@ public class BountyTests
         Game.Key(KeyCode.X, 30);
         Assert.False(GameManager.GetInstance().isPause);
 
-        Fight.Walk(KeyCode.DownArrow, 4);
+        Game.Walk(KeyCode.DownArrow, 4);
         Fight.EncounterHere();
         Fight.AttackUntilTheBattleEnds();
         var record = save.wantedRecords.Single();
         Assert.Equal(("Enemy_0001", false), (record.wantedId, record.receiveGold));
 
-        Fight.Walk(KeyCode.UpArrow, (int)Math.Round(2.5f - Fight.Player.transform.position.y));
-        Fight.Face(KeyCode.UpArrow);
+        Game.Walk(KeyCode.UpArrow, (int)Math.Round(2.5f - Fight.Player.transform.position.y));
+        Game.Face(KeyCode.UpArrow);
         int gold = save.gold;
         Game.Key(KeyCode.Z, 90);
         Game.Key(KeyCode.DownArrow, 2);
@@ -193,7 +189,6 @@ public class BountyTests
 // enemies, counted against a daily limit that turns the hunter away once used up.
 public class GarvimexTests
 {
-    public GarvimexTests() { Fight.FreshStart(); }
 
     [Fact]
     public void GarvimexOffersALegendBattleUntilTheDailyLimitIsUsed()
@@ -201,17 +196,17 @@ public class GarvimexTests
         var save = Game.NewGame();
         Assert.False(GameObject.Find("Garvimex") != null);
         foreach (var wanted in DataUtil.wantedConfigDic.Keys) save.OnKillWanted(wanted);   // every bounty of the game is done
-        Fight.Walk(KeyCode.DownArrow, 5);
-        Fight.Walk(KeyCode.LeftArrow, 1);         // through the clinic and back: the house is laid out anew
+        Game.Walk(KeyCode.DownArrow, 5);
+        Game.Walk(KeyCode.LeftArrow, 1);         // through the clinic and back: the house is laid out anew
         Game.Until(() => GameManager.GetInstance().activeGameSceneId == "拉多明奇" && Fight.Player.MoveableNow, 5);
-        Fight.Walk(KeyCode.DownArrow, 1);
+        Game.Walk(KeyCode.DownArrow, 1);
         Game.Until(() => GameManager.GetInstance().activeGameSceneId == "主角家" && Fight.Player.MoveableNow, 5);
         Assert.NotNull(GameObject.Find("Garvimex"));
 
-        Fight.Walk(KeyCode.UpArrow, 3);
-        Fight.Walk(KeyCode.RightArrow, 8);
-        Fight.Walk(KeyCode.UpArrow, 3);
-        Fight.Face(KeyCode.UpArrow);
+        Game.Walk(KeyCode.UpArrow, 3);
+        Game.Walk(KeyCode.RightArrow, 8);
+        Game.Walk(KeyCode.UpArrow, 3);
+        Game.Face(KeyCode.UpArrow);
 
         for (int i = 0; i < RuntimeTuning.LegendChallengeDailyLimit; i++) save.AddDailyStat("legendChallenge");
         Game.Key(KeyCode.Z, 90);
@@ -243,46 +238,16 @@ public class GarvimexTests
 
 file static class Fight
 {
-    /// <summary>A battle leaves its return point in BattleParam.locId, which the next GameManager.Start takes for the
-    /// hero's position; each test starts as a fresh process would, its thread posting the game's async work to the
-    /// frame loop.</summary>
-    internal static void FreshStart()
-    {
-        BattleParam.locId = null;
-        System.Threading.SynchronizationContext.SetSynchronizationContext(EngineLoop.Context);
-    }
-
     internal static PlayerContorlNew Player => GameManager.GetInstance().player.GetComponent<PlayerContorlNew>();
     internal static bool InBattle => GameManager.GetInstance().BattleSceneBusy();
-
-    internal static void Walk(KeyCode key, int n)
-    {
-        Game.Until(() => Player.MoveableNow && !GameManager.GetInstance().isPause, 5);
-        for (int i = 0; i < n; i++)
-        {
-            var before = Player.targetPosition;
-            InputDevice.HoldKey(key, true);
-            for (int f = 0; f < 60 && Player.targetPosition == before; f++) Game.Frames(1);
-            InputDevice.HoldKey(key, false);
-            Game.Frames(20);
-        }
-    }
-
-    internal static void Face(KeyCode key)
-    {
-        InputDevice.HoldKey(key, true);
-        Game.Frames(3);
-        InputDevice.HoldKey(key, false);
-        Game.Frames(3);
-    }
 
     /// <summary>Walks into the yard and up and down in it until the ant turns up (each step adds 0.025–0.05 of an
     /// encounter, so it takes at most 40); returns the cell the hero stood on, with the battle menu open.</summary>
     internal static Vector3 StepIntoTheYardUntilAnEncounter()
     {
-        Walk(KeyCode.DownArrow, 2);
-        Walk(KeyCode.RightArrow, 6);
-        for (int i = 0; i < 60 && !InBattle; i++) Walk(i % 2 == 0 ? KeyCode.DownArrow : KeyCode.UpArrow, 1);
+        Game.Walk(KeyCode.DownArrow, 2);
+        Game.Walk(KeyCode.RightArrow, 6);
+        for (int i = 0; i < 60 && !InBattle; i++) Game.Walk(i % 2 == 0 ? KeyCode.DownArrow : KeyCode.UpArrow, 1);
         Assert.True(InBattle);
         Seen.Clear();
         var at = Player.targetPosition;
@@ -293,7 +258,7 @@ file static class Fight
     /// <summary>Steps up and down from a yard cell until the ant turns up; the battle menu open.</summary>
     internal static void EncounterHere()
     {
-        for (int i = 0; i < 60 && !InBattle; i++) Walk(i % 2 == 0 ? KeyCode.UpArrow : KeyCode.DownArrow, 1);
+        for (int i = 0; i < 60 && !InBattle; i++) Game.Walk(i % 2 == 0 ? KeyCode.UpArrow : KeyCode.DownArrow, 1);
         Assert.True(InBattle);
         Seen.Clear();
         WaitForTheMenu();

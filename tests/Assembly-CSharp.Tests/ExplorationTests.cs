@@ -9,15 +9,14 @@ using Xunit;
 // and cell; a map that can't be had keeps the player where he is.
 public class MapTravelTests
 {
-    public MapTravelTests() { Walker.FreshStart(); }
 
     [Fact]
     public void WalkingOntoTheExitTakesThePlayerToTheClinicAndTheSaveRemembersIt()
     {
         var save = Game.NewGame();
-        Walker.Walk(KeyCode.DownArrow, 5);
+        Game.Walk(KeyCode.DownArrow, 5);
         Assert.Equal("主角家", Walker.Map);
-        Walker.Walk(KeyCode.LeftArrow, 1);
+        Game.Walk(KeyCode.LeftArrow, 1);
         Game.Until(() => Walker.Map == "拉多明奇" && Walker.Player.MoveableNow, 5);
         Assert.Equal(new Vector2(1.5f, -4.5f), (Vector2)Walker.Player.transform.position);
 
@@ -26,7 +25,7 @@ public class MapTravelTests
         Assert.Equal(("拉多明奇", 1.5f, -4.5f), (save.locId, save.locX, save.locY));
 
         // and back through the clinic's exit to the house door
-        Walker.Walk(KeyCode.DownArrow, 1);
+        Game.Walk(KeyCode.DownArrow, 1);
         Game.Until(() => Walker.Map == "主角家" && Walker.Player.MoveableNow, 5);
         Assert.Equal(new Vector2(-4.5f, -3.5f), (Vector2)Walker.Player.transform.position);
     }
@@ -41,7 +40,7 @@ public class MapTravelTests
         Game.Wait(2);
         Assert.Equal("主角家", Walker.Map);
         Assert.Equal(before, Walker.Player.transform.position);
-        Walker.Walk(KeyCode.DownArrow, 1);
+        Game.Walk(KeyCode.DownArrow, 1);
         Assert.Equal(before + Vector3.down, Walker.Player.transform.position);
     }
 }
@@ -49,15 +48,14 @@ public class MapTravelTests
 // Job 26: A in front of an NPC starts its talk; the sister at home offers a rest and lets the hero go when he declines.
 public class NpcTalkTests
 {
-    public NpcTalkTests() { Walker.FreshStart(); }
 
     [Fact]
     public void TheSisterGreetsTheHeroByNameAndOffersARest()
     {
         var save = Game.NewGame("阿尔");
         int rests = save.restTimes;
-        Walker.Walk(KeyCode.RightArrow, 2);
-        Walker.Face(KeyCode.UpArrow);
+        Game.Walk(KeyCode.RightArrow, 2);
+        Game.Face(KeyCode.UpArrow);
         Game.Key(KeyCode.Z, 120);
 
         Assert.True(GameManager.GetInstance().isPause);
@@ -79,16 +77,15 @@ public class NpcTalkTests
 // op 61, so offline the chest says so and stays closed for a later try; a tank part needs a tank to carry it.
 public class LootTests
 {
-    public LootTests() { Walker.FreshStart(); }
 
     [Fact]
     public void AGoldChestPaysOnceAndRemembersItWasOpened()
     {
         var save = Game.NewGame();
         save.gold = 0;
-        Walker.Walk(KeyCode.UpArrow, 2);
-        Walker.Walk(KeyCode.LeftArrow, 2);
-        Walker.Face(KeyCode.LeftArrow);
+        Game.Walk(KeyCode.UpArrow, 2);
+        Game.Walk(KeyCode.LeftArrow, 2);
+        Game.Face(KeyCode.LeftArrow);
         Game.Key(KeyCode.Z, 90);
         Assert.Contains(Walker.Shown(), t => t.Contains("找到了100G"));
         Assert.Equal(100, save.gold);
@@ -106,9 +103,9 @@ public class LootTests
     {
         var save = Game.NewGame();
         int items = save.items.Count;
-        Walker.Walk(KeyCode.UpArrow, 1);
-        Walker.Walk(KeyCode.LeftArrow, 2);
-        Walker.Face(KeyCode.LeftArrow);
+        Game.Walk(KeyCode.UpArrow, 1);
+        Game.Walk(KeyCode.LeftArrow, 2);
+        Game.Face(KeyCode.LeftArrow);
         Game.Key(KeyCode.Z, 120);
         Assert.Contains(Walker.Shown(), t => t.Contains("网络异常，未能取得装备"));
         Game.Key(KeyCode.X, 30);
@@ -121,8 +118,8 @@ public class LootTests
     public void ATankPartHiddenUnderfootWaitsForATankAndThenGoesIntoItsCargo()
     {
         var save = Game.NewGame();
-        Walker.Walk(KeyCode.UpArrow, 2);
-        Walker.Walk(KeyCode.RightArrow, 1);
+        Game.Walk(KeyCode.UpArrow, 2);
+        Game.Walk(KeyCode.RightArrow, 1);
         Game.Key(KeyCode.Z, 90);
         Assert.Contains(Walker.Shown(), t => t.Contains("找到了战车传真！\n没有战车，无法拿取！"));
         Game.Key(KeyCode.X, 30);
@@ -147,7 +144,6 @@ public class LootTests
 // the party to the chosen town's landing point on the world map.
 public class TeleportTests
 {
-    public TeleportTests() { Walker.FreshStart(); }
 
     [Fact]
     public void TheTankFaxNeedsATankAndAFaxAndSendsThePartyToAVisitedTown()
@@ -186,7 +182,6 @@ public class TeleportTests
 // Job 28: a tank nobody has named yet is named when the hero first presses A on it; the name can't be empty.
 public class NewTankTests
 {
-    public NewTankTests() { Walker.FreshStart(); }
 
     [Fact]
     public void AnUnnamedTankAsksForANameAndIsTheHeroesOnceNamed()
@@ -196,7 +191,7 @@ public class NewTankTests
         var tank = save.tanks.First(t => t.id == "tank_meikawa");
         tank.locId = "主角家"; tank.locX = -4.5f; tank.locY = -0.5f; tank.directionRecord = "Down";
         gm.OnChangeGameSceneCreateStopTank();   // as entering the map does for the tanks parked on it
-        Walker.Walk(KeyCode.DownArrow, 2);
+        Game.Walk(KeyCode.DownArrow, 2);
         Game.Key(KeyCode.Z, 10);
 
         Assert.True(GetnamePanel.GetInstance().gameObject.activeSelf);
@@ -223,7 +218,6 @@ public class NewTankTests
 // door opens only with its card and stays open; acid in the body eats HP every fourth step but never kills.
 public class MapHazardTests
 {
-    public MapHazardTests() { Walker.FreshStart(); }
 
     [Fact]
     public void AHiddenMineHurtsOnceAndIsGoneForGood()
@@ -231,15 +225,15 @@ public class MapHazardTests
         var save = Game.NewGame();
         var hero = save.actors[0];
         int hp = hero.hp;
-        Walker.Walk(KeyCode.DownArrow, 3);
-        Walker.Walk(KeyCode.LeftArrow, 2);
+        Game.Walk(KeyCode.DownArrow, 3);
+        Game.Walk(KeyCode.LeftArrow, 2);
         Game.Until(() => !GameManager.GetInstance().isPause, 5);
         Assert.Equal(hp - 10, hero.hp);
         Assert.Equal(1, save.GetEventStat("主角家-Mine"));
         Assert.Null(GameObject.Find("Mine"));
 
-        Walker.Walk(KeyCode.RightArrow, 1);
-        Walker.Walk(KeyCode.LeftArrow, 1);
+        Game.Walk(KeyCode.RightArrow, 1);
+        Game.Walk(KeyCode.LeftArrow, 1);
         Assert.Equal(hp - 10, hero.hp);
     }
 
@@ -247,16 +241,16 @@ public class MapHazardTests
     public void TheStoreDoorOpensOnlyWithItsCardAndStaysOpen()
     {
         var save = Game.NewGame();
-        Walker.Walk(KeyCode.UpArrow, 2);
-        Walker.Walk(KeyCode.RightArrow, 3);
-        Walker.Face(KeyCode.RightArrow);
+        Game.Walk(KeyCode.UpArrow, 2);
+        Game.Walk(KeyCode.RightArrow, 3);
+        Game.Face(KeyCode.RightArrow);
         Game.Key(KeyCode.Z, 60);
         Assert.Contains(Walker.Shown(), t => t.Contains("前方储藏室的门挡住了路。"));
         Assert.Contains("离开", Walker.Shown());
         Assert.DoesNotContain(Walker.Shown(), t => t.StartsWith("使用"));
         Game.Key(KeyCode.X, 30);
         Assert.False(GameManager.GetInstance().isPause);
-        Walker.Walk(KeyCode.RightArrow, 1);
+        Game.Walk(KeyCode.RightArrow, 1);
         Assert.Equal(-1.5f, Walker.Player.transform.position.x, 3);
 
         save.items.Add(new ItemInstance("ic_0001", 1, false));
@@ -266,7 +260,7 @@ public class MapHazardTests
         Assert.Contains(Walker.Shown(), t => t.Contains("储藏室的门被打开了！"));
         Game.Key(KeyCode.X, 30);
         Assert.Equal(1, save.GetEventStat("主角家-StoreDoor"));
-        Walker.Walk(KeyCode.RightArrow, 1);
+        Game.Walk(KeyCode.RightArrow, 1);
         Assert.Equal(-0.5f, Walker.Player.transform.position.x, 3);
     }
 
@@ -276,8 +270,8 @@ public class MapHazardTests
         var save = Game.NewGame();
         var hero = save.actors[0];
         hero.hp = 5;
-        Walker.Walk(KeyCode.DownArrow, 3);
-        Walker.Walk(KeyCode.LeftArrow, 2);
+        Game.Walk(KeyCode.DownArrow, 3);
+        Game.Walk(KeyCode.LeftArrow, 2);
         Game.Until(() => Walker.Shown().Any(t => t.Contains("全体阵亡")), 5);
         Game.Key(KeyCode.Z, 30);
         Game.Until(() => Walker.Map == "拉多明奇" && TalkPanel.GetInstance().gameObject.activeSelf, 5);
@@ -302,9 +296,9 @@ public class MapHazardTests
 
         hero.zhongsuan = 7;
         hero.hp = 10;
-        Walker.Walk(KeyCode.DownArrow, 4);
+        Game.Walk(KeyCode.DownArrow, 4);
         Assert.Equal(3, hero.hp);
-        Walker.Walk(KeyCode.UpArrow, 4);
+        Game.Walk(KeyCode.UpArrow, 4);
         Assert.Equal(1, hero.hp);
     }
 }
@@ -313,16 +307,15 @@ public class MapHazardTests
 // the join is remembered so he is not offered again.
 public class RecruitTests
 {
-    public RecruitTests() { Walker.FreshStart(); }
 
     [Fact]
     public void TheMechanicJoinsIsNamedAndFollowsTheHero()
     {
         var save = Game.NewGame();
         var gm = GameManager.GetInstance();
-        Walker.Walk(KeyCode.DownArrow, 1);
-        Walker.Walk(KeyCode.LeftArrow, 1);
-        Walker.Face(KeyCode.LeftArrow);
+        Game.Walk(KeyCode.DownArrow, 1);
+        Game.Walk(KeyCode.LeftArrow, 1);
+        Game.Face(KeyCode.LeftArrow);
         Game.Key(KeyCode.Z, 60);
         Assert.Contains("新的伙伴加入了!", Walker.Shown());
         Game.Key(KeyCode.Z, 10);
@@ -344,47 +337,15 @@ public class RecruitTests
 
         // he follows: one step on, he stands where the hero was
         var was = Walker.Player.transform.position;
-        Walker.Walk(KeyCode.RightArrow, 1);
+        Game.Walk(KeyCode.RightArrow, 1);
         Assert.True(Vector2.Distance(was, gm.teamFollower[0].transform.position) < 0.01f);
     }
 }
 
 file static class Walker
 {
-    /// <summary>A battle leaves its return point in BattleParam.locId, which the next GameManager.Start takes for the
-    /// hero's position; each test starts as a fresh process would, its thread posting the game's async work to the
-    /// frame loop.</summary>
-    internal static void FreshStart()
-    {
-        BattleParam.locId = null;
-        System.Threading.SynchronizationContext.SetSynchronizationContext(EngineLoop.Context);
-    }
-
     internal static PlayerContorlNew Player => GameManager.GetInstance().player.GetComponent<PlayerContorlNew>();
     internal static string Map => GameManager.GetInstance().activeGameSceneId;
-
-    /// <summary>Holds an arrow key until the hero starts one step, then lets him arrive; n times.</summary>
-    internal static void Walk(KeyCode key, int n)
-    {
-        Game.Until(() => Player.MoveableNow && !GameManager.GetInstance().isPause, 5);
-        for (int i = 0; i < n; i++)
-        {
-            var before = Player.targetPosition;
-            InputDevice.HoldKey(key, true);
-            for (int f = 0; f < 60 && Player.targetPosition == before; f++) Game.Frames(1);
-            InputDevice.HoldKey(key, false);
-            Game.Frames(20);
-        }
-    }
-
-    /// <summary>Turns the hero towards something he can't walk into.</summary>
-    internal static void Face(KeyCode key)
-    {
-        InputDevice.HoldKey(key, true);
-        Game.Frames(3);
-        InputDevice.HoldKey(key, false);
-        Game.Frames(3);
-    }
 
     internal static System.Collections.Generic.List<string> Shown() => Game.Texts("Canvas");
 }

@@ -37,6 +37,7 @@ public static class Game
     {
         Boot();
         UseFreshData();
+        BattleParam.locId = null;   // as in a fresh process: no return point of a battle an earlier test left open
         UnityEngine.SceneManagement.SceneManager.LoadScene(SceneID.Title);
         Until(() => TitleManager.GetInstance() != null && GameManager.GetInstance() == null, 10);
         Frames(2);
@@ -64,6 +65,30 @@ public static class Game
     {
         InputDevice.PressKey(key);
         Frames(1 + framesAfter);
+    }
+
+    /// <summary>Holds an arrow key until the hero starts one step, then lets him arrive; n times.</summary>
+    public static void Walk(KeyCode key, int n)
+    {
+        var player = GameManager.GetInstance().player.GetComponent<PlayerContorlNew>();
+        Until(() => player.MoveableNow && !GameManager.GetInstance().isPause, 5);
+        for (int i = 0; i < n; i++)
+        {
+            var before = player.targetPosition;
+            InputDevice.HoldKey(key, true);
+            for (int f = 0; f < 60 && player.targetPosition == before; f++) Frames(1);
+            InputDevice.HoldKey(key, false);
+            Frames(20);
+        }
+    }
+
+    /// <summary>Turns the hero towards something he can't walk into.</summary>
+    public static void Face(KeyCode key)
+    {
+        InputDevice.HoldKey(key, true);
+        Frames(3);
+        InputDevice.HoldKey(key, false);
+        Frames(3);
     }
 
     public static GameObject Find(string path) { return Program.Find(path); }

@@ -172,14 +172,6 @@ file static class Online
     internal static void Point(GameServerFixture server)
     {
         Game.Boot();
-        // The game's NetClient posts its replies to the context it was made on (at boot); a later EngineLoop.Init
-        // (NetClientTests) gives the frame loop a new one, so the replies would never be run: give it back.
-        var client = NetManager.Instance != null ? NetManager.Instance.Client : null;
-        var made = client == null ? null : typeof(NetClient).GetField("_mainContext", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(client);
-        if (made is MainThreadContext ctx && ctx != EngineLoop.Context)
-            typeof(EngineLoop).GetProperty("Context").SetValue(null, ctx);
-        System.Threading.SynchronizationContext.SetSynchronizationContext(EngineLoop.Context);
-        BattleParam.locId = null;               // a battle's return point left by an earlier test (see BattleTests)
         Environment.SetEnvironmentVariable("PROGRAM_DATA", Path.Combine(Path.GetTempPath(), "program-tests-" + Guid.NewGuid().ToString("N")));
         PlayerPrefs.Reload();
         SetAddress(server.Port, "http://127.0.0.1:" + server.PatchPort);

@@ -22,23 +22,15 @@ namespace UnityEngine
 
         public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
         public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
-        public Component GetComponent(string type) { return m_GameObject.GetComponent(type); }
-        public bool TryGetComponent<T>(out T component) { return m_GameObject.TryGetComponent(out component); }
         public T[] GetComponents<T>() { return m_GameObject.GetComponents<T>(); }
-        public void GetComponents<T>(List<T> results) { m_GameObject.GetComponents(results); }
         public T GetComponentInChildren<T>() { return m_GameObject.GetComponentInChildren<T>(false); }
         public T GetComponentInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentInChildren<T>(includeInactive); }
         public Component GetComponentInChildren(Type type, bool includeInactive = false) { return m_GameObject.GetComponentInChildren(type, includeInactive); }
         public T[] GetComponentsInChildren<T>() { return m_GameObject.GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentsInChildren<T>(includeInactive); }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { m_GameObject.GetComponentsInChildren(includeInactive, results); }
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return m_GameObject.GetComponentsInChildren(type, includeInactive); }
         public T GetComponentInParent<T>() { return m_GameObject.GetComponentInParent<T>(false); }
         public T GetComponentInParent<T>(bool includeInactive) { return m_GameObject.GetComponentInParent<T>(includeInactive); }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) { return m_GameObject.GetComponentsInParent<T>(includeInactive); }
-        public void SendMessage(string methodName) { m_GameObject.SendMessage(methodName); }
-        public void SendMessage(string methodName, object value) { m_GameObject.SendMessage(methodName, value); }
-        public void SendMessage(string methodName, object value, SendMessageOptions options) { m_GameObject.SendMessage(methodName, value, options); }
 
         internal override void DestroyNow()
         {
@@ -74,8 +66,6 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        public bool useGUILayout { get; set; } = true;
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null) return null;
@@ -86,23 +76,12 @@ namespace UnityEngine
             }
             return EngineLoop.StartCoroutine(this, routine);
         }
-        public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            var m = Lifecycle.FindMethod(GetType(), methodName);
-            if (m == null) return null;
-            return StartCoroutine((IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value }));
-        }
         public void StopCoroutine(Coroutine routine) { EngineLoop.StopCoroutine(this, routine); }
         public void StopCoroutine(IEnumerator routine) { EngineLoop.StopCoroutine(this, routine); }
         public void StopCoroutine(string methodName) { EngineLoop.StopCoroutine(this, methodName); }
         public void StopAllCoroutines() { EngineLoop.StopAllCoroutines(this); }
 
-        public void Invoke(string methodName, float time) { EngineLoop.AddInvoke(this, methodName, time, -1f); }
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { EngineLoop.AddInvoke(this, methodName, time, repeatRate); }
-        public void CancelInvoke() { EngineLoop.CancelInvoke(this, null); }
-        public void CancelInvoke(string methodName) { EngineLoop.CancelInvoke(this, methodName); }
-        public bool IsInvoking(string methodName) { return EngineLoop.IsInvoking(this, methodName); }
+        public void Invoke(string methodName, float time) { EngineLoop.AddInvoke(this, methodName, time); }
 
         public static void print(object message) { Debug.Log(message); }
     }

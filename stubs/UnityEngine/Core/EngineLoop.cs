@@ -199,27 +199,23 @@ namespace UnityEngine
         }
 
         // ---- Invoke ----
-        sealed class InvokeEntry { internal MonoBehaviour mb; internal string method; internal float at, repeat; }
+        sealed class InvokeEntry { internal MonoBehaviour mb; internal string method; internal float at; }
 
-        internal static void AddInvoke(MonoBehaviour mb, string method, float time, float repeat)
+        internal static void AddInvoke(MonoBehaviour mb, string method, float time)
         {
-            s_Invokes.Add(new InvokeEntry { mb = mb, method = method, at = Time.time + time, repeat = repeat });
+            s_Invokes.Add(new InvokeEntry { mb = mb, method = method, at = Time.time + time });
         }
         internal static void CancelInvoke(MonoBehaviour mb, string method)
         {
             s_Invokes.RemoveAll(e => e.mb == mb && (method == null || e.method == method));
-        }
-        internal static bool IsInvoking(MonoBehaviour mb, string method)
-        {
-            return s_Invokes.Any(e => e.mb == mb && e.method == method);
         }
         static void RunInvokes()
         {
             foreach (var e in s_Invokes.ToArray())
             {
                 if (!Object.IsAlive(e.mb)) { s_Invokes.Remove(e); continue; }
-                if (e.at > Time.time || !e.mb.isActiveAndEnabled && e.repeat >= 0) continue;
-                if (e.repeat > 0) e.at += e.repeat; else s_Invokes.Remove(e);
+                if (e.at > Time.time) continue;
+                s_Invokes.Remove(e);
                 Lifecycle.Send(e.mb, e.method);
             }
         }

@@ -34,7 +34,6 @@ namespace UnityEngine
         public GameObject gameObject { get { return this; } }
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
-        public bool isStatic { get; set; }
         public bool CompareTag(string t) { return tag == t; }
         public Scene scene { get { return new Scene(m_Scene); } }
 
@@ -85,15 +84,7 @@ namespace UnityEngine
             foreach (var c in m_Components) if (IsAlive(c) && type.IsInstanceOfType(c)) return c;
             return null;
         }
-        public Component GetComponent(string type)
-        {
-            foreach (var c in m_Components) if (IsAlive(c) && c.GetType().Name == type) return c;
-            return null;
-        }
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() { return m_Components.Where(c => IsAlive(c) && c is T).Cast<T>().ToArray(); }
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
-        public Component[] GetComponents(Type type) { return m_Components.Where(c => IsAlive(c) && type.IsInstanceOfType(c)).ToArray(); }
 
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
         public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
@@ -104,7 +95,6 @@ namespace UnityEngine
         }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray(); }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
         {
             var list = new List<Component>();
@@ -131,30 +121,6 @@ namespace UnityEngine
                 if (c != null) return c;
             }
             return null;
-        }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var list = new List<T>();
-            for (var t = m_Transform; t != null; t = t.parent)
-                if (includeInactive || t.gameObject.activeInHierarchy) list.AddRange(t.gameObject.GetComponents<T>());
-            return list.ToArray();
-        }
-
-        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, object value, SendMessageOptions options)
-        {
-            bool found = false;
-            foreach (var c in m_Components.ToArray())
-            {
-                if (!(c is MonoBehaviour mb) || !IsAlive(mb)) continue;
-                var m = Lifecycle.FindMethod(mb.GetType(), methodName);
-                if (m == null) continue;
-                found = true;
-                m.Invoke(mb, m.GetParameters().Length == 0 ? null : new[] { value });
-            }
-            if (!found && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
 
         // ---- scenes ----
@@ -214,13 +180,10 @@ namespace UnityEngine
             }
             return null;
         }
-        public static GameObject FindWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-        public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {
             return SceneRegistry.AllSceneObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
         }
     }
 
-    public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
 }

@@ -82,8 +82,6 @@ namespace UnityEngine
 
         public static T GetBuiltinResource<T>(string path) where T : Object { return (T)Placeholder(path, typeof(T)); }
 
-        public static void UnloadAsset(Object assetToUnload) { }
-        public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
 
         static Object LoadFile(string basePath, Type type)
         {

@@ -18,7 +18,6 @@ namespace UnityEngine.SceneManagement
         public string name { get { return m_Data?.name; } }
         public bool isLoaded { get { return m_Data != null && m_Data.loaded; } }
         public bool IsValid() { return m_Data != null; }
-        public GameObject[] GetRootGameObjects() { return m_Data?.roots.Where(Object.IsAlive).ToArray() ?? new GameObject[0]; }
         public static bool operator ==(Scene a, Scene b) { return a.m_Data == b.m_Data; }
         public static bool operator !=(Scene a, Scene b) { return a.m_Data != b.m_Data; }
         public override bool Equals(object o) { return o is Scene s && s.m_Data == m_Data; }
@@ -37,12 +36,6 @@ namespace UnityEngine.SceneManagement
         public static Scene GetSceneByName(string name)
         {
             return new Scene(SceneRegistry.Loaded.FirstOrDefault(s => s != SceneRegistry.DontDestroy && s.name == name));
-        }
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!scene.isLoaded) return false;
-            SceneRegistry.Active = scene.Data;
-            return true;
         }
 
         public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }

@@ -70,7 +70,6 @@ namespace UnityEngine
             for (var t = this; t != null; t = t.m_Parent) if (t == p) return true;
             return false;
         }
-        public int GetSiblingIndex() { return m_Parent != null ? m_Parent.m_Children.IndexOf(this) : 0; }
         public void SetSiblingIndex(int index)
         {
             if (m_Parent == null) return;
@@ -117,13 +116,11 @@ namespace UnityEngine
         public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
         public void Rotate(Vector3 eulers) { m_LocalRotation = m_LocalRotation * Quaternion.Euler(eulers); }
         public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
-        public void Translate(Vector3 v) { position += rotation * v; }
 
         public Vector3 TransformPoint(Vector3 p) { return localToWorldMatrix.MultiplyPoint3x4(p); }
         public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
         public Vector3 InverseTransformPoint(Vector3 p) { return worldToLocalMatrix.MultiplyPoint3x4(p); }
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
         public Vector3 TransformVector(Vector3 v) { return localToWorldMatrix.MultiplyVector(v); }
         public Vector3 InverseTransformVector(Vector3 v) { return worldToLocalMatrix.MultiplyVector(v); }
 
@@ -145,7 +142,6 @@ namespace UnityEngine
     public sealed class RectTransform : Transform
     {
         public enum Axis { Horizontal = 0, Vertical = 1 }
-        public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
 
         Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f), m_AnchorMax = new Vector2(0.5f, 0.5f);
         Vector2 m_Pivot = new Vector2(0.5f, 0.5f), m_SizeDelta = new Vector2(100f, 100f), m_AnchoredPosition;
@@ -156,11 +152,6 @@ namespace UnityEngine
         public Vector2 pivot { get { return m_Pivot; } set { m_Pivot = value; } }
         public Vector2 sizeDelta { get { return m_SizeDelta; } set { m_SizeDelta = value; } }
         public Vector2 anchoredPosition { get { return m_AnchoredPosition; } set { m_AnchoredPosition = value; } }
-        public Vector3 anchoredPosition3D
-        {
-            get { return new Vector3(m_AnchoredPosition.x, m_AnchoredPosition.y, m_Z); }
-            set { m_AnchoredPosition = value; m_Z = value.z; }
-        }
 
         Rect ParentRect { get { return m_Parent is RectTransform p ? p.rect : new Rect(0f, 0f, 0f, 0f); } }
 

@@ -46,12 +46,6 @@ namespace UnityEngine.Networking
             return r;
         }
 
-        /// <summary>Blocking GET for callers that must answer at once (runs off the main thread's context).</summary>
-        internal static Response GetNow(string url, int timeoutSeconds)
-        {
-            return Task.Run(() => Get(url, timeoutSeconds, CancellationToken.None)).GetAwaiter().GetResult();
-        }
-
         /// <summary>Runs the action on the main thread inside the frame (directly when there is no frame loop).</summary>
         internal static void OnMainThread(Action action)
         {

@@ -48,7 +48,6 @@ public class MapTravelTests
 // Job 26: A in front of an NPC starts its talk; the sister at home offers a rest and lets the hero go when he declines.
 public class NpcTalkTests
 {
-
     [Fact]
     public void TheSisterGreetsTheHeroByNameAndOffersARest()
     {
@@ -64,8 +63,9 @@ public class NpcTalkTests
         Assert.Contains("好的！", Walker.Shown());
         Assert.Contains("不用！", Walker.Shown());
 
-        // B picks the last choice, 不用！
-        Game.Key(KeyCode.X, 30);
+        // A on 不用！ ends the talk (and does not start it again)
+        Game.Key(KeyCode.DownArrow, 10);
+        Game.Key(KeyCode.Z, 30);
         Assert.DoesNotContain("好的！", Walker.Shown());
         Assert.False(GameManager.GetInstance().isPause);
         Assert.Equal(rests, save.restTimes);

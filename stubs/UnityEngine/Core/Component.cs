@@ -46,6 +46,7 @@ namespace UnityEngine
     {
         [NonSerialized] internal bool m_Enabled = true;
         [NonSerialized] internal bool m_Awoken, m_Started, m_OnEnableCalled;
+        [NonSerialized] internal long m_EnableSeq;   // when it was last enabled: the frame loop updates in that order
 
         public bool enabled
         {

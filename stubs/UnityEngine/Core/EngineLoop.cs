@@ -113,19 +113,11 @@ namespace UnityEngine
         {
             // Unity's rule: only the behaviours enabled when the phase starts get it; one switched on during the
             // phase (a panel opened by another's Update) waits for the next frame. Within an execution order they
-            // run in hierarchy order (a menu before the sub-panels under it, as the game's input handling expects).
-            var list = new List<MonoBehaviour>();
-            foreach (var root in SceneManagement.SceneRegistry.AllRoots()) Collect(root, list);
-            foreach (var mb in list.OrderBy(b => s_Order[b]).ToArray())
+            // run in the order they were last enabled (a panel opened from a menu runs after the menu, the hero
+            // made at start runs before a talk box opened later), as the game's input handling expects.
+            foreach (var mb in s_Behaviours.Where(b => b.m_Started && !b.m_Destroyed && b.isActiveAndEnabled)
+                         .OrderBy(b => s_Order[b]).ThenBy(b => b.m_EnableSeq).ToArray())
                 if (!mb.m_Destroyed && mb.isActiveAndEnabled) Lifecycle.Send(mb, message);
-        }
-
-        static void Collect(GameObject go, List<MonoBehaviour> list)
-        {
-            if (!go.activeInHierarchy) return;
-            foreach (var c in go.m_Components)
-                if (c is MonoBehaviour mb && mb.m_Started && !mb.m_Destroyed && mb.m_Enabled && s_Order.ContainsKey(mb)) list.Add(mb);
-            foreach (var child in go.transform.m_Children) Collect(child.gameObject, list);
         }
 
         // ---- destroy ----

@@ -10,6 +10,7 @@ namespace UnityEngine
     internal static class Lifecycle
     {
         static readonly Dictionary<(Type, string), MethodInfo> s_Methods = new Dictionary<(Type, string), MethodInfo>();
+        static long s_EnableSeq;
 
         internal static MethodInfo FindMethod(Type type, string name)
         {
@@ -62,6 +63,7 @@ namespace UnityEngine
         {
             if (!(b is MonoBehaviour mb) || mb.m_OnEnableCalled) return;
             mb.m_OnEnableCalled = true;
+            mb.m_EnableSeq = ++s_EnableSeq;
             Send(mb, "OnEnable");
         }
 

@@ -81,17 +81,17 @@ public class YierTownTests
         gm.OnTP("伊尔镇", "entry", false);
         Game.Until(() => gm.activeGameSceneId == "伊尔镇" && gm.player.GetComponent<PlayerContorlNew>().MoveableNow, 10);
         var map = gm.gameSceneRoot.GetComponentInChildren<YierTownMap>();
-        Assert.Equal(map.transform.TransformPoint(new Vector3(2.5f, -2.5f, 0)).x, Hero().x, 3);
-        Assert.Equal(map.transform.TransformPoint(new Vector3(2.5f, -2.5f, 0)).y, Hero().y, 3);
+        Assert.Equal(map.transform.TransformPoint(new Vector3(10.5f, -14.5f, 0)).x, Hero().x, 3);
+        Assert.Equal(map.transform.TransformPoint(new Vector3(10.5f, -14.5f, 0)).y, Hero().y, 3);
 
         Step(KeyCode.UpArrow);
-        Assert.Equal(map.transform.TransformPoint(new Vector3(2.5f, -1.5f, 0)).y, Hero().y, 3);
+        Assert.Equal(map.transform.TransformPoint(new Vector3(10.5f, -13.5f, 0)).y, Hero().y, 3);
         var before = Hero();
-        Step(KeyCode.UpArrow);
-        Step(KeyCode.RightArrow);
+        Step(KeyCode.UpArrow);      // the fountain
+        Step(KeyCode.RightArrow);   // a bench
         Assert.Equal(before, Hero());
         Step(KeyCode.LeftArrow);
-        Assert.Equal(map.transform.TransformPoint(new Vector3(1.5f, -1.5f, 0)).x, Hero().x, 3);
+        Assert.Equal(map.transform.TransformPoint(new Vector3(9.5f, -13.5f, 0)).x, Hero().x, 3);
     }
 
     [Fact]

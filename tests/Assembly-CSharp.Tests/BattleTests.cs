@@ -197,9 +197,9 @@ public class GarvimexTests
         Assert.False(GameObject.Find("Garvimex") != null);
         foreach (var wanted in DataUtil.wantedConfigDic.Keys) save.OnKillWanted(wanted);   // every bounty of the game is done
         Game.Walk(KeyCode.DownArrow, 5);
-        Game.Walk(KeyCode.LeftArrow, 1);         // through the clinic and back: the house is laid out anew
-        Game.Until(() => GameManager.GetInstance().activeGameSceneId == "拉多明奇" && Fight.Player.MoveableNow, 5);
-        Game.Walk(KeyCode.DownArrow, 1);
+        Game.Walk(KeyCode.LeftArrow, 1);         // out into the town and back: the house is laid out anew
+        Game.Until(() => GameManager.GetInstance().activeGameSceneId == "拉多" && Fight.Player.MoveableNow, 5);
+        Game.Walk(KeyCode.UpArrow, 1);
         Game.Until(() => GameManager.GetInstance().activeGameSceneId == "主角家" && Fight.Player.MoveableNow, 5);
         Assert.NotNull(GameObject.Find("Garvimex"));
 

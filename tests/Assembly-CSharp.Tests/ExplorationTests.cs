@@ -17,6 +17,9 @@ public class MapTravelTests
         Game.Walk(KeyCode.DownArrow, 5);
         Assert.Equal("主角家", Walker.Map);
         Game.Walk(KeyCode.LeftArrow, 1);
+        Game.Until(() => Walker.Map == "拉多" && Walker.Player.MoveableNow, 5);
+        Game.Walk(KeyCode.RightArrow, 4);
+        Game.Walk(KeyCode.UpArrow, 1);
         Game.Until(() => Walker.Map == "拉多明奇" && Walker.Player.MoveableNow, 5);
         Assert.Equal(new Vector2(1.5f, -4.5f), (Vector2)Walker.Player.transform.position);
 
@@ -24,10 +27,29 @@ public class MapTravelTests
         PositionSync.Apply(save);
         Assert.Equal(("拉多明奇", 1.5f, -4.5f), (save.locId, save.locX, save.locY));
 
-        // and back through the clinic's exit to the house door
+        // and back through the clinic's exit and the town to the house door
         Game.Walk(KeyCode.DownArrow, 1);
+        Game.Until(() => Walker.Map == "拉多" && Walker.Player.MoveableNow, 5);
+        Game.Walk(KeyCode.LeftArrow, 4);
+        Game.Walk(KeyCode.UpArrow, 1);
         Game.Until(() => Walker.Map == "主角家" && Walker.Player.MoveableNow, 5);
         Assert.Equal(new Vector2(-4.5f, -3.5f), (Vector2)Walker.Player.transform.position);
+    }
+
+    [Fact]
+    public void TheTownsSouthExitLeadsOntoTheWorldMapAndBack()
+    {
+        Game.NewGame();
+        Game.Walk(KeyCode.DownArrow, 5);
+        Game.Walk(KeyCode.LeftArrow, 1);
+        Game.Until(() => Walker.Map == "拉多" && Walker.Player.MoveableNow, 5);
+        Game.Walk(KeyCode.RightArrow, 10);
+        Game.Walk(KeyCode.DownArrow, 6);
+        Game.Until(() => Walker.Map == "大地图" && Walker.Player.MoveableNow, 5);
+        Assert.Equal(new Vector2(48.5f, -5.5f), (Vector2)Walker.Player.transform.position);
+        Game.Walk(KeyCode.UpArrow, 1);
+        Game.Until(() => Walker.Map == "拉多" && Walker.Player.MoveableNow, 5);
+        Assert.Equal(new Vector2(0.5f, -8.5f), (Vector2)Walker.Player.transform.position);
     }
 
     [Fact]
@@ -175,7 +197,7 @@ public class TeleportTests
         Assert.Equal(new[] { "拉多" }, Game.Texts("Canvas/TeleportPanel/Main"));
         Game.Key(KeyCode.Z, 10);
         Game.Until(() => Walker.Map == "大地图" && !gm.isPause, 5);
-        Assert.Equal(new Vector2(0.5f, 0.5f), (Vector2)Walker.Player.transform.position);
+        Assert.Equal(new Vector2(48.5f, -5.5f), (Vector2)Walker.Player.transform.position);
     }
 }
 

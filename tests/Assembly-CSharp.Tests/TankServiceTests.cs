@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Jobs 45–47: the garage services on the test map 测试镇. The repairman (TalkTankFixer) charges per damaged part
+// Jobs 45–47: the garage services in the town 拉多. The repairman (TalkTankFixer) charges per damaged part
 // (5% of the part's price when injured, 10% when broken; the chassis by its repair value) and TankStat.HandleRepairAll
 // sets every part right; the father at home (TalkBaba) repairs for free. Recovery (TankRecyclePanel) brings a named,
 // unused tank from another map to the player's feet for 1.1× its repair price, at least 100G. The full service

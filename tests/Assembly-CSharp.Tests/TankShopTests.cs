@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 // Jobs 41 and 42: the tank shop (TalkTankItemShop → TankShopBuyPanel) and the shell shop (TalkTankAmmoShop →
-// TankAmmoBuyPanel → SelectNumPanel) on the test map 测试镇. Gold is taken, the part goes into the chosen tank's cargo
+// TankAmmoBuyPanel → SelectNumPanel) in the town 拉多. Gold is taken, the part goes into the chosen tank's cargo
 // and into the encyclopedia; equipment needs an instance id from the server (op 61), so offline it is refused and
 // the gold comes back.
 public class TankShopTests : IClassFixture<GameServerFixture>, IDisposable

@@ -5,25 +5,24 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The town-service tests (jobs 41–59) walk up to a service NPC on the test map 测试镇 (Resources/Prefab/GameScene):
-// every NPC stands on row y = 2.5 with a TP_END "<name>Spot" right below it; the player arrives there facing up and
-// presses A, the way PlayerContorlNew reaches NpcControl.OnStartTalk (or the machine's I_Event).
+// The town-service tests (jobs 41–59) walk up to a service NPC in the town 拉多 (Resources/Prefab/GameScene): the
+// player arrives on the cell below the NPC (or machine) facing up and presses A, the way PlayerContorlNew reaches
+// NpcControl.OnStartTalk (or the machine's I_Event).
 // Online, the game joins the server stand-in through the title's login form (TitleLogin).
 internal static class Town
 {
-    public const string Map = "测试镇";
+    public const string Map = "拉多";
 
-    /// <summary>Arrives below the NPC (or machine) on the test map facing it, and presses A.</summary>
+    /// <summary>Arrives below the NPC (or machine) in the town facing it, and presses A.</summary>
     public static void TalkTo(string npc)
     {
         var gm = GameManager.GetInstance();
-        if (gm.activeGameSceneId == Map && gm.player != null)
-            gm.OnTPSameScene(GameObject.Find(npc + "Spot").transform.position, "Up");
-        else
+        if (gm.activeGameSceneId != Map || gm.player == null)
         {
-            gm.player.GetComponent<PlayerContorlNew>().directionRecord = "Up";
-            gm.OnTP(Map, npc + "Spot", false);
+            gm.OnTP(Map, "Entry", false);
+            Game.Until(() => gm.player != null && gm.player.GetComponent<PlayerContorlNew>().MoveableNow, 5);
         }
+        gm.OnTPSameScene(GameObject.Find(npc).transform.position + Vector3.down, "Up");
         Game.Until(() => gm.player != null && gm.player.GetComponent<PlayerContorlNew>().MoveableNow, 5);
         Game.Frames(2);
         Game.Key(KeyCode.Z, 5);

@@ -204,6 +204,14 @@ public class SoluChapterTests : IClassFixture<WorldBossServer>
         return shown;
     }
 
+    static void Refresh()
+    {
+        bool? refreshed = null;
+        SoluChapterClient.Refresh(null, ok => refreshed = ok);
+        Online.Settle(() => refreshed != null);
+        Assert.True(refreshed.Value);
+    }
+
     [Fact]
     public void ChapterActionsAreAppliedOnceFromTheServersState()
     {
@@ -211,10 +219,8 @@ public class SoluChapterTests : IClassFixture<WorldBossServer>
         try
         {
             Assert.False(SoluChapterClient.Ready);
-            bool? refreshed = null;
-            SoluChapterClient.Refresh(null, ok => refreshed = ok);
-            Online.Settle(() => refreshed != null);
-            Assert.True(refreshed.Value && SoluChapterClient.Ready);
+            Refresh();
+            Assert.True(SoluChapterClient.Ready);
             Assert.True(SoluChapterClient.CanChallenge("varu"));
 
             Assert.Equal("", Act("henchman-1"));
@@ -234,5 +240,45 @@ public class SoluChapterTests : IClassFixture<WorldBossServer>
             Assert.False(GameManager.GetInstance().isPause);
         }
         finally { Online.Leave(); }
+    }
+
+    /// <summary>Starts the chapter's enemy group as the story does and attacks until the battle is won.</summary>
+    static void WinBattle(string group)
+    {
+        var gm = GameManager.GetInstance();
+        SaveManager.GetSavePlayer().actors[0].hp = 999;
+        gm.OnBattleForEnemyGroup(SoluChapterContent.Group(group));
+        for (int round = 0; round < 30 && gm.BattleSceneBusy(); round++)
+        {
+            Online.Settle(() =>     // the messages go on with A until the command menu waits
+            {
+                var menu = BattleMenuPanel.GetInstance();
+                if (!gm.BattleSceneBusy() || (menu != null && menu.activeUI == menu.gameObject)) return true;
+                if (BattleMsgPanel.GetInstance() != null && BattleMsgPanel.GetInstance().gameObject.activeInHierarchy) InputDevice.PressKey(KeyCode.Z);
+                return false;
+            }, 20000);
+            Game.Key(KeyCode.Z, 10);    // 攻击
+            Game.Key(KeyCode.Z, 10);    // the first enemy
+        }
+        Online.Settle(() => !gm.BattleSceneBusy() && !gm.isPause, 20000);
+    }
+
+    // Each chapter battle opens its own server run (ServerBattleDropClient.EnsureRun after a settled one), so the
+    // server counts the boss beaten in a later battle.
+    [Fact]
+    public void ABossBeatenAfterAnotherChapterBattleCounts()
+    {
+        Online.Enter(m_Server, "solu_runs");
+        ServerBattleDropClient.SetServerDropSupported(true);
+        try
+        {
+            WinBattle("EG_SOLU_WILD_DOGS");
+            Refresh();              // a boss is fought while the server's state allows it
+            WinBattle("EG_SOLU_CROCODILE");
+            Refresh();
+            Assert.Equal(1, SoluChapterClient.Flag("kill:crocodile"));
+            Assert.False(SoluChapterClient.CanChallenge("crocodile"));
+        }
+        finally { ServerBattleDropClient.SetServerDropSupported(false); Online.Leave(); }
     }
 }

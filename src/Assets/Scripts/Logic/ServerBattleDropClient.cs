@@ -169,6 +169,7 @@ public static class ServerBattleDropClient {
     public static void EnsureRun(string enemyGroup, string enemyIds) {
         if (TorsaVia.WorldBoss.WorldBossBattle.Active) return;
         if (!FeatureEnabled || !SaveManager.OnlineMode) return;
+        if (_settled) Reset();
         if (_waiting || !string.IsNullOrEmpty(_battleId)) return;
         var netManager = TorsaVia.NetManager.Instance;
         if (netManager == null || !netManager.Connected) return;

@@ -53,6 +53,21 @@ public class MapTravelTests
     }
 
     [Fact]
+    public void TheFirstTankWaitsInTheVolcanoSouthOfTheTown()
+    {
+        Game.NewGame();
+        GameManager.GetInstance().OnTP("大地图", "大地图-拉多", false);
+        Game.Walk(KeyCode.LeftArrow, 4);
+        Game.Walk(KeyCode.DownArrow, 10);
+        Game.Until(() => Walker.Map == "拉多南火山B2" && Walker.Player.MoveableNow, 5);
+        var parked = Game.Find("TempGameObjRoot").GetComponentInChildren<StopTankContorl>();
+        Assert.Equal(("tank_wenshi", new Vector2(-5.5f, -6.5f)), (parked.tankId, (Vector2)parked.transform.position));
+        Game.Walk(KeyCode.UpArrow, 1);
+        Game.Until(() => Walker.Map == "大地图" && Walker.Player.MoveableNow, 5);
+        Assert.Equal(new Vector2(44.5f, -14.5f), (Vector2)Walker.Player.transform.position);
+    }
+
+    [Fact]
     public void ATeleportToAMapThatIsNotThereLeavesThePlayerOnHisMapAndFreeToWalk()
     {
         Game.NewGame();
@@ -233,6 +248,41 @@ public class NewTankTests
         // named now: A on it only says whose it is
         Game.Key(KeyCode.Z, 60);
         Assert.Contains(Walker.Shown(), t => t.Contains("有 红狼号"));
+    }
+
+    [Fact]
+    public void ATankHiddenInTheFieldIsFoundNamedBoardedDrivenAndFaxedToTown()
+    {
+        var save = Game.NewGame();
+        var gm = GameManager.GetInstance();
+        save.OnArriveTown("laduo");
+        gm.OnTP("大地图", "大地图-拉多", false);
+        Game.Walk(KeyCode.LeftArrow, 10);
+        Game.Walk(KeyCode.DownArrow, 7);
+        Game.Key(KeyCode.Z, 30);
+        Assert.Contains(Walker.Shown(), t => t.Contains("找到了5号战车！"));
+        Game.Key(KeyCode.Z, 30);
+        Program.Type("Canvas/GetnamePanel/InputField", "五号");
+        Program.Click("Canvas/GetnamePanel/Yes");
+        Game.Frames(5);
+        var tank = save.tanks.Single(t => t.dipanId == "no5");
+        Assert.Equal(("te_0042", "td_0002"), (tank.engine[0].id, tank.computer[0].id));
+
+        Game.Key(KeyCode.Q);                      // L: 乘降, 全体上车
+        Game.Key(KeyCode.Z);
+        Game.Wait(0.6f);
+        Assert.Equal(tank.id, save.actors[0].tankId);
+        Game.Walk(KeyCode.UpArrow, 1);
+        Assert.True(Vector2.Distance(new Vector2(38.5f, -11.5f), Walker.Player.transform.position) < 0.01f);   // it moves
+
+        tank.items.Add(new ItemInstance("tt_0001", 1, false));
+        Game.Key(KeyCode.E, 10);                  // R: the fax
+        Assert.Equal(new[] { "拉多" }, Game.Texts("Canvas/TeleportPanel/Main"));
+        Game.Key(KeyCode.Z, 10);
+        Game.Until(() => Walker.Player.transform.position == new Vector3(48.5f, -5.5f, -1f) && !gm.isPause, 5);
+        Game.Walk(KeyCode.UpArrow, 1);
+        Game.Until(() => Walker.Map == "拉多" && Walker.Player.MoveableNow, 5);
+        Assert.Equal(tank.id, save.actors[0].tankId);
     }
 }
 

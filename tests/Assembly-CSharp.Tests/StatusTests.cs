@@ -59,8 +59,9 @@ public class StatusTests
         Press(KeyCode.C, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Z, KeyCode.RightArrow, KeyCode.Z);
         Assert.True(Active("Canvas/TankStatPanel"));
         Assert.Equal("红狼号", Text("Canvas/TankStatPanel/Main/TankName"));
-        // the engine carries 5t; chassis 0.08t + engine 0.5t + cannon 2.5t leave room for 192 armor tiles; 150 fitted weigh 1.5t
+        // the engine carries 5t; chassis 0.08t + C-unit 0.3t + engine 0.5t + cannon 2.5t leave room for 162 armor tiles;
+        // 150 fitted weigh 1.5t
         var stat = Game.Find("Canvas/TankStatPanel/Main/TankStat").transform;
-        Assert.Equal(new[] { "150/192", "4.58t", "5.00t", "0.42t" }, Enumerable.Range(0, 4).Select(i => stat.GetChild(i).GetChild(1).GetComponent<Text>().text));
+        Assert.Equal(new[] { "150/162", "4.88t", "5.00t", "0.12t" }, Enumerable.Range(0, 4).Select(i => stat.GetChild(i).GetChild(1).GetComponent<Text>().text));
     }
 }

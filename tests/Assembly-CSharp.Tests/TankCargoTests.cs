@@ -21,6 +21,7 @@ public class TankCargoTests
         var tank = save.GetTankStatById("tank_jipu");
         tank.computer[0] = new ItemInstance("td_0002", 1);
         tank.engine[0] = new ItemInstance("te_0002", 1);
+        tank.sp = 0;                            // no armor tiles fitted yet
         foreach (var id in cargo) tank.items.Add(new ItemInstance(id, 1));
         save.actors[0].tankId = tank.id;
         save.nameDic[tank.id] = "红狼号";

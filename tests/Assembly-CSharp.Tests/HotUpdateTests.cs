@@ -10,7 +10,7 @@ using Xunit;
 
 // Job 1: the title waits at the hot-update gate (TitleAnim → HotfixStartupGate → HotfixBootstrap → HotfixUpdater):
 // version.json and the GameHotfix DLL come from the server's patch root, are checked (size, MD5), cached and loaded
-// into ILRuntime; an unreachable patch root lets the login form show but keeps the player out of the game.
+// into ILRuntime; an unreachable patch root lets the login form show but keeps the player out of the game until a retry.
 public class HotUpdateTests : IClassFixture<GameServerFixture>, IDisposable
 {
     readonly GameServerFixture m_Server;
@@ -64,7 +64,7 @@ public class HotUpdateTests : IClassFixture<GameServerFixture>, IDisposable
     }
 
     [Fact]
-    public void AnUnreachablePatchRootKeepsThePlayerOutUntilARetryLoadsTheDll()
+    public void AnUnreachablePatchRootKeepsThePlayerOutUntilARetryLoadsTheDllAndGoesOn()
     {
         TitleLogin.SetAddress(m_Server.Port, "http://127.0.0.1:1");
         TitleLogin.OpenTitle();   // the gate gives up: the login form shows
@@ -79,7 +79,8 @@ public class HotUpdateTests : IClassFixture<GameServerFixture>, IDisposable
 
         TitleLogin.SetAddress(m_Server.Port, m_Root);
         TitleLogin.ClickAt("TorsaViaManager/HotfixUpdateCanvas/Panel/Box/Retry");
-        TitleLogin.Pump(() => HotfixBootstrap.ReadyForOnlineGame);
+        TitleLogin.Pump(() => TitleLogin.Naming);   // once loaded, the entry goes on: the new account names its hero
+        Assert.True(HotfixBootstrap.ReadyForOnlineGame);
         Assert.DoesNotContain("更新未完成", GateTexts());
     }
 }

@@ -483,6 +483,13 @@ public class LoginPanel : MonoBehaviour
         EnterGameFlow();
     }
 
+    /// <summary>重试更新成功、更新面板收起后接着进游戏。</summary>
+    private IEnumerator EnterGameAfterUpdate()
+    {
+        yield return new WaitUntil(() => HotfixBootstrap.ReadyForOnlineGame && HotfixUpdatePanel.IsClosed);
+        EnterGameFlow();
+    }
+
     // ================================================================
     // 角色创建流程
     // ================================================================
@@ -494,6 +501,7 @@ public class LoginPanel : MonoBehaviour
         {
             ShowTip("更新尚未完成，请重试更新后进入游戏", true);
             HotfixUpdatePanel.ShowGate();
+            StartCoroutine(EnterGameAfterUpdate());
             return;
         }
 

@@ -1,8 +1,9 @@
 // Part of the game-server stand-in: register (1), login (2) with the kick of an older session (push 9001),
-// heartbeat (3), logout (4), server list (5), enter zone (6), set display name (11), resume zone (33).
+// heartbeat (3), logout (4), server list (5: the zones of PROGRAM_ZONES), enter zone (6), set display name (11), resume zone (33).
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 
@@ -11,7 +12,9 @@ namespace ProgramServer
     partial class GameServer
     {
         const int ZoneId = 1;
-        const string ZoneName = "1区 本机";
+        // the zones (PROGRAM_ZONES: "name[@port];name[@port]...", serverId 1, 2, ... in that order, default one zone
+        // "1区 本机"); a zone without a port is on the game server's port; a session enters the zone of the port it came in on
+        (int id, string name, int port)[] m_Zones;
         const long ResumeTtlMs = 10 * 60 * 1000;
         const int AccountsPerDevice = 5;
 
@@ -24,9 +27,14 @@ namespace ProgramServer
             m_Ops[1] = Register;
             m_Ops[2] = Login;
             m_Ops[3] = (s, d) => Reply.Ok(new { serverTime = Store.NowMs() });
+            m_Zones = (Environment.GetEnvironmentVariable("PROGRAM_ZONES") ?? "1区 本机").Split(';', StringSplitOptions.RemoveEmptyEntries)
+                .Select((z, i) => (i + 1, z.Split('@')[0].Trim(), z.Contains('@') ? int.Parse(z.Split('@')[1]) : m_Port)).ToArray();
             m_Ops[5] = (s, d) => Reply.Ok(new
             {
-                zones = new[] { new { serverId = ZoneId, name = ZoneName, status = 0, host = "127.0.0.1", port = m_Port, onlineCount = Online.Count(x => x.InZone) } }
+                zones = m_Zones.Select(z => new
+                {
+                    serverId = z.id, name = z.name, status = 0, host = "127.0.0.1", port = z.port, onlineCount = Online.Count(x => x.InZone && x.ServerId == z.id)
+                })
             });
             m_Ops[6] = EnterZone;
             m_Ops[11] = SetDisplayName;
@@ -98,12 +106,12 @@ namespace ProgramServer
             s.Account = acct;
             s.Token = token;
             s.InZone = true;
-            s.ServerId = ZoneId;
+            s.ServerId = ZoneAt(s);
             var resume = Store.NewToken();
             m_Resume[resume] = (acct.id, Store.NowMs() + ResumeTtlMs);
             return Reply.Ok(new
             {
-                accountId = acct.id, username = acct.username, serverId = ZoneId, resumeToken = resume, udpPort = m_UdpPort,
+                accountId = acct.id, username = acct.username, serverId = s.ServerId, resumeToken = resume, udpPort = m_UdpPort,
                 equipmentGrantSupported = true, dropTokenSupported = true
             });
         }
@@ -116,10 +124,19 @@ namespace ProgramServer
             m_Resume[resume] = (acct.id, Store.NowMs() + ResumeTtlMs);
             s.Account = acct;
             s.InZone = true;
-            s.ServerId = ZoneId;
+            s.ServerId = ZoneAt(s);
             RoomMemberBack(s);
-            return Reply.Ok(new { accountId = acct.id, username = acct.username, serverId = ZoneId });
+            return Reply.Ok(new { accountId = acct.id, username = acct.username, serverId = s.ServerId });
         }
+
+        int ZoneAt(Session s)
+        {
+            int port = ((IPEndPoint)s.Client.Client.LocalEndPoint).Port;
+            return m_Zones.Where(z => z.port == port).Select(z => z.id).DefaultIfEmpty(ZoneId).First();
+        }
+
+        /// <summary>The zone an account plays in (its session's), for the messages that name their zone.</summary>
+        int ZoneOf(long account) { return SessionOf(account)?.ServerId ?? ZoneId; }
 
         Reply SetDisplayName(Session s, JToken d)
         {

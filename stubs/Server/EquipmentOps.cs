@@ -227,7 +227,7 @@ namespace ProgramServer
                 }
                 parts[id.ToString()] = mine;
             }
-            var msg = new JObject { ["version"] = 1, ["zoneId"] = ZoneId, ["recipient"] = recipient.id, ["roomId"] = roomId, ["players"] = parts };
+            var msg = new JObject { ["version"] = 1, ["zoneId"] = ZoneOf(recipient.id), ["recipient"] = recipient.id, ["roomId"] = roomId, ["players"] = parts };
             PushTo(recipient.id, 9152, msg.ToString(Formatting.None));
         }
     }

@@ -119,17 +119,20 @@ namespace ProgramServer
 
         public void Start()
         {
-            var listener = new TcpListener(IPAddress.Loopback, m_Port);
-            listener.Start();
-            Task.Run(async () =>
+            foreach (int port in m_Zones.Select(z => z.port).Append(m_Port).Distinct())
             {
-                while (true)
+                var listener = new TcpListener(IPAddress.Loopback, port);
+                listener.Start();
+                Task.Run(async () =>
                 {
-                    var client = await listener.AcceptTcpClientAsync();
-                    client.NoDelay = true;
-                    _ = Task.Run(() => Serve(new Session(client)));
-                }
-            });
+                    while (true)
+                    {
+                        var client = await listener.AcceptTcpClientAsync();
+                        client.NoDelay = true;
+                        _ = Task.Run(() => Serve(new Session(client)));
+                    }
+                });
+            }
         }
 
         async Task Serve(Session s)
@@ -141,7 +144,7 @@ namespace ProgramServer
                 while (!s.Closed && (req = await s.ReadAsync()) != null)
                 {
                     int op = (int?)req["op"] ?? 0;
-                    if (op == 4) { Logout(s); break; }
+                    if (op == 4) { Logout(s); continue; }   // logged out; the connection stays for the next login
                     JToken data = ParseData(req["data"]);
                     Reply r;
                     lock (m_Store.Lock)

@@ -5,7 +5,8 @@
 // PROGRAM_UDP_PORT (movement side channel, default 19001), PROGRAM_SERVER_DATA (state folder, default ./server-data), PROGRAM_HOTFIX_DLL (the hot-update DLL to serve,
 // default: the GameHotfix build in this checkout), PROGRAM_PATCH_DIR (extra files of the patch root, default
 // stubs/Server/patch), PROGRAM_START_DIAMONDS (diamonds of a new account, default 0), PROGRAM_SERVER_RESOURCES (the game
-// data the server prices from, default src/Assets/Resources), PROGRAM_SAVE_SIGN_KEY (the cloud-save signing key).
+// data the server prices from, default src/Assets/Resources), PROGRAM_SAVE_SIGN_KEY (the cloud-save signing key),
+// PROGRAM_ZONES (the zones of the server list, "name[@port];...", default one zone "1区 本机" on the game port).
 using System;
 using System.IO;
 using System.Threading;

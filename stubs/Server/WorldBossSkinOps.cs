@@ -196,7 +196,7 @@ namespace ProgramServer
                 .Select(t => new JObject { ["tankId"] = t["id"], ["chassis"] = t["dipanId"], ["family"] = WbFamily((string)t["dipanId"]) });
             return new JObject
             {
-                ["version"] = 1, ["ownerZone"] = ZoneId, ["effectChoicesAvailable"] = WbBagCount(a, ChoiceItem), ["ok"] = true, ["testOnly"] = false,
+                ["version"] = 1, ["ownerZone"] = ZoneOf(a.id), ["effectChoicesAvailable"] = WbBagCount(a, ChoiceItem), ["ok"] = true, ["testOnly"] = false,
                 ["replay"] = false, ["message"] = message, ["mergePolicyVersion"] = MergePolicy, ["mergeChanceByStars"] = JArray.FromObject(MergeChances),
                 ["skins"] = new JArray(((JArray)Wb(a)["vskins"]).Select(x => x.DeepClone())), ["tanks"] = new JArray(tanks),
                 ["merge"] = (JToken)merge ?? JValue.CreateNull()
@@ -274,7 +274,7 @@ namespace ProgramServer
             var skins = room.members.Select(m => m_Store.ById(m)).Where(m => m != null).SelectMany(WbEquippedVehicleSkins);
             SessionOf(to)?.Push(9411, new JObject
             {
-                ["version"] = 1, ["zoneId"] = ZoneId, ["recipient"] = to, ["roomId"] = room.id, ["skins"] = new JArray(skins)
+                ["version"] = 1, ["zoneId"] = ZoneOf(to), ["recipient"] = to, ["roomId"] = room.id, ["skins"] = new JArray(skins)
             }.ToString(Formatting.None));
         }
 
@@ -296,7 +296,7 @@ namespace ProgramServer
             long today = WbDayOf(UnixNow);
             return new JObject
             {
-                ["version"] = 1, ["ownerZone"] = ZoneId, ["ownerAccountId"] = a.id, ["pool"] = pool, ["reqId"] = reqId, ["ok"] = true, ["enabled"] = true,
+                ["version"] = 1, ["ownerZone"] = ZoneOf(a.id), ["ownerAccountId"] = a.id, ["pool"] = pool, ["reqId"] = reqId, ["ok"] = true, ["enabled"] = true,
                 ["replay"] = false, ["freeLeft"] = (long?)p["freeDay"] == today ? 0 : 1, ["paidSinceTop"] = (int?)p["paidSinceTop"] ?? 0,
                 ["pityDiamond"] = LotteryPity, ["price1"] = LotteryPrice1, ["price10"] = LotteryPrice10, ["costDiamond"] = cost, ["diamond"] = Diamonds(a),
                 ["policyVersion"] = LotteryPolicy, ["baseTopPercent"] = LotteryTopPercent, ["publicity"] = LotteryPublicity(pool),

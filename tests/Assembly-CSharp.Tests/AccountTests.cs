@@ -134,3 +134,72 @@ public class AccountTests : IClassFixture<GameServerFixture>, IDisposable
         Assert.True(SaveManager.SaveBelongsToCurrentAccount());
     }
 }
+
+// A server of two zones: "2区 本机" on a port of its own.
+public sealed class TwoZoneServerFixture : IDisposable
+{
+    public readonly int Zone2Port = GameServerFixture.FreePort();
+    public readonly GameServerFixture Server;
+
+    public TwoZoneServerFixture()
+    {
+        Environment.SetEnvironmentVariable("PROGRAM_ZONES", "1区 本机;2区 本机@" + Zone2Port);
+        try { Server = new GameServerFixture(); }
+        finally { Environment.SetEnvironmentVariable("PROGRAM_ZONES", null); }
+    }
+
+    public void Dispose() { Server.Dispose(); }
+}
+
+// Job 3 with a server of two zones: the list shows both (refresh recounts them, logout leads back to the form), the
+// zone picked is the one entered, and the next login enters it at once.
+public class ZoneListTests : IClassFixture<TwoZoneServerFixture>, IDisposable
+{
+    const string List = "Canvas/Panel/loginPanel/ServerSelect/ZoneList";
+    readonly TwoZoneServerFixture m_Zones;
+    readonly GameServerFixture m_Server;
+
+    public ZoneListTests(TwoZoneServerFixture zones)
+    {
+        m_Zones = zones;
+        m_Server = zones.Server;
+        TitleLogin.Point(m_Server);
+    }
+
+    public void Dispose() { TitleLogin.Leave(); }
+
+    [Fact]
+    public void BothZonesAreListedAndThePickedOneIsEnteredAndRemembered()
+    {
+        TitleLogin.OpenTitle();
+        TitleLogin.EnsureHotfix();
+        TitleLogin.Register("hunter_z", "abc123");
+        TitleLogin.WaitTip("注册成功");
+        TitleLogin.LogIn("hunter_z", "abc123");
+        TitleLogin.WaitTip("请选择区服");
+        Assert.Contains("2区 本机    在线 0", Game.Texts(List));
+
+        var other = TitleLogin.Connect(m_Server);
+        TitleLogin.Request(other, 1, new RegisterReq { username = "hunter_z2", password = "abc123", deviceId = "z2" });
+        TitleLogin.EnterZone(m_Server, "hunter_z2");
+        TitleLogin.ClickAt(List + "/Refresh");
+        TitleLogin.Pump(() => Game.Texts(List).Contains("1区 本机    在线 1"));
+        TitleLogin.ClickAt(List + "/Logout");
+        Assert.True(TitleLogin.Panel.loginRoot.activeInHierarchy);
+        Assert.Equal("", NetSession.Token);
+
+        TitleLogin.LogIn("hunter_z", "abc123");
+        TitleLogin.Pump(() => Game.Texts(List).Contains("2区 本机    在线 0"));
+        TitleLogin.ClickAt(List + "/Zone_2");
+        TitleLogin.Pump(() => TitleLogin.Naming);
+        Assert.Equal(2, NetSession.ServerId);
+        Assert.Equal(m_Zones.Zone2Port, NetSession.ZonePort);
+
+        TitleLogin.Leave();
+        TitleLogin.SetAddress(m_Server.Port, "http://127.0.0.1:" + m_Server.PatchPort);
+        TitleLogin.OpenTitle();
+        TitleLogin.LogIn("hunter_z", "abc123");
+        TitleLogin.Pump(() => TitleLogin.Naming);
+        Assert.Equal(2, NetSession.ServerId);
+    }
+}

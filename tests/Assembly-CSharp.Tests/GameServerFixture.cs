@@ -34,7 +34,7 @@ public sealed class GameServerFixture : IDisposable
         if (!ready.Wait(30000)) throw new InvalidOperationException("the server did not start");
     }
 
-    static int FreePort()
+    internal static int FreePort()
     {
         var l = new TcpListener(IPAddress.Loopback, 0);
         l.Start();

@@ -8,13 +8,15 @@
 //   click PATH        press the button (pointer handler) at that hierarchy path
 //   type PATH TEXT    fill the input field at that path
 //   wait SECONDS      run frames for that long
-//   show              print the active UI: texts, buttons and input fields, by path
+//   show              print the active UI: texts, buttons and input fields, by path; in the world also the map, the
+//                     hero's cell and facing, and the named things within a few cells (NPCs, events, exits and doors)
 //   quit              end the game
 // Usage: dotnet run --project stubs/Player -- [script-file] [--scene NAME] [--fast]
 // Settings: PROGRAM_DATA (data folder) and the game's own server settings, from the environment.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -191,7 +193,45 @@ public static class Program
                 else if (go.GetComponent<TMPro.TMP_Text>() is TMPro.TMP_Text tmp && !string.IsNullOrEmpty(tmp.text) && go.GetComponentInParent<Button>() == null)
                     Console.WriteLine("[text] " + path + ": " + tmp.text.Replace("\n", "\\n"));
             }
+        ShowWorld();
         Console.Out.Flush();
+    }
+
+    /// <summary>What the screen shows of the world: the map, the hero's cell and facing, and the named things within
+    /// a few cells (NPCs by their talk name, shown events, exits and doors with where they lead, parked tanks).</summary>
+    static void ShowWorld()
+    {
+        var hero = GameManager.GetInstance() != null ? GameManager.GetInstance().player : null;
+        var map = UnityEngine.Object.FindObjectOfType<GameSceneControl>();
+        if (hero == null || !hero.activeInHierarchy || map == null) return;
+        Vector3 at = hero.transform.position;
+        var facing = typeof(PlayerContorlNew).GetField("directionRecord", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hero.GetComponent<PlayerContorlNew>());
+        Console.WriteLine("[world] " + map.name + (string.IsNullOrEmpty(map.townId) ? "" : " (town " + map.townId + ")") + ": hero at " + Cell(at) + " facing " + facing);
+        foreach (var root in SceneRegistry.AllRootObjects())
+            foreach (var go in Walk(root))
+            {
+                Vector3 d = go.transform.position - at;
+                string what = go.activeInHierarchy && go != hero && Mathf.Abs(d.x) < 5.5f && Mathf.Abs(d.y) < 5.5f ? Named(go) : null;
+                if (what == null) continue;
+                int dx = Mathf.RoundToInt(d.x), dy = Mathf.RoundToInt(d.y);
+                Console.WriteLine("[world]   " + what + " at " + Cell(go.transform.position) + ":" + (dx == 0 ? "" : " " + Math.Abs(dx) + (dx > 0 ? " right" : " left"))
+                    + (dy == 0 ? "" : " " + Math.Abs(dy) + (dy > 0 ? " up" : " down")) + (dx == 0 && dy == 0 ? " here" : ""));
+            }
+    }
+
+    static string Cell(Vector3 p) { return "(" + p.x.ToString("0.#", CultureInfo.InvariantCulture) + "," + p.y.ToString("0.#", CultureInfo.InvariantCulture) + ")"; }
+
+    static string Named(GameObject go)
+    {
+        if (go.GetComponent<NpcControl>() is NpcControl npc) return "NPC " + (string.IsNullOrEmpty(npc.talkName) ? go.name : npc.talkName);
+        if (go.GetComponent<TpsiteControl>() is TpsiteControl tp) return "exit " + go.name + " to " + tp.locId + "/" + tp.tpId;
+        if (go.GetComponent<DoorControl>() is DoorControl door) return "door " + go.name + " to " + door.toSceneName;
+        if (go.GetComponent<DoorToScene>() is DoorToScene door2) return "door " + go.name + " to " + door2.toSceneName;
+        if (go.GetComponent<Event_ICDoor>() is Event_ICDoor card) return "door " + card.doorName + " (needs " + card.needItemId + ")";
+        if (go.GetComponent<StopTankContorl>() is StopTankContorl tank) return "tank " + tank.tankId;
+        // an event the screen shows (a hidden one has nothing drawn)
+        if (go.GetComponent<I_Event>() is Component ev && go.GetComponentInChildren<SpriteRenderer>() != null) return "event " + ev.GetType().Name + " " + go.name;
+        return null;
     }
 
     static string Label(GameObject button)

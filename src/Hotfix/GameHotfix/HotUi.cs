@@ -71,6 +71,11 @@ namespace GameHotfix
             _toastLeft = ToastSeconds;
         }
 
+        /// <summary>热更层的画布（窗口 HotWindow 都挂在它下面）。</summary>
+        public static Transform Root { get { Ensure(); return _root.transform; } }
+
+        public static Font Font => Resources.Load<Font>("Fonts/FMM1_VonwaonBitmap-Regular") ?? Resources.GetBuiltinResource<Font>("LegacyRuntime.ttf");
+
         static void Ensure()
         {
             if (_root != null) return;
@@ -112,7 +117,7 @@ namespace GameHotfix
             textRt.offsetMin = new Vector2(16f, 4f);
             textRt.offsetMax = new Vector2(-16f, -4f);
             _toastText = textGo.AddComponent<Text>();
-            _toastText.font = Resources.Load<Font>("Fonts/FMM1_VonwaonBitmap-Regular") ?? Resources.GetBuiltinResource<Font>("LegacyRuntime.ttf");
+            _toastText.font = Font;
             _toastText.fontSize = 24;
             _toastText.color = Color.white;
             _toastText.alignment = TextAnchor.MiddleCenter;

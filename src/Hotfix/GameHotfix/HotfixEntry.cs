@@ -11,8 +11,8 @@ namespace GameHotfix
     /// （主线程）。组队战斗的推送转回 TeamBattleClient 的入口，社交类推送变成轻提示。
     ///   9403 {roomId,from,type,seq,data}  战斗帧 → TeamBattleClient.OnFrame（NetManager 转发前已用 NoteInboundEnvelope 派发过，同一条会被去重）
     ///   9402 BattlePushMsg                 action 1 受邀 → TeamBattleClient.OnInvitedToBattle（其余动作 TeamBattleClient 自己订阅的推送会处理）
-    ///   9401 TeamPushMsg                   队伍变化 → 提示 text（TeamBattleClient 自己订阅推送后重拉 op 26）
-    ///   9303 MailPushMsg / 9301 FriendPushMsg / 9302 {action,id,itemName,price,currency,text} → 提示
+    ///   9401 TeamPushMsg                   队伍变化 → 提示 text，组队窗口记下邀请 / 重拉（TeamBattleClient 自己订阅推送后重拉 op 26）
+    ///   9303 MailPushMsg / 9301 FriendPushMsg / 9302 {action,id,itemName,price,currency,text} → 提示，对应窗口开着就重拉
     /// 世界 BOSS 的推送（9411/9420~9422）由 WorldBossClient 自己订阅，原生没有给热更的入口，这里不接。
     /// </summary>
     public static class HotfixEntry
@@ -57,7 +57,9 @@ namespace GameHotfix
         static void OnTeam(string json)
         {
             var msg = JsonUtility.FromJson<TeamPushMsg>(json);
-            if (msg != null && !string.IsNullOrEmpty(msg.text)) HotfixBridge.Tip(msg.text);
+            if (msg == null) return;
+            if (!string.IsNullOrEmpty(msg.text)) HotfixBridge.Tip(msg.text + (msg.action == 1 ? "（在「组队」里答复）" : ""));
+            PartyWindow.OnPush(msg);
         }
 
         static void OnMail(string json)
@@ -65,12 +67,14 @@ namespace GameHotfix
             var msg = JsonUtility.FromJson<MailPushMsg>(json);
             if (msg == null) return;
             HotfixBridge.Tip("收到新邮件「" + msg.title + "」" + (msg.unclaimed > 0 ? "（未领取 " + msg.unclaimed + " 封）" : ""));
+            MailWindow.Changed();
         }
 
         static void OnFriend(string json)
         {
             var msg = JsonUtility.FromJson<FriendPushMsg>(json);
             if (msg == null || msg.friend == null) return;
+            FriendWindow.Changed();
             string who = string.IsNullOrEmpty(msg.friend.name) ? "有玩家" : msg.friend.name;
             switch (msg.action)
             {
@@ -88,6 +92,7 @@ namespace GameHotfix
             if (string.IsNullOrEmpty(text) && (int?)jo["action"] == 1)
                 text = "你的「" + (string)jo["itemName"] + "」已售出，货款待领取";
             if (!string.IsNullOrEmpty(text)) HotfixBridge.Tip(text);
+            MarketWindow.Changed();
         }
 
         static long Long(JToken t)

@@ -12,7 +12,7 @@ namespace GameHotfix
     ///   OnLoaded(note)        —— DLL 加载好后调一次；
     ///   OnTick(deltaTime)     —— 每帧：取 HotfixBridge 挂着的提示 / 事件 / 界面请求并处理；
     ///   OnSceneLoaded(name)   —— 每次场景加载；
-    ///   OnEnterGame()         —— 进入游戏世界场景。
+    ///   OnEnterGame()         —— 进入游戏世界场景：功能按钮栏加上热更层的入口（HotMenu）。
     /// </summary>
     public static class HotfixMain
     {
@@ -51,6 +51,8 @@ namespace GameHotfix
         public static void OnEnterGame()
         {
             HotfixBridge.Log("进入游戏世界（" + _scene + "），账号 " + NetSession.AccountId + " 区服 " + NetSession.ServerId);
+            HotMenu.AddButtons();
+            ChatWindow.Hook();
         }
 
         static void OnEvent(string name, string json)

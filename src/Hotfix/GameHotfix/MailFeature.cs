@@ -9,7 +9,8 @@ using UnityEngine;
 namespace GameHotfix
 {
     /// <summary>
-    /// 领取一封邮件（WorldBossEnergyScene 的礼物宝箱调 Claim(mailId, done)）。按 CloudSaveManager 为邮件回执备好的流程走：
+    /// 领取一封邮件（WorldBossEnergyScene 的礼物宝箱、邮件窗口调 Claim(mailId, done)）。按 CloudSaveManager 为邮件回执备好的流程走
+    /// （交易行的改账也走同一流程，见 Commit）：
     ///   1. 占存档上传槽（CloudSaveManager.TryBeginOperationCheckpoint），备好这一刻的存档检查点（TryPrepareMailCheckpoint，
     ///      同时记下缺实例 ID 的装备 CaptureMissingMailEquipment）；
     ///   2. op 36 MailOpReq{id} 带上检查点：存档没变时 "archiveHash"，否则 "checkpoint":{data(压缩),zip:1,sign,gold,level,accountId}；
@@ -21,22 +22,34 @@ namespace GameHotfix
     /// </summary>
     public static class MailFeature
     {
-        const int OpMailClaim = 36;
+        const int OpMailClaim = 36, OpMailClaimAll = 37;
         const int TimeoutMs = 8000;
 
         public static void Claim(long mailId, Action<bool> done)
         {
-            ClaimAsync(mailId, done);
+            if (mailId <= 0) { done?.Invoke(false); return; }
+            Commit(OpMailClaim, new JObject { ["id"] = mailId }, Credit, why => done?.Invoke(why == null));
         }
 
-        static async void ClaimAsync(long mailId, Action<bool> done)
+        /// <summary>一键领取（op 37，page 0 = 全部未领的）；done(null) 成功，否则是原因。</summary>
+        public static void ClaimAll(Action<string> done)
         {
+            Commit(OpMailClaimAll, new JObject { ["page"] = 0 }, Credit, done);
+        }
+
+        /// <summary>
+        /// 带存档检查点的一次改账请求（领邮件、交易行上架 / 购买 / 下架 / 领货款都走这里）：body 补上检查点发 op，
+        /// 回执交给 credit 记进存档（在邮件回执的本地批次里，之后存盘）；done(null) 成功，否则是原因。
+        /// </summary>
+        internal static async void Commit(int op, JObject body, Action<string> credit, Action<string> done)
+        {
+            string error = null;
             bool ok = false;
             int lease = 0;
             try
             {
                 NetManager net = NetManager.Instance;
-                if (mailId <= 0 || net == null || !net.Connected) throw new InvalidOperationException("未连接服务器");
+                if (net == null || !net.Connected) throw new InvalidOperationException("未连接服务器");
                 lease = await TakeLease();
                 if (lease == 0) throw new InvalidOperationException("存档正在同步，请稍后再试");
 
@@ -49,18 +62,20 @@ namespace GameHotfix
                     throw new InvalidOperationException("存档检查点未就绪");
                 string[] checkpoint = await prepared.Task;
 
-                NetMsg reply = await net.RequestAsync(OpMailClaim, ClaimBody(mailId, checkpoint), TimeoutMs);
+                NetMsg reply = await net.RequestAsync(op, WithCheckpoint(body, checkpoint), TimeoutMs);
                 if (reply == null || reply.code != 0)
-                    throw new InvalidOperationException(reply == null ? "无回包" : reply.code + " " + reply.msg);
+                    throw new InvalidOperationException(reply == null ? "无回包" : reply.msg);
 
                 var applied = new TaskCompletionSource<bool>();
-                Action apply = () => ApplyReceipt(reply.data, missing, applied);
-                if (!CloudSaveManager.TryBeginCommittedMailReceipt(apply)) apply();   // 邮件在服务器已领走：核对不了也照样入账
+                Action apply = () => ApplyReceipt(reply.data, missing, credit, applied);
+                if (!CloudSaveManager.TryBeginCommittedMailReceipt(apply)) apply();   // 在服务器已记账：核对不了也照样入账
                 ok = await applied.Task;
+                if (!ok) error = "入账失败";
             }
             catch (Exception ex)
             {
-                Debug.LogWarning("[Hotfix] 领取邮件 " + mailId + " 失败：" + ex.Message);
+                error = ex.Message;
+                Debug.LogWarning("[Hotfix] op " + op + " 改账失败：" + ex.Message);
             }
             finally
             {
@@ -70,7 +85,7 @@ namespace GameHotfix
                     if (ok) CloudSaveManager.PushCheckpointNow();
                 }
             }
-            done?.Invoke(ok);
+            done?.Invoke(error);
         }
 
         /// <summary>上传槽被自动存档占着时等它一会儿（最多 5 秒）。</summary>
@@ -86,9 +101,8 @@ namespace GameHotfix
         }
 
         /// <summary>checkpoint = TryPrepareMailCheckpoint 的结果：[json, 沿用的服务器存档哈希, 压缩体, 签名, 金币, 等级]。</summary>
-        static string ClaimBody(long mailId, string[] checkpoint)
+        static string WithCheckpoint(JObject body, string[] checkpoint)
         {
-            var body = new JObject { ["id"] = mailId };
             if (checkpoint[1] != null)
                 body["archiveHash"] = checkpoint[1];
             else
@@ -100,44 +114,52 @@ namespace GameHotfix
             return body.ToString(Formatting.None);
         }
 
-        static void ApplyReceipt(string data, Dictionary<string, ItemInstance> missing, TaskCompletionSource<bool> applied)
+        static void ApplyReceipt(string data, Dictionary<string, ItemInstance> missing, Action<string> credit, TaskCompletionSource<bool> applied)
         {
             IDisposable batch = null;
             try
             {
-                SavePlayer save = Native.Save();
-                if (save == null) throw new InvalidOperationException("存档已关闭");
+                if (Native.Save() == null) throw new InvalidOperationException("存档已关闭");
                 CloudSaveManager.SetCommittedMailReceipt(data);
                 batch = SaveManager.BeginMailReceiptLocalBatch();
-                JObject receipt = JObject.Parse(data);
                 AdoptEquipmentIds(data, missing);
-                long gold = (long?)receipt["gold"] ?? 0, legend = (long?)receipt["legend"] ?? 0;
-                save.gold = (int)Math.Clamp(save.gold + gold, 0L, int.MaxValue);
-                save.legend = (int)Math.Clamp(save.legend + legend, 0L, int.MaxValue);
-                foreach (JToken token in receipt["items"] as JArray ?? new JArray())
-                {
-                    string json = token.Type == JTokenType.String ? (string)token : token.ToString(Formatting.None);
-                    ItemInstance item = JsonConvert.DeserializeObject<ItemInstance>(json);
-                    if (item != null) ItemGrant.GrantToBagOrWarehouse(item);
-                }
-                // 回执里的金币权威值就是领完之后的余额
-                EconomyAuthorityClient.SaveReceipt(data, save.gold);
+                credit(data);
                 SaveManager.Save();
             }
             catch (Exception ex)
             {
                 batch?.Dispose();
-                Debug.LogWarning("[Hotfix] 邮件回执入账失败：" + ex.Message);
+                Debug.LogWarning("[Hotfix] 回执入账失败：" + ex.Message);
                 applied.TrySetResult(false);
                 return;
             }
             if (batch == null || !SaveManager.TryCompleteMailReceiptLocalBatch(batch,
                     () => applied.TrySetResult(true),
-                    why => { Debug.LogWarning("[Hotfix] 邮件回执落盘失败：" + why); applied.TrySetResult(false); }))
+                    why => { Debug.LogWarning("[Hotfix] 回执落盘失败：" + why); applied.TrySetResult(false); }))
             {
                 batch?.Dispose();
                 applied.TrySetResult(true);
             }
+        }
+
+        /// <summary>回执 {gold, legend, items:[物品 JSON], itemJson} 记进存档：金币/传说因子加上，物品进背包或仓库，金币再按回执里的权威值对齐。</summary>
+        internal static void Credit(string data)
+        {
+            SavePlayer save = Native.Save();
+            JObject receipt = JObject.Parse(data);
+            long gold = (long?)receipt["gold"] ?? 0, legend = (long?)receipt["legend"] ?? 0;
+            save.gold = (int)Math.Clamp(save.gold + gold, 0L, int.MaxValue);
+            save.legend = (int)Math.Clamp(save.legend + legend, 0L, int.MaxValue);
+            var items = receipt["items"] as JArray ?? new JArray();
+            if (receipt["itemJson"] != null) items.Add(receipt["itemJson"]);
+            foreach (JToken token in items)
+            {
+                string json = token.Type == JTokenType.String ? (string)token : token.ToString(Formatting.None);
+                ItemInstance item = JsonConvert.DeserializeObject<ItemInstance>(json);
+                if (item != null) ItemGrant.GrantToBagOrWarehouse(item);
+            }
+            // 回执里的金币权威值就是这一笔之后的余额
+            EconomyAuthorityClient.SaveReceipt(data, save.gold);
         }
 
         /// <summary>回执若带 equipmentIdPatches（路径同 EquipmentIdAdopter），只写给检查点那一刻缺实例 ID 的那几件。</summary>

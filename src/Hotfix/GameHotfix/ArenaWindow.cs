@@ -1,0 +1,7 @@
+namespace GameHotfix
+{
+    static class ArenaWindow
+    {
+        public static void Open() { }
+    }
+}

@@ -12,7 +12,8 @@ internal static class Hot
 {
     public static void Click(string path)
     {
-        Town.Settle(() => Program.Find(path) != null);
+        try { Town.Settle(() => Program.Find(path) != null); }
+        catch (TimeoutException) { throw new TimeoutException("nothing to click at " + path + ": " + Town.Shown("GameHotfixUi")); }
         TitleLogin.ClickAt(path);
     }
 
@@ -189,5 +190,50 @@ public class MailTests : IClassFixture<GameServerFixture>, IDisposable
         Assert.Equal(gold + 400, save.gold);
         Hot.Click("GameHotfixUi/MailWindow/Head/Actions/Delete");
         Hot.Until("MailWindow", "共 0 封");
+    }
+}
+
+// Job 79: the market window (ops 18-22, 34, push 9302; the changes through MailFeature's checkpointed commit): the
+// other player's piece is bought into the bag for diamonds; a piece from the bag is listed for diamonds (5% fee), the
+// other player buys it and the hero claims the price.
+public class MarketTests : IClassFixture<RichServerFixture>, IDisposable
+{
+    readonly GameServerFixture m_Server;
+    public MarketTests(RichServerFixture rich) { m_Server = rich.Server; }
+    public void Dispose() { Town.GoOffline(); }
+
+    const string W = "GameHotfixUi/MarketWindow/";
+
+    [Fact]
+    public void APieceIsBoughtAnotherSoldAndItsPriceClaimed()
+    {
+        var (bob, _) = Hot.Other(m_Server, "mk_bob");
+        string camp = JsonUtility.ToJson(new ItemInstance("tt_0003", 1, false, 0, 0));
+        var listed = Hot.Ask(bob, 19, "{\"itemJson\":" + Newtonsoft.Json.JsonConvert.ToString(camp) + ",\"itemName\":\"露营装备\",\"category\":3,\"price\":50,\"currency\":1}");
+        Assert.Equal(0, listed.code);
+        long bobsId = (long)Newtonsoft.Json.Linq.JObject.Parse(listed.data)["id"];
+        var save = Hot.Enter(m_Server);
+        int before = save.items.Count(i => i.id == "tt_0003");
+
+        Hot.Click("Canvas/GnBtnPanel/MarketBtn");
+        Hot.Until("MarketWindow", "露营装备｜50 钻石｜卖家 mk_bob");
+        Hot.Click(W + "List/L" + bobsId + "/Buy");
+        Hot.Until("MarketWindow", "已买下");
+        Assert.Equal(before + 1, save.items.Count(i => i.id == "tt_0003"));
+
+        Hot.Click(W + "Head/Tabs/Sell");
+        Hot.Type(W + "Head/Price/Amount", "300");
+        Hot.Click(W + "Head/Price/Currency");
+        Hot.Click(W + "List/I" + save.items.FindLastIndex(i => i.id == "tt_0003") + "/Sell");
+        Hot.Until("MarketWindow", "已上架「露营装备」");
+        Assert.Equal(before, save.items.Count(i => i.id == "tt_0003"));
+        Hot.Until("MarketWindow", "钻石 " + (1000 - 50 - 15));
+
+        var mine = Newtonsoft.Json.Linq.JObject.Parse(Hot.Ask(bob, 18, new MarketListReq { page = 1, size = 10, keyword = "露营" }).data)["list"].Single();
+        Assert.Equal(0, Hot.Ask(bob, 21, "{\"id\":" + (long)mine["id"] + "}").code);
+        Hot.Until("MarketWindow", "待领货款：金币 0 钻石 300");
+        Hot.Click(W + "Head/Wallet/Claim");
+        Hot.Until("MarketWindow", "货款已领取");
+        Hot.Until("MarketWindow", "钻石 " + (1000 - 50 - 15 + 300) + "｜待领货款：金币 0 钻石 0");
     }
 }

@@ -3,8 +3,8 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 59: the diamond tank catalogue (DiamondTankCatalogPanel; src holds no opener, so the test opens it as its
-// caller would). The purchase runs in the hot-update world (GameHotfix.TankShopFeature) against the server's
+// Job 59: the diamond tank catalogue (DiamondTankCatalogPanel), opened by the hot-update DLL's 钻石战车 button in
+// the game view's GnBtnPanel. The purchase runs in the hot-update world (GameHotfix.TankShopFeature) against the server's
 // catalogue (op 46): the server charges 600 diamonds once and issues the tank's parts; the receipt
 // (DiamondTankPurchaseState) puts the tank, parts and name into the save, parked at the player's feet.
 public class DiamondTankTests : IClassFixture<GameServerFixture>, IClassFixture<RichServerFixture>, IDisposable
@@ -18,11 +18,10 @@ public class DiamondTankTests : IClassFixture<GameServerFixture>, IClassFixture<
 
     static void Buy(GameServerFixture server)
     {
-        Town.OnlineNewGame(server);
-        Town.LoadHotWorld(server);
+        Hot.Enter(server);
         GameManager.GetInstance().OnTP(Town.Map, "Entry", false);
         Game.Frames(5);
-        DiamondTankCatalogPanel.Open("tank_smzz");
+        Hot.Click("Canvas/GnBtnPanel/DiamondTankBtn");
         Town.Settle(() => TorsaVia.DiamondTankPurchaseState.Synced);
         Game.Frames(3);
         Game.Key(KeyCode.Z);

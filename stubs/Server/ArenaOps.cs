@@ -16,6 +16,14 @@
 //      outcome null | "Win" | "Loss" | "Draw", damage, received, report}. Units are "p:<actorId>" (attacker) and
 //      "e:<actorId>" (defender).
 // 2703 {id} -> {id, outcome "Loss", score, delta}: the attacker forfeits.
+// The ladder (HunterArenaLedger's rules; the hot-update DLL's arena window asks):
+// 2704 {team {snapshot, tactic}} -> {score, remaining, latest {opponent, outcome, score, delta} | null}: registers
+//      (or renews) the account's ladder team under its name, with its power counted from the snapshot (each member's
+//      level × 10 + max HP / 10 + strength + stamina + speed), and tells its score and the matches left today (20 a day).
+// 2705 {team} -> the Job of a new match (registered as a first 2701's "match" would be): the opponent is another registered
+//      team within 200 points whose power is at most 1.6 times apart, the one met least today first, then the closest in
+//      score band, power and score; 2700 when today's 20 are played, no opponent is near, or the team is incomplete. A match
+//      the account left unfinished counts as forfeited.
 // Rules: every living unit acts once a round, fastest first (speed); an attacker unit carries out its orders (at most
 // two), a defender unit attacks a random living attacker. Damage = attack × (0.9..1.1) − defence / 2, at least 1; attack
 // = strength + 2 × level (+ 2 × tankLevel in a tank), defence = stamina (+ 5 × dipanDefLevel in a tank); 8% miss, 8%
@@ -41,6 +49,77 @@ namespace ProgramServer
             m_Ops[2701] = ArenaTurn;
             m_Ops[2702] = ArenaFrame;
             m_Ops[2703] = ArenaForfeit;
+            m_Ops[2704] = (s, d) => ArenaLadder(s, d, false);
+            m_Ops[2705] = (s, d) => ArenaLadder(s, d, true);
+        }
+
+        static string ArenaDay() { return DateTimeOffset.UtcNow.ToOffset(TimeSpan.FromHours(8)).ToString("yyyy-MM-dd"); }
+
+        int ArenaScore(Account a) { return Math.Max(ArenaInitialScore, (int?)State(a, "arena")["score"] ?? ArenaInitialScore); }
+
+        IEnumerable<JToken> ArenaToday(Account a)
+        {
+            return (State(a, "arena")["results"] as JArray ?? new JArray()).Where(r => (string)r["day"] == ArenaDay());
+        }
+
+        Reply ArenaLadder(Session s, JToken d, bool start)
+        {
+            if (s.Account == null || !s.InZone) return NeedLogin();
+            var a = s.Account;
+            var team = d["team"] as JObject;
+            double power = 0;
+            try
+            {
+                foreach (var ac in JObject.Parse((string)team?["snapshot"] ?? "")["actors"] as JArray ?? new JArray())
+                    power += ((int?)ac["level"] ?? 1) * 10 + ((int?)ac["hpMax"] ?? 0) / 10.0 + ((double?)ac["strength"] ?? 0) + ((double?)ac["stamina"] ?? 0) + ((double?)ac["speed"] ?? 0);
+            }
+            catch (Newtonsoft.Json.JsonException) { }
+            if (!(power > 0)) return Reply.Err(2700, "参赛阵容无效");
+            var teams = World("arenaTeams");
+            var mine = new JObject { ["id"] = a.id, ["name"] = NameOf(a), ["snapshot"] = team["snapshot"], ["power"] = power, ["tactic"] = (int?)team["tactic"] ?? 0 };
+            teams[a.id.ToString()] = mine;
+            int score = ArenaScore(a);
+            if (!start)
+            {
+                Save();
+                var last = (State(a, "arena")["results"] as JArray)?.LastOrDefault();
+                return Reply.Ok(new JObject
+                {
+                    ["score"] = score, ["remaining"] = 20 - ArenaToday(a).Count(),
+                    ["latest"] = last == null ? JValue.CreateNull() : new JObject { ["opponent"] = last["opponent"], ["outcome"] = last["outcome"], ["score"] = last["score"], ["delta"] = last["delta"] }
+                });
+            }
+            foreach (var old in ArenaMatches.Properties().Select(p => (JObject)p.Value).Where(m => (long)m["attackerId"] == a.id && m["outcome"].Type == JTokenType.Null).ToList())
+            {
+                old["outcome"] = "Loss";
+                ArenaSettle(a, old);
+                score = ArenaScore(a);
+            }
+            var today = ArenaToday(a).ToList();
+            if (today.Count >= 20) { Save(); return Reply.Err(2700, "今日 20 场排位已打完"); }
+            double Gap(JObject t) { return Math.Max(power, (double)t["power"]) / Math.Min(power, (double)t["power"]); }
+            var rival = teams.Properties().Select(p => (JObject)p.Value)
+                .Select(t => (team: t, account: m_Store.ById((long)t["id"])))
+                .Where(x => x.account != null && x.account.id != a.id && Math.Abs(ArenaScore(x.account) - score) <= 200 && Gap(x.team) <= 1.6)
+                .OrderBy(x => today.Count(r => (long?)r["defenderId"] == x.account.id))
+                .ThenBy(x => Math.Abs(ArenaScore(x.account) - score) / 200)
+                .ThenBy(x => Gap(x.team))
+                .ThenBy(x => Math.Abs(ArenaScore(x.account) - score))
+                .ThenBy(x => x.account.id)
+                .FirstOrDefault();
+            if (rival.team == null) { Save(); return Reply.Err(2700, "暂时没有实力接近的排位对手"); }
+            var defender = (JObject)rival.team.DeepClone();
+            defender["name"] = NameOf(rival.account);
+            defender["score"] = ArenaScore(rival.account);
+            mine["score"] = score;
+            var job = new JObject
+            {
+                ["id"] = Guid.NewGuid().ToString("N"), ["attackerId"] = a.id, ["defenderId"] = rival.account.id, ["attackerScore"] = score,
+                ["defenderScore"] = defender["score"], ["attacker"] = mine.DeepClone(), ["defender"] = defender
+            };
+            if (ArenaRegister(a, job, out var error) == null) { Save(); return Reply.Err(2700, error); }
+            Save();
+            return Reply.Ok(job);
         }
 
         JObject ArenaMatches { get { return World("arena"); } }

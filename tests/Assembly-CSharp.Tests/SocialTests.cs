@@ -237,3 +237,44 @@ public class MarketTests : IClassFixture<RichServerFixture>, IDisposable
         Hot.Until("MarketWindow", "钻石 " + (1000 - 50 - 15 + 300) + "｜待领货款：金币 0 钻石 0");
     }
 }
+
+// Job 40: the arena window (ladder ops 2704/2705, then HunterArenaPreview's online rounds 2701-2703): opening it
+// registers the hero's team; 开始排位 matches him with the other player's registered team and the fight runs round by
+// round on the server until it settles: the window then shows the result against him and one match less today. The
+// other player, starting match after match (each unfinished one forfeited), is refused after the day's 20.
+public class ArenaTests : IClassFixture<GameServerFixture>, IDisposable
+{
+    readonly GameServerFixture m_Server;
+    public ArenaTests(GameServerFixture server) { m_Server = server; }
+    public void Dispose() { Town.GoOffline(); }
+
+    [Fact]
+    public void ALadderMatchAgainstTheOtherPlayersTeamIsFoughtAndSettled()
+    {
+        var (bob, _) = Hot.Other(m_Server, "ar_bob");
+        var save = Hot.Enter(m_Server);
+        var team = "{\"team\":{\"snapshot\":" + Newtonsoft.Json.JsonConvert.ToString(CloudSaveManager.SerializeTeamSnapshot(save)) + ",\"tactic\":0}}";
+        Assert.Equal(0, Hot.Ask(bob, 2704, team).code);
+        Hot.Click("Canvas/GnBtnPanel/ArenaBtn");
+        Hot.Until("ArenaWindow", "积分 800｜今日剩余 20/20 场");
+        Hot.Click("GameHotfixUi/ArenaWindow/Head/Actions/Start");
+        var gm = GameManager.GetInstance();
+        Town.Settle(() => gm.BattleSceneBusy());
+        var sw = System.Diagnostics.Stopwatch.StartNew();
+        while (gm.BattleSceneBusy() && sw.Elapsed.TotalSeconds < 90)
+        {
+            InputDevice.PressKey(KeyCode.Z);
+            var pause = System.Diagnostics.Stopwatch.StartNew();
+            Town.Settle(() => pause.ElapsedMilliseconds > 300);
+        }
+        Assert.False(gm.BattleSceneBusy());
+        Assert.Same(save, SaveManager.GetSavePlayer());
+        Hot.Click("Canvas/GnBtnPanel/ArenaBtn");
+        Hot.Until("ArenaWindow", "今日剩余 19/20 场");
+        Assert.Contains("上一场：对 ar_bob", Hot.Shown("ArenaWindow"));
+
+        for (int i = 0; i < 20; i++) Assert.Equal(0, Hot.Ask(bob, 2705, team).code);
+        var refused = Hot.Ask(bob, 2705, team);
+        Assert.Equal((2700, "今日 20 场排位已打完"), (refused.code, refused.msg));
+    }
+}

@@ -54,6 +54,15 @@ namespace GameHotfix
             return id ?? "";
         }
 
+        /// <summary>HunterArenaPreview.BeginOnline(HunterArenaEngineProbe.Job)：按服务器配好的对局（Job 的 JSON）开一场联机竞技场。</summary>
+        public static bool ArenaBegin(string jobJson)
+        {
+            Type job = Find(typeof(GameManager).Assembly.GetType("HunterArenaEngineProbe+Job"), "HunterArenaEngineProbe.Job");
+            Type preview = Find(typeof(GameManager).Assembly.GetType("HunterArenaPreview"), "HunterArenaPreview");
+            MethodInfo begin = Find(preview.GetMethod("BeginOnline", Any), "HunterArenaPreview.BeginOnline");
+            return (bool)begin.Invoke(null, new[] { Newtonsoft.Json.JsonConvert.DeserializeObject(jobJson, job) });
+        }
+
         static T Find<T>(T member, string name) where T : MemberInfo
         {
             if (member == null) throw new MissingMemberException("原生代码里找不到 " + name);

@@ -128,6 +128,10 @@ public partial class BattleManager : MonoBehaviour
             ConsumeDecidedEnemyPick(BattleParam.enemyGroupPrefab);
             RebuildEnemies(TeamBattleRemote.EnemiesList);
         }
+        else if (BattleRules.PvpMode && !string.IsNullOrEmpty(BattleRules.PvpOppTeamJson))
+        {
+            InitBattlerPvpOpponent();
+        }
         else
         {
             InitBattlerEnemy(!participant && !ViewerMode);
@@ -249,6 +253,35 @@ public partial class BattleManager : MonoBehaviour
             battlers.Add(b);
         }
         if (local) OpenServerRun(prefab);
+    }
+
+    /// <summary>
+    /// 对战（竞技场）：敌方是对手登记阵容（BattleRules.PvpOppTeamJson，队伍快照）里的队员，照我方队员位克隆出单位，
+    /// 按远程玩家上场（InitForRemotePlayer：战车取对手快照里的），排在敌方一列。
+    /// </summary>
+    private void InitBattlerPvpOpponent()
+    {
+        SavePlayer opponent = TorsaVia.CloudSaveManager.DeserializeSave(BattleRules.PvpOppTeamJson);
+        Transform playerGroup = battlerParent.transform.Find("PlayerGroup");
+        Transform group = battlerParent.transform.Find("EnemyGroup");
+        if (group == null)
+        {
+            group = new GameObject("EnemyGroup").transform;
+            group.SetParent(battlerParent.transform, false);
+        }
+        List<ActorStat> actors = (opponent.actors ?? new List<ActorStat>()).Where(a => a != null).Take(4).ToList();
+        for (int i = 0; i < actors.Count; i++)
+        {
+            GameObject go = Instantiate(playerGroup.GetChild(0).gameObject, group);
+            go.name = actors[i].id;
+            go.transform.position = GetRemoteEnemyInitPos(i, actors.Count);
+            go.SetActive(true);
+            Battler b = go.GetComponent<Battler>();
+            b.battlerTeam = BattlerTeam.Enemy;
+            b.battleSeq = i;
+            b.InitForRemotePlayer(actors[i], i, opponent);
+            if (actors[i].hp > 0) battlers.Add(b);
+        }
     }
 
     /// <summary>传说敌人：全传说战全员 1 星；否则按存档的传说关注度掷一次，中了就挑一只升 1 星并带一条传说词条。</summary>

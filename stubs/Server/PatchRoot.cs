@@ -1,7 +1,9 @@
 // Part of the game-server stand-in: the HTTP patch root on 127.0.0.1. It serves version.json (HotfixManifest:
 // appVersion, resVersion, codeVersion, files with path, md5 and size) for the hot-update DLL, the DLL itself, and
 // the YooAsset package folder HunterGame/<platform>/ (HunterGame.version, HunterGame_<version>.json and the files),
-// made from stubs/Server/patch/HunterGame at start. The DLL's codeVersion is the build number of its assembly version.
+// made from stubs/Server/patch/HunterGame (the hot content HotConfig.json) at start and again at each version request,
+// so an edit of that folder reaches the game at its next start. The DLL's codeVersion is the build number of its
+// assembly version.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,13 +22,15 @@ namespace ProgramServer
         const string Package = "HunterGame";
         static readonly string[] Platforms = { "StandaloneWindows64", "Android", "iOS", "StandaloneOSX" };
         readonly int m_Port;
+        readonly string m_PatchDir;
         readonly Dictionary<string, byte[]> m_Files = new Dictionary<string, byte[]>(StringComparer.Ordinal);
 
         public PatchRoot(int port, string repoRoot)
         {
             m_Port = port;
             AddHotfix(repoRoot);
-            AddPackage(Environment.GetEnvironmentVariable("PROGRAM_PATCH_DIR") ?? Path.Combine(repoRoot, "stubs", "Server", "patch"));
+            m_PatchDir = Environment.GetEnvironmentVariable("PROGRAM_PATCH_DIR") ?? Path.Combine(repoRoot, "stubs", "Server", "patch");
+            AddPackage(m_PatchDir);
         }
 
         static string Md5(byte[] b) { return Convert.ToHexString(MD5.HashData(b)).ToLowerInvariant(); }
@@ -97,6 +101,7 @@ namespace ProgramServer
                 {
                     var ctx = await listener.GetContextAsync();
                     var path = Uri.UnescapeDataString(ctx.Request.Url.AbsolutePath.TrimStart('/'));
+                    if (path.EndsWith("/" + Package + ".version", StringComparison.Ordinal)) AddPackage(m_PatchDir);
                     if (m_Files.TryGetValue(path, out var body))
                     {
                         ctx.Response.StatusCode = 200;

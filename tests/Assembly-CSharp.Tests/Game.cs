@@ -32,8 +32,9 @@ public static class Game
         PlayerPrefs.Reload();
     }
 
-    /// <summary>A new offline game: the Title scene, then TitleManager.OnStartGame with the hero's name; returns in town.</summary>
-    public static SavePlayer NewGame(string name = "阿尔")
+    /// <summary>A new offline game: the Title scene, then TitleManager.OnStartGame with the hero's name; returns in town.
+    /// Unless asked for, the prologue (SC_GameStart in 主角家) is taken as seen.</summary>
+    public static SavePlayer NewGame(string name = "阿尔", bool prologue = false)
     {
         Boot();
         UseFreshData();
@@ -42,6 +43,7 @@ public static class Game
         Until(() => TitleManager.GetInstance() != null && GameManager.GetInstance() == null, 10);
         Frames(2);
         TitleManager.GetInstance().OnStartGame(name);
+        if (!prologue) SaveManager.GetSavePlayer().UpdateEventStat("gameStartTalk", 1);
         Until(() => GameManager.GetInstance() != null && GameManager.GetInstance().player != null, 10);
         Frames(10);
         return SaveManager.GetSavePlayer();

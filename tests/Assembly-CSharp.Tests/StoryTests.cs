@@ -62,8 +62,9 @@ internal static class Talks
     }
 }
 
-// Job 60: the opening prologue. SC_GameStart on a save without the gameStartTalk flag plays Talk_GameStart (the
-// father wakes the hero); at its end the hero holds 《机械师的自我修养》, the flag is set and the father is gone.
+// Job 60: the opening prologue. A new game wakes in 主角家, whose SC_GameStart (no gameStartTalk flag yet) plays
+// Talk_GameStart (the father wakes the hero); at its end the hero holds 《机械师的自我修养》, the flag is set and the
+// father is gone; a later SC_GameStart plays nothing.
 public class PrologueTests
 {
     static GameObject Stage(out GameObject baba)
@@ -80,8 +81,8 @@ public class PrologueTests
     [Fact]
     public void TheFathersTalkGivesTheBookAndSetsTheFlagOnce()
     {
-        var save = Game.NewGame();
-        Stage(out var baba);
+        var save = Game.NewGame(prologue: true);
+        var baba = GameManager.GetInstance().gameSceneRoot.transform.Find("主角家/GameStart/Baba").gameObject;
         Assert.True(baba.activeSelf);
         var lines = Talks.PlayOn();
         Assert.Contains("爸爸|这本《机械师的自我修养》,\n你给我好好拿去读一百遍,\n背不完今晚没饭吃！", lines);

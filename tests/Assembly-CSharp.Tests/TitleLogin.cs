@@ -127,7 +127,8 @@ internal static class TitleLogin
         Program.Click("Canvas/GetnamePanel/Yes");
     }
 
-    /// <summary>Register, log in and name a new hero through the title; returns in town, online.</summary>
+    /// <summary>Register, log in and name a new hero through the title; returns in town, online, the prologue taken as
+    /// seen (its flag set on the new save before the first map loads).</summary>
     public static SavePlayer NewOnlineHero(string user, string name, string password = "abc123")
     {
         OpenTitle();
@@ -137,7 +138,12 @@ internal static class TitleLogin
         LogIn(user, password);
         Pump(() => Naming);
         Name(name);
-        Pump(() => InTown);
+        Pump(() =>
+        {
+            var save = SaveManager.GetSavePlayer();
+            if (save != null && save.nameDic.TryGetValue("main1", out var hero) && hero == name) save.UpdateEventStat("gameStartTalk", 1);
+            return InTown;
+        });
         Frames(10);
         return SaveManager.GetSavePlayer();
     }

@@ -1527,6 +1527,14 @@ public class DataUtil : MonoBehaviour
             tankStat.locY = -2.5f;
             tankStat.directionRecord = Direction.Right.ToString();
         }
+        //红狼留下的破车（战狗守着）
+        if (index == 3)
+        {
+            tankStat.locId = "战狗据点";
+            tankStat.locX = -5.5f;
+            tankStat.locY = -6.5f;
+            tankStat.directionRecord = Direction.Down.ToString();
+        }
     }
     internal static int GetZhoumuPower(int zhoumuNum)
     {

@@ -102,6 +102,7 @@ public class TitleManager : MonoBehaviour
 			sp.actors.Add(new ActorStat("main1",1));
 			DataUtil.InitTankData(0,sp.tanks[0]);
 			DataUtil.InitTankData(1,sp.tanks[1]);
+			DataUtil.InitTankData(3,sp.tanks[3]);
 		}
 		sp.locId=GameSetting.START_POS_LOC;
 		sp.locX=GameSetting.START_POS_X;

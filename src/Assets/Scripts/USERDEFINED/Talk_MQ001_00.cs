@@ -47,6 +47,8 @@ public class Talk_MQ001_00 : TalkBase {
 
     public override void OnTalkEnd() {
         base.OnTalkEnd();
+
+        TaskHelper.AddTask(TaskID.MQ001);
     }
 
 

@@ -236,7 +236,7 @@ public class GarvimexTests
     }
 }
 
-file static class Fight
+internal static class Fight
 {
     internal static PlayerContorlNew Player => GameManager.GetInstance().player.GetComponent<PlayerContorlNew>();
     internal static bool InBattle => GameManager.GetInstance().BattleSceneBusy();
@@ -288,7 +288,7 @@ file static class Fight
         for (int i = 0; i < 10; i++) { Game.Frames(1); Note(); }
     }
 
-    internal static void AttackUntilTheBattleEnds()
+    internal static void AttackUntilTheBattleEnds(bool thenFree = true)
     {
         for (int round = 0; round < 30 && InBattle; round++)
         {
@@ -297,7 +297,7 @@ file static class Fight
             WaitForTheMenu();
         }
         Assert.False(InBattle);
-        Game.Until(() => !GameManager.GetInstance().isPause, 10);
+        if (thenFree) Game.Until(() => !GameManager.GetInstance().isPause, 10);
     }
 
     internal static System.Collections.Generic.List<string> Shown() => Game.Texts("Canvas").Concat(Game.Texts("BattleCanvas")).ToList();

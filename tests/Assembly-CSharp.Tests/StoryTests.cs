@@ -211,3 +211,82 @@ public class HotStoryTests
         finally { HotContentRegistry.eventOverrides.Remove("自动售货机"); }
     }
 }
+
+// The story maps, entered as their doors do (GameManager.OnTP to a landing point).
+internal static class StoryMaps
+{
+    public static void Enter(string map, string tp)
+    {
+        var gm = GameManager.GetInstance();
+        gm.OnTP(map, tp, false);
+        Game.Until(() => gm.activeGameSceneId == map && gm.player.GetComponent<PlayerContorlNew>().MoveableNow, 10);
+        Game.Frames(5);
+    }
+}
+
+// Job 61: the main quest MQ001. 镇长巴斯 in 拉多镇长家 gives it (Talk_MQ001_00); the blue device below 北边山崖
+// (Event_MQ001_00 → Talk_MQ001_01) finishes its first step; back home the mayor (Talk00001, shown now in his place
+// by SC_ShowForTask) hears about 404避难所, which finishes it with its reward.
+public class MainQuestTests
+{
+    [Fact]
+    public void TheMayorsQuestLeadsToTheBlueDeviceAndBackForItsReward()
+    {
+        var save = Game.NewGame();
+        StoryMaps.Enter("拉多镇长家", "Door");
+        Game.Walk(KeyCode.UpArrow, 3);
+        Assert.Contains("镇长巴斯|你是在北边山崖下被发现的，\n当时你在一个蓝色装置里，头部还流了血。", Talks.Play());
+        Assert.Equal("0001", TaskHelper.GetTaskStatCode("MQ001"));
+
+        StoryMaps.Enter("北边山崖", "Entry");
+        Game.Walk(KeyCode.UpArrow, 3);
+        Assert.Contains("阿尔|名字：阿尔\n编号：5124\n机构：404避难所", Talks.Play());
+        Assert.Equal("0002", TaskHelper.GetTaskStatCode("MQ001"));
+
+        StoryMaps.Enter("拉多镇长家", "Door");
+        Game.Walk(KeyCode.UpArrow, 3);
+        Assert.Contains("镇长巴斯|没听说过，\n你这个词太新鲜了。", Talks.Play());
+        Game.Wait(1);
+        Assert.Equal("完成了「404避难所」!\n获得了20分经验值！\n100G到手了！", Game.Texts("Canvas/AsidePanel").First());
+        Assert.Equal(TaskStat.Finished, TaskHelper.GetTaskStat("MQ001"));
+        Assert.Equal(100, save.gold);
+    }
+}
+
+// Jobs 33 and 28: the war dog of 战狗据点 fights when talked to (Talk_RedDog, no escape); beaten, 红狼 comes by
+// (SC_HonglangGiveCar), takes the sub-gun and leaves the 梅卡瓦 parked there, which the hero names at the naming box.
+public class RedDogTests
+{
+    [Fact]
+    public void TheBeatenWarDogLeavesTheRedWolfsTankToBeNamed()
+    {
+        var save = Game.NewGame();
+        StoryMaps.Enter("战狗据点", "Entry");
+        Game.Walk(KeyCode.LeftArrow, 5);
+        Game.Walk(KeyCode.UpArrow, 2);
+        Game.Face(KeyCode.UpArrow);
+        Assert.Equal(new[] { "战狗|呜...，\n汪——汪——", "?是/否" }, Talks.Play(0));
+        Fight.WaitForTheMenu();
+        Fight.AttackUntilTheBattleEnds(false);
+        Assert.Equal(1, save.GetEventStat("battleWinRedDog"));
+
+        var seen = new List<string>();
+        for (int i = 0; i < 40 && StoryHelper.GetInstance().isStorying; i++)
+        {
+            seen.AddRange(Game.Texts("Canvas/TalkPanel"));
+            Game.Key(Game.Find("Canvas/YesNoPanel") != null ? KeyCode.Z : KeyCode.X, 30);
+        }
+        Assert.Contains("嗯？\n副炮我拿走了，\n战车随你处置吧。", seen);
+        Game.Until(() => !GameManager.GetInstance().isPause, 5);
+
+        Game.Walk(KeyCode.LeftArrow, 2);
+        Game.Walk(KeyCode.UpArrow, 2);
+        Game.Walk(KeyCode.LeftArrow, 1);       // onto the tank
+        Game.Key(KeyCode.Z, 10);
+        Assert.True(GetnamePanel.GetInstance().gameObject.activeSelf);
+        Program.Type("Canvas/GetnamePanel/InputField", "梅卡瓦号");
+        Program.Click("Canvas/GetnamePanel/Yes");
+        Game.Frames(5);
+        Assert.Equal("梅卡瓦号", save.nameDic["tank_meikawa"]);
+    }
+}

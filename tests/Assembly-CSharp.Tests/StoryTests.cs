@@ -212,6 +212,28 @@ public class HotStoryTests
     }
 }
 
+// Job 62 from the server: the patch root's HunterGame package ships HotConfig.json (stubs/Server/patch), which
+// HotContentRegistry loads once the resources are ready; its event override sends 拉多工坊's 零件售货机 to a hot story.
+public class HotContentTests : IClassFixture<GameServerFixture>, System.IDisposable
+{
+    readonly GameServerFixture m_Server;
+    public HotContentTests(GameServerFixture server) { m_Server = server; }
+    public void Dispose() { Town.GoOffline(); }
+
+    [Fact]
+    public void TheServersPackageSendsThePartsMachineToItsHotStory()
+    {
+        Town.OnlineNewGame(m_Server);
+        Assert.True(HotContentRegistry.Apply(true));
+        Assert.True(HotStoryRegistry.Has("hs_qingbao"));
+        StoryMaps.Enter("拉多工坊", "Door");
+        Game.Walk(KeyCode.RightArrow, 2);
+        Game.Walk(KeyCode.UpArrow, 3);
+        Game.Face(KeyCode.UpArrow);
+        Assert.Equal(new[] { "零件售货机|（售货机里只剩一张纸条）\n零件卖完了，\n有事找工坊的克里夫。" }, Talks.Play());
+    }
+}
+
 // The story maps, entered as their doors do (GameManager.OnTP to a landing point).
 internal static class StoryMaps
 {

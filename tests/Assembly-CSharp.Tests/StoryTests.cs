@@ -213,24 +213,40 @@ public class HotStoryTests
 }
 
 // Job 62 from the server: the patch root's HunterGame package ships HotConfig.json (stubs/Server/patch), which
-// HotContentRegistry loads once the resources are ready; its event override sends 拉多工坊's 零件售货机 to a hot story.
-public class HotContentTests : IClassFixture<GameServerFixture>, System.IDisposable
+// HotContentRegistry loads once the resources are ready. Online in zone 1 every machine offers the world-boss skin
+// lottery first (VehicleSkinLotteryAccess); elsewhere, as in zone 2, the package's event override sends 拉多工坊's
+// 零件售货机 to its hot story.
+public class HotContentTests : IClassFixture<TwoZoneServerFixture>, System.IDisposable
 {
     readonly GameServerFixture m_Server;
-    public HotContentTests(GameServerFixture server) { m_Server = server; }
+    public HotContentTests(TwoZoneServerFixture zones) { m_Server = zones.Server; }
     public void Dispose() { Town.GoOffline(); }
 
-    [Fact]
-    public void TheServersPackageSendsThePartsMachineToItsHotStory()
+    void FaceThePartsMachine(int zone)
     {
-        Town.OnlineNewGame(m_Server);
+        Town.OnlineNewGame(m_Server, zone);
         Assert.True(HotContentRegistry.Apply(true));
         Assert.True(HotStoryRegistry.Has("hs_qingbao"));
         StoryMaps.Enter("拉多工坊", "Door");
         Game.Walk(KeyCode.RightArrow, 2);
         Game.Walk(KeyCode.UpArrow, 3);
         Game.Face(KeyCode.UpArrow);
+    }
+
+    [Fact]
+    public void InZoneTwoTheServersPackageSendsThePartsMachineToItsHotStory()
+    {
+        FaceThePartsMachine(2);
         Assert.Equal(new[] { "零件售货机|（售货机里只剩一张纸条）\n零件卖完了，\n有事找工坊的克里夫。" }, Talks.Play());
+    }
+
+    [Fact]
+    public void InZoneOneTheMachineOffersTheSkinLotteryFirst()
+    {
+        FaceThePartsMachine(1);
+        Game.Key(KeyCode.Z, 10);
+        Assert.Null(TalkBase.Current);
+        Assert.Contains("离开", Game.Texts("Canvas/ChoicePanel"));
     }
 }
 

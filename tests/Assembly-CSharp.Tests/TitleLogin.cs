@@ -129,13 +129,14 @@ internal static class TitleLogin
 
     /// <summary>Register, log in and name a new hero through the title; returns in town, online, the prologue taken as
     /// seen (its flag set on the new save before the first map loads).</summary>
-    public static SavePlayer NewOnlineHero(string user, string name, string password = "abc123")
+    public static SavePlayer NewOnlineHero(string user, string name, string password = "abc123", int zone = 0)
     {
         OpenTitle();
         EnsureHotfix();
         Register(user, password);
         WaitTip("注册成功");
         LogIn(user, password);
+        if (zone > 0) { WaitTip("请选择区服"); ClickAt("Canvas/Panel/loginPanel/ServerSelect/ZoneList/Zone_" + zone); }
         Pump(() => Naming);
         Name(name);
         Pump(() =>

@@ -115,13 +115,13 @@ internal static class Town
     static string s_User;
 
     /// <summary>A new account's new game, through the title's login form against the server stand-in
-    /// (TitleLogin: register, log in, zone 1, name the hero); returns in town, online.</summary>
-    public static SavePlayer OnlineNewGame(GameServerFixture server)
+    /// (TitleLogin: register, log in, the zone asked for on a server of several, name the hero); returns in town, online.</summary>
+    public static SavePlayer OnlineNewGame(GameServerFixture server, int zone = 0)
     {
         TitleLogin.Point(server);
         string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
         s_User = "tf" + tag;
-        return TitleLogin.NewOnlineHero(s_User, "阿尔" + tag);   // hero names are unique on a server
+        return TitleLogin.NewOnlineHero(s_User, "阿尔" + tag, zone: zone);   // hero names are unique on a server
     }
 
     /// <summary>

@@ -10,13 +10,13 @@ public class Event_AutoSeller : MonoBehaviour,I_Event
     public void ExcuteEvent(UnityAction onFinish)
     {
         this.onFinish = onFinish;
+        if (TorsaVia.WorldBoss.VehicleSkinLotteryAccess.TryOpen(onFinish))
+        {
+            return;
+        }
         if (HotContentRegistry.TryGetEventOverride(gameObject.name, out string storyId))
         {
             TorsaVia.HotfixBridge.StartStory(storyId);
-            return;
-        }
-        if (TorsaVia.WorldBoss.VehicleSkinLotteryAccess.TryOpen(onFinish))
-        {
             return;
         }
         AutoSellPanel.GetInstance().Open(itemSellList, awardItemId);

@@ -375,18 +375,22 @@ public class MapHazardTests
     }
 }
 
-// Job 30: the mechanic waiting in the house joins when spoken to: the party grows, he is named, follows the hero, and
-// the join is remembered so he is not offered again.
+// Job 30: the dog of 林间小屋 (Event_JointTeam), once the old hunter is buried (SQ001 at its last step), joins when
+// spoken to: the party grows, it is named, follows the hero, and the join is remembered so it is not offered again.
 public class RecruitTests
 {
 
     [Fact]
-    public void TheMechanicJoinsIsNamedAndFollowsTheHero()
+    public void TheDogJoinsIsNamedAndFollowsTheHero()
     {
         var save = Game.NewGame();
         var gm = GameManager.GetInstance();
-        Game.Walk(KeyCode.DownArrow, 1);
-        Game.Walk(KeyCode.LeftArrow, 1);
+        TaskHelper.AddTask("SQ001");
+        TaskHelper.OnTask("SQ001", "0001");
+        TaskHelper.OnTask("SQ001", "0002");
+        StoryMaps.Enter("林间小屋", "Entry");
+        Game.Walk(KeyCode.UpArrow, 11);
+        Game.Walk(KeyCode.LeftArrow, 3);
         Game.Face(KeyCode.LeftArrow);
         Game.Key(KeyCode.Z, 60);
         Assert.Contains("新的伙伴加入了!", Walker.Shown());
@@ -395,19 +399,19 @@ public class RecruitTests
         Game.Frames(10);
         Game.Key(KeyCode.Z, 10);
         Assert.True(GetnamePanel.GetInstance().gameObject.activeSelf);
-        Assert.Equal("机械师", Game.Find("Canvas/GetnamePanel/InputField").GetComponent<UnityEngine.UI.InputField>().text);
-        Program.Type("Canvas/GetnamePanel/InputField", "小明");
+        Assert.Equal("波奇", Game.Find("Canvas/GetnamePanel/InputField").GetComponent<UnityEngine.UI.InputField>().text);
+        Program.Type("Canvas/GetnamePanel/InputField", "小黑");
         Program.Click("Canvas/GetnamePanel/Yes");
         Game.Frames(10);
 
-        Assert.Equal(new[] { "main1", "main2" }, save.actors.Select(a => a.id));
-        Assert.Equal("小明", save.nameDic["main2"]);
-        Assert.Equal(1, save.GetEventStat("JoinTeam_main2"));
+        Assert.Equal(new[] { "main1", "maindog1" }, save.actors.Select(a => a.id));
+        Assert.Equal("小黑", save.nameDic["maindog1"]);
+        Assert.Equal(1, save.GetEventStat("JoinTeam_maindog1"));
         Assert.Single(gm.teamFollower);
         Assert.False(gm.isPause);
-        Assert.Null(GameObject.Find("Mechanic"));
+        Assert.Null(GameObject.Find("DogJoin"));
 
-        // he follows: one step on, he stands where the hero was
+        // it follows: one step on, it stands where the hero was
         var was = Walker.Player.transform.position;
         Game.Walk(KeyCode.RightArrow, 1);
         Assert.True(Vector2.Distance(was, gm.teamFollower[0].transform.position) < 0.01f);

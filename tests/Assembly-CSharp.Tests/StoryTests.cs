@@ -328,3 +328,32 @@ public class RedDogTests
         Assert.Equal("梅卡瓦号", save.nameDic["tank_meikawa"]);
     }
 }
+
+// Job 30's rule: each member joins by one path. main2 joins through MQ002, and the mechanic of 拉多工坊 stays away once
+// he is in the party (SC_Bobugongfang); main3 through whichever of her stories comes first: once 沙鲛's warrior is
+// taken for 明奇 (MQ004) the bar's warrior is gone, and once the bar's fight is won (nvzhanshiruduidajia) 沙鲛巢穴
+// holds no body.
+public class JoinOnceTests
+{
+    static bool Shown(string map, string tp, string path)
+    {
+        StoryMaps.Enter(map, tp);
+        return GameManager.GetInstance().gameSceneRoot.transform.Find(path).gameObject.activeInHierarchy;
+    }
+
+    [Fact]
+    public void AMembersOtherStoryIsGoneOnceTheyHaveJoined()
+    {
+        var save = Game.NewGame();
+        Assert.True(Shown("奥多酒吧", "Door", "奥多酒吧/Main3Gate/Nvzhanshi"));
+        Assert.True(Shown("沙鲛巢穴", "Entry", "沙鲛巢穴/Main3Gate/Body"));
+        Assert.True(Shown("拉多工坊", "Door", "拉多工坊/Kelifu"));
+
+        TaskHelper.AddTask("MQ004");
+        Assert.False(Shown("奥多酒吧", "Door", "奥多酒吧/Main3Gate/Nvzhanshi"));
+        save.UpdateEventStat("nvzhanshiruduidajia", 1);
+        Assert.False(Shown("沙鲛巢穴", "Entry", "沙鲛巢穴/Main3Gate/Body"));
+        save.actors.Add(new ActorStat("main2", 1));
+        Assert.False(Shown("拉多工坊", "Door", "拉多工坊/Kelifu"));
+    }
+}

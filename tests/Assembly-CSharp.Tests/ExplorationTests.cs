@@ -53,6 +53,21 @@ public class MapTravelTests
     }
 
     [Fact]
+    public void TheFirstTankWaitsInTheVolcanoSouthOfTheTown()
+    {
+        Game.NewGame();
+        GameManager.GetInstance().OnTP("大地图", "大地图-拉多", false);
+        Game.Walk(KeyCode.LeftArrow, 4);
+        Game.Walk(KeyCode.DownArrow, 10);
+        Game.Until(() => Walker.Map == "拉多南火山B2" && Walker.Player.MoveableNow, 5);
+        var parked = Game.Find("TempGameObjRoot").GetComponentInChildren<StopTankContorl>();
+        Assert.Equal(("tank_wenshi", new Vector2(-5.5f, -6.5f)), (parked.tankId, (Vector2)parked.transform.position));
+        Game.Walk(KeyCode.UpArrow, 1);
+        Game.Until(() => Walker.Map == "大地图" && Walker.Player.MoveableNow, 5);
+        Assert.Equal(new Vector2(44.5f, -14.5f), (Vector2)Walker.Player.transform.position);
+    }
+
+    [Fact]
     public void ATeleportToAMapThatIsNotThereLeavesThePlayerOnHisMapAndFreeToWalk()
     {
         Game.NewGame();
@@ -234,6 +249,41 @@ public class NewTankTests
         Game.Key(KeyCode.Z, 60);
         Assert.Contains(Walker.Shown(), t => t.Contains("有 红狼号"));
     }
+
+    [Fact]
+    public void ATankHiddenInTheFieldIsFoundNamedBoardedDrivenAndFaxedToTown()
+    {
+        var save = Game.NewGame();
+        var gm = GameManager.GetInstance();
+        save.OnArriveTown("laduo");
+        gm.OnTP("大地图", "大地图-拉多", false);
+        Game.Walk(KeyCode.LeftArrow, 10);
+        Game.Walk(KeyCode.DownArrow, 7);
+        Game.Key(KeyCode.Z, 30);
+        Assert.Contains(Walker.Shown(), t => t.Contains("找到了5号战车！"));
+        Game.Key(KeyCode.Z, 30);
+        Program.Type("Canvas/GetnamePanel/InputField", "五号");
+        Program.Click("Canvas/GetnamePanel/Yes");
+        Game.Frames(5);
+        var tank = save.tanks.Single(t => t.dipanId == "no5");
+        Assert.Equal(("te_0042", "td_0002"), (tank.engine[0].id, tank.computer[0].id));
+
+        Game.Key(KeyCode.Q);                      // L: 乘降, 全体上车
+        Game.Key(KeyCode.Z);
+        Game.Wait(0.6f);
+        Assert.Equal(tank.id, save.actors[0].tankId);
+        Game.Walk(KeyCode.UpArrow, 1);
+        Assert.True(Vector2.Distance(new Vector2(38.5f, -11.5f), Walker.Player.transform.position) < 0.01f);   // it moves
+
+        tank.items.Add(new ItemInstance("tt_0001", 1, false));
+        Game.Key(KeyCode.E, 10);                  // R: the fax
+        Assert.Equal(new[] { "拉多" }, Game.Texts("Canvas/TeleportPanel/Main"));
+        Game.Key(KeyCode.Z, 10);
+        Game.Until(() => Walker.Player.transform.position == new Vector3(48.5f, -5.5f, -1f) && !gm.isPause, 5);
+        Game.Walk(KeyCode.UpArrow, 1);
+        Game.Until(() => Walker.Map == "拉多" && Walker.Player.MoveableNow, 5);
+        Assert.Equal(tank.id, save.actors[0].tankId);
+    }
 }
 
 // Job 29: a mine hidden in the floor goes off once, hurting the party on foot fully and a tank's SP by a fifth; a locked
@@ -325,18 +375,22 @@ public class MapHazardTests
     }
 }
 
-// Job 30: the mechanic waiting in the house joins when spoken to: the party grows, he is named, follows the hero, and
-// the join is remembered so he is not offered again.
+// Job 30: the dog of 林间小屋 (Event_JointTeam), once the old hunter is buried (SQ001 at its last step), joins when
+// spoken to: the party grows, it is named, follows the hero, and the join is remembered so it is not offered again.
 public class RecruitTests
 {
 
     [Fact]
-    public void TheMechanicJoinsIsNamedAndFollowsTheHero()
+    public void TheDogJoinsIsNamedAndFollowsTheHero()
     {
         var save = Game.NewGame();
         var gm = GameManager.GetInstance();
-        Game.Walk(KeyCode.DownArrow, 1);
-        Game.Walk(KeyCode.LeftArrow, 1);
+        TaskHelper.AddTask("SQ001");
+        TaskHelper.OnTask("SQ001", "0001");
+        TaskHelper.OnTask("SQ001", "0002");
+        StoryMaps.Enter("林间小屋", "Entry");
+        Game.Walk(KeyCode.UpArrow, 11);
+        Game.Walk(KeyCode.LeftArrow, 3);
         Game.Face(KeyCode.LeftArrow);
         Game.Key(KeyCode.Z, 60);
         Assert.Contains("新的伙伴加入了!", Walker.Shown());
@@ -345,19 +399,19 @@ public class RecruitTests
         Game.Frames(10);
         Game.Key(KeyCode.Z, 10);
         Assert.True(GetnamePanel.GetInstance().gameObject.activeSelf);
-        Assert.Equal("机械师", Game.Find("Canvas/GetnamePanel/InputField").GetComponent<UnityEngine.UI.InputField>().text);
-        Program.Type("Canvas/GetnamePanel/InputField", "小明");
+        Assert.Equal("波奇", Game.Find("Canvas/GetnamePanel/InputField").GetComponent<UnityEngine.UI.InputField>().text);
+        Program.Type("Canvas/GetnamePanel/InputField", "小黑");
         Program.Click("Canvas/GetnamePanel/Yes");
         Game.Frames(10);
 
-        Assert.Equal(new[] { "main1", "main2" }, save.actors.Select(a => a.id));
-        Assert.Equal("小明", save.nameDic["main2"]);
-        Assert.Equal(1, save.GetEventStat("JoinTeam_main2"));
+        Assert.Equal(new[] { "main1", "maindog1" }, save.actors.Select(a => a.id));
+        Assert.Equal("小黑", save.nameDic["maindog1"]);
+        Assert.Equal(1, save.GetEventStat("JoinTeam_maindog1"));
         Assert.Single(gm.teamFollower);
         Assert.False(gm.isPause);
-        Assert.Null(GameObject.Find("Mechanic"));
+        Assert.Null(GameObject.Find("DogJoin"));
 
-        // he follows: one step on, he stands where the hero was
+        // it follows: one step on, it stands where the hero was
         var was = Walker.Player.transform.position;
         Game.Walk(KeyCode.RightArrow, 1);
         Assert.True(Vector2.Distance(was, gm.teamFollower[0].transform.position) < 0.01f);

@@ -127,17 +127,24 @@ internal static class TitleLogin
         Program.Click("Canvas/GetnamePanel/Yes");
     }
 
-    /// <summary>Register, log in and name a new hero through the title; returns in town, online.</summary>
-    public static SavePlayer NewOnlineHero(string user, string name, string password = "abc123")
+    /// <summary>Register, log in and name a new hero through the title; returns in town, online, the prologue taken as
+    /// seen (its flag set on the new save before the first map loads).</summary>
+    public static SavePlayer NewOnlineHero(string user, string name, string password = "abc123", int zone = 0)
     {
         OpenTitle();
         EnsureHotfix();
         Register(user, password);
         WaitTip("注册成功");
         LogIn(user, password);
+        if (zone > 0) { WaitTip("请选择区服"); ClickAt("Canvas/Panel/loginPanel/ServerSelect/ZoneList/Zone_" + zone); }
         Pump(() => Naming);
         Name(name);
-        Pump(() => InTown);
+        Pump(() =>
+        {
+            var save = SaveManager.GetSavePlayer();
+            if (save != null && save.nameDic.TryGetValue("main1", out var hero) && hero == name) save.UpdateEventStat("gameStartTalk", 1);
+            return InTown;
+        });
         Frames(10);
         return SaveManager.GetSavePlayer();
     }

@@ -297,12 +297,13 @@ public class MapHazardTests
         var save = Game.NewGame();
         var hero = save.actors[0];
         int hp = hero.hp;
+        var mine = GameManager.GetInstance().gameSceneRoot.transform.Find("主角家/Mine");
         Game.Walk(KeyCode.DownArrow, 3);
         Game.Walk(KeyCode.LeftArrow, 2);
         Game.Until(() => !GameManager.GetInstance().isPause, 5);
         Assert.Equal(hp - 10, hero.hp);
         Assert.Equal(1, save.GetEventStat("主角家-Mine"));
-        Assert.Null(GameObject.Find("Mine"));
+        Assert.True(mine == null);                // the map's own mine, not another window's "Mine" button
 
         Game.Walk(KeyCode.RightArrow, 1);
         Game.Walk(KeyCode.LeftArrow, 1);

@@ -317,10 +317,10 @@ namespace ProgramServer
         {
             long now = UnixNow, cid = (long)c["id"];
             var ac = WbC(a, cid);
-            bool open = WbOpen(c, ac, now);
+            bool open = WbOpen(c, now);
             var shadows = new JArray();
             var hidden = new JArray();
-            if (open)
+            if (WbCollecting(c, ac, now))
             {
                 foreach (var r in WbActiveRegions(cid, now))
                 {
@@ -346,12 +346,15 @@ namespace ProgramServer
             return new JObject { ["open"] = open ? 1 : 0, ["sessionId"] = cid, ["serverTime"] = now, ["shadows"] = shadows, ["hidden"] = hidden };
         }
 
-        /// <summary>Energy collection is open while the campaign runs, for accounts past the headquarters report.</summary>
-        bool WbOpen(JObject c, JObject ac, long now)
+        /// <summary>The event is open while the campaign runs (prelude and hunt); the prelude's unlock is its own field.</summary>
+        static bool WbOpen(JObject c, long now)
         {
             int stage = WbStage(c, now);
-            return (stage == 1 || stage == 2) && WbUnlocked(ac);
+            return stage == 1 || stage == 2;
         }
+
+        /// <summary>Energy collection is open while the campaign runs, for accounts past the headquarters report.</summary>
+        bool WbCollecting(JObject c, JObject ac, long now) { return WbOpen(c, now) && WbUnlocked(ac); }
 
         /// <summary>The shadow a key names for this account, when it is here now; null otherwise.</summary>
         (WbRegion region, JObject shadow) WbFindShadow(Account a, JObject ac, long cid, string key, long now)
@@ -454,7 +457,7 @@ namespace ProgramServer
             WbSweep(c, ac);
             WbGrantTiers(a, c, ac);
             int stage = WbStage(c, now);
-            bool ended = WbEnded(c, now), open = WbOpen(c, ac, now);
+            bool ended = WbEnded(c, now), open = WbOpen(c, now), collecting = WbCollecting(c, ac, now);
             var shadows = WbShadowState(a, c);
             var live = ((JArray)shadows["shadows"]).Where(x => (int)x["state"] == 0).Count();
             var waiting = ((JArray)shadows["shadows"]).Where(x => (int)x["state"] == 1).Select(x => now + (long)x["respawnIn"]).DefaultIfEmpty(0).Min();
@@ -466,7 +469,7 @@ namespace ProgramServer
             {
                 ["sessionId"] = cid, ["open"] = open ? 1 : 0, ["stage"] = Math.Clamp(stage, 1, 2), ["energy"] = c["energy"], ["fullEnergy"] = m_WbFullEnergy,
                 ["percent"] = WbPercent(c), ["summonedAt"] = c["phase2"], ["sessionEndAt"] = c["end"], ["bossSummoned"] = stage >= 2 ? 1 : 0,
-                ["canInvestigate"] = open && !ended ? 1 : 0, ["preludeUnlocked"] = WbUnlocked(ac), ["phaseTwoIntroduced"] = (bool)ac["phase2"],
+                ["canInvestigate"] = collecting && !ended ? 1 : 0, ["preludeUnlocked"] = WbUnlocked(ac), ["phaseTwoIntroduced"] = (bool)ac["phase2"],
                 ["ammoUnlocked"] = WbUnlocked(ac) && stage >= 2 && !ended, ["phaseTwoStartsAt"] = c["phase2"], ["phaseTwoDurationDays"] = 5,
                 ["weaponResidueCost"] = WeaponResidueCost, ["ammoResidueCost"] = AmmoResidueCost, ["effectChoicesAvailable"] = WbBagCount(a, ChoiceItem),
                 ["storyFlowVersion"] = WbStoryFlow, ["rewardBagVersion"] = 1, ["energyBattleVersion"] = 1, ["inventoryRevision"] = ac["bagRev"],
@@ -477,7 +480,7 @@ namespace ProgramServer
                 ["activeShadowCount"] = live, ["maxActiveShadows"] = MaxActiveShadows, ["nextShadowReadyAt"] = waiting, ["material"] = ac["material"],
                 ["personalMask"] = ac["personalMask"], ["personalThresholds"] = new JArray(WbThresholds), ["personalGold"] = new JArray(80000, 0, 0, 0, 0),
                 ["personalRewardNames"] = new JArray(WbTierNames), ["attackEffect"] = w["effect"]?.DeepClone() ?? JValue.CreateNull(),
-                ["merchant"] = open && !ended ? WbMerchant(a, ac, now) : JValue.CreateNull(),
+                ["merchant"] = collecting && !ended ? WbMerchant(a, ac, now) : JValue.CreateNull(),
                 ["finalHitTitleOwned"] = (bool?)titles["final"] == true, ["finalHitTitleActorId"] = (string)titles["finalActor"] ?? "",
                 ["fishingTitleOwned"] = (bool?)titles["fisher"] == true, ["fishingTitleActorId"] = (string)titles["fisherActor"] ?? "",
                 ["disasterTitleOwned"] = a.createdMs > 0 && a.createdMs < DisasterBefore, ["disasterTitleActorId"] = (string)titles["disasterActor"] ?? "",
@@ -522,7 +525,7 @@ namespace ProgramServer
             {
                 case "engage":
                 {
-                    if (!WbOpen(c, ac, now) || WbEnded(c, now)) return Reply.Err(2121, "残影调查尚未开放");
+                    if (!WbCollecting(c, ac, now) || WbEnded(c, now)) return Reply.Err(2121, "残影调查尚未开放");
                     var (r, sh) = WbFindShadow(a, ac, cid, key, now);
                     if (r == null || (long)sh["consumedAt"] > 0) return Reply.Err(2122, "残影已消散，请等待刷新");
                     string ticket = "tk-" + Store.NewToken();
@@ -534,7 +537,7 @@ namespace ProgramServer
                 }
                 case "hidden":
                 {
-                    if (!WbOpen(c, ac, now) || WbEnded(c, now)) return Reply.Err(2121, "残念探测尚未开放");
+                    if (!WbCollecting(c, ac, now) || WbEnded(c, now)) return Reply.Err(2121, "残念探测尚未开放");
                     if (((JObject)ac["bag"])["wb_residue_detector"].Value<int>() <= 0) return Reply.Err(2123, "没有残念探测器");
                     var parts = key.Split(':', 2);
                     if (parts.Length != 2 || parts[0] != cid.ToString() || !(((JObject)ac["hidden"])[parts[1]] is JObject h) || now >= (long)h["until"])
@@ -555,7 +558,7 @@ namespace ProgramServer
                 case "claim":
                 {
                     if (tier < 0 || tier >= WbThresholds.Length) return Reply.Err(1301, "奖励档位无效");
-                    if (!(WbOpen(c, ac, now) || WbEnded(c, now))) return Reply.Err(2121, "活动尚未开放");
+                    if (!(WbCollecting(c, ac, now) || WbEnded(c, now))) return Reply.Err(2121, "活动尚未开放");
                     int mask = (int)ac["personalMask"];
                     if ((mask & (1 << tier)) != 0) return Reply.Err(2125, "这档奖励已经领取");
                     if ((long)ac["contribution"] < WbThresholds[tier]) return Reply.Err(2126, "个人贡献尚未达到这档");
@@ -680,7 +683,7 @@ namespace ProgramServer
                 }
                 case "buy":
                 {
-                    if (!WbOpen(c, ac, now) || WbEnded(c, now)) return Reply.Err(2136, "云游商人不在");
+                    if (!WbCollecting(c, ac, now) || WbEnded(c, now)) return Reply.Err(2136, "云游商人不在");
                     var m = (JObject)ac["merchant"];
                     WbMerchant(a, ac, now);
                     if (itemId == "shenbao")
@@ -726,7 +729,7 @@ namespace ProgramServer
             var c = WbCurrent;
             long cid = (long)c["id"];
             var ac = WbC(a, cid);
-            if (!WbOpen(c, ac, now) || WbEnded(c, now)) return Reply.Err(2121, "残影调查尚未开放");
+            if (!WbCollecting(c, ac, now) || WbEnded(c, now)) return Reply.Err(2121, "残影调查尚未开放");
             if (!(((JObject)ac["tickets"])[ticket] is JObject t) || (string)t["shadowKey"] != key || (bool)t["used"] || (long)t["expiresAt"] < now)
                 return Reply.Err(2140, "调查凭据无效或已过期，请重新调查");
             var (r, sh) = WbFindShadow(a, ac, cid, key, now);
@@ -762,7 +765,7 @@ namespace ProgramServer
             var c = WbCurrent;
             long cid = (long)c["id"];
             var ac = WbC(a, cid);
-            if (!WbOpen(c, ac, now) || WbEnded(c, now)) return Reply.Err(2121, "残影调查尚未开放");
+            if (!WbCollecting(c, ac, now) || WbEnded(c, now)) return Reply.Err(2121, "残影调查尚未开放");
             var (r, sh) = WbFindShadow(a, ac, cid, key, now);
             if (r == null || (long)sh["consumedAt"] > 0) return Reply.Err(2122, "残影已消散，请等待刷新");
             if ((int)sh["type"] != 2) return Reply.Err(2141, "这只残影不会战斗");
@@ -801,7 +804,7 @@ namespace ProgramServer
             var c = WbCurrent;
             long cid = (long)c["id"];
             var ac = WbC(a, cid);
-            if (!WbOpen(c, ac, now) || WbEnded(c, now)) return Reply.Err(2121, "残影调查尚未开放");
+            if (!WbCollecting(c, ac, now) || WbEnded(c, now)) return Reply.Err(2121, "残影调查尚未开放");
             var (r, sh) = WbFindShadow(a, ac, cid, key, now);
             if (r == null || (long)sh["consumedAt"] > 0) return Reply.Err(2122, "残影已消散，请等待刷新");
             int type = (int)sh["type"];

@@ -415,7 +415,8 @@ public class WorldBossPreludeTests : IClassFixture<WorldBossServer>
     }
 }
 
-// Job 69: the energy phase through WorldBossOnlineServices: phase two opens with the prelude's report; a talk shadow,
+// Job 69: the energy phase through WorldBossOnlineServices: the event is open while the campaign runs, and collecting
+// opens with the prelude's report; a talk shadow,
 // investigated with the server's ticket (PrepareInvestigation), adds 40-60 to the server-wide energy and cannot be
 // investigated again; a lost battle with a battle shadow adds nothing and leaves it there.
 public class WorldBossEnergyTests : IClassFixture<WorldBossServer>
@@ -430,7 +431,7 @@ public class WorldBossEnergyTests : IClassFixture<WorldBossServer>
         var (net, id) = m_Wb.Hunter();
         var wb = WorldBossServer.Client(net);
         var closed = WorldBossServer.Services(wb, id, save);
-        Assert.Equal(0, closed.Energy.open);
+        Assert.Equal((1, 0, false), (closed.Energy.open, closed.Energy.canInvestigate, closed.Energy.preludeUnlocked));
         Assert.False(closed.CanInvestigate(closed.Shadows?.shadows?.FirstOrDefault()));
         closed.Dispose();
 

@@ -586,6 +586,7 @@ public partial class BattleManager : MonoBehaviour
             _traitShownTurn = turnNum;
             ShowDesertRoundTrait();
             WorldBossBattle.BeginRound(this, turnNum);
+            WorldBossRemnant.BeginRound(this, turnNum);
         }
         if (LockstepWindow && TeamBattleClient.IsHostMode)
         {

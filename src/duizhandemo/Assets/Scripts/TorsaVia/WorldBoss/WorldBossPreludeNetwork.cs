@@ -183,7 +183,7 @@ namespace TorsaVia.WorldBoss
                 WorldBossPreludeScene.SubmitChoice(server == 3 ? WbPreludeStep.SwampReport : WbPreludeStep.HospitalReport, advance);
                 return;
             }
-            WorldBossPreludeScene.MessageDialogue(server == 0 ? WbPreludeStep.Rumor : WbPreludeStep.RockTavern, advance);
+            WorldBossPreludeScene.MessageDialogue(server == 0 ? WbPreludeStep.Rumor : WbPreludeStep.Association, advance);
         }
         async Task Collect()
         {

@@ -62,8 +62,9 @@ internal static class Talks
     }
 }
 
-// Job 60: the opening prologue. SC_GameStart on a save without the gameStartTalk flag plays Talk_GameStart (the
-// father wakes the hero); at its end the hero holds 《机械师的自我修养》, the flag is set and the father is gone.
+// Job 60: the opening prologue. A new game wakes in 主角家, whose SC_GameStart (no gameStartTalk flag yet) plays
+// Talk_GameStart (the father wakes the hero); at its end the hero holds 《机械师的自我修养》, the flag is set and the
+// father is gone; a later SC_GameStart plays nothing.
 public class PrologueTests
 {
     static GameObject Stage(out GameObject baba)
@@ -80,8 +81,8 @@ public class PrologueTests
     [Fact]
     public void TheFathersTalkGivesTheBookAndSetsTheFlagOnce()
     {
-        var save = Game.NewGame();
-        Stage(out var baba);
+        var save = Game.NewGame(prologue: true);
+        var baba = GameManager.GetInstance().gameSceneRoot.transform.Find("主角家/GameStart/Baba").gameObject;
         Assert.True(baba.activeSelf);
         var lines = Talks.PlayOn();
         Assert.Contains("爸爸|这本《机械师的自我修养》,\n你给我好好拿去读一百遍,\n背不完今晚没饭吃！", lines);
@@ -208,5 +209,151 @@ public class HotStoryTests
             Assert.Equal(new[] { "情报贩子|要买情报吗？", "?不买" }, Talks.Play(0));
         }
         finally { HotContentRegistry.eventOverrides.Remove("自动售货机"); }
+    }
+}
+
+// Job 62 from the server: the patch root's HunterGame package ships HotConfig.json (stubs/Server/patch), which
+// HotContentRegistry loads once the resources are ready. Online in zone 1 every machine offers the world-boss skin
+// lottery first (VehicleSkinLotteryAccess); elsewhere, as in zone 2, the package's event override sends 拉多工坊's
+// 零件售货机 to its hot story.
+public class HotContentTests : IClassFixture<TwoZoneServerFixture>, System.IDisposable
+{
+    readonly GameServerFixture m_Server;
+    public HotContentTests(TwoZoneServerFixture zones) { m_Server = zones.Server; }
+    public void Dispose() { Town.GoOffline(); }
+
+    void FaceThePartsMachine(int zone)
+    {
+        Town.OnlineNewGame(m_Server, zone);
+        Assert.True(HotContentRegistry.Apply(true));
+        Assert.True(HotStoryRegistry.Has("hs_qingbao"));
+        StoryMaps.Enter("拉多工坊", "Door");
+        Game.Walk(KeyCode.RightArrow, 2);
+        Game.Walk(KeyCode.UpArrow, 3);
+        Game.Face(KeyCode.UpArrow);
+    }
+
+    [Fact]
+    public void InZoneTwoTheServersPackageSendsThePartsMachineToItsHotStory()
+    {
+        FaceThePartsMachine(2);
+        Assert.Equal(new[] { "零件售货机|（售货机里只剩一张纸条）\n零件卖完了，\n有事找工坊的克里夫。" }, Talks.Play());
+    }
+
+    [Fact]
+    public void InZoneOneTheMachineOffersTheSkinLotteryFirst()
+    {
+        FaceThePartsMachine(1);
+        Game.Key(KeyCode.Z, 10);
+        Assert.Null(TalkBase.Current);
+        Assert.Contains("离开", Game.Texts("Canvas/ChoicePanel"));
+    }
+}
+
+// The story maps, entered as their doors do (GameManager.OnTP to a landing point).
+internal static class StoryMaps
+{
+    public static void Enter(string map, string tp)
+    {
+        var gm = GameManager.GetInstance();
+        gm.OnTP(map, tp, false);
+        Game.Until(() => gm.activeGameSceneId == map && gm.player.GetComponent<PlayerContorlNew>().MoveableNow, 10);
+        Game.Frames(5);
+    }
+}
+
+// Job 61: the main quest MQ001. 镇长巴斯 in 拉多镇长家 gives it (Talk_MQ001_00); the blue device below 北边山崖
+// (Event_MQ001_00 → Talk_MQ001_01) finishes its first step; back home the mayor (Talk00001, shown now in his place
+// by SC_ShowForTask) hears about 404避难所, which finishes it with its reward.
+public class MainQuestTests
+{
+    [Fact]
+    public void TheMayorsQuestLeadsToTheBlueDeviceAndBackForItsReward()
+    {
+        var save = Game.NewGame();
+        StoryMaps.Enter("拉多镇长家", "Door");
+        Game.Walk(KeyCode.UpArrow, 3);
+        Assert.Contains("镇长巴斯|你是在北边山崖下被发现的，\n当时你在一个蓝色装置里，头部还流了血。", Talks.Play());
+        Assert.Equal("0001", TaskHelper.GetTaskStatCode("MQ001"));
+
+        StoryMaps.Enter("北边山崖", "Entry");
+        Game.Walk(KeyCode.UpArrow, 3);
+        Assert.Contains("阿尔|名字：阿尔\n编号：5124\n机构：404避难所", Talks.Play());
+        Assert.Equal("0002", TaskHelper.GetTaskStatCode("MQ001"));
+
+        StoryMaps.Enter("拉多镇长家", "Door");
+        Game.Walk(KeyCode.UpArrow, 3);
+        Assert.Contains("镇长巴斯|没听说过，\n你这个词太新鲜了。", Talks.Play());
+        Game.Wait(1);
+        Assert.Equal("完成了「404避难所」!\n获得了20分经验值！\n100G到手了！", Game.Texts("Canvas/AsidePanel").First());
+        Assert.Equal(TaskStat.Finished, TaskHelper.GetTaskStat("MQ001"));
+        Assert.Equal(100, save.gold);
+    }
+}
+
+// Jobs 33 and 28: the war dog of 战狗据点 fights when talked to (Talk_RedDog, no escape); beaten, 红狼 comes by
+// (SC_HonglangGiveCar), takes the sub-gun and leaves the 梅卡瓦 parked there, which the hero names at the naming box.
+public class RedDogTests
+{
+    [Fact]
+    public void TheBeatenWarDogLeavesTheRedWolfsTankToBeNamed()
+    {
+        var save = Game.NewGame();
+        StoryMaps.Enter("战狗据点", "Entry");
+        Game.Walk(KeyCode.LeftArrow, 5);
+        Game.Walk(KeyCode.UpArrow, 2);
+        Game.Face(KeyCode.UpArrow);
+        Assert.Equal(new[] { "战狗|呜...，\n汪——汪——", "?是/否" }, Talks.Play(0));
+        Fight.WaitForTheMenu();
+        Fight.AttackUntilTheBattleEnds(false);
+        Assert.Equal(1, save.GetEventStat("battleWinRedDog"));
+
+        var seen = new List<string>();
+        for (int i = 0; i < 40 && StoryHelper.GetInstance().isStorying; i++)
+        {
+            seen.AddRange(Game.Texts("Canvas/TalkPanel"));
+            Game.Key(Game.Find("Canvas/YesNoPanel") != null ? KeyCode.Z : KeyCode.X, 30);
+        }
+        Assert.Contains("嗯？\n副炮我拿走了，\n战车随你处置吧。", seen);
+        Game.Until(() => !GameManager.GetInstance().isPause, 5);
+
+        Game.Walk(KeyCode.LeftArrow, 2);
+        Game.Walk(KeyCode.UpArrow, 2);
+        Game.Walk(KeyCode.LeftArrow, 1);       // onto the tank
+        Game.Key(KeyCode.Z, 10);
+        Assert.True(GetnamePanel.GetInstance().gameObject.activeSelf);
+        Program.Type("Canvas/GetnamePanel/InputField", "梅卡瓦号");
+        Program.Click("Canvas/GetnamePanel/Yes");
+        Game.Frames(5);
+        Assert.Equal("梅卡瓦号", save.nameDic["tank_meikawa"]);
+    }
+}
+
+// Job 30's rule: each member joins by one path. main2 joins through MQ002, and the mechanic of 拉多工坊 stays away once
+// he is in the party (SC_Bobugongfang); main3 through whichever of her stories comes first: once 沙鲛's warrior is
+// taken for 明奇 (MQ004) the bar's warrior is gone, and once the bar's fight is won (nvzhanshiruduidajia) 沙鲛巢穴
+// holds no body.
+public class JoinOnceTests
+{
+    static bool Shown(string map, string tp, string path)
+    {
+        StoryMaps.Enter(map, tp);
+        return GameManager.GetInstance().gameSceneRoot.transform.Find(path).gameObject.activeInHierarchy;
+    }
+
+    [Fact]
+    public void AMembersOtherStoryIsGoneOnceTheyHaveJoined()
+    {
+        var save = Game.NewGame();
+        Assert.True(Shown("奥多酒吧", "Door", "奥多酒吧/Main3Gate/Nvzhanshi"));
+        Assert.True(Shown("沙鲛巢穴", "Entry", "沙鲛巢穴/Main3Gate/Body"));
+        Assert.True(Shown("拉多工坊", "Door", "拉多工坊/Kelifu"));
+
+        TaskHelper.AddTask("MQ004");
+        Assert.False(Shown("奥多酒吧", "Door", "奥多酒吧/Main3Gate/Nvzhanshi"));
+        save.UpdateEventStat("nvzhanshiruduidajia", 1);
+        Assert.False(Shown("沙鲛巢穴", "Entry", "沙鲛巢穴/Main3Gate/Body"));
+        save.actors.Add(new ActorStat("main2", 1));
+        Assert.False(Shown("拉多工坊", "Door", "拉多工坊/Kelifu"));
     }
 }

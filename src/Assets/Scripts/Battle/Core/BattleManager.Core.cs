@@ -619,6 +619,7 @@ public partial class BattleManager : MonoBehaviour
             _traitShownTurn = turnNum;
             ShowDesertRoundTrait();
             WorldBossBattle.BeginRound(this, turnNum);
+            WorldBossRemnant.BeginRound(this, turnNum);
         }
         if (LockstepWindow && TeamBattleClient.IsHostMode)
         {

@@ -530,6 +530,33 @@ public class WorldBossAmmoWalletTests : IClassFixture<WorldBossServer>
     }
 }
 
+// Job 72: the travelling merchant (its 确认购买 is the "buy" action): the 肾宝 bought for diamonds comes by mail and is
+// claimed through the hot DLL's MailFeature into the bag.
+public class WorldBossMerchantTests : IClassFixture<WorldBossServer>
+{
+    readonly WorldBossServer m_Wb;
+    public WorldBossMerchantTests(WorldBossServer wb) { m_Wb = wb; }
+
+    [Fact]
+    public void TheShenbaoBoughtIsClaimedIntoTheBag()
+    {
+        var domain = Online.HotDomain(m_Wb);
+        var (id, save) = Online.Enter(m_Wb, "mc_al");
+        var manager = NetManager.Instance;
+        var wb = new WorldBossClient((op, json) => manager.RequestAsync(op, json, 8000), manager.Client);
+        WorldBossServer.Unlock(wb);
+        var services = WorldBossServer.Services(wb, id, save);
+        try
+        {
+            Assert.Null(WorldBossServer.Run(services.TestAction("buy", "", 0, 0, "shenbao").ContinueWith(t => t.Exception)));
+            var mail = JsonUtility.FromJson<MailListResult>(Online.Ask(35, new MailListReq { page = 1, size = 5 }).data).list[0];
+            Assert.True(Online.Claim(domain, mail.id));
+            Assert.Single(save.items, i => i.id == "shenbao" && i.num == 1);
+        }
+        finally { services.Dispose(); wb.Dispose(); Online.Leave(); }
+    }
+}
+
 // Job 73: the vehicle-skin lottery (WorldBossOnlineServices.SkinLottery, online in zone 1): one free draw a day,
 // paid draws count toward the pity; the paid draw that brings the count to 1980 diamonds is the machine's top skin and
 // costs only the rest, a top resets the count; a repeated request answers the same receipt without charging again.

@@ -357,3 +357,89 @@ public class JoinOnceTests
         Assert.False(Shown("拉多工坊", "Door", "拉多工坊/Kelifu"));
     }
 }
+
+// Job 61's 锄禾日当午: each of the 12 plots of 麦基郊外 can be faced from a free cell and dug once with a shovel
+// (Event_Wadi counts maijiwadi once a plot; a dug plot says so and counts nothing); at 12 the uncle gives his lens.
+public class PlotTests
+{
+    static string Dig(KeyCode dir)
+    {
+        Game.Face(dir);
+        Game.Key(KeyCode.Z, 10);
+        if (YesNoPanel.GetInstance().gameObject.activeSelf) Game.Key(KeyCode.Z, 10);   // 是
+        Game.Wait(1);
+        string said = Game.Texts("Canvas/AsidePanel").FirstOrDefault();
+        Game.Key(KeyCode.X, 10);
+        Game.Until(() => !GameManager.GetInstance().isPause, 5);
+        return said;
+    }
+
+    [Fact]
+    public void EachOfTheTwelvePlotsIsDugOnceForTheUncle()
+    {
+        var save = Game.NewGame();
+        for (int i = 0; i < 12; i++) save.items.Add(new ItemInstance("chanzi", 1));
+        TaskHelper.AddTask("支线锄禾日当午");
+        StoryMaps.Enter("麦基郊外", "Entry");
+        Game.Walk(KeyCode.UpArrow, 3);                 // the lane between the plots' rows
+        for (int x = 0; x < 4; x++)
+        {
+            Game.Walk(KeyCode.LeftArrow, 1);
+            Assert.EndsWith("土了——", Dig(KeyCode.UpArrow));
+            Assert.EndsWith("土了——", Dig(KeyCode.DownArrow));
+        }
+        Assert.Equal("这块地已经松过土了。", Dig(KeyCode.DownArrow));
+        Game.Walk(KeyCode.RightArrow, 4);
+        Game.Walk(KeyCode.UpArrow, 3);                 // above the first row
+        for (int x = 0; x < 4; x++)
+        {
+            Game.Walk(KeyCode.LeftArrow, 1);
+            Assert.EndsWith("土了——", Dig(KeyCode.DownArrow));
+        }
+        Assert.Equal(12, save.GetEventStat("maijiwadi"));
+
+        Game.Face(KeyCode.LeftArrow);
+        Assert.Contains("阿尔|12块土\n我全部松完了。", Talks.Play());
+        Assert.Equal(TaskStat.Finished, TaskHelper.GetTaskStat("支线锄禾日当午"));
+        Assert.Contains(save.items, i => i.id == "jingpian_baoshi");
+    }
+}
+
+// MQ003's other way to the jeep: a wrong answer sends the hero for a gardener (0010); 园艺大叔 of 波布民居 comes only
+// for 1000G (0011, then he is gone), 社长 hears of him (0021) and the guard opens the jeep's gate.
+public class GardenerTests
+{
+    [Fact]
+    public void TheGardenerComesForAThousandAndTheGuardThenOpensTheJeepsGate()
+    {
+        var save = Game.NewGame();
+        TaskHelper.AddTask("MQ003");
+        TaskHelper.OnTask("MQ003", "0001", "0010");
+        StoryMaps.Enter("波布民居", "Door");
+        Game.Walk(KeyCode.UpArrow, 4);
+        Game.Walk(KeyCode.LeftArrow, 2);
+        Game.Face(KeyCode.LeftArrow);
+        Assert.Contains("阿尔|等等！我钱没带够...", Talks.Play(0));
+        Assert.Equal("0010", TaskHelper.GetTaskStatCode("MQ003"));
+
+        save.gold = 1200;
+        Assert.Contains("园艺大叔|现在就可以！", Talks.Play(0));
+        Game.Wait(3);
+        Assert.Equal("0011", TaskHelper.GetTaskStatCode("MQ003"));
+        Assert.Equal(200, save.gold);
+        Assert.False(GameManager.GetInstance().gameSceneRoot.transform.Find("波布民居/Gardener").gameObject.activeSelf);
+
+        StoryMaps.Enter("环保工厂2F", "电梯");
+        Game.Walk(KeyCode.DownArrow, 5);
+        Game.Walk(KeyCode.RightArrow, 5);
+        Game.Walk(KeyCode.DownArrow, 1);
+        Game.Face(KeyCode.RightArrow);
+        Assert.Contains(Talks.Play(), l => l.Contains("看上去确实是一表人才"));
+        Assert.Equal("0021", TaskHelper.GetTaskStatCode("MQ003"));
+        Game.Walk(KeyCode.LeftArrow, 3);
+        Game.Face(KeyCode.LeftArrow);
+        Talks.Play();
+        Assert.Equal(TaskStat.Finished, TaskHelper.GetTaskStat("MQ003"));
+        Assert.False(GameManager.GetInstance().gameSceneRoot.transform.Find("环保工厂2F/JeepGate").gameObject.activeSelf);
+    }
+}

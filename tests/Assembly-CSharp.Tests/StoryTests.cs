@@ -443,3 +443,26 @@ public class GardenerTests
         Assert.False(GameManager.GetInstance().gameSceneRoot.transform.Find("环保工厂2F/JeepGate").gameObject.activeSelf);
     }
 }
+
+// 美味章鱼烧 once turned in: 波布民居's cook trades three 章鱼须 for one 章鱼烧, as many as the bag allows, and
+// says so when fewer than three are left.
+public class OctopusTests
+{
+    [Fact]
+    public void TheCookTradesThreeTentaclesForEachOctopusBall()
+    {
+        var save = Game.NewGame();
+        TaskHelper.AddTask("支线美味章鱼烧");
+        TaskHelper.OnTask("支线美味章鱼烧", "0001");
+        for (int i = 0; i < 20 && GameManager.GetInstance().isPause; i++) Game.Key(KeyCode.X, 60);   // the reward
+        save.items.Add(new ItemInstance("zhangyuxu", 7, false, 0, 0));
+        StoryMaps.Enter("波布民居", "Door");
+        Game.Walk(KeyCode.RightArrow, 2);
+        Game.Walk(KeyCode.UpArrow, 1);
+        Game.Face(KeyCode.UpArrow);
+        Assert.Contains("厨师|来，给你2份章鱼烧。", Talks.Play(0));
+        Assert.Equal(2, save.items.First(i => i.id == "hf_zhangyushao").num);
+        Assert.Equal(1, save.items.First(i => i.id == "zhangyuxu").num);
+        Assert.Contains("厨师|章鱼须数量不足啊。", Talks.Play(0));
+    }
+}

@@ -52,7 +52,7 @@ internal static class TitleLogin
     public static void OnMainThread() { SynchronizationContext.SetSynchronizationContext(EngineLoop.Context); }
 
     /// <summary>Runs frames (with a short real pause each, for the server's replies) until done.</summary>
-    public static void Pump(Func<bool> done, float seconds = 20)
+    public static void Pump(Func<bool> done, float seconds = 60)
     {
         OnMainThread();
         var sw = Stopwatch.StartNew();

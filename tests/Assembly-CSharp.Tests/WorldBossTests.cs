@@ -620,6 +620,36 @@ public class WorldBossSkinLotteryTests : IClassFixture<WorldBossServer>
             if (feature != null) feature.enabled = true;
         }
     }
+
+    // The 815核爆 skin goes on a 血色浪漫 of the archive (the diamond tank, built from its config) and back to the warehouse.
+    [Fact]
+    public void TheCrimsonSkinGoesOnTheCrimsonTankAndBackIntoTheWarehouse()
+    {
+        var save = Game.NewGame();
+        var (net, id) = m_Wb.Hunter();
+        var tank = new TankStat("tank_xslm", true);
+        save.tanks.Add(tank);
+        string json = CloudSaveSerializer.SerializeSave(save);
+        Assert.Equal(0, WorldBossServer.Request(net, 7, new SaveArchiveReq { data = json, sign = SaveSigner.Sign(json), accountId = id }).code);
+        SaveManager.OnlineMode = true;
+        var services = WorldBossServer.Services(WorldBossServer.Client(net), id, save);
+        try
+        {
+            var policy = WorldBossServer.Run(services.SkinLottery("crimson")).policyVersion;
+            for (int call = 0; call < 20 && !services.VehicleSkins.skins.Any(s => s.family == "crimson"); call++)
+                WorldBossServer.Run(services.SkinLottery("crimson", "lottery-draw", "cr-" + call, 10, 1, policy));
+            var skin = services.VehicleSkins.skins.First(s => s.family == "crimson");
+            var on = WorldBossServer.Run(services.ChangeVehicleSkin("equip", "cr-on", skin.id, tank.id, ""));
+            Assert.Equal(tank.id, on.skins.Single(s => s.id == skin.id).tankId);
+            var off = WorldBossServer.Run(services.ChangeVehicleSkin("unequip", "cr-off", skin.id, "", ""));
+            Assert.Equal("", off.skins.Single(s => s.id == skin.id).tankId);
+        }
+        finally
+        {
+            services.Dispose();
+            SaveManager.OnlineMode = false;
+        }
+    }
 }
 
 // Job 74: cosmetics chosen from Settings (WorldBossCosmeticMenu.OpenTitles): the final-hit title, owned by the

@@ -52,6 +52,10 @@ public class WorldBossServer : IDisposable
     }
 
     /// <summary>The world-boss client over the connection, as WorldBossFeature makes it over NetManager.</summary>
+    /// <summary>The world-boss client over the game's NetManager, as WorldBossFeature makes it online.</summary>
+    public static WorldBossClient Client(NetManager manager) =>
+        new WorldBossClient((op, json) => manager.RequestAsync(op, json, 8000), manager.Client);
+
     public static WorldBossClient Client(NetClient c)
     {
         return new WorldBossClient((op, json) =>
@@ -542,8 +546,7 @@ public class WorldBossMerchantTests : IClassFixture<WorldBossServer>
     {
         var domain = Online.HotDomain(m_Wb);
         var (id, save) = Online.Enter(m_Wb, "mc_al");
-        var manager = NetManager.Instance;
-        var wb = new WorldBossClient((op, json) => manager.RequestAsync(op, json, 8000), manager.Client);
+        var wb = WorldBossServer.Client(NetManager.Instance);
         WorldBossServer.Unlock(wb);
         var services = WorldBossServer.Services(wb, id, save);
         try
@@ -727,8 +730,7 @@ public class WorldBossEpilogueTests : IClassFixture<WorldBossVictoryServer>
     {
         var domain = Online.HotDomain(m_Wb);
         var (id, save) = Online.Enter(m_Wb, "ep_al");
-        var manager = NetManager.Instance;
-        var wb = new WorldBossClient((op, json) => manager.RequestAsync(op, json, 8000), manager.Client);
+        var wb = WorldBossServer.Client(NetManager.Instance);
         var epilogue = new WorldBossEpilogueClient(action => wb.Call<WbEpilogue>(104, new { action }), () => true, save, () => { });
         try
         {

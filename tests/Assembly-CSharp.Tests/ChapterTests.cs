@@ -248,18 +248,8 @@ public class SoluChapterTests : IClassFixture<WorldBossServer>
         var gm = GameManager.GetInstance();
         SaveManager.GetSavePlayer().actors[0].hp = 999;
         gm.OnBattleForEnemyGroup(SoluChapterContent.Group(group));
-        for (int round = 0; round < 30 && gm.BattleSceneBusy(); round++)
-        {
-            Online.Settle(() =>     // the messages go on with A until the command menu waits
-            {
-                var menu = BattleMenuPanel.GetInstance();
-                if (!gm.BattleSceneBusy() || (menu != null && menu.activeUI == menu.gameObject)) return true;
-                if (BattleMsgPanel.GetInstance() != null && BattleMsgPanel.GetInstance().gameObject.activeInHierarchy) InputDevice.PressKey(KeyCode.Z);
-                return false;
-            }, 20000);
-            Game.Key(KeyCode.Z, 10);    // 攻击
-            Game.Key(KeyCode.Z, 10);    // the first enemy
-        }
+        Fight.WaitForTheMenu();
+        Fight.AttackUntilTheBattleEnds(thenFree: false);
         Online.Settle(() => !gm.BattleSceneBusy() && !gm.isPause, 20000);
     }
 

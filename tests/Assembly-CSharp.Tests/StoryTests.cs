@@ -245,7 +245,7 @@ public class HotContentTests : IClassFixture<TwoZoneServerFixture>, System.IDisp
     {
         FaceThePartsMachine(1);
         Game.Key(KeyCode.Z, 10);
-        Assert.Null(TalkBase.Current);
+        Assert.False(Town.Talking);   // no talk on the panel (TalkBase.Current may still name a talk an earlier test's scene left unfinished)
         Assert.Contains("离开", Game.Texts("Canvas/ChoicePanel"));
     }
 }

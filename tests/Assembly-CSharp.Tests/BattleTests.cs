@@ -109,18 +109,7 @@ public class PartyWipeTests
         var hero = save.actors[0];
         hero.hp = 1;
         Fight.StepIntoTheYardUntilAnEncounter();
-        for (int round = 0; round < 20 && Fight.InBattle; round++)
-        {
-            Fight.Choose(4);                   // 辅助 → 防御 until the ant gets through
-            Game.Key(KeyCode.Z, 10);
-            Fight.WaitForTheMenu();
-        }
-        Game.Until(() => GameManager.GetInstance().activeGameSceneId == "拉多明奇", 10);
-        Game.Until(() => TalkPanel.GetInstance().gameObject.activeSelf, 10);
-        Assert.Contains("明奇", Fight.Shown());
-
-        for (int i = 0; i < 10 && TalkPanel.GetInstance().gameObject.activeSelf; i++) Game.Key(KeyCode.Z, 90);
-        Game.Until(() => !StoryHelper.GetInstance().isStorying && Fight.Player.MoveableNow && !GameManager.GetInstance().isPause, 30);
+        Fight.DefendUntilWipedAndShockedBack();
         Assert.Equal(hero.GetHpMax(), hero.hp);
         Assert.Equal(1, save.mingqiTimes);
         Assert.Equal(0, hero.exp);
@@ -190,8 +179,8 @@ public class BountyTests
 public class GarvimexTests
 {
 
-    [Fact]
-    public void GarvimexOffersALegendBattleUntilTheDailyLimitIsUsed()
+    /// <summary>A new game whose hunter has every bounty of the game, facing Garvimex in the house.</summary>
+    static SavePlayer NewGameFacingGarvimex()
     {
         var save = Game.NewGame();
         Assert.False(GameObject.Find("Garvimex") != null);
@@ -207,7 +196,13 @@ public class GarvimexTests
         Game.Walk(KeyCode.RightArrow, 8);
         Game.Walk(KeyCode.UpArrow, 3);
         Game.Face(KeyCode.UpArrow);
+        return save;
+    }
 
+    [Fact]
+    public void GarvimexOffersALegendBattleUntilTheDailyLimitIsUsed()
+    {
+        var save = NewGameFacingGarvimex();
         for (int i = 0; i < RuntimeTuning.LegendChallengeDailyLimit; i++) save.AddDailyStat("legendChallenge");
         Game.Key(KeyCode.Z, 90);
         Assert.Contains("找我有什么事情？", Fight.Shown());
@@ -233,6 +228,28 @@ public class GarvimexTests
         }
         Assert.False(Fight.InBattle);
         Game.Until(() => !GameManager.GetInstance().isPause, 10);
+    }
+
+    // The rush fights the legend bosses (EG_2*) one after another and pays only once all are beaten; a wiped party
+    // gets nothing and starts the rush over.
+    [Fact]
+    public void TheLegendBossRushIsFoughtAndALostOneIsNotPaid()
+    {
+        var save = NewGameFacingGarvimex();
+        int legend = save.legend;
+        save.actors[0].hp = 1;
+        Game.Key(KeyCode.Z, 90);
+        Game.Key(KeyCode.DownArrow, 2);
+        Game.Key(KeyCode.Z, 90);                  // 传说BOSS连战
+        Game.Key(KeyCode.Z, 30);                  // 当心了！
+        Fight.WaitForTheMenu();
+        Assert.True(Fight.InBattle);
+        var boss = BattleManager.GetInstance().battlers.Single(b => b.battlerTeam == BattlerTeam.Enemy);
+        Assert.Equal(("Wanted_0001", 1), (boss.id, boss.legendLevel));
+
+        Fight.DefendUntilWipedAndShockedBack();
+        Assert.Equal(legend, save.legend);
+        Assert.Equal(0, GameManager.GetInstance().lianzhanLegendBoss);
     }
 }
 
@@ -286,6 +303,23 @@ internal static class Fight
         for (int i = 0; i < n; i++) Game.Key(KeyCode.RightArrow, 2);
         Game.Key(KeyCode.Z, 1);
         for (int i = 0; i < 10; i++) { Game.Frames(1); Note(); }
+    }
+
+    /// <summary>Defends until the party is wiped out, then goes through 明奇's shock in the clinic 拉多明奇.</summary>
+    internal static void DefendUntilWipedAndShockedBack()
+    {
+        for (int round = 0; round < 20 && InBattle; round++)
+        {
+            Choose(4);                         // 辅助 → 防御 until the enemy gets through
+            Game.Key(KeyCode.Z, 10);
+            WaitForTheMenu();
+        }
+        Game.Until(() => GameManager.GetInstance().activeGameSceneId == "拉多明奇", 10);
+        Game.Until(() => TalkPanel.GetInstance().gameObject.activeSelf, 10);
+        Assert.Contains("明奇", Shown());
+
+        for (int i = 0; i < 10 && TalkPanel.GetInstance().gameObject.activeSelf; i++) Game.Key(KeyCode.Z, 90);
+        Game.Until(() => !StoryHelper.GetInstance().isStorying && Player.MoveableNow && !GameManager.GetInstance().isPause, 30);
     }
 
     internal static void AttackUntilTheBattleEnds(bool thenFree = true)

@@ -119,18 +119,32 @@ public class PartyWipeTests
     }
 }
 
-// Job 35: the hunter office in the house gives the intel on the wanted 巨蚁 and pays its bounty (gold and 拉多 renown)
-// once it has been killed, and only once.
+// Job 35: the poster beside the hunter office in the house names the wanted 巨蚁 and its bounty; the office gives the
+// intel and pays the bounty (gold and 拉多 renown) once it has been killed, and only once; the poster then shows it done.
 public class BountyTests
 {
+
+    /// <summary>A on the poster the hero faces: its panel shows the name and bounty, and the mark once it is paid.</summary>
+    static void ReadThePoster(bool paid)
+    {
+        Game.Key(KeyCode.Z, 10);
+        Assert.Equal("巨蚁\n300G", Town.Shown("Canvas/WantedPanel"));
+        Assert.Equal(paid, WantedPanel.GetInstance().transform.Find("Mark").gameObject.activeSelf);
+        Game.Key(KeyCode.X, 10);
+        Assert.False(GameManager.GetInstance().isPause);
+    }
 
     [Fact]
     public void TheOfficeTellsOfTheAntAndPaysItsBountyOnceItIsKilled()
     {
         var save = Game.NewGame();
         Game.Walk(KeyCode.DownArrow, 2);
-        Game.Walk(KeyCode.RightArrow, 7);
-        Game.Walk(KeyCode.UpArrow, 3);
+        Game.Walk(KeyCode.RightArrow, 6);
+        Game.Walk(KeyCode.UpArrow, 4);
+        Game.Face(KeyCode.UpArrow);
+        ReadThePoster(false);                     // the poster on the wall beside the office
+        Game.Walk(KeyCode.DownArrow, 1);
+        Game.Walk(KeyCode.RightArrow, 1);
         Game.Face(KeyCode.UpArrow);
         Game.Key(KeyCode.Z, 90);
         Assert.Contains("这里是猎人事务所，\n有什么事吗？", Fight.Shown());
@@ -171,6 +185,11 @@ public class BountyTests
         Assert.Equal(gold + 300, save.gold);
         Game.Key(KeyCode.X, 30);
         Assert.False(GameManager.GetInstance().isPause);
+
+        Game.Walk(KeyCode.LeftArrow, 1);
+        Game.Walk(KeyCode.UpArrow, 1);
+        Game.Face(KeyCode.UpArrow);
+        ReadThePoster(true);
     }
 }
 

@@ -229,6 +229,8 @@ public static class Program
         if (go.GetComponent<DoorToScene>() is DoorToScene door2) return "door " + go.name + " to " + door2.toSceneName;
         if (go.GetComponent<Event_ICDoor>() is Event_ICDoor card) return "door " + card.doorName + " (needs " + card.needItemId + ")";
         if (go.GetComponent<StopTankContorl>() is StopTankContorl tank) return "tank " + tank.tankId;
+        // another player on the map, by the name over his head
+        if (go.GetComponent<HeadNamePlate>() != null && go.GetComponentInChildren<TMPro.TMP_Text>() is TMPro.TMP_Text plate) return "player " + plate.text;
         // an event the screen shows (a hidden one has nothing drawn)
         if (go.GetComponent<I_Event>() is Component ev && go.GetComponentInChildren<SpriteRenderer>() != null) return "event " + ev.GetType().Name + " " + go.name;
         return null;

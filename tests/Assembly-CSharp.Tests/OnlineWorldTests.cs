@@ -13,8 +13,8 @@ using Xunit;
 // plays in 主角家; other devices are raw NetClients of the same server.
 
 // Job 31: two players in the same map see each other. Another device of another account enters 主角家 too (ops 12/13):
-// its reply lists the hero where he stands, the game draws the other player (push 9200) and moves him as he moves, and
-// the other device sees the hero step.
+// its reply lists the hero where he stands, the game draws the other player with his name over his head (push 9200)
+// and moves him as he moves, and the other device sees the hero step.
 public class SameScreenTests : IClassFixture<GameServerFixture>, IDisposable
 {
     readonly GameServerFixture m_Server;
@@ -38,6 +38,7 @@ public class SameScreenTests : IClassFixture<GameServerFixture>, IDisposable
         GameObject avatar = null;
         Online.Pump(() => (avatar = GameObject.Find("Remote_" + OtherId)) != null);
         Assert.Equal(new Vector2(-2.5f, -0.5f), (Vector2)avatar.transform.position);
+        Assert.Equal("hunter_s2", avatar.GetComponentInChildren<TMPro.TMP_Text>().text); // his name over his head
 
         Assert.Equal(0, Online.Request(other, 13, new SceneMoveReq { x = -1.5f, y = -0.5f, dir = "Right", unitId = "main1", seq = 1 }).code);
         Online.Pump(() => Vector2.Distance(avatar.transform.position, new Vector2(-1.5f, -0.5f)) < 0.01f);

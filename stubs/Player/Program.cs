@@ -193,6 +193,7 @@ public static class Program
                 else if (go.GetComponent<TMPro.TMP_Text>() is TMPro.TMP_Text tmp && !string.IsNullOrEmpty(tmp.text) && go.GetComponentInParent<Button>() == null)
                     Console.WriteLine("[text] " + path + ": " + tmp.text.Replace("\n", "\\n"));
             }
+        foreach (var label in GUI.Shown) Console.WriteLine("[gui] " + label);
         ShowWorld();
         Console.Out.Flush();
     }

@@ -38,8 +38,7 @@ public class ControlsTests
     public void F3TogglesTheDebugOverlayAndRemembersIt()
     {
         Game.NewGame();
-        var overlay = new GameObject("SystemGUI").AddComponent<SystemGUI>(); // no scene in src carries it
-        Game.Frames(2);
+        var overlay = Object.FindObjectOfType<SystemGUI>(); // the game scene's overlay
         Press(KeyCode.F3);
         Assert.Equal(1, PlayerPrefs.GetInt("sys_gui"));
         Game.Wait(1.2f);
@@ -47,6 +46,5 @@ public class ControlsTests
 
         Press(KeyCode.F3);
         Assert.Equal(0, PlayerPrefs.GetInt("sys_gui"));
-        Object.Destroy(overlay.gameObject);
     }
 }

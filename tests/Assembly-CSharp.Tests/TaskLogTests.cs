@@ -58,5 +58,21 @@ public class TaskLogTests
         Assert.False(Active("Canvas/TaskPanel/Main/List/Item0/Yes"));
     }
 
+    [Fact]
+    public void TheWorldBossPreludeQuestOpensItsCurrentStep()
+    {
+        var save = Game.NewGame();
+        // as WorldBossPreludeScene.SaveProgress keeps the prelude's step (0: the rumour at a bar)
+        save.tasks.Add(new TaskInstance { id = "WB_DUANZHANG_PHASE1", taskName = "断章残影", taskStat = TaskStat.Normal,
+            taskList = new System.Collections.Generic.List<TaskItemInstance> { new TaskItemInstance { id = "0" } } });
+
+        Press(KeyCode.C, KeyCode.UpArrow, KeyCode.Z, KeyCode.Z);
+        Assert.True(Active("Canvas/TaskDetailPanel"));
+        Assert.Equal("断章残影", Game.Find("Canvas/TaskDetailPanel/Main/Title").GetComponent<UnityEngine.UI.Text>().text);
+        Assert.Equal(new[] { "打听废土怪事" }, Game.Texts("Canvas/TaskDetailPanel/Main/List").Where(t => t != ""));
+        Assert.Equal("前往任意酒吧打听废土怪事", Game.Find("Canvas/TaskDetailPanel/Main/Description").GetComponent<UnityEngine.UI.Text>().text);
+        Press(KeyCode.X, KeyCode.X);
+    }
+
     static string Name(int row) { return Game.Find("Canvas/TaskPanel/Main/List/Item" + row + "/Name").GetComponent<UnityEngine.UI.Text>().text; }
 }

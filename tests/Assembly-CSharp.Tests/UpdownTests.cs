@@ -5,7 +5,8 @@ using UnityEngine.UI;
 using Xunit;
 
 // Job 20: boarding and leaving tanks (field menu → 乘降, or the L key) and towing a parked tank (A on it while in a tank);
-// sets ActorStat.tankId and SavePlayer.qianyinTankId and moves the parked-tank objects.
+// sets ActorStat.tankId and SavePlayer.qianyinTankId and moves the parked-tank objects. A tank driven at a town's door
+// stops before it and everyone gets off (the door's TankWall).
 public class UpdownTests
 {
     static void Press(params KeyCode[] keys) { foreach (var k in keys) Game.Key(k); }
@@ -64,6 +65,32 @@ public class UpdownTests
         Press(KeyCode.Z);
         Assert.Equal("那儿不能坐车", Aside());
         Assert.Null(save.actors[0].tankId);
+    }
+
+    [Fact]
+    public void InYierTownTheTankIsParkedBeforeTheTavernDoorAndBoardedAgain()
+    {
+        var save = Game.NewGame();
+        var gm = GameManager.GetInstance();
+        gm.OnTP("伊尔镇", "tavern-exit", false); // the cell below the tavern's door
+        Game.Until(() => gm.activeGameSceneId == "伊尔镇" && gm.player.GetComponent<PlayerContorlNew>().MoveableNow, 10);
+        var tank = ParkUnderTheHero("tank_jipu", "红狼号");
+        Game.Wait(1);
+        Press(KeyCode.Q, KeyCode.Z);
+        Game.Wait(0.6f);
+        Assert.Equal("tank_jipu", save.actors[0].tankId);
+        var door = HeroAt();
+
+        Press(KeyCode.UpArrow); // the tank can't go in: everyone gets off before the door
+        Game.Wait(0.6f);
+        Assert.Equal("伊尔镇", gm.activeGameSceneId);
+        Assert.Null(save.actors[0].tankId);
+        Assert.Equal((door.x, door.y), (tank.locX, tank.locY));
+        Assert.Equal(new[] { "tank_jipu" }, ParkedTanks());
+
+        Press(KeyCode.Q, KeyCode.Z); // L: back into it
+        Game.Wait(0.6f);
+        Assert.Equal("tank_jipu", save.actors[0].tankId);
     }
 
     [Fact]

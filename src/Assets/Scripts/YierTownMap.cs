@@ -136,6 +136,13 @@ public sealed class YierTownMap : MonoBehaviour
             collider.isTrigger = true;
             YierInteraction interaction = point.AddComponent<YierInteraction>();
             interaction.map = this; interaction.portal = portal; interaction.kind = "portal";
+            if (YierTownMission.HumanDoor(portal))
+            {
+                // 门上的战车墙（同原城镇的门）：坐车走向门时在门前全体下车，车停在门前
+                var tankWall = new GameObject("TankWall", typeof(BoxCollider2D)); tankWall.tag = "TankWall"; tankWall.layer = 14;
+                tankWall.transform.SetParent(point.transform, false);
+                tankWall.GetComponent<BoxCollider2D>().size = collider.size;
+            }
         }
         foreach (YierActor actor in data.actors) CreateActor(actor);
         NativeTownObjects.Build(this, generated);

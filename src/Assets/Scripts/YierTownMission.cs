@@ -235,10 +235,13 @@ public static class YierTownMission
         try { yield return map.MoveActorTo("haili", 10, 14); if (token == operation && Current(map, Tavern) && map.LastActorMoveCompleted) { Mark("yier-haili-left"); SaveProgress(); } }
         finally { if (token == operation) EndOperation(map); }
     }
+    /// <summary>镇里进屋的门（不是车库）：坐车不能进，先下车。</summary>
+    public static bool HumanDoor(YierPortal portal)
+    { return portal.kind != "garage" && ((portal.targetMap != Town && portal.targetMap.StartsWith(Town, StringComparison.Ordinal)) || (portal.targetMap != "无歌村" && portal.targetMap.StartsWith("无歌村", StringComparison.Ordinal))); }
     public static void UsePortal(YierPortal portal, YierTownMap map, UnityAction onFinish)
     {
         GameManager g = GameManager.GetInstance(); if (portal == null || g == null || busy || battlePending || g.isPause || g.BattleSceneBusy() || (map != null && !Current(map))) { if (onFinish != null) onFinish(); return; }
-        if (portal.kind != "garage" && ((portal.targetMap != Town && portal.targetMap.StartsWith(Town, StringComparison.Ordinal)) || (portal.targetMap != "无歌村" && portal.targetMap.StartsWith("无歌村", StringComparison.Ordinal))) && SaveManager.GetSavePlayer().GetOnTankHumanNum() > 0)
+        if (HumanDoor(portal) && SaveManager.GetSavePlayer().GetOnTankHumanNum() > 0)
         { g.DoAllActorDownTank(); if (onFinish != null) onFinish(); return; }
         if (map != null) map.UsePortalWithDoor(portal, onFinish);
         else { AudioSEManager.GetInstance().OnPlayerTp(); g.OnTP(portal.targetMap, portal.targetAnchor, true); if (onFinish != null) onFinish(); }

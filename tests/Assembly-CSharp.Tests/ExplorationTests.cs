@@ -178,7 +178,8 @@ public class LootTests
 }
 
 // Job 25: the tank fax (R) needs someone aboard a tank that carries a 战车传真; it lists only the towns visited and sends
-// the party to the chosen town's landing point on the world map.
+// the party to the chosen town's landing point on the world map. The teleport computer (拉多传送) lists the visited towns'
+// teleport houses and sends the party through the tunnel to the chosen one.
 public class TeleportTests
 {
 
@@ -213,6 +214,32 @@ public class TeleportTests
         Game.Key(KeyCode.Z, 10);
         Game.Until(() => Walker.Map == "大地图" && !gm.isPause, 5);
         Assert.Equal(new Vector2(48.5f, -5.5f), (Vector2)Walker.Player.transform.position);
+    }
+
+    [Fact]
+    public void TheTeleportComputerSendsThePartyToAVisitedTownsTunnel()
+    {
+        Game.NewGame();
+        var gm = GameManager.GetInstance();
+        gm.OnTP("麦基", "Entry", false);           // a visit to 麦基 registers its site
+        Game.Until(() => Walker.Map == "麦基" && Walker.Player.MoveableNow, 5);
+        gm.OnTP("拉多传送", "门口", false);
+        Game.Until(() => Walker.Map == "拉多传送" && Walker.Player.MoveableNow, 5);
+        Game.Walk(KeyCode.RightArrow, 2);
+        Game.Walk(KeyCode.UpArrow, 4);             // below the computer
+        Game.Key(KeyCode.Z, 10);
+        Assert.Equal(new[] { "拉多", "麦基" }, Game.Texts("Canvas/TeleportPanel/Main"));
+        Game.Key(KeyCode.DownArrow);
+        Game.Key(KeyCode.Z, 60);
+        Assert.Contains("坐标已确认！\n请进入传送隧道！", Walker.Shown());
+        Game.Key(KeyCode.Z, 10);
+        Game.Walk(KeyCode.LeftArrow, 2);           // into the tunnel
+        Game.Until(() => Walker.Map == "麦基传送" && !gm.isPause && Walker.Player.MoveableNow, 5);
+        Assert.Equal(new Vector2(0.5f, 1.5f), (Vector2)Walker.Player.transform.position);
+
+        Game.Walk(KeyCode.DownArrow, 5);           // out through the house's door into the town
+        Game.Until(() => Walker.Map == "麦基" && Walker.Player.MoveableNow, 5);
+        Assert.Equal(new Vector2(-5.5f, -5.5f), (Vector2)Walker.Player.transform.position);
     }
 }
 

@@ -69,6 +69,67 @@ public class RandomBattleTests
     }
 }
 
+// Job 32 with what the party carries (jobs 14, 15, 18): a member eats a 章鱼烧 (aimed at the party, used up) and
+// fells the ant with one burst of the equipped 重机枪 (bare hands take several rounds); a tank fires its main gun (a
+// round spent) and a shell from 炮弹 (the shell spent) at the two 杀人虫 of 南火山洞穴's group EG_00034.
+public class WeaponBattleTests
+{
+
+    [Fact]
+    public void ATakoyakiHealsAMemberAndTheEquippedGunFellsTheAntInOneShot()
+    {
+        var save = Game.NewGame();
+        var hero = save.actors[0];
+        hero.equiped[0] = new ItemInstance("ea_0005", 1);
+        save.items.Add(new ItemInstance("hf_zhangyushao", 2));
+        hero.hp = 20;
+        Fight.StepIntoTheYardUntilAnEncounter();
+
+        Fight.Choose(3);                       // 工具 → 章鱼烧 → 阿尔
+        Game.Key(KeyCode.Z, 10);
+        Game.Key(KeyCode.Z, 10);
+        Fight.WaitForTheMenu();
+        Assert.Contains("阿尔的HP恢复了30！", Fight.Messages());
+        Assert.Equal(1, save.items.Single(i => i.id == "hf_zhangyushao").num);
+
+        Game.Key(KeyCode.Z, 10);               // 攻击 → the ant
+        Game.Key(KeyCode.Z, 10);
+        Fight.WaitForTheMenu();
+        Assert.False(Fight.InBattle);
+        Assert.Contains("打倒了巨蚁！", Fight.Messages());
+        Game.Until(() => !GameManager.GetInstance().isPause, 10);
+    }
+
+    [Fact]
+    public void ATankFiresARoundOfItsMainGunAndThenAShell()
+    {
+        var save = Game.NewGame();
+        var tank = save.tanks[0];
+        tank.holes[0] = new ItemInstance("ta_0002", 1);
+        tank.ammos.Add(new ItemInstance("tb_0001", 2));
+        save.actors[0].tankId = tank.id;
+        Fight.Seen.Clear();
+        GameManager.GetInstance().OnBattleForEnemyGroup(PrefabUtil.GetEnemyGroupObj("EG_00034"));
+        Fight.WaitForTheMenu();
+        var bugs = BattleManager.GetInstance().battlers.Where(b => b.battlerTeam == BattlerTeam.Enemy).ToList();
+        Assert.Equal(2, bugs.Count);
+
+        Game.Key(KeyCode.Z, 10);               // 攻击: the 45炮
+        Game.Key(KeyCode.Z, 10);
+        Fight.WaitForTheMenu();
+        Assert.Equal(11, tank.holes[0].ammoNum);
+        Assert.Single(bugs, b => b.GetHp() <= 0);
+
+        Fight.Choose(3);                       // 炮弹 → 穿甲弹 → the other bug
+        Game.Key(KeyCode.Z, 10);
+        Game.Key(KeyCode.Z, 10);
+        Fight.WaitForTheMenu();
+        Assert.Equal(1, tank.ammos.Single().num);
+        Assert.False(Fight.InBattle);
+        Game.Until(() => !GameManager.GetInstance().isPause, 10);
+    }
+}
+
 // Job 33: the ant standing in the yard starts a fight when talked to; no escape from it; beaten, it is gone for good.
 public class MapEnemyTests
 {

@@ -86,15 +86,11 @@ public class WeaponBattleTests
         Fight.StepIntoTheYardUntilAnEncounter();
 
         Fight.Choose(3);                       // 工具 → 章鱼烧 → 阿尔
-        Game.Key(KeyCode.Z, 10);
-        Game.Key(KeyCode.Z, 10);
-        Fight.WaitForTheMenu();
+        Fight.Confirm();
         Assert.Contains("阿尔的HP恢复了30！", Fight.Messages());
         Assert.Equal(1, save.items.Single(i => i.id == "hf_zhangyushao").num);
 
-        Game.Key(KeyCode.Z, 10);               // 攻击 → the ant
-        Game.Key(KeyCode.Z, 10);
-        Fight.WaitForTheMenu();
+        Fight.Confirm();                       // 攻击 → the ant
         Assert.False(Fight.InBattle);
         Assert.Contains("打倒了巨蚁！", Fight.Messages());
         Game.Until(() => !GameManager.GetInstance().isPause, 10);
@@ -114,16 +110,12 @@ public class WeaponBattleTests
         var bugs = BattleManager.GetInstance().battlers.Where(b => b.battlerTeam == BattlerTeam.Enemy).ToList();
         Assert.Equal(2, bugs.Count);
 
-        Game.Key(KeyCode.Z, 10);               // 攻击: the 45炮
-        Game.Key(KeyCode.Z, 10);
-        Fight.WaitForTheMenu();
+        Fight.Confirm();                       // 攻击: the 45炮
         Assert.Equal(11, tank.holes[0].ammoNum);
         Assert.Single(bugs, b => b.GetHp() <= 0);
 
         Fight.Choose(3);                       // 炮弹 → 穿甲弹 → the other bug
-        Game.Key(KeyCode.Z, 10);
-        Game.Key(KeyCode.Z, 10);
-        Fight.WaitForTheMenu();
+        Fight.Confirm();
         Assert.Equal(1, tank.ammos.Single().num);
         Assert.False(Fight.InBattle);
         Game.Until(() => !GameManager.GetInstance().isPause, 10);
@@ -349,14 +341,17 @@ internal static class Fight
         for (int i = 0; i < 10; i++) { Game.Frames(1); Note(); }
     }
 
+    /// <summary>Z on the command (or the list's first entry), Z on the first target; the round runs until the menu is back.</summary>
+    internal static void Confirm()
+    {
+        Game.Key(KeyCode.Z, 10);
+        Game.Key(KeyCode.Z, 10);
+        WaitForTheMenu();
+    }
+
     internal static void AttackUntilTheBattleEnds(bool thenFree = true)
     {
-        for (int round = 0; round < 30 && InBattle; round++)
-        {
-            Game.Key(KeyCode.Z, 10);           // 攻击 → the target
-            Game.Key(KeyCode.Z, 10);           // the ant
-            WaitForTheMenu();
-        }
+        for (int round = 0; round < 30 && InBattle; round++) Confirm();   // 攻击 → the ant
         Assert.False(InBattle);
         if (thenFree) Game.Until(() => !GameManager.GetInstance().isPause, 10);
     }

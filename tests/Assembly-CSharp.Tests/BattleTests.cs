@@ -69,6 +69,59 @@ public class RandomBattleTests
     }
 }
 
+// Job 32 with what the party carries (jobs 14, 15, 18): a member eats a 章鱼烧 (aimed at the party, used up) and
+// fells the ant with one burst of the equipped 重机枪 (bare hands take several rounds); a tank fires its main gun (a
+// round spent) and a shell from 炮弹 (the shell spent) at the two 杀人虫 of 南火山洞穴's group EG_00034.
+public class WeaponBattleTests
+{
+
+    [Fact]
+    public void ATakoyakiHealsAMemberAndTheEquippedGunFellsTheAntInOneShot()
+    {
+        var save = Game.NewGame();
+        var hero = save.actors[0];
+        hero.equiped[0] = new ItemInstance("ea_0005", 1);
+        save.items.Add(new ItemInstance("hf_zhangyushao", 2));
+        hero.hp = 20;
+        Fight.StepIntoTheYardUntilAnEncounter();
+
+        Fight.Choose(3);                       // 工具 → 章鱼烧 → 阿尔
+        Fight.Confirm();
+        Assert.Contains("阿尔的HP恢复了30！", Fight.Messages());
+        Assert.Equal(1, save.items.Single(i => i.id == "hf_zhangyushao").num);
+
+        Fight.Confirm();                       // 攻击 → the ant
+        Assert.False(Fight.InBattle);
+        Assert.Contains("打倒了巨蚁！", Fight.Messages());
+        Game.Until(() => !GameManager.GetInstance().isPause, 10);
+    }
+
+    [Fact]
+    public void ATankFiresARoundOfItsMainGunAndThenAShell()
+    {
+        var save = Game.NewGame();
+        var tank = save.tanks[0];
+        tank.holes[0] = new ItemInstance("ta_0002", 1);
+        tank.ammos.Add(new ItemInstance("tb_0001", 2));
+        save.actors[0].tankId = tank.id;
+        Fight.Seen.Clear();
+        GameManager.GetInstance().OnBattleForEnemyGroup(PrefabUtil.GetEnemyGroupObj("EG_00034"));
+        Fight.WaitForTheMenu();
+        var bugs = BattleManager.GetInstance().battlers.Where(b => b.battlerTeam == BattlerTeam.Enemy).ToList();
+        Assert.Equal(2, bugs.Count);
+
+        Fight.Confirm();                       // 攻击: the 45炮
+        Assert.Equal(11, tank.holes[0].ammoNum);
+        Assert.Single(bugs, b => b.GetHp() <= 0);
+
+        Fight.Choose(3);                       // 炮弹 → 穿甲弹 → the other bug
+        Fight.Confirm();
+        Assert.Equal(1, tank.ammos.Single().num);
+        Assert.False(Fight.InBattle);
+        Game.Until(() => !GameManager.GetInstance().isPause, 10);
+    }
+}
+
 // Job 33: the ant standing in the yard starts a fight when talked to; no escape from it; beaten, it is gone for good.
 public class MapEnemyTests
 {
@@ -341,14 +394,17 @@ internal static class Fight
         Game.Until(() => !StoryHelper.GetInstance().isStorying && Player.MoveableNow && !GameManager.GetInstance().isPause, 30);
     }
 
+    /// <summary>Z on the command (or the list's first entry), Z on the first target; the round runs until the menu is back.</summary>
+    internal static void Confirm()
+    {
+        Game.Key(KeyCode.Z, 10);
+        Game.Key(KeyCode.Z, 10);
+        WaitForTheMenu();
+    }
+
     internal static void AttackUntilTheBattleEnds(bool thenFree = true)
     {
-        for (int round = 0; round < 30 && InBattle; round++)
-        {
-            Game.Key(KeyCode.Z, 10);           // 攻击 → the target
-            Game.Key(KeyCode.Z, 10);           // the ant
-            WaitForTheMenu();
-        }
+        for (int round = 0; round < 30 && InBattle; round++) Confirm();   // 攻击 → the ant
         Assert.False(InBattle);
         if (thenFree) Game.Until(() => !GameManager.GetInstance().isPause, 10);
     }

@@ -4,8 +4,8 @@ using UnityEngine;
 using Xunit;
 
 // Job 50: the tank rental (TalkTankRenter). A rented tank (SavePlayer.OnNewRentTank: isRent, no SP) is parked at the
-// player's feet; at most 3 may be out; one can be returned unless somebody rides it. Online the rented tank's parts
-// are issued by the server first (EquipmentGrantClient.GrantTankEquipment, op 61).
+// player's feet, with the C-unit and engine it needs to drive; at most 3 may be out; one can be returned unless somebody
+// rides it. Online the rented tank's parts are issued by the server first (EquipmentGrantClient.GrantTankEquipment, op 61).
 public class TankRentalTests : IClassFixture<GameServerFixture>, IDisposable
 {
     readonly GameServerFixture m_Server;
@@ -26,7 +26,7 @@ public class TankRentalTests : IClassFixture<GameServerFixture>, IDisposable
     static bool Parked(string tankId) => UnityEngine.Object.FindObjectsOfType<StopTankContorl>().Any(t => t.tankId == tankId);
 
     [Fact]
-    public void ARentedTankIsParkedAtThePlayersFeet()
+    public void ARentedTankIsParkedAtThePlayersFeetAndDrives()
     {
         var save = Game.NewGame();
         var tank = Rent(save);
@@ -37,6 +37,13 @@ public class TankRentalTests : IClassFixture<GameServerFixture>, IDisposable
         Assert.Equal((Town.Map, feet.x, feet.y), (tank.locId, tank.locX, tank.locY));
         Assert.Equal("租赁战车", save.nameDic[tank.id]);
         Assert.True(Parked(tank.id));
+
+        Game.Key(KeyCode.Q);    // L: 乘降, 全体上车
+        Game.Key(KeyCode.Z);
+        Game.Wait(0.6f);
+        Assert.Equal(tank.id, save.actors[0].tankId);
+        Town.Walk(KeyCode.DownArrow, 1);
+        Assert.Equal(feet + Vector3.down, GameManager.GetInstance().player.transform.position);
     }
 
     [Fact]

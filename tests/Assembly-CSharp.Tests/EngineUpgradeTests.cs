@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 // Job 52: engine upgrade (TalkEngineUpgrade → TankEquipListPanel → UpgradeEnginePanel). The next models come from
-// ItemData.upgradeEngineId; a model change costs 1.5× the price difference and each armour level
+// ItemData.upgradeEngineId (the first tank's 旧引擎 te_0001 → te_0003 → te_0004); a model change costs 1.5× the price difference and each armour level
 // MathUtil.GetUpgradeEngineDefMoney. Online the engine must carry a server instance id and the change is reported
 // (EquipmentOperationReporter, op 94); the server records it.
 public class EngineUpgradeTests : IClassFixture<GameServerFixture>, IDisposable
@@ -15,11 +15,12 @@ public class EngineUpgradeTests : IClassFixture<GameServerFixture>, IDisposable
     public EngineUpgradeTests(GameServerFixture server) { m_Server = server; }
     public void Dispose() { Town.GoOffline(); }
 
-    static ItemInstance WithEngine(SavePlayer save, int gold, string instanceId = null)
+    /// <summary>The first tank's engine (its own when id is null) in the shop's panel.</summary>
+    static ItemInstance WithEngine(SavePlayer save, int gold, string instanceId = null, string id = "te_0003")
     {
         save.actors[0].tankId = save.tanks[0].id;
         save.gold = gold;
-        var engine = new ItemInstance("te_0003", 1) { instanceId = instanceId };
+        var engine = id == null ? save.tanks[0].engine[0] : new ItemInstance(id, 1) { instanceId = instanceId };
         save.tanks[0].engine[0] = engine;
         Town.TalkTo("EngineShop");
         Town.Choose("改造");
@@ -46,15 +47,17 @@ public class EngineUpgradeTests : IClassFixture<GameServerFixture>, IDisposable
     public void TheEngineIsRebuiltAsTheNextModelAndArmourLevelForTheirPrice()
     {
         var save = Game.NewGame();
-        var engine = WithEngine(save, 4000);
+        var engine = WithEngine(save, 4000, id: null);
+        Assert.Equal("te_0001", engine.id);
+        Game.Key(KeyCode.DownArrow, 1);
         Game.Key(KeyCode.DownArrow, 1);
         Game.Key(KeyCode.RightArrow, 1);
-        Assert.Contains("3110G", Town.Shown("Canvas/UpgradeEnginePanel/Center"));
+        Assert.Contains("3410G", Town.Shown("Canvas/UpgradeEnginePanel/Center"));
         Game.Key(KeyCode.Z);
         Town.Choose("确定");
 
         Assert.Equal(("te_0004", 1), (engine.id, engine.engineLevel));
-        Assert.Equal(890, save.gold);
+        Assert.Equal(590, save.gold);
         Assert.Contains("te_0004", save.tujianItems);
     }
 

@@ -6,7 +6,8 @@ using UnityEngine.UI;
 using Xunit;
 
 // Job 19: field skills (field menu → 特技 → member → skill): sense prey lists the monsters of the area, lure picks one and
-// starts its battle, field repair fixes a damaged tank part with a repair kit; lure and repair spend a use.
+// starts its battle, field repair fixes a damaged tank part with a repair kit; lure and repair spend a use. The hunter
+// learns lure at level 2 and the mechanic field repair at level 1 (ProfConfig.skillToLeartList).
 public class FieldSkillTests
 {
     static void Press(params KeyCode[] keys) { foreach (var k in keys) Game.Key(k); }
@@ -14,9 +15,9 @@ public class FieldSkillTests
     static bool Active(string path) { var go = Game.Find(path); return go != null && go.activeInHierarchy; }
     static string Aside(string panel = "Canvas/SkillListPanel/SkillAsidePanel") { Game.Wait(1); return Active(panel) ? Text(panel + "/Main/Content/Text") : null; }
 
-    static void OpenSkills() { Press(KeyCode.C, KeyCode.RightArrow, KeyCode.DownArrow, KeyCode.Z, KeyCode.Z); }
+    static void OpenSkills(int member = 0) { Press(KeyCode.C, KeyCode.RightArrow, KeyCode.DownArrow, KeyCode.Z); for (int i = 0; i < member; i++) Press(KeyCode.DownArrow); Press(KeyCode.Z); }
     static void StandInTheYard() { GameManager.GetInstance().player.transform.position = new Vector3(2, -2, 0); } // the yard's encounter area
-    static SkillInstance Skill(string id) { return SaveManager.GetSavePlayer().actors[0].skills.First(s => s.id == id); }
+    static SkillInstance Skill(string id) { return SaveManager.GetSavePlayer().actors.SelectMany(a => a.skills).First(s => s.id == id); }
 
     [Fact]
     public void SensingPreyInTheYardListsItsMonsters()
@@ -50,7 +51,7 @@ public class FieldSkillTests
     public void LuringAMonsterSpendsAUseAndStartsItsBattle()
     {
         var save = Game.NewGame();
-        save.actors[0].skills.Add(new SkillInstance("hunter_0005")); // hits 100%
+        save.actors[0] = new ActorStat("main1", 2); // a level-2 hunter knows lure (hits 100%)
         StandInTheYard();
         OpenSkills();
         Press(KeyCode.DownArrow, KeyCode.Z);
@@ -70,7 +71,7 @@ public class FieldSkillTests
     static TankStat NewGameWithAMechanicInTank(TankEquipSituation computer, TankEquipSituation engine)
     {
         var save = Game.NewGame();
-        save.actors[0].skills.Add(new SkillInstance("mechanic_0001"));
+        save.actors.Add(new ActorStat("main2", 1)); // the mechanic as he joins
         save.items.Add(new ItemInstance("repair00", 2));
         var tank = save.GetTankStatById("tank_jipu");
         tank.computer[0] = new ItemInstance("td_0002", 1) { tankSituation = computer };
@@ -84,8 +85,8 @@ public class FieldSkillTests
     public void FieldRepairFixesAnInjuredPartWithARepairKit()
     {
         var tank = NewGameWithAMechanicInTank(TankEquipSituation.OK, TankEquipSituation.Injure);
-        OpenSkills();
-        Press(KeyCode.DownArrow, KeyCode.Z);
+        OpenSkills(1);
+        Press(KeyCode.Z);
         Assert.Equal("要修理哪一个装备？", Aside());
         Assert.Equal("V8引擎", Text("Canvas/SkillListPanel/RepairListPanel/Main/0/Name"));
         Assert.Equal("红狼号", Text("Canvas/SkillListPanel/RepairListPanel/Main/0/Tank"));
@@ -102,8 +103,8 @@ public class FieldSkillTests
     public void FieldRepairCannotFixABrokenPart()
     {
         var tank = NewGameWithAMechanicInTank(TankEquipSituation.Broken, TankEquipSituation.OK);
-        OpenSkills();
-        Press(KeyCode.DownArrow, KeyCode.Z, KeyCode.Z);
+        OpenSkills(1);
+        Press(KeyCode.Z, KeyCode.Z);
         Assert.Equal("无法修理大破", Aside());
         Assert.Equal(TankEquipSituation.Broken, tank.computer[0].tankSituation);
         Assert.Equal(3, Skill("mechanic_0001").useTimesLeft);

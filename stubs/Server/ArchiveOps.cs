@@ -1,7 +1,8 @@
 // Part of the game-server stand-in: the cloud archive. 8 load {zip} -> {exists, data, zip, gold, level, updatedAtMs,
 // goldIncomeProtocol, mailCheckpointProtocol, mailCheckpointHash}; 7 save {data, gold, level, sign, zip, accountId}: the body must belong to the session's account
 // and carry SaveSigner's signature of the uncompressed JSON (SaveCodec's gzip+base64 when zip = 1), else 1301;
-// the reply carries marketCheckpointHash (ArchiveHash of the stored JSON).
+// the reply carries marketCheckpointHash (ArchiveHash of the stored JSON) and equipmentIdPatches [{path, instanceId}]: an
+// instance id issued to each piece of equipment the archive holds without one (EquipmentIdAdopter writes them back).
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -70,8 +71,19 @@ namespace ProgramServer
             catch (Exception) { return Reply.Err(1301, "存档数据损坏"); }
             if (json.Length == 0 || (string)d["sign"] != Sign(json)) return Reply.Err(1301, "存档签名无效");
             s.Account.archive = new Archive { data = data, zip = zip, sign = (string)d["sign"], gold = (int?)d["gold"] ?? 0, level = (int?)d["level"] ?? 0, updatedAtMs = Store.NowMs() };
+            var patches = new JArray();
+            JObject save = null;
+            try { save = JObject.Parse(json); } catch (Exception) { }
+            foreach (var (path, item, _) in ArchiveItems(save))
+            {
+                string itemId = (string)item["id"];
+                if (!string.IsNullOrEmpty((string)item["instanceId"]) || !Catalog.IsEquipment(Data.TypeOf(itemId))) continue;
+                string id = NewInstanceId();
+                RegisterInstance(s.Account, id, itemId, (string)item["affixId"], (int?)item["affixStar"] ?? 0, "checkpoint");
+                patches.Add(new JObject { ["path"] = path, ["instanceId"] = id });
+            }
             Save();
-            return Reply.Ok(new { updatedAtMs = s.Account.archive.updatedAtMs, marketCheckpointHash = ArchiveHash(json) });
+            return Reply.Ok(new { updatedAtMs = s.Account.archive.updatedAtMs, marketCheckpointHash = ArchiveHash(json), equipmentIdPatches = patches });
         }
     }
 }

@@ -8,7 +8,8 @@ using Xunit;
 // Job 52: engine upgrade (TalkEngineUpgrade → TankEquipListPanel → UpgradeEnginePanel). The next models come from
 // ItemData.upgradeEngineId (the first tank's 旧引擎 te_0001 → te_0003 → te_0004); a model change costs 1.5× the price difference and each armour level
 // MathUtil.GetUpgradeEngineDefMoney. Online the engine must carry a server instance id and the change is reported
-// (EquipmentOperationReporter, op 94); the server records it.
+// (EquipmentOperationReporter, op 94); the server records it. An engine without one (a new game's own) is refused until
+// the cloud checkpoint the refusal pushes brings its id back (EquipmentIdAdopter).
 public class EngineUpgradeTests : IClassFixture<GameServerFixture>, IDisposable
 {
     readonly GameServerFixture m_Server;
@@ -78,7 +79,7 @@ public class EngineUpgradeTests : IClassFixture<GameServerFixture>, IDisposable
     }
 
     [Fact]
-    public void OnlineTheChangeIsReportedAndAnEngineWithoutAnInstanceIdIsRefused()
+    public void OnlineTheChangeIsReportedAndAnEngineWithoutAnInstanceIdWaitsForOne()
     {
         var save = Town.OnlineNewGame(m_Server);
         var engine = WithEngine(save, 4000, "EQ-engine-1");
@@ -95,5 +96,9 @@ public class EngineUpgradeTests : IClassFixture<GameServerFixture>, IDisposable
         Game.Key(KeyCode.Z);
         Assert.Empty(Town.Choices());
         Assert.Equal("te_0003", engine.id);
+        Town.Settle(() => engine.instanceId?.StartsWith("EQ-") == true, 25000);   // the autosave throttle: 15 s between pushes
+        Game.Key(KeyCode.Z);
+        Town.Choose("确定");
+        Assert.Equal("te_0004", engine.id);
     }
 }

@@ -6,20 +6,22 @@ using UnityEngine;
 using Xunit;
 
 // Job 52: engine upgrade (TalkEngineUpgrade → TankEquipListPanel → UpgradeEnginePanel). The next models come from
-// ItemData.upgradeEngineId; a model change costs 1.5× the price difference and each armour level
+// ItemData.upgradeEngineId (the first tank's 旧引擎 te_0001 → te_0003 → te_0004); a model change costs 1.5× the price difference and each armour level
 // MathUtil.GetUpgradeEngineDefMoney. Online the engine must carry a server instance id and the change is reported
-// (EquipmentOperationReporter, op 94); the server records it.
+// (EquipmentOperationReporter, op 94); the server records it. An engine without one (a new game's own) is refused until
+// the cloud checkpoint the refusal pushes brings its id back (EquipmentIdAdopter).
 public class EngineUpgradeTests : IClassFixture<GameServerFixture>, IDisposable
 {
     readonly GameServerFixture m_Server;
     public EngineUpgradeTests(GameServerFixture server) { m_Server = server; }
     public void Dispose() { Town.GoOffline(); }
 
-    static ItemInstance WithEngine(SavePlayer save, int gold, string instanceId = null)
+    /// <summary>The first tank's engine (its own when id is null) in the shop's panel.</summary>
+    static ItemInstance WithEngine(SavePlayer save, int gold, string instanceId = null, string id = "te_0003")
     {
         save.actors[0].tankId = save.tanks[0].id;
         save.gold = gold;
-        var engine = new ItemInstance("te_0003", 1) { instanceId = instanceId };
+        var engine = id == null ? save.tanks[0].engine[0] : new ItemInstance(id, 1) { instanceId = instanceId };
         save.tanks[0].engine[0] = engine;
         Town.TalkTo("EngineShop");
         Town.Choose("改造");
@@ -46,15 +48,17 @@ public class EngineUpgradeTests : IClassFixture<GameServerFixture>, IDisposable
     public void TheEngineIsRebuiltAsTheNextModelAndArmourLevelForTheirPrice()
     {
         var save = Game.NewGame();
-        var engine = WithEngine(save, 4000);
+        var engine = WithEngine(save, 4000, id: null);
+        Assert.Equal("te_0001", engine.id);
+        Game.Key(KeyCode.DownArrow, 1);
         Game.Key(KeyCode.DownArrow, 1);
         Game.Key(KeyCode.RightArrow, 1);
-        Assert.Contains("3110G", Town.Shown("Canvas/UpgradeEnginePanel/Center"));
+        Assert.Contains("3410G", Town.Shown("Canvas/UpgradeEnginePanel/Center"));
         Game.Key(KeyCode.Z);
         Town.Choose("确定");
 
         Assert.Equal(("te_0004", 1), (engine.id, engine.engineLevel));
-        Assert.Equal(890, save.gold);
+        Assert.Equal(590, save.gold);
         Assert.Contains("te_0004", save.tujianItems);
     }
 
@@ -75,7 +79,7 @@ public class EngineUpgradeTests : IClassFixture<GameServerFixture>, IDisposable
     }
 
     [Fact]
-    public void OnlineTheChangeIsReportedAndAnEngineWithoutAnInstanceIdIsRefused()
+    public void OnlineTheChangeIsReportedAndAnEngineWithoutAnInstanceIdWaitsForOne()
     {
         var save = Town.OnlineNewGame(m_Server);
         var engine = WithEngine(save, 4000, "EQ-engine-1");
@@ -92,5 +96,9 @@ public class EngineUpgradeTests : IClassFixture<GameServerFixture>, IDisposable
         Game.Key(KeyCode.Z);
         Assert.Empty(Town.Choices());
         Assert.Equal("te_0003", engine.id);
+        Town.Settle(() => engine.instanceId?.StartsWith("EQ-") == true, 25000);   // the autosave throttle: 15 s between pushes
+        Game.Key(KeyCode.Z);
+        Town.Choose("确定");
+        Assert.Equal("te_0004", engine.id);
     }
 }

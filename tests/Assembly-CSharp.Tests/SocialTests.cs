@@ -240,7 +240,8 @@ public class MarketTests : IClassFixture<RichServerFixture>, IDisposable
 
 // Job 40: the arena window (ladder ops 2704/2705, then HunterArenaPreview's online rounds 2701-2703): opening it
 // registers the hero's team; 开始排位 matches him with the other player's registered team and the fight runs round by
-// round on the server until it settles: the window then shows the result against him and one match less today. The
+// round on the server until it settles, each round counted (开始排位 pressed meanwhile is refused without using a
+// match): the window then shows the result against him and one match less today. The
 // other player, starting match after match (each unfinished one forfeited), is refused after the day's 20.
 public class ArenaTests : IClassFixture<GameServerFixture>, IDisposable
 {
@@ -260,15 +261,34 @@ public class ArenaTests : IClassFixture<GameServerFixture>, IDisposable
         Hot.Click("GameHotfixUi/ArenaWindow/Head/Actions/Start");
         var gm = GameManager.GetInstance();
         Town.Settle(() => gm.BattleSceneBusy());
+        var rounds = new List<int>();
+        bool pressed = false;
         var sw = System.Diagnostics.Stopwatch.StartNew();
         while (gm.BattleSceneBusy() && sw.Elapsed.TotalSeconds < 90)
         {
+            var battle = BattleManager.GetInstance();
+            if (battle != null && !rounds.Contains(battle.turnNum)) rounds.Add(battle.turnNum);
+            if (BattleMsgPanel.LastMsg.StartsWith("竞技场：") && !pressed)
+            {
+                // the result is still on screen: another match cannot start and costs none of the day's 20
+                Hot.Click("Canvas/GnBtnPanel/ArenaBtn");
+                Hot.Click("GameHotfixUi/ArenaWindow/Head/Actions/Start");
+                Hot.Until("ArenaWindow", "现在不能开战");
+                Hot.Click("GameHotfixUi/ArenaWindow/Head/Title/Close");
+                pressed = true;
+            }
             InputDevice.PressKey(KeyCode.Z);
             var pause = System.Diagnostics.Stopwatch.StartNew();
             Town.Settle(() => pause.ElapsedMilliseconds > 300);
         }
+        Assert.True(pressed);
         Assert.False(gm.BattleSceneBusy());
+        Assert.True(rounds.Count > 2);
+        Assert.Equal(Enumerable.Range(rounds[0], rounds.Count), rounds);
         Assert.Same(save, SaveManager.GetSavePlayer());
+        // a new match forfeits an unfinished one: the refused start left none
+        Assert.Equal(0, GameServerFixture.Pump(NetManager.Instance.RequestAsync(2705, team)).code);
+        Assert.Equal(19, (int)Newtonsoft.Json.Linq.JObject.Parse(GameServerFixture.Pump(NetManager.Instance.RequestAsync(2704, team)).data)["remaining"]);
         Hot.Click("Canvas/GnBtnPanel/ArenaBtn");
         Hot.Until("ArenaWindow", "今日剩余 19/20 场");
         Assert.Contains("上一场：对 ar_bob", Hot.Shown("ArenaWindow"));

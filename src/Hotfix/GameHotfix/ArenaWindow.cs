@@ -51,6 +51,7 @@ namespace GameHotfix
 
         static void Start()
         {
+            if (HotfixBridge.IsInBattle()) { _win.Status = "现在不能开战"; return; }
             _win.Status = "正在匹配对手……";
             HotNet.Ask(OpMatch, Team(), job =>
             {

@@ -120,28 +120,30 @@ public class BattleSnapshotTests : IClassFixture<GameServerFixture>, IDisposable
 }
 
 // Job 37: co-op battle. With a party mate standing near him in the same map, the hero's encounter opens a battle room
-// on the server (op 29) that invites the mate (push 9402); when the mate leaves the room (op 30) the host fights on
-// alone and wins the battle as usual.
+// on the server (op 29) that invites the mate (push 9402). A mate who joins (hello with his team, op 31) stands in the
+// host's battle as his own units: his command (op 31) each round is carried out by his hero and played to him (push
+// 9403), with no stand-in command from the host; when
+// the mate leaves the room (op 30) the host fights on alone and wins the battle as usual.
 public class TeamBattleTests : IClassFixture<GameServerFixture>, IDisposable
 {
     readonly GameServerFixture m_Server;
     public TeamBattleTests(GameServerFixture server) { m_Server = server; Online.Point(server); }
     public void Dispose() { Online.Leave(); }
 
-    [Fact]
-    public void AnEncounterInvitesTheMateNearbyAndTheHostFinishesAloneWhenHeLeaves()
+    /// <summary>The hero and a mate device in one party in 主角家; the hero walks the yard until the ant turns up.</summary>
+    (SavePlayer, NetClient, long, System.Collections.Concurrent.ConcurrentQueue<NetMsg>, long) Encounter(string host, string mateName)
     {
-        var (mate, _) = Online.Device(m_Server, "hunter_t2", register: true);
+        var (mate, mateId) = Online.Device(m_Server, mateName, register: true);
         var pushes = new System.Collections.Concurrent.ConcurrentQueue<NetMsg>();
         mate.OnServerPush += m => pushes.Enqueue(m);
-        var save = Online.NewHero("hunter_t1", register: true);
+        var save = Online.NewHero(host, register: true);
         var gm = GameManager.GetInstance();
         var player = gm.player.GetComponent<PlayerContorlNew>();
         Online.Pump(() => player.MoveableNow);
         Assert.Equal(0, Online.Request(mate, 12, new EnterSceneReq { locId = "主角家", x = -1.5f, y = -0.5f, dir = "Down", unitId = "main1" }).code);
 
         // the party: the hero invites the mate (op 23, as the party window of the hot-update side does), who accepts
-        var invite = GameServerFixture.Pump(NetManager.Instance.RequestAsync(23, "{\"targetName\":\"hunter_t2\"}"));
+        var invite = GameServerFixture.Pump(NetManager.Instance.RequestAsync(23, "{\"targetName\":\"" + mateName + "\"}"));
         Assert.Equal(0, invite.code);
         long teamId = (long)JObject.Parse(invite.data)["teamId"];
         Assert.Equal(0, Online.Request(mate, 24, "{\"teamId\":" + teamId + ",\"accept\":true}").code);
@@ -155,8 +157,54 @@ public class TeamBattleTests : IClassFixture<GameServerFixture>, IDisposable
         long room = TeamBattleClient.CurrentRoomId;
         Assert.True(TeamBattleClient.HasRemoteMate);
         Online.Pump(() => pushes.Any(m => m.op == 9402 && (int)JObject.Parse(m.data)["action"] == 1));
-        var invitation = JObject.Parse(pushes.First(m => m.op == 9402).data);
-        Assert.Equal(room, (long)invitation["roomId"]);
+        Assert.Equal(room, (long)JObject.Parse(pushes.First(m => m.op == 9402).data)["roomId"]);
+        return (save, mate, mateId, pushes, room);
+    }
+
+    [Fact]
+    public void TheMateJoinsTheHostsBattleAndCommandsHisOwnHero()
+    {
+        var (save, mate, mateId, pushes, room) = Encounter("hunter_t3", "hunter_t4");
+        var gm = GameManager.GetInstance();
+        string mine = mateId + ":main1";
+        void Frame(int type, string data) => Assert.Equal(0, Online.Request(mate, 31, new JObject { ["roomId"] = room, ["type"] = type, ["seq"] = 0, ["data"] = data }).code);
+        string team = JsonUtility.ToJson(new TeamSnapshotWrap { accountId = mateId, team = CloudSaveManager.SerializeTeamSnapshot(save) });
+        Frame(22, team);
+
+        // the mate plays what the host sends: ready on the setup, his command when the window opens, done when played
+        var acts = new System.Collections.Generic.List<ActPayload>();
+        int played = 0, seen = 0;
+        bool ended = false;
+        for (int round = 0; round < 80 && (gm.BattleSceneBusy() || !ended); round++)
+        {
+            Online.Key(KeyCode.Z);
+            while (pushes.TryDequeue(out var m))
+            {
+                if (m.op != 9403) continue;
+                var f = JObject.Parse(m.data);
+                int type = (int)f["type"];
+                seen = Math.Max(seen, (int)f["seq"]);
+                if (type == 1) Frame(2, team);
+                if (type == 12) ended = (int)JObject.Parse((string)f["data"])["isWin"] == 1;
+                if (type != 4) continue;
+                var act = JsonUtility.FromJson<ActPayload>((string)f["data"]);
+                acts.Add(act);
+                if (act.kind == "cmdOpen")
+                    Frame(14, JsonUtility.ToJson(new CmdPayload { who = mine, type = (int)BattleCommanType.Fangyu }));
+            }
+            if (seen > played) Frame(27, "{\"seq\":" + (played = seen) + "}");
+        }
+        Assert.False(gm.BattleSceneBusy());
+        Assert.True(ended);
+        Assert.Equal(new[] { "Fangyu" }, acts.Where(a => a.who == mine).Select(a => a.kind).Distinct());
+        Assert.Equal(6, save.actors[0].exp);
+    }
+
+    [Fact]
+    public void AnEncounterInvitesTheMateNearbyAndTheHostFinishesAloneWhenHeLeaves()
+    {
+        var (save, mate, _, _, room) = Encounter("hunter_t1", "hunter_t2");
+        var gm = GameManager.GetInstance();
 
         // the mate leaves; the host finishes the fight alone
         Assert.Equal(0, Online.Request(mate, 30, "{\"roomId\":" + room + ",\"reason\":\"leave\",\"text\":\"离开\"}").code);

@@ -122,6 +122,7 @@ public partial class BattleManager : MonoBehaviour
         bool participant = TeamBattleClient.RemoteSyncMode && !TeamBattleClient.IsHostMode;
 
         InitBattlerPlayer();
+        PlaceMateTeams();
         if (participant && !string.IsNullOrEmpty(TeamBattleRemote.EnemiesList))
         {
             // 参战端：敌人一律按主机发来的名单（id@变异@血上限@名字）搭，保证两端单位一一对上
@@ -282,6 +283,46 @@ public partial class BattleManager : MonoBehaviour
             b.InitForRemotePlayer(actors[i], i, opponent);
             if (actors[i].hp > 0) battlers.Add(b);
         }
+    }
+
+    /// <summary>
+    /// 组队：队友的队伍照远程玩家上场（InitForRemotePlayer），排在我方第二列，登记归属（FindByWho 的 who = 账号:角色id），
+    /// 出招归各自的玩家。参战端放主机 setup 带来的队伍；主机放队友 hello/ready 带来的（入场后才到的随到随放）。
+    /// </summary>
+    internal void PlaceMateTeams()
+    {
+        if (TeamBattleClient.RemoteSyncMode && !TeamBattleClient.IsHostMode)
+        {
+            SetupPayload setup = string.IsNullOrEmpty(TeamBattleClient.RemoteSetupJson) ? null : JsonUtility.FromJson<SetupPayload>(TeamBattleClient.RemoteSetupJson);
+            if (setup != null) PlaceMateTeam(setup.accountId, setup.team);
+        }
+        else
+        {
+            foreach (var mate in TeamBattleClient.MateTeams) PlaceMateTeam(mate.Key, mate.Value);
+        }
+    }
+
+    private void PlaceMateTeam(long accountId, string teamJson)
+    {
+        if (accountId <= 0 || accountId == TorsaVia.NetSession.AccountId || string.IsNullOrEmpty(teamJson) || battlerParent == null
+            || BattleRules.PvpMode || battlers.Any(b => b != null && b.remoteSpOwner != null && TeamBattleClient.OwnerOf(b) == accountId)) return;
+        SavePlayer mate = TorsaVia.CloudSaveManager.DeserializeSave(teamJson);
+        Transform playerGroup = battlerParent.transform.Find("PlayerGroup");
+        int placed = battlers.Count(b => b != null && b.battlerTeam == BattlerTeam.Player && b.remoteSpOwner != null);
+        foreach (ActorStat actor in (mate.actors ?? new List<ActorStat>()).Where(a => a != null && a.hp > 0).Take(4 - placed))
+        {
+            GameObject go = Instantiate(playerGroup.GetChild(0).gameObject, playerGroup);
+            go.name = accountId + ":" + actor.id;
+            go.transform.position = GetRemotePlayerInitPos(placed, 4);
+            go.SetActive(true);
+            Battler b = go.GetComponent<Battler>();
+            b.battlerTeam = BattlerTeam.Player;
+            b.InitForRemotePlayer(actor, placed++, mate);
+            TeamBattleClient.RegisterUnit(b, accountId);
+            battlers.Add(b);
+        }
+        BattleMateTag.Refresh(this);
+        Debug.Log("[TeamBattle] 队友 " + accountId + " 的队伍已上场：我方共 " + battlers.Count(b => b != null && b.battlerTeam == BattlerTeam.Player) + " 人");
     }
 
     /// <summary>传说敌人：全传说战全员 1 星；否则按存档的传说关注度掷一次，中了就挑一只升 1 星并带一条传说词条。</summary>
@@ -611,6 +652,7 @@ public partial class BattleManager : MonoBehaviour
         _tipExecElapsed = 0f;
         _tipWaitRemote = false;
         NoteFlowBeat();
+        TeamBattleRemote.ClearCmdDedup();
         if (TeamBattleClient.IsHostMode && TeamBattleClient.HasRemoteMate && !BattleRules.LocalArena)
             LockstepWindow = true;
         BattleCommandWindow.OpenFor("", turnNum, "出招窗");

@@ -191,7 +191,7 @@ public static class TeamBattleClient
     /// <summary>队伍里除本机外的人数（op 26）。</summary>
     internal static int TeamMateCount => _teamMates;
 
-    /// <summary>主机：队友 ready/hello 帧带来的队伍快照（TeamSnapshotWrap.team），供战斗核心注入队友单位。</summary>
+    /// <summary>主机：队友 ready/hello 帧带来的队伍快照（TeamSnapshotWrap.team），供战斗核心注入队友单位（BattleManager.PlaceMateTeams）。</summary>
     internal static IReadOnlyDictionary<long, string> MateTeams => _mateTeams;
 
     public static float FrameNow() => Time.unscaledTime;
@@ -1158,6 +1158,7 @@ public static class TeamBattleClient
         var wrap = FromJson<TeamSnapshotWrap>(data);
         if (wrap != null && !string.IsNullOrEmpty(wrap.team)) _mateTeams[from] = wrap.team;
         var first = _ready.Add(from);
+        if (InBattleNow && BattleManager.GetInstance() != null) BattleManager.GetInstance().PlaceMateTeams();
         if (!_matePlayed.ContainsKey(from)) _matePlayed[from] = 0;
         if (type != BattleFrameTypes.THello) return;
         Debug.Log($"[TeamBattle] 队友 {from} 打招呼（{(first ? "新来" : "回房")}）→ 补发 setup");

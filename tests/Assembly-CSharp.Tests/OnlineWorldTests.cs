@@ -165,36 +165,10 @@ public class TeamBattleTests : IClassFixture<GameServerFixture>, IDisposable
     public void TheMateJoinsTheHostsBattleAndCommandsHisOwnHero()
     {
         var (save, mate, mateId, pushes, room) = Encounter("hunter_t3", "hunter_t4");
-        var gm = GameManager.GetInstance();
         string mine = mateId + ":main1";
-        void Frame(int type, string data) => Assert.Equal(0, Online.Request(mate, 31, new JObject { ["roomId"] = room, ["type"] = type, ["seq"] = 0, ["data"] = data }).code);
-        string team = JsonUtility.ToJson(new TeamSnapshotWrap { accountId = mateId, team = CloudSaveManager.SerializeTeamSnapshot(save) });
-        Frame(22, team);
-
-        // the mate plays what the host sends: ready on the setup, his command when the window opens, done when played
-        var acts = new System.Collections.Generic.List<ActPayload>();
-        int played = 0, seen = 0;
-        bool ended = false;
-        for (int round = 0; round < 80 && (gm.BattleSceneBusy() || !ended); round++)
-        {
-            Online.Key(KeyCode.Z);
-            while (pushes.TryDequeue(out var m))
-            {
-                if (m.op != 9403) continue;
-                var f = JObject.Parse(m.data);
-                int type = (int)f["type"];
-                seen = Math.Max(seen, (int)f["seq"]);
-                if (type == 1) Frame(2, team);
-                if (type == 12) ended = (int)JObject.Parse((string)f["data"])["isWin"] == 1;
-                if (type != 4) continue;
-                var act = JsonUtility.FromJson<ActPayload>((string)f["data"]);
-                acts.Add(act);
-                if (act.kind == "cmdOpen")
-                    Frame(14, JsonUtility.ToJson(new CmdPayload { who = mine, type = (int)BattleCommanType.Fangyu }));
-            }
-            if (seen > played) Frame(27, "{\"seq\":" + (played = seen) + "}");
-        }
-        Assert.False(gm.BattleSceneBusy());
+        var (acts, ended) = Online.PlayAsMate(mate, mateId, pushes, room, save, null,
+            () => JsonUtility.ToJson(new CmdPayload { who = mine, type = (int)BattleCommanType.Fangyu }));
+        Assert.False(GameManager.GetInstance().BattleSceneBusy());
         Assert.True(ended);
         Assert.Equal(new[] { "Fangyu" }, acts.Where(a => a.who == mine).Select(a => a.kind).Distinct());
         Assert.Equal(6, save.actors[0].exp);
@@ -212,6 +186,57 @@ public class TeamBattleTests : IClassFixture<GameServerFixture>, IDisposable
         Assert.False(gm.BattleSceneBusy());
         Assert.Equal(6, save.actors[0].exp);
         Assert.Equal(12, save.gold);
+    }
+}
+
+// Job 70 (team): the party's leader, who has fought on his way (the ant of the yard), starts 组队挑战 as the hub does
+// (op 76, WorldBossBattle.Accept, the boss's group): the room's setup names the session the mate accepted from the
+// team-start frame (not the group of the leader's last fight), so the mate enters; his tank's gun fires at the boss at
+// his command, as his own unit (its hits count for his account).
+public class WorldBossTeamTests : IClassFixture<WorldBossServer>, IDisposable
+{
+    readonly WorldBossServer m_Wb;
+    public WorldBossTeamTests(WorldBossServer wb) { m_Wb = wb; Online.Point(wb.Server); }
+    public void Dispose() { Online.Leave(); }
+
+    [Fact]
+    public void TheMateEntersTheLeadersTeamChallengeAndFiresHisOwnGun()
+    {
+        var (mate, mateId) = Online.Device(m_Wb.Server, "wbt_mate", register: true);
+        var pushes = new System.Collections.Concurrent.ConcurrentQueue<NetMsg>();
+        mate.OnServerPush += m => pushes.Enqueue(m);
+        var save = Online.NewHero("wbt_leader", register: true);
+        Online.Pump(() => Fight.Player.MoveableNow);
+        Fight.StepIntoTheYardUntilAnEncounter();
+        Fight.AttackUntilTheBattleEnds();
+        var tank = save.GetTankStatById("tank_jipu");   // the boss takes damage from weapons only: the party comes by tank
+        tank.engine[0] = new ItemInstance("te_0002", 1);
+        tank.holes[0] = new ItemInstance("ta_0008", 1) { ammoNum = 20 };
+        tank.sp = 150;
+        save.actors[0].tankId = tank.id;
+
+        var invite = GameServerFixture.Pump(NetManager.Instance.RequestAsync(23, "{\"targetName\":\"wbt_mate\"}"));
+        long teamId = (long)JObject.Parse(invite.data)["teamId"];
+        Assert.Equal(0, Online.Request(mate, 24, "{\"teamId\":" + teamId + ",\"accept\":true}").code);
+        var at = Fight.Player.transform.position;
+        Assert.Equal(0, Online.Request(mate, 12, new EnterSceneReq { locId = "主角家", x = at.x - 1, y = at.y, dir = "Down", unitId = "main1" }).code);
+        Online.Pump(() => TeamBattleClient.TeamMateCount == 1);
+
+        var wb = WorldBossServer.Client(NetManager.Instance);
+        var activity = WorldBossServer.Run(wb.Activity());
+        var start = WorldBossServer.Run(wb.Team(activity.activityId, teamId, new[] { NetSession.AccountId, mateId }));
+        Assert.True(TorsaVia.WorldBoss.WorldBossBattle.Accept(wb, start, true, true));
+        GameManager.GetInstance().OnBattleForEnemyGroup(TorsaVia.WorldBoss.WorldBossBattle.EnemyGroup);
+        Online.Pump(() => TeamBattleClient.CurrentRoomId > 0 && pushes.Any(m => m.op == 9402));
+
+        string mine = mateId + ":main1";
+        var (acts, _) = Online.PlayAsMate(mate, mateId, pushes, TeamBattleClient.CurrentRoomId, save,
+            setup => Assert.Equal("WorldBoss_" + start.sessionId, setup.enemyPrefab),
+            () => JsonUtility.ToJson(new CmdPayload { who = mine, type = (int)BattleCommanType.TankWeapon, id = "ta_0008",
+                targets = TeamBattleClient.WhoOf(BattleManager.GetInstance().battlers.First(b => b.battlerTeam == BattlerTeam.Enemy)),
+                wbRound = TorsaVia.WorldBoss.WorldBossBreakBenefits.Round, wbPhase = TorsaVia.WorldBoss.WorldBossBreakBenefits.CommandPhase }));
+        Assert.False(GameManager.GetInstance().BattleSceneBusy());
+        Assert.Contains(acts, a => a.who == mine && a.kind == "TankWeapon");
     }
 }
 
@@ -263,6 +288,40 @@ file static class Online
             InputDevice.HoldKey(key, false);
             Pump(() => false, 0.3f, throwOnTimeout: false);
         }
+    }
+
+    /// <summary>A mate device in the host's battle room (push 9403, op 31): hello with its team (here the host's own
+    /// snapshot), ready on each setup, its command when a command window opens, receipts of what it has played; the
+    /// hero presses A meanwhile. Returns the acts it was sent and whether the end frame was a win.</summary>
+    internal static (System.Collections.Generic.List<ActPayload>, bool) PlayAsMate(NetClient mate, long mateId,
+        System.Collections.Concurrent.ConcurrentQueue<NetMsg> pushes, long room, SavePlayer save, Action<SetupPayload> onSetup, Func<string> command)
+    {
+        var gm = GameManager.GetInstance();
+        void Frame(int type, string data) => Assert.Equal(0, Request(mate, 31, new JObject { ["roomId"] = room, ["type"] = type, ["seq"] = 0, ["data"] = data }).code);
+        string team = JsonUtility.ToJson(new TeamSnapshotWrap { accountId = mateId, team = CloudSaveManager.SerializeTeamSnapshot(save) });
+        Frame(22, team);
+        var acts = new System.Collections.Generic.List<ActPayload>();
+        int played = 0, seen = 0;
+        bool ended = false, won = false;
+        for (int round = 0; round < 160 && (gm.BattleSceneBusy() || !ended); round++)
+        {
+            Key(KeyCode.Z);
+            while (pushes.TryDequeue(out var m))
+            {
+                if (m.op != 9403) continue;
+                var f = JObject.Parse(m.data);
+                int type = (int)f["type"];
+                seen = Math.Max(seen, (int)f["seq"]);
+                if (type == 1) { onSetup?.Invoke(JsonUtility.FromJson<SetupPayload>((string)f["data"])); Frame(2, team); }
+                if (type == 12) { ended = true; won = (int)JObject.Parse((string)f["data"])["isWin"] == 1; }
+                if (type != 4) continue;
+                var act = JsonUtility.FromJson<ActPayload>((string)f["data"]);
+                acts.Add(act);
+                if (act.kind == "cmdOpen") Frame(14, command());
+            }
+            if (seen > played) Frame(27, "{\"seq\":" + (played = seen) + "}");
+        }
+        return (acts, won);
     }
 
     internal static void Key(KeyCode key)

@@ -169,7 +169,7 @@ public class Battler : MonoBehaviour
             Debug.Log($"[TeamBattle] 远程无车（步行）{actorStat.id} tankId=[{actorStat.tankId}]"); // tankId 串通：看实际传进来的空不空 / 格式对不对
         }
         speed = this.actorStat.GetSpeed();
-        battlerName = remoteSp.nameDic != null && remoteSp.nameDic.TryGetValue(actorStat.id, out string pName) ? (BattleRules.LocalArena ? pName : ActorNameLookup.Of(actorStat.id)) : actorStat.id;
+        battlerName = remoteSp.nameDic != null && remoteSp.nameDic.TryGetValue(actorStat.id, out string pName) ? pName : actorStat.id;
         actorConfig = DataUtil.GetActorConfigForBattle(actorStat.id);
         string remoteRetro = null;
         if (remoteSp != null && remoteSp.actorSkinDic != null)

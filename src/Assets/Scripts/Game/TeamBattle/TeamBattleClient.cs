@@ -1355,7 +1355,7 @@ public static class TeamBattleClient
     {
         if (!Broadcasting) return;
         var bm = BattleManager.GetInstance();
-        var group = BattleParam.enemyGroupPrefab != null ? BattleParam.enemyGroupPrefab : BattleParam.encounterEnemyGroup;
+        var group = BattleParam.encounterEnemyGroup != null ? BattleParam.encounterEnemyGroup : BattleParam.enemyGroupPrefab;
         var p = new SetupPayload
         {
             accountId = Me,

@@ -517,7 +517,7 @@ public partial class BattleManager : MonoBehaviour
     private static bool CanTakeCommand(Battler b)
     {
         return b != null && b.battlerTeam == BattlerTeam.Player && b.GetHp() > 0
-            && b.gameObject != null && b.gameObject.activeInHierarchy;
+            && b.gameObject != null && b.gameObject.activeInHierarchy && WorldBossBreakBenefits.CanCommand(b);
     }
 
     private bool IsParticipant => TeamBattleClient.RemoteSyncMode && !TeamBattleClient.IsHostMode;

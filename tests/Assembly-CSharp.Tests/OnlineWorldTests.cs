@@ -122,7 +122,7 @@ public class BattleSnapshotTests : IClassFixture<GameServerFixture>, IDisposable
 // Job 37: co-op battle. With a party mate standing near him in the same map, the hero's encounter opens a battle room
 // on the server (op 29) that invites the mate (push 9402). A mate who joins (hello with his team, op 31) stands in the
 // host's battle as his own units: his command (op 31) each round is carried out by his hero and played to him (push
-// 9403), with no stand-in command from the host; when
+// 9403), with no stand-in command from the host; as the mate, the hero sees the host's units act beside his own; when
 // the mate leaves the room (op 30) the host fights on alone and wins the battle as usual.
 public class TeamBattleTests : IClassFixture<GameServerFixture>, IDisposable
 {
@@ -171,6 +171,40 @@ public class TeamBattleTests : IClassFixture<GameServerFixture>, IDisposable
         Assert.False(GameManager.GetInstance().BattleSceneBusy());
         Assert.True(ended);
         Assert.Equal(new[] { "Fangyu" }, acts.Where(a => a.who == mine).Select(a => a.kind).Distinct());
+        Assert.Equal(6, save.actors[0].exp);
+    }
+
+    [Fact]
+    public void AsTheMateTheHeroSeesTheHostsHeroActBesideHisOwn()
+    {
+        var (host, hostId) = Online.Device(m_Server, "hunter_t5", register: true);
+        var pushes = new System.Collections.Concurrent.ConcurrentQueue<NetMsg>();
+        host.OnServerPush += m => pushes.Enqueue(m);
+        var save = Online.NewHero("hunter_t6", register: true);
+        Online.Pump(() => Fight.Player.MoveableNow);
+        var at = Fight.Player.transform.position;
+        Assert.Equal(0, Online.Request(host, 12, new EnterSceneReq { locId = "主角家", x = at.x + 1, y = at.y, dir = "Down", unitId = "main1" }).code);
+        var invite = Online.Request(host, 23, "{\"targetName\":\"hunter_t6\"}");
+        long teamId = (long)JObject.Parse(invite.data)["teamId"];
+        Assert.Equal(0, GameServerFixture.Pump(NetManager.Instance.RequestAsync(24, "{\"teamId\":" + teamId + ",\"accept\":true}")).code);
+
+        // the other player meets the ant: his room takes the hero in, his setup brings his team (named 贝塔)
+        long room = (long)JObject.Parse(Online.Request(host, 29, new JObject { ["enemyPrefab"] = "EG_00001", ["enemies"] = "Enemy_0001@0@20", ["locId"] = "主角家", ["teamId"] = teamId }).data)["roomId"];
+        var hostSave = CloudSaveManager.DeserializeSave(CloudSaveManager.SerializeTeamSnapshot(save));
+        hostSave.nameDic["main1"] = "贝塔";
+        void Frame(int type, string data) => Assert.Equal(0, Online.Request(host, 32, new JObject { ["roomId"] = room, ["type"] = type, ["seq"] = 0, ["data"] = data }).code);
+        Online.Pump(() => pushes.Any(m => m.op == 9403 && (int)JObject.Parse(m.data)["type"] == 22));
+        Frame(1, JsonUtility.ToJson(new SetupPayload { accountId = hostId, enemyPrefab = "EG_00001", enemies = "Enemy_0001@0@20",
+            team = CloudSaveManager.SerializeTeamSnapshot(hostSave) }));
+        Online.Pump(() => BattleManager.GetInstance() != null && BattleMsgPanel.GetInstance() != null);
+        Frame(3, JsonUtility.ToJson(new TurnPayload { turnNum = 1 }));
+        Frame(4, JsonUtility.ToJson(new ActPayload { who = hostId + ":main1", kind = "HumanWeapon", targets = "e:巨蚁" }));
+        Online.Pump(() => BattleMsgPanel.LastMsg == "贝塔 行动！");
+        Assert.Equal(2, BattleManager.GetInstance().battlers.Count(b => b.battlerTeam == BattlerTeam.Player));
+
+        Frame(12, JsonUtility.ToJson(new EndPayload { isWin = 1, exp = 6, gold = 12 }));
+        for (int i = 0; i < 20 && GameManager.GetInstance().BattleSceneBusy(); i++) Online.Key(KeyCode.Z);
+        Assert.False(GameManager.GetInstance().BattleSceneBusy());
         Assert.Equal(6, save.actors[0].exp);
     }
 

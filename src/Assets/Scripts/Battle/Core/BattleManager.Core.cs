@@ -305,7 +305,7 @@ public partial class BattleManager : MonoBehaviour
     private void PlaceMateTeam(long accountId, string teamJson)
     {
         if (accountId <= 0 || accountId == TorsaVia.NetSession.AccountId || string.IsNullOrEmpty(teamJson) || battlerParent == null
-            || BattleRules.PvpMode || battlers.Any(b => b != null && b.remoteSpOwner != null && TeamBattleClient.OwnerOf(b) == accountId)) return;
+            || battlers.Any(b => b != null && b.remoteSpOwner != null && TeamBattleClient.OwnerOf(b) == accountId)) return;
         SavePlayer mate = TorsaVia.CloudSaveManager.DeserializeSave(teamJson);
         Transform playerGroup = battlerParent.transform.Find("PlayerGroup");
         int placed = battlers.Count(b => b != null && b.battlerTeam == BattlerTeam.Player && b.remoteSpOwner != null);

@@ -121,28 +121,30 @@ public class BattleSnapshotTests : IClassFixture<GameServerFixture>, IDisposable
 }
 
 // Job 37: co-op battle. With a party mate standing near him in the same map, the hero's encounter opens a battle room
-// on the server (op 29) that invites the mate (push 9402); when the mate leaves the room (op 30) the host fights on
-// alone and wins the battle as usual.
+// on the server (op 29) that invites the mate (push 9402). A mate who joins (hello with his team, op 31) stands in the
+// host's battle as his own units: his command (op 31) each round is carried out by his hero and played to him (push
+// 9403), with no stand-in command from the host; as the mate, the hero sees the host's units act beside his own; when
+// the mate leaves the room (op 30) the host fights on alone and wins the battle as usual.
 public class TeamBattleTests : IClassFixture<GameServerFixture>, IDisposable
 {
     readonly GameServerFixture m_Server;
     public TeamBattleTests(GameServerFixture server) { m_Server = server; Online.Point(server); }
     public void Dispose() { Online.Leave(); }
 
-    [Fact]
-    public void AnEncounterInvitesTheMateNearbyAndTheHostFinishesAloneWhenHeLeaves()
+    /// <summary>The hero and a mate device in one party in 主角家; the hero walks the yard until the ant turns up.</summary>
+    (SavePlayer, NetClient, long, System.Collections.Concurrent.ConcurrentQueue<NetMsg>, long) Encounter(string host, string mateName)
     {
-        var (mate, _) = Online.Device(m_Server, "hunter_t2", register: true);
+        var (mate, mateId) = Online.Device(m_Server, mateName, register: true);
         var pushes = new System.Collections.Concurrent.ConcurrentQueue<NetMsg>();
         mate.OnServerPush += m => pushes.Enqueue(m);
-        var save = Online.NewHero("hunter_t1", register: true);
+        var save = Online.NewHero(host, register: true);
         var gm = GameManager.GetInstance();
         var player = gm.player.GetComponent<PlayerContorlNew>();
         Online.Pump(() => player.MoveableNow);
         Assert.Equal(0, Online.Request(mate, 12, new EnterSceneReq { locId = "主角家", x = -1.5f, y = -0.5f, dir = "Down", unitId = "main1" }).code);
 
         // the party: the hero invites the mate (op 23, as the party window of the hot-update side does), who accepts
-        var invite = GameServerFixture.Pump(NetManager.Instance.RequestAsync(23, "{\"targetName\":\"hunter_t2\"}"));
+        var invite = GameServerFixture.Pump(NetManager.Instance.RequestAsync(23, "{\"targetName\":\"" + mateName + "\"}"));
         Assert.Equal(0, invite.code);
         long teamId = (long)JObject.Parse(invite.data)["teamId"];
         Assert.Equal(0, Online.Request(mate, 24, "{\"teamId\":" + teamId + ",\"accept\":true}").code);
@@ -156,8 +158,62 @@ public class TeamBattleTests : IClassFixture<GameServerFixture>, IDisposable
         long room = TeamBattleClient.CurrentRoomId;
         Assert.True(TeamBattleClient.HasRemoteMate);
         Online.Pump(() => pushes.Any(m => m.op == 9402 && (int)JObject.Parse(m.data)["action"] == 1));
-        var invitation = JObject.Parse(pushes.First(m => m.op == 9402).data);
-        Assert.Equal(room, (long)invitation["roomId"]);
+        Assert.Equal(room, (long)JObject.Parse(pushes.First(m => m.op == 9402).data)["roomId"]);
+        return (save, mate, mateId, pushes, room);
+    }
+
+    [Fact]
+    public void TheMateJoinsTheHostsBattleAndCommandsHisOwnHero()
+    {
+        var (save, mate, mateId, pushes, room) = Encounter("hunter_t3", "hunter_t4");
+        string mine = mateId + ":main1";
+        var (acts, ended) = Online.PlayAsMate(mate, mateId, pushes, room, save, null,
+            () => JsonUtility.ToJson(new CmdPayload { who = mine, type = (int)BattleCommanType.Fangyu }));
+        Assert.False(GameManager.GetInstance().BattleSceneBusy());
+        Assert.True(ended);
+        Assert.Equal(new[] { "Fangyu" }, acts.Where(a => a.who == mine).Select(a => a.kind).Distinct());
+        Assert.Equal(6, save.actors[0].exp);
+    }
+
+    [Fact]
+    public void AsTheMateTheHeroSeesTheHostsHeroActBesideHisOwn()
+    {
+        var (host, hostId) = Online.Device(m_Server, "hunter_t5", register: true);
+        var pushes = new System.Collections.Concurrent.ConcurrentQueue<NetMsg>();
+        host.OnServerPush += m => pushes.Enqueue(m);
+        var save = Online.NewHero("hunter_t6", register: true);
+        Online.Pump(() => Fight.Player.MoveableNow);
+        var at = Fight.Player.transform.position;
+        Assert.Equal(0, Online.Request(host, 12, new EnterSceneReq { locId = "主角家", x = at.x + 1, y = at.y, dir = "Down", unitId = "main1" }).code);
+        var invite = Online.Request(host, 23, "{\"targetName\":\"hunter_t6\"}");
+        long teamId = (long)JObject.Parse(invite.data)["teamId"];
+        Assert.Equal(0, GameServerFixture.Pump(NetManager.Instance.RequestAsync(24, "{\"teamId\":" + teamId + ",\"accept\":true}")).code);
+
+        // the other player meets the ant: his room takes the hero in, his setup brings his team (named 贝塔)
+        long room = (long)JObject.Parse(Online.Request(host, 29, new JObject { ["enemyPrefab"] = "EG_00001", ["enemies"] = "Enemy_0001@0@20", ["locId"] = "主角家", ["teamId"] = teamId }).data)["roomId"];
+        var hostSave = CloudSaveManager.DeserializeSave(CloudSaveManager.SerializeTeamSnapshot(save));
+        hostSave.nameDic["main1"] = "贝塔";
+        void Frame(int type, string data) => Assert.Equal(0, Online.Request(host, 32, new JObject { ["roomId"] = room, ["type"] = type, ["seq"] = 0, ["data"] = data }).code);
+        Online.Pump(() => pushes.Any(m => m.op == 9403 && (int)JObject.Parse(m.data)["type"] == 22));
+        Frame(1, JsonUtility.ToJson(new SetupPayload { accountId = hostId, enemyPrefab = "EG_00001", enemies = "Enemy_0001@0@20",
+            team = CloudSaveManager.SerializeTeamSnapshot(hostSave) }));
+        Online.Pump(() => BattleManager.GetInstance() != null && BattleMsgPanel.GetInstance() != null);
+        Frame(3, JsonUtility.ToJson(new TurnPayload { turnNum = 1 }));
+        Frame(4, JsonUtility.ToJson(new ActPayload { who = hostId + ":main1", kind = "HumanWeapon", targets = "e:巨蚁" }));
+        Online.Pump(() => BattleMsgPanel.LastMsg == "贝塔 行动！");
+        Assert.Equal(2, BattleManager.GetInstance().battlers.Count(b => b.battlerTeam == BattlerTeam.Player));
+
+        Frame(12, JsonUtility.ToJson(new EndPayload { isWin = 1, exp = 6, gold = 12 }));
+        for (int i = 0; i < 20 && GameManager.GetInstance().BattleSceneBusy(); i++) Online.Key(KeyCode.Z);
+        Assert.False(GameManager.GetInstance().BattleSceneBusy());
+        Assert.Equal(6, save.actors[0].exp);
+    }
+
+    [Fact]
+    public void AnEncounterInvitesTheMateNearbyAndTheHostFinishesAloneWhenHeLeaves()
+    {
+        var (save, mate, _, _, room) = Encounter("hunter_t1", "hunter_t2");
+        var gm = GameManager.GetInstance();
 
         // the mate leaves; the host finishes the fight alone
         Assert.Equal(0, Online.Request(mate, 30, "{\"roomId\":" + room + ",\"reason\":\"leave\",\"text\":\"离开\"}").code);
@@ -165,6 +221,57 @@ public class TeamBattleTests : IClassFixture<GameServerFixture>, IDisposable
         Assert.False(gm.BattleSceneBusy());
         Assert.Equal(6, save.actors[0].exp);
         Assert.Equal(12, save.gold);
+    }
+}
+
+// Job 70 (team): the party's leader, who has fought on his way (the ant of the yard), starts 组队挑战 as the hub does
+// (op 76, WorldBossBattle.Accept, the boss's group): the room's setup names the session the mate accepted from the
+// team-start frame (not the group of the leader's last fight), so the mate enters; his tank's gun fires at the boss at
+// his command, as his own unit (its hits count for his account).
+public class WorldBossTeamTests : IClassFixture<WorldBossServer>, IDisposable
+{
+    readonly WorldBossServer m_Wb;
+    public WorldBossTeamTests(WorldBossServer wb) { m_Wb = wb; Online.Point(wb.Server); }
+    public void Dispose() { Online.Leave(); }
+
+    [Fact]
+    public void TheMateEntersTheLeadersTeamChallengeAndFiresHisOwnGun()
+    {
+        var (mate, mateId) = Online.Device(m_Wb.Server, "wbt_mate", register: true);
+        var pushes = new System.Collections.Concurrent.ConcurrentQueue<NetMsg>();
+        mate.OnServerPush += m => pushes.Enqueue(m);
+        var save = Online.NewHero("wbt_leader", register: true);
+        Online.Pump(() => Fight.Player.MoveableNow);
+        Fight.StepIntoTheYardUntilAnEncounter();
+        Fight.AttackUntilTheBattleEnds();
+        var tank = save.GetTankStatById("tank_jipu");   // the boss takes damage from weapons only: the party comes by tank
+        tank.engine[0] = new ItemInstance("te_0002", 1);
+        tank.holes[0] = new ItemInstance("ta_0008", 1) { ammoNum = 20 };
+        tank.sp = 150;
+        save.actors[0].tankId = tank.id;
+
+        var invite = GameServerFixture.Pump(NetManager.Instance.RequestAsync(23, "{\"targetName\":\"wbt_mate\"}"));
+        long teamId = (long)JObject.Parse(invite.data)["teamId"];
+        Assert.Equal(0, Online.Request(mate, 24, "{\"teamId\":" + teamId + ",\"accept\":true}").code);
+        var at = Fight.Player.transform.position;
+        Assert.Equal(0, Online.Request(mate, 12, new EnterSceneReq { locId = "主角家", x = at.x - 1, y = at.y, dir = "Down", unitId = "main1" }).code);
+        Online.Pump(() => TeamBattleClient.TeamMateCount == 1);
+
+        var wb = WorldBossServer.Client(NetManager.Instance);
+        var activity = WorldBossServer.Run(wb.Activity());
+        var start = WorldBossServer.Run(wb.Team(activity.activityId, teamId, new[] { NetSession.AccountId, mateId }));
+        Assert.True(TorsaVia.WorldBoss.WorldBossBattle.Accept(wb, start, true, true));
+        GameManager.GetInstance().OnBattleForEnemyGroup(TorsaVia.WorldBoss.WorldBossBattle.EnemyGroup);
+        Online.Pump(() => TeamBattleClient.CurrentRoomId > 0 && pushes.Any(m => m.op == 9402));
+
+        string mine = mateId + ":main1";
+        var (acts, _) = Online.PlayAsMate(mate, mateId, pushes, TeamBattleClient.CurrentRoomId, save,
+            setup => Assert.Equal("WorldBoss_" + start.sessionId, setup.enemyPrefab),
+            () => JsonUtility.ToJson(new CmdPayload { who = mine, type = (int)BattleCommanType.TankWeapon, id = "ta_0008",
+                targets = TeamBattleClient.WhoOf(BattleManager.GetInstance().battlers.First(b => b.battlerTeam == BattlerTeam.Enemy)),
+                wbRound = TorsaVia.WorldBoss.WorldBossBreakBenefits.Round, wbPhase = TorsaVia.WorldBoss.WorldBossBreakBenefits.CommandPhase }));
+        Assert.False(GameManager.GetInstance().BattleSceneBusy());
+        Assert.Contains(acts, a => a.who == mine && a.kind == "TankWeapon");
     }
 }
 
@@ -216,6 +323,40 @@ file static class Online
             InputDevice.HoldKey(key, false);
             Pump(() => false, 0.3f, throwOnTimeout: false);
         }
+    }
+
+    /// <summary>A mate device in the host's battle room (push 9403, op 31): hello with its team (here the host's own
+    /// snapshot), ready on each setup, its command when a command window opens, receipts of what it has played; the
+    /// hero presses A meanwhile. Returns the acts it was sent and whether the end frame was a win.</summary>
+    internal static (System.Collections.Generic.List<ActPayload>, bool) PlayAsMate(NetClient mate, long mateId,
+        System.Collections.Concurrent.ConcurrentQueue<NetMsg> pushes, long room, SavePlayer save, Action<SetupPayload> onSetup, Func<string> command)
+    {
+        var gm = GameManager.GetInstance();
+        void Frame(int type, string data) => Assert.Equal(0, Request(mate, 31, new JObject { ["roomId"] = room, ["type"] = type, ["seq"] = 0, ["data"] = data }).code);
+        string team = JsonUtility.ToJson(new TeamSnapshotWrap { accountId = mateId, team = CloudSaveManager.SerializeTeamSnapshot(save) });
+        Frame(22, team);
+        var acts = new System.Collections.Generic.List<ActPayload>();
+        int played = 0, seen = 0;
+        bool ended = false, won = false;
+        for (int round = 0; round < 160 && (gm.BattleSceneBusy() || !ended); round++)
+        {
+            Key(KeyCode.Z);
+            while (pushes.TryDequeue(out var m))
+            {
+                if (m.op != 9403) continue;
+                var f = JObject.Parse(m.data);
+                int type = (int)f["type"];
+                seen = Math.Max(seen, (int)f["seq"]);
+                if (type == 1) { onSetup?.Invoke(JsonUtility.FromJson<SetupPayload>((string)f["data"])); Frame(2, team); }
+                if (type == 12) { ended = true; won = (int)JObject.Parse((string)f["data"])["isWin"] == 1; }
+                if (type != 4) continue;
+                var act = JsonUtility.FromJson<ActPayload>((string)f["data"]);
+                acts.Add(act);
+                if (act.kind == "cmdOpen") Frame(14, command());
+            }
+            if (seen > played) Frame(27, "{\"seq\":" + (played = seen) + "}");
+        }
+        return (acts, won);
     }
 
     internal static void Key(KeyCode key)

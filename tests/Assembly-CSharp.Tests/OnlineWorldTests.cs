@@ -272,6 +272,7 @@ public class WorldBossTeamTests : IClassFixture<WorldBossServer>, IDisposable
                 wbRound = TorsaVia.WorldBoss.WorldBossBreakBenefits.Round, wbPhase = TorsaVia.WorldBoss.WorldBossBreakBenefits.CommandPhase }));
         Assert.False(GameManager.GetInstance().BattleSceneBusy());
         Assert.Contains(acts, a => a.who == mine && a.kind == "TankWeapon");
+        Assert.True(WorldBossServer.Run(WorldBossServer.Client(mate).Personal(activity.activityId)).teamDamage > 0);
     }
 }
 

@@ -303,6 +303,7 @@ public class LoginPanel : MonoBehaviour
                 ShowTip("服务器返回数据异常", true);
                 return;
             }
+            mgr.ClearKicked();   // 新的登录：上次被顶号的标记作废，之后断线照常重连
 
             // 写入会话，绑定本地存档
             NetSession.AccountId = result.accountId;

@@ -26,10 +26,11 @@ namespace ProgramServer
 
         static string NameOf(Account a) { return string.IsNullOrEmpty(a.displayName) ? a.username : a.displayName; }
 
-        JArray History(int channel)
+        JArray History(int channel, int zone)
         {
-            var h = m_Store.world["chat" + channel] as JArray;
-            if (h == null) m_Store.world["chat" + channel] = h = new JArray();
+            string key = "chat" + channel + (channel == 2 ? "@" + zone : "");   // 区服 chat: one history per zone
+            var h = m_Store.world[key] as JArray;
+            if (h == null) m_Store.world[key] = h = new JArray();
             return h;
         }
 
@@ -58,12 +59,13 @@ namespace ProgramServer
             };
             if (channel != 5)
             {
-                var h = History(channel);
+                var h = History(channel, s.ServerId);
                 h.Add(msg);
                 while (h.Count > ChatHistorySize) h.RemoveAt(0);
             }
             IEnumerable<Session> targets = channel == 5 ? new[] { s, to }
                 : channel == 3 ? Online.Where(x => x.InZone && SameTeam(x.Account.id, s.Account.id))
+                : channel == 2 ? Online.Where(x => x.InZone && x.ServerId == s.ServerId)
                 : Online.Where(x => x.InZone);
             foreach (var t in targets) t.Push(9100, msg.ToString(Newtonsoft.Json.Formatting.None));
             return Reply.Ok();
@@ -73,7 +75,7 @@ namespace ProgramServer
         {
             if (s.Account == null) return NeedLogin();
             int channel = (int?)d["channel"] ?? 1;
-            return Reply.Ok(new { messages = channel == 5 || channel == 4 ? new JArray() : History(channel) });
+            return Reply.Ok(new { messages = channel == 5 || channel == 4 ? new JArray() : History(channel, s.ServerId) });
         }
 
         JObject PlayerInfo(Session s, int left = 0)

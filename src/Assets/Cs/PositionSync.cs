@@ -7,9 +7,12 @@ using UnityEngine;
 /// </summary>
 public static class PositionSync
 {
+    /// <summary>进入新周目的存档（SavePlayer.OnNewZhoumu）：角色还站在上一周目的地图上，不再记它的坐标。</summary>
+    internal static SavePlayer NewCycle;
+
     public static void Apply(SavePlayer sp)
     {
-        if (sp == null) return;
+        if (sp == null || sp == NewCycle) return;
         try
         {
             var gm = GameManager.GetInstance();

@@ -1160,6 +1160,7 @@ public class SavePlayer
         locId = GameSetting.START_POS_LOC;
         locX = GameSetting.START_POS_X;
         locY = GameSetting.START_POS_Y;
+        PositionSync.NewCycle = this;
         calls.Clear();
         int index = 0;
         foreach (var tank in tanks)

@@ -146,11 +146,12 @@ namespace TorsaVia.WorldBoss
             catch(Exception ex)
             {
                 if(!Live){Close();return;}busy=false;
-                if(ex is WbException wb&&wb.Code==1592)
+                if(ex is WbException wb&&wb.Code>0)
                 {
-                    // The server aborted this exact request before deduction and
-                    // has already released the durable lock. Retrying with the
-                    // same identifier would now fail; ask again instead.
+                    // The server refused this exact request before deduction
+                    // (a new policy 1592, too few diamonds 1322, the free draw
+                    // used 1599...): nothing was charged and nothing is left to
+                    // confirm. Retrying with the same identifier would fail again; ask again instead.
                     PlayerPrefs.DeleteKey(Key);PlayerPrefs.Save();pending=null;state=null;
                     Load();HotfixBridge.Tip(ex.GetBaseException().Message);return;
                 }

@@ -516,11 +516,13 @@ public static class CloudSaveManager
             int gold = sp.gold;
             int level = sp.actors != null && sp.actors.Count > 0 ? sp.actors[0].level : 0;
             var payload = new CloudSavePayload(json, gold, level, _serverZipOk);
-            var requestTask = mgr.RequestAsync((int)proto.saveArchive, payload.CreateRequest(accountId), timeoutMs);
-            if (requestTask == null)
-                return;
-
-            if (!requestTask.Wait(timeoutMs))
+            // 主线程在这里阻塞等待：请求放到线程池上发、回包由收包线程直接交付，否则投递到主线程的回调要等到退出后才执行
+            mgr.Client.MainThreadWaiting = true;
+            var requestTask = Task.Run(() => mgr.RequestAsync((int)proto.saveArchive, payload.CreateRequest(accountId), timeoutMs));
+            bool answered;
+            try { answered = requestTask.Wait(timeoutMs); }
+            finally { mgr.Client.MainThreadWaiting = false; }
+            if (!answered)
             {
                 Debug.LogWarning("[CloudSave] 退出前同步上传超时（" + timeoutMs + "ms）⇒ 本次退出可能丢掉最后一次增量（邮件金币以服务端云档为准）");
                 return;

@@ -71,6 +71,8 @@ namespace TorsaVia
         private volatile bool _manualClose;
         public bool IsManualClose => _manualClose;
         internal volatile bool KickedByServer;
+        // 主线程正阻塞等回包（退出前同步上传）：回包不能再投递到主线程，就地回调。
+        internal volatile bool MainThreadWaiting;
 
         public event Action<NetMsg> OnServerPush;
         public event Action OnDisconnected;
@@ -502,10 +504,11 @@ namespace TorsaVia
                         }
                         if (!staleDropped)
                         {
-                            RaiseOnMain(() =>
+                            Action reply = () =>
                             {
                                 if (ReferenceEquals(_stream, owner)) cb?.Invoke(msg);
-                            });
+                            };
+                            if (MainThreadWaiting) reply(); else RaiseOnMain(reply);
                             TrySendNextFromQueue();
                         }
                     }

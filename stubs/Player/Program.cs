@@ -11,6 +11,8 @@
 //   show              print the active UI: texts, buttons and input fields, by path; in the world also the map, the
 //                     hero's cell and facing, and the named things within a few cells (NPCs, events, exits and doors)
 //   quit              end the game
+//   pause on|off      send the game to the background or bring it back, as a device does (OnApplicationFocus and
+//                     OnApplicationPause); while it is away, wait runs no frames
 // Usage: dotnet run --project stubs/Player -- [script-file] [--scene NAME] [--fast]
 // Settings: PROGRAM_DATA (data folder) and the game's own server settings, from the environment.
 using System;
@@ -117,6 +119,7 @@ public static class Program
             case "quit": return false;
             case "wait":
                 float secs = parts.Length > 1 ? float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture) : 1f;
+                if (EngineLoop.Paused) { Thread.Sleep(TimeSpan.FromSeconds(secs)); return true; }
                 for (int i = 0, n = Math.Max(1, (int)Math.Round(secs / FrameTime)); i < n && !EngineLoop.QuitRequested; i++) Frame();
                 return true;
             case "key":
@@ -136,6 +139,9 @@ public static class Program
                 return true;
             case "show":
                 Show();
+                return true;
+            case "pause":
+                EngineLoop.SetPaused(parts.Length < 2 || parts[1] != "off");
                 return true;
             default:
                 Console.WriteLine("? unknown command: " + line);

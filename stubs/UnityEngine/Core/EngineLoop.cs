@@ -81,6 +81,23 @@ namespace UnityEngine
             RunDestroys();
         }
 
+        /// <summary>True while the application is in the background (SetPaused): a device runs no frames then.</summary>
+        public static bool Paused { get; private set; }
+
+        /// <summary>The application goes to the background (paused) or comes back, as on a device: Unity sends
+        /// OnApplicationFocus(false) then OnApplicationPause(true), and on return OnApplicationPause(false) then
+        /// OnApplicationFocus(true), to the behaviours of active objects.</summary>
+        public static void SetPaused(bool paused)
+        {
+            if (paused == Paused) return;
+            Paused = paused;
+            var messages = paused ? new[] { ("OnApplicationFocus", false), ("OnApplicationPause", true) }
+                : new[] { ("OnApplicationPause", false), ("OnApplicationFocus", true) };
+            foreach (var (message, arg) in messages)
+                foreach (var mb in s_Behaviours.ToArray())
+                    if (Object.IsAlive(mb) && mb.gameObject.activeInHierarchy) Lifecycle.Send(mb, message, arg);
+        }
+
         /// <summary>Calls OnApplicationQuit on every live behaviour and the Application.quitting event.</summary>
         public static void Shutdown()
         {

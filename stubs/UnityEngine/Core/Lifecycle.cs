@@ -38,6 +38,15 @@ namespace UnityEngine
             catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException ?? ex); }
         }
 
+        /// <summary>Calls a message that takes one argument (OnApplicationPause(bool), OnApplicationFocus(bool)).</summary>
+        internal static void Send(MonoBehaviour mb, string message, object arg)
+        {
+            var m = FindMethod(mb.GetType(), message);
+            if (m == null || m.GetParameters().Length != 1) return;
+            try { m.Invoke(mb, new[] { arg }); }
+            catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException ?? ex); }
+        }
+
         /// <summary>Calls a parameterless message on any object (ScriptableObject's Awake/OnEnable).</summary>
         internal static void SendMessage(object target, string message)
         {

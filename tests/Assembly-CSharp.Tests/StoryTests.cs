@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using TorsaVia;
 using Xunit;
 
 // The NPC and talk driving the story tests share: an NPC in front of the hero (as the maps place them), and a talk
@@ -238,6 +239,28 @@ public class HotContentTests : IClassFixture<TwoZoneServerFixture>, System.IDisp
     {
         FaceThePartsMachine(2);
         Assert.Equal(new[] { "零件售货机|（售货机里只剩一张纸条）\n零件卖完了，\n有事找工坊的克里夫。" }, Talks.Play());
+    }
+
+    // The price is taken and stays taken: the economy's next query (on leaving the house) must not give it back.
+    [Fact]
+    public void TheInformationSellersPriceIsTakenAndKept()
+    {
+        var save = Town.OnlineNewGame(m_Server, 2);
+        Assert.True(HotContentRegistry.Apply(true));
+        save.gold = 80;
+        Town.ReturnWithCloudSave();
+        save = SaveManager.GetSavePlayer();
+        StoryMaps.Enter("拉多镇长家", "Door");
+        Game.Walk(KeyCode.RightArrow, 2);
+        Game.Walk(KeyCode.UpArrow, 2);
+        Game.Face(KeyCode.UpArrow);
+        Assert.Contains("?买（50G）/不买", Talks.Play(0));
+        Assert.Equal(30, save.gold);
+        StoryMaps.Enter("拉多", "镇长家门口");   // a new map: the economy asks the server again
+        var until = System.DateTime.UtcNow.AddSeconds(3);
+        Town.Settle(() => System.DateTime.UtcNow > until);
+        Assert.Equal(30, save.gold);
+        Assert.Equal(30, Town.ReturnWithCloudSave().gold);
     }
 
     [Fact]

@@ -181,7 +181,8 @@ public static class HotStoryRegistry
                 }
                 int before = save.gold;
                 save.gold = Mathf.Max(0, save.gold + delta);
-                if (delta <= 0) break;
+                // 联机：花掉的金币马上记进云档，否则服务器的对账会按旧存档把它补回来
+                if (delta <= 0) { if (SaveManager.OnlineMode) TorsaVia.CloudSaveManager.MarkDirtyAndPushSoon(); break; }
                 long income = Math.Max(0L, (long)save.gold - before);
                 if (income > 0L)
                     IncomeReportClient.Report("story", income, 0L, "剧情 " + a.id);

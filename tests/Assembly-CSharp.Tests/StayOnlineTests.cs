@@ -5,7 +5,7 @@ using Xunit;
 
 // Job 6: staying online while playing (NetManager): a dropped connection is resumed with the zone's resume token
 // (op 33); an expired token (1203) and a login from another device (push 9001, the kick dialog) end the session and
-// go back to the title.
+// go back to the title; a new login clears the kick.
 public class StayOnlineTests : IClassFixture<GameServerFixture>, IDisposable
 {
     readonly GameServerFixture m_Server;
@@ -18,12 +18,9 @@ public class StayOnlineTests : IClassFixture<GameServerFixture>, IDisposable
 
     public void Dispose() { TitleLogin.Leave(); }
 
-    static bool AtTitle => TitleManager.GetInstance() != null && GameManager.GetInstance() == null;
-
-    [Fact]
-    public void ADroppedConnectionIsResumedWithoutLeavingTheGame()
+    /// <summary>The connection drops (a dead socket); waits until NetManager has resumed the session.</summary>
+    static void DropAndResume()
     {
-        TitleLogin.NewOnlineHero("hunter_d", "德拉");
         var net = NetManager.Instance;
         bool resumed = false;
         Action onResumed = () => resumed = true;
@@ -34,6 +31,16 @@ public class StayOnlineTests : IClassFixture<GameServerFixture>, IDisposable
             TitleLogin.Pump(() => resumed);
         }
         finally { net.OnReconnected -= onResumed; }
+    }
+
+    static bool AtTitle => TitleManager.GetInstance() != null && GameManager.GetInstance() == null;
+
+    [Fact]
+    public void ADroppedConnectionIsResumedWithoutLeavingTheGame()
+    {
+        TitleLogin.NewOnlineHero("hunter_d", "德拉");
+        var net = NetManager.Instance;
+        DropAndResume();
 
         Assert.True(net.Connected);
         Assert.True(TitleLogin.InTown);
@@ -63,6 +70,7 @@ public class StayOnlineTests : IClassFixture<GameServerFixture>, IDisposable
     public void ALoginFromAnotherDeviceShowsTheKickDialogThenTheTitle()
     {
         TitleLogin.NewOnlineHero("hunter_k2", "凯拉");
+        Town.PushCloudSave();   // the hero's save is in the cloud for the next login
         var other = TitleLogin.EnterZone(m_Server, "hunter_k2");
         TitleLogin.Pump(() => UnityEngine.GameObject.Find("KickNoticeCanvas/Box/Confirm") != null);
 
@@ -78,5 +86,12 @@ public class StayOnlineTests : IClassFixture<GameServerFixture>, IDisposable
         Assert.False(NetManager.Instance.Connected);
         Assert.True(other.Connected);
         other.ForceClose();
+
+        // logged in again, the player is no longer the kicked one: a dropped connection is resumed
+        TitleLogin.OpenTitle();
+        TitleLogin.LogIn("hunter_k2", "abc123");
+        TitleLogin.Pump(() => TitleLogin.InTown);
+        DropAndResume();
+        Assert.True(SaveManager.OnlineMode);
     }
 }

@@ -130,15 +130,22 @@ internal static class Town
     /// </summary>
     public static SavePlayer ReturnWithCloudSave()
     {
-        SaveManager.Save();
-        CloudSaveManager.PushCheckpointNow();
-        Settle(() => !CloudSaveManager.UploadInFlight && !CloudSaveManager.LocalHasUnsyncedChanges);
+        PushCloudSave();
         var before = GameManager.GetInstance();
         TitleLogin.OpenTitle();
         TitleLogin.LogIn(s_User, "abc123");
         TitleLogin.Pump(() => TitleLogin.InTown && GameManager.GetInstance() != before);
         TitleLogin.Frames(10);
         return SaveManager.GetSavePlayer();
+    }
+
+    /// <summary>Saves and uploads the save now, as a checkpoint does, and waits for the server's answer (an upload
+    /// made in the last 15 s holds the next one back until then).</summary>
+    public static void PushCloudSave()
+    {
+        SaveManager.Save();
+        CloudSaveManager.PushCheckpointNow();
+        Settle(() => !CloudSaveManager.UploadInFlight && !CloudSaveManager.LocalHasUnsyncedChanges, 30000);
     }
 
     /// <summary>Loads the hot-update world (GameHotfix.dll) from the server's patch root through the game's own

@@ -29,17 +29,19 @@ internal static class Hot
     }
 
     /// <summary>A new hero online with the hot DLL's buttons in the game view.</summary>
-    public static SavePlayer Enter(GameServerFixture server)
+    public static SavePlayer Enter(GameServerFixture server, int zone = 0)
     {
-        var save = Town.OnlineNewGame(server);
+        var save = Town.OnlineNewGame(server, zone);
         Town.Settle(() => Program.Find("Canvas/GnBtnPanel/ChatBtn") != null);
         return save;
     }
 
-    /// <summary>The other player: another account's device, registered, logged in and in the zone.</summary>
-    public static (NetClient, long) Other(GameServerFixture server, string user)
+    /// <summary>The other player: another account's device, registered, logged in and in the zone (the first, or the
+    /// one on that port).</summary>
+    public static (NetClient, long) Other(GameServerFixture server, string user, int zonePort = 0)
     {
-        var c = TitleLogin.Connect(server);
+        var c = new NetClient();
+        Assert.True(GameServerFixture.Pump(c.ConnectAsync("127.0.0.1", zonePort > 0 ? zonePort : server.Port)));
         Assert.Equal(0, TitleLogin.Request(c, 1, new RegisterReq { username = user, password = "abc123", deviceId = "dev-" + user }).code);
         var login = JsonUtility.FromJson<LoginResult>(TitleLogin.Request(c, 2, new LoginReq { username = user, password = "abc123", version = "0.1" }).data);
         var zone = JsonUtility.FromJson<EnterZoneResult>(TitleLogin.Request(c, 6, new EnterZoneReq { token = login.token }).data);
@@ -80,6 +82,39 @@ public class ChatTests : IClassFixture<GameServerFixture>, IDisposable
         Hot.Until("ChatWindow", "[私聊] chat_bob→阿尔");
         Hot.Click(W + "Say/Send");
         Hot.Until("ChatWindow", "消息不能为空");
+    }
+}
+
+// Job 76 with two zones: a 区服 message (channel 2) reaches the players of its own zone only, and each zone keeps its
+// own history (op 10).
+public class ZoneChatTests : IClassFixture<TwoZoneServerFixture>, IDisposable
+{
+    readonly TwoZoneServerFixture m_Zones;
+    public ZoneChatTests(TwoZoneServerFixture zones) { m_Zones = zones; }
+    public void Dispose() { Town.GoOffline(); }
+
+    const string W = "GameHotfixUi/ChatWindow/Head/";
+
+    [Fact]
+    public void AZoneMessageStaysInItsZone()
+    {
+        var (bob, _) = Hot.Other(m_Zones.Server, "zone_bob");
+        var (cara, _) = Hot.Other(m_Zones.Server, "zone_cara", m_Zones.Zone2Port);
+        var bobHeard = Online.Pushes(bob, 9100);
+        var caraHeard = Online.Pushes(cara, 9100);
+        Hot.Enter(m_Zones.Server, 1);
+        Hot.Click("Canvas/GnBtnPanel/ChatBtn");
+        Hot.Click(W + "Channel/Zone");
+        Hot.Type(W + "Say/Content", "一区好");
+        Hot.Click(W + "Say/Send");
+        Town.Settle(() => bobHeard.Count == 1);
+        Assert.Equal(0, Hot.Ask(cara, 9, new ChatSendReq { channel = 2, content = "二区好" }).code);
+        Town.Settle(() => caraHeard.Count == 1);
+
+        Assert.Equal("二区好", JsonUtility.FromJson<ChatMessage>(caraHeard[0].data).content);
+        Assert.Single(bobHeard);
+        var history = JsonUtility.FromJson<ChatHistoryResult>(Hot.Ask(cara, 10, new ChatHistoryReq { channel = 2 }).data);
+        Assert.Equal(new[] { "二区好" }, history.messages.Select(m => m.content));
     }
 }
 

@@ -70,3 +70,29 @@ public class NewGamePlusTests
         Assert.False(EngineLoop.QuitRequested);
     }
 }
+
+// Job 58 online: the next cycle's save reaches the cloud with the start position, so the next login wakes the hero in
+// 主角家 (the hero still standing in 拉多 when the cycle began is not its position).
+public class NewGamePlusOnlineTests : IClassFixture<GameServerFixture>, System.IDisposable
+{
+    readonly GameServerFixture m_Server;
+    public NewGamePlusOnlineTests(GameServerFixture server) { m_Server = server; }
+    public void Dispose() { typeof(EngineLoop).GetProperty("QuitRequested").SetValue(null, false); Town.GoOffline(); }
+
+    [Fact]
+    public void TheNextLoginStartsTheNewCycleAtHome()
+    {
+        var save = Town.OnlineNewGame(m_Server);
+        foreach (var wanted in DataUtil.wantedConfigDic.Keys) save.wantedRecords.Add(new WantedRecord(wanted, 1));
+        Town.TalkTo("Zhoumu");
+        Town.Choose("下一周目");
+        Town.Next("游戏将会退出");
+        Town.Settle(() => EngineLoop.QuitRequested);
+        AutoSaveController.FlushOnQuit();   // as NetManager.OnApplicationQuit does
+
+        save = Town.ReturnWithCloudSave();
+        Assert.Equal(1, save.gameZhoumu);
+        Assert.Equal(("主角家", -4.5f, 1.5f), (save.locId, save.locX, save.locY));
+        Assert.Equal("主角家", GameManager.GetInstance().activeGameSceneId);
+    }
+}

@@ -48,6 +48,20 @@ public class CloudSyncTests : IClassFixture<GameServerFixture>, IDisposable
         Assert.True(SaveManager.SaveBelongsToCurrentAccount());
     }
 
+    // Quitting (NetManager.OnApplicationQuit → AutoSaveController.FlushOnQuit) uploads the last change and waits for the
+    // server's answer on the main thread, within its 2500 ms.
+    [Fact]
+    public void TheQuitFlushUploadsTheLastChangeAndHasItsAnswer()
+    {
+        var save = TitleLogin.NewOnlineHero("hunter_q", "奎拉");
+        Town.PushCloudSave();   // an upload just made holds the autosave back: the quit flush sends the next one
+        save.gold = 777;
+        TitleLogin.Frames(10);   // the requests already answered are handed on (the quit comes between frames)
+        AutoSaveController.FlushOnQuit();
+        Assert.False(CloudSaveManager.LocalHasUnsyncedChanges);
+        Assert.Equal(777, (int)Newtonsoft.Json.Linq.JObject.Parse(TitleLogin.Request(NetManager.Instance.Client, 8, new { zip = 0 }).data)["gold"]);
+    }
+
     [Fact]
     public void AnArchiveSignedWithAnotherKeyIsRefusedAndNotKept()
     {

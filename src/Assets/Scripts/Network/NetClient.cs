@@ -71,7 +71,7 @@ namespace TorsaVia
         private volatile bool _manualClose;
         public bool IsManualClose => _manualClose;
         internal volatile bool KickedByServer;
-        // 主线程正阻塞等回包（退出前同步上传）：回包不能再投递到主线程，就地回调。
+        // 主线程正阻塞等回包（退出前同步上传）：投递到主线程的回调（回包、排队请求的发送）这时就地执行。
         internal volatile bool MainThreadWaiting;
 
         public event Action<NetMsg> OnServerPush;
@@ -504,11 +504,10 @@ namespace TorsaVia
                         }
                         if (!staleDropped)
                         {
-                            Action reply = () =>
+                            RaiseOnMain(() =>
                             {
                                 if (ReferenceEquals(_stream, owner)) cb?.Invoke(msg);
-                            };
-                            if (MainThreadWaiting) reply(); else RaiseOnMain(reply);
+                            });
                             TrySendNextFromQueue();
                         }
                     }
@@ -632,7 +631,7 @@ namespace TorsaVia
 
         private void RaiseOnMain(Action action)
         {
-            if (_mainContext != null && SynchronizationContext.Current != _mainContext)
+            if (_mainContext != null && SynchronizationContext.Current != _mainContext && !MainThreadWaiting)
             {
                 _mainContext.Post(_ => action(), null);
                 return;

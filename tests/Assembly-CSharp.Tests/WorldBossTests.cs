@@ -766,3 +766,31 @@ public class WorldBossEpilogueTests : IClassFixture<WorldBossVictoryServer>
         finally { epilogue.Dispose(); wb.Dispose(); Online.Leave(); }
     }
 }
+
+// Job 73 at the machine's panel (WorldBossSkinLotteryPanel), for an account without diamonds: the paid draw the server
+// refuses (1322 钻石不足) settles, so the free draw still goes on.
+public class SkinLotteryPanelTests : IClassFixture<GameServerFixture>, IDisposable
+{
+    readonly GameServerFixture m_Server;
+    public SkinLotteryPanelTests(GameServerFixture server) { m_Server = server; }
+    public void Dispose() { Town.GoOffline(); }
+
+    static string Shown() => Town.Shown("Canvas/VehicleSkinLotteryPanel");
+
+    [Fact]
+    public void ARefusedDrawSettlesAndTheFreeDrawGoesOn()
+    {
+        Town.OnlineNewGame(m_Server);
+        Town.Settle(() => WorldBossOnlineServices.Current?.Live == true);
+        WorldBossSkinLotteryPanel.Open("crimson", null);
+        Town.Settle(() => Shown().Contains("每日1次免费"));
+        Game.Key(KeyCode.DownArrow);
+        Game.Key(KeyCode.Z);   // 单抽: 35 diamonds, the account has none
+        Town.Settle(() => Shown().Contains("每日1次免费"));
+        Game.Key(KeyCode.UpArrow);
+        Game.Key(KeyCode.Z);   // 免费抽
+        Town.Settle(() => Shown().Contains("获得："));
+        Game.Key(KeyCode.X);
+        Assert.False(GameManager.GetInstance().isPause);
+    }
+}

@@ -116,7 +116,8 @@ namespace TorsaVia.WorldBoss {
                 await service.Contribute(target,win);
                 if(service.Live){
                     pendingText=service.Message;
-                    if(target.type==1||win)pendingText+="\n残念获取：到消散处附近使用残念探测器，站到闪光点上按A调查，残念发到邮箱，领取后可兑换。\n未持有探测器：向猎人协会总部提交愤怒之残念后获得。";
+                    bool held=SaveManager.GetSavePlayer()?.items?.Any(i=>i!=null&&i.id==WorldBossBagActions.DetectorItem&&i.num>0)==true;
+                    if(target.type==1||win)pendingText+="\n残念获取：到消散处附近使用残念探测器，站到闪光点上按A调查，残念发到邮箱，领取后可兑换。"+(held?"":"\n未持有探测器：向猎人协会总部提交愤怒之残念后获得。");
                     pendingOwner=service;
                 }
             }catch(Exception e){if(service.Live){pendingText=e.Message;pendingOwner=service;}}

@@ -98,7 +98,8 @@ public class MapEnemyTests
     }
 }
 
-// Job 34: a party wiped out wakes up in the clinic 拉多明奇, brought back by 明奇's shock at full HP.
+// Job 34: a party wiped out wakes up in the clinic 拉多明奇, brought back by 明奇's shock at full HP; the world waits
+// for the shock (a hero walking out of the clinic meanwhile left the show unfinished, the field menu shut).
 public class PartyWipeTests
 {
 
@@ -120,7 +121,10 @@ public class PartyWipeTests
         Assert.Contains("明奇", Fight.Shown());
 
         for (int i = 0; i < 10 && TalkPanel.GetInstance().gameObject.activeSelf; i++) Game.Key(KeyCode.Z, 90);
-        Game.Until(() => !StoryHelper.GetInstance().isStorying && Fight.Player.MoveableNow && !GameManager.GetInstance().isPause, 30);
+        InputDevice.HoldKey(KeyCode.DownArrow, true);   // toward the exit: the hero stays for the shock
+        try { Game.Until(() => !StoryHelper.GetInstance().isStorying && Fight.Player.MoveableNow && !GameManager.GetInstance().isPause, 30); }
+        finally { InputDevice.HoldKey(KeyCode.DownArrow, false); }
+        Assert.Equal("拉多明奇", GameManager.GetInstance().activeGameSceneId);
         Assert.Equal(hero.GetHpMax(), hero.hp);
         Assert.Equal(1, save.mingqiTimes);
         Assert.Equal(0, hero.exp);

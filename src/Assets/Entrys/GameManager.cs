@@ -1159,9 +1159,12 @@ public class GameManager : MonoBehaviour {
             CanvasManager.GetInstance().OnBattleEnd();
             GameManager.GetInstance().UpdateTankMoveLimit();
             BlackPanel.GetInstance().FadeOut(() => {
-                GameManager.GetInstance().isPause = false;
-                // [移动门] 战斗收尾不管死没死都放开世界移动
-                GameManager.GetInstance().EnsureWorldMoveable($"战斗收尾（isAlive={isAlive} isWin={isWin}）");
+                // [移动门] 战斗收尾放开世界移动；全灭时明奇的复活演出还在放（isStorying），由演出结束时放开，
+                // 否则演出中主角能走出诊所，演出的收尾接不上，isStorying 一直为真（X、L 再也打不开菜单）
+                if (isAlive || friendly || !StoryHelper.GetInstance().isStorying) {
+                    GameManager.GetInstance().isPause = false;
+                    GameManager.GetInstance().EnsureWorldMoveable($"战斗收尾（isAlive={isAlive} isWin={isWin}）");
+                }
                 worldMoveGateArmed = false;
                 if (!isAlive) {//全灭：租来的牵引车退掉
                     if (!string.IsNullOrEmpty(SaveManager.GetSavePlayer().qianyinTankId)) {
@@ -1645,6 +1648,7 @@ public class GameManager : MonoBehaviour {
     /// <summary>未走到明奇复活演出时兜底：hp<=0 的成员各回复 1 hp，再体检跟随链。</summary>
     internal void ReviveTeamFallback()
     {
+        StoryHelper.GetInstance().isStorying = false;   // 没有演出：复活到此结束
         var sp = SaveManager.GetSavePlayer();
         if (sp == null) return;
         var teamOrderList = sp.GetTeamOrderList();

@@ -115,6 +115,7 @@ public class ZoneChatTests : IClassFixture<TwoZoneServerFixture>, IDisposable
         Assert.Single(bobHeard);
         var history = JsonUtility.FromJson<ChatHistoryResult>(Hot.Ask(cara, 10, new ChatHistoryReq { channel = 2 }).data);
         Assert.Equal(new[] { "二区好" }, history.messages.Select(m => m.content));
+        Hot.Click(W + "Channel/World");   // the window keeps its channel for the next test
     }
 }
 

@@ -151,7 +151,8 @@ public class MapEnemyTests
     }
 }
 
-// Job 34: a party wiped out wakes up in the clinic 拉多明奇, brought back by 明奇's shock at full HP.
+// Job 34: a party wiped out wakes up in the clinic 拉多明奇, brought back by 明奇's shock at full HP; the world waits
+// for the shock (a hero walking out of the clinic meanwhile left the show unfinished, the field menu shut).
 public class PartyWipeTests
 {
 
@@ -163,6 +164,7 @@ public class PartyWipeTests
         hero.hp = 1;
         Fight.StepIntoTheYardUntilAnEncounter();
         Fight.DefendUntilWipedAndShockedBack();
+        Assert.Equal("拉多明奇", GameManager.GetInstance().activeGameSceneId);
         Assert.Equal(hero.GetHpMax(), hero.hp);
         Assert.Equal(1, save.mingqiTimes);
         Assert.Equal(0, hero.exp);
@@ -391,7 +393,9 @@ internal static class Fight
         Assert.Contains("明奇", Shown());
 
         for (int i = 0; i < 10 && TalkPanel.GetInstance().gameObject.activeSelf; i++) Game.Key(KeyCode.Z, 90);
-        Game.Until(() => !StoryHelper.GetInstance().isStorying && Player.MoveableNow && !GameManager.GetInstance().isPause, 30);
+        InputDevice.HoldKey(KeyCode.DownArrow, true);   // toward the exit: the hero stays for the shock
+        try { Game.Until(() => !StoryHelper.GetInstance().isStorying && Player.MoveableNow && !GameManager.GetInstance().isPause, 30); }
+        finally { InputDevice.HoldKey(KeyCode.DownArrow, false); }
     }
 
     /// <summary>Z on the command (or the list's first entry), Z on the first target; the round runs until the menu is back.</summary>

@@ -71,6 +71,8 @@ namespace TorsaVia
         private volatile bool _manualClose;
         public bool IsManualClose => _manualClose;
         internal volatile bool KickedByServer;
+        // 主线程正阻塞等回包（退出前同步上传）：投递到主线程的回调（回包、排队请求的发送）这时就地执行。
+        internal volatile bool MainThreadWaiting;
 
         public event Action<NetMsg> OnServerPush;
         public event Action OnDisconnected;
@@ -629,7 +631,7 @@ namespace TorsaVia
 
         private void RaiseOnMain(Action action)
         {
-            if (_mainContext != null && SynchronizationContext.Current != _mainContext)
+            if (_mainContext != null && SynchronizationContext.Current != _mainContext && !MainThreadWaiting)
             {
                 _mainContext.Post(_ => action(), null);
                 return;

@@ -560,6 +560,50 @@ public class WorldBossMerchantTests : IClassFixture<WorldBossServer>
     }
 }
 
+// Job 71: 残念兑换: the 残念 found at the hidden points of investigated shadows (mailed, counted once claimed with 一键领取)
+// buy a 残念电击枪; its mail is claimed into the bag, the hero equips it from the field menu and fells the yard ant with it.
+public class WorldBossExchangeTests : IClassFixture<WorldBossServer>
+{
+    readonly WorldBossServer m_Wb;
+    public WorldBossExchangeTests(WorldBossServer wb) { m_Wb = wb; }
+
+    [Fact]
+    public void AResidueGunExchangedAndClaimedIsEquippedAndFellsTheAnt()
+    {
+        var domain = Online.HotDomain(m_Wb);
+        var (id, save) = Online.Enter(m_Wb, "ex_al");
+        var wb = WorldBossServer.Client(NetManager.Instance);
+        WorldBossServer.Unlock(wb);
+        var services = WorldBossServer.Services(wb, id, save);
+        try
+        {
+            foreach (var shadow in services.Shadows.shadows.Take(12).ToList())
+            {
+                WorldBossServer.Run(services.PrepareInvestigation(shadow).ContinueWith(t => 0));
+                WorldBossServer.Run(services.Contribute(shadow, true).ContinueWith(t => 0));
+            }
+            foreach (var point in services.Shadows.hidden.ToList())
+                WorldBossServer.Run(services.TestAction("hidden", point.shadowKey, point.index).ContinueWith(t => 0));
+            string claimed = "-";
+            domain.Invoke("GameHotfix.MailFeature", "ClaimAll", null, new Action<string>(why => claimed = why));
+            Online.Settle(() => claimed != "-", 10000);
+            Assert.Null(claimed);
+            Assert.Null(WorldBossServer.Run(services.TestAction("exchange", "", 0, 0, "ea_wb_residue_electric").ContinueWith(t => t.Exception)));
+            var mail = JsonUtility.FromJson<MailListResult>(Online.Ask(35, new MailListReq { page = 1, size = 5 }).data).list[0];
+            Assert.True(Online.Claim(domain, mail.id));
+        }
+        finally { services.Dispose(); wb.Dispose(); Online.Leave(); }
+
+        foreach (var key in new[] { KeyCode.C, KeyCode.DownArrow, KeyCode.Z, KeyCode.Z, KeyCode.Z, KeyCode.DownArrow, KeyCode.Z }) Game.Key(key);
+        for (int i = 0; i < 4; i++) Game.Key(KeyCode.X);   // back out of the field menu
+        Assert.Equal("ea_wb_residue_electric", save.actors[0].equiped[0]?.id);
+        Fight.StepIntoTheYardUntilAnEncounter();
+        Fight.Confirm();
+        Assert.Contains("打倒了巨蚁！", Fight.Messages());
+        Game.Until(() => !GameManager.GetInstance().isPause, 10);
+    }
+}
+
 // Job 73: the vehicle-skin lottery (WorldBossOnlineServices.SkinLottery, online in zone 1): one free draw a day,
 // paid draws count toward the pity; the paid draw that brings the count to 1980 diamonds is the machine's top skin and
 // costs only the rest, a top resets the count; a repeated request answers the same receipt without charging again.

@@ -60,6 +60,7 @@ public static class SoluChapterContent
         Item("ea_solu_neutron", "中子炮", "ea_0005", d => { d.value = 205; d.gold = 2980; }, medkitRoot.transform);
         PrefabUtil.battleWeaponConfigDic["ea_solu_neutron"] = PrefabUtil.GetBattleWeaponConfig("ea_0005");
         Item("ta_solu_155", "155加农炮", "ta_0008", d => { d.value = 540; d.gold = 10600; d.def = 50; d.weight = 2.8f; d.ammoNum = 32; }, medkitRoot.transform);
+        Item("tb_shop_thunder", "雷神副炮", "tb_wb_sonic", d => { d.attackProperty = AttackProperty.Electricity; d.value = 230; d.gold = 8800; d.description = "神秘人留下的雷电副炮。"; }, medkitRoot.transform);
         Item("solu_glasses", "眼镜", "eg_0008", d => { d.itemType = ItemType.HumanImportant; d.value = 0; d.description = "大破坏之前的眼睛，貌似有什么用"; }, medkitRoot.transform);
         Item("solu_iron_boots", "铁靴", "ef_0003", d => { d.value = 32; d.gold = 1400; }, medkitRoot.transform);
         DataUtil.nameDataDic["ef_0006"] = new NameXmlData("ef_0006", "银靴");

@@ -237,7 +237,7 @@ public static class YierTownMission
     }
     /// <summary>镇里进屋的门（不是车库）：坐车不能进，先下车。</summary>
     public static bool HumanDoor(YierPortal portal)
-    { return portal.kind != "garage" && ((portal.targetMap != Town && portal.targetMap.StartsWith(Town, StringComparison.Ordinal)) || (portal.targetMap != "无歌村" && portal.targetMap.StartsWith("无歌村", StringComparison.Ordinal))); }
+    { return portal.kind != "garage" && ((portal.targetMap != Town && portal.targetMap.StartsWith(Town, StringComparison.Ordinal)) || (portal.targetMap != "无歌村" && portal.targetMap.StartsWith("无歌村", StringComparison.Ordinal)) || portal.targetMap == "索鲁镇传送屋"); }
     public static void UsePortal(YierPortal portal, YierTownMap map, UnityAction onFinish)
     {
         GameManager g = GameManager.GetInstance(); if (portal == null || g == null || busy || battlePending || g.isPause || g.BattleSceneBusy() || (map != null && !Current(map))) { if (onFinish != null) onFinish(); return; }

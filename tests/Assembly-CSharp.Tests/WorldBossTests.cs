@@ -199,6 +199,27 @@ internal static class Online
         return result.Value;
     }
 
+    /// <summary>A new hunter past the prelude buys or exchanges an item at the event (the test action, after before has
+    /// run with its services and the hot DLL), and claims the mail it comes by through MailFeature; returns the save.</summary>
+    public static SavePlayer ClaimEventItem(WorldBossServer server, string name, string action, string item,
+        Action<WorldBossOnlineServices, ILRuntime.Runtime.Enviorment.AppDomain> before = null)
+    {
+        var domain = HotDomain(server);
+        var (id, save) = Enter(server, name);
+        var wb = WorldBossServer.Client(NetManager.Instance);
+        WorldBossServer.Unlock(wb);
+        var services = WorldBossServer.Services(wb, id, save);
+        try
+        {
+            before?.Invoke(services, domain);
+            Assert.Null(WorldBossServer.Run(services.TestAction(action, "", 0, 0, item).ContinueWith(t => t.Exception)));
+            var mail = JsonUtility.FromJson<MailListResult>(Ask(35, new MailListReq { page = 1, size = 5 }).data).list[0];
+            Assert.True(Claim(domain, mail.id));
+        }
+        finally { services.Dispose(); wb.Dispose(); Leave(); }
+        return save;
+    }
+
 }
 
 // Job 67: the world-boss hub reads the activity, the personal record, the ranking, the history and a campaign's
@@ -544,19 +565,8 @@ public class WorldBossMerchantTests : IClassFixture<WorldBossServer>
     [Fact]
     public void TheShenbaoBoughtIsClaimedIntoTheBag()
     {
-        var domain = Online.HotDomain(m_Wb);
-        var (id, save) = Online.Enter(m_Wb, "mc_al");
-        var wb = WorldBossServer.Client(NetManager.Instance);
-        WorldBossServer.Unlock(wb);
-        var services = WorldBossServer.Services(wb, id, save);
-        try
-        {
-            Assert.Null(WorldBossServer.Run(services.TestAction("buy", "", 0, 0, "shenbao").ContinueWith(t => t.Exception)));
-            var mail = JsonUtility.FromJson<MailListResult>(Online.Ask(35, new MailListReq { page = 1, size = 5 }).data).list[0];
-            Assert.True(Online.Claim(domain, mail.id));
-            Assert.Single(save.items, i => i.id == "shenbao" && i.num == 1);
-        }
-        finally { services.Dispose(); wb.Dispose(); Online.Leave(); }
+        var save = Online.ClaimEventItem(m_Wb, "mc_al", "buy", "shenbao");
+        Assert.Single(save.items, i => i.id == "shenbao" && i.num == 1);
     }
 }
 
@@ -570,12 +580,7 @@ public class WorldBossExchangeTests : IClassFixture<WorldBossServer>
     [Fact]
     public void AResidueGunExchangedAndClaimedIsEquippedAndFellsTheAnt()
     {
-        var domain = Online.HotDomain(m_Wb);
-        var (id, save) = Online.Enter(m_Wb, "ex_al");
-        var wb = WorldBossServer.Client(NetManager.Instance);
-        WorldBossServer.Unlock(wb);
-        var services = WorldBossServer.Services(wb, id, save);
-        try
+        var save = Online.ClaimEventItem(m_Wb, "ex_al", "exchange", "ea_wb_residue_electric", (services, domain) =>
         {
             foreach (var shadow in services.Shadows.shadows.Take(12).ToList())
             {
@@ -588,11 +593,7 @@ public class WorldBossExchangeTests : IClassFixture<WorldBossServer>
             domain.Invoke("GameHotfix.MailFeature", "ClaimAll", null, new Action<string>(why => claimed = why));
             Online.Settle(() => claimed != "-", 10000);
             Assert.Null(claimed);
-            Assert.Null(WorldBossServer.Run(services.TestAction("exchange", "", 0, 0, "ea_wb_residue_electric").ContinueWith(t => t.Exception)));
-            var mail = JsonUtility.FromJson<MailListResult>(Online.Ask(35, new MailListReq { page = 1, size = 5 }).data).list[0];
-            Assert.True(Online.Claim(domain, mail.id));
-        }
-        finally { services.Dispose(); wb.Dispose(); Online.Leave(); }
+        });
 
         foreach (var key in new[] { KeyCode.C, KeyCode.DownArrow, KeyCode.Z, KeyCode.Z, KeyCode.Z, KeyCode.DownArrow, KeyCode.Z }) Game.Key(key);
         for (int i = 0; i < 4; i++) Game.Key(KeyCode.X);   // back out of the field menu

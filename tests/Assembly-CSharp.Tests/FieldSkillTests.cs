@@ -6,8 +6,9 @@ using UnityEngine.UI;
 using Xunit;
 
 // Job 19: field skills (field menu → 特技 → member → skill): sense prey lists the monsters of the area, lure picks one and
-// starts its battle, field repair fixes a damaged tank part with a repair kit; lure and repair spend a use. The hunter
-// learns lure at level 2 and the mechanic field repair at level 1 (ProfConfig.skillToLeartList).
+// starts its battle, field repair fixes a tank part damaged in a fight (hit past its armour) with a repair kit; lure and
+// repair spend a use. The hunter learns lure at level 2 and the mechanic field repair at level 1
+// (ProfConfig.skillToLeartList).
 public class FieldSkillTests
 {
     static void Press(params KeyCode[] keys) { foreach (var k in keys) Game.Key(k); }
@@ -68,11 +69,16 @@ public class FieldSkillTests
         Game.Until(() => SceneManager.GetSceneByName(SceneID.Battle).isLoaded, 10);
     }
 
-    static TankStat NewGameWithAMechanicInTank(TankEquipSituation computer, TankEquipSituation engine)
+    static void TheMechanicJoins()
+    {
+        SaveManager.GetSavePlayer().actors.Add(new ActorStat("main2", 1)); // the mechanic as he joins
+        SaveManager.GetSavePlayer().items.Add(new ItemInstance("repair00", 2));
+    }
+
+    static TankStat NewGameWithAMechanicInTank(TankEquipSituation computer, TankEquipSituation engine, bool heJoinsLater = false)
     {
         var save = Game.NewGame();
-        save.actors.Add(new ActorStat("main2", 1)); // the mechanic as he joins
-        save.items.Add(new ItemInstance("repair00", 2));
+        if (!heJoinsLater) TheMechanicJoins();
         var tank = save.GetTankStatById("tank_jipu");
         tank.computer[0] = new ItemInstance("td_0002", 1) { tankSituation = computer };
         tank.engine[0] = new ItemInstance("te_0002", 1) { tankSituation = engine };
@@ -82,21 +88,35 @@ public class FieldSkillTests
     }
 
     [Fact]
-    public void FieldRepairFixesAnInjuredPartWithARepairKit()
+    public void APartHitPastTheArmourInBattleIsMendedByFieldRepairWithARepairKit()
     {
-        var tank = NewGameWithAMechanicInTank(TankEquipSituation.OK, TankEquipSituation.Injure);
+        var tank = NewGameWithAMechanicInTank(TankEquipSituation.OK, TankEquipSituation.OK, heJoinsLater: true);
+        tank.sp = 0;                           // no armour left: the bounty 沙怪's blows go into the parts
+        Fight.Seen.Clear();
+        GameManager.GetInstance().OnBattleForEnemyGroup(PrefabUtil.GetEnemyGroupObj("EG_Wanted_0001"));
+        Fight.WaitForTheMenu();
+        for (int i = 0; i < 60 && !Fight.Messages().Any(m => m.EndsWith("受损了！")); i++)
+        {
+            Fight.Choose(4);                   // 辅助 → 防御
+            Game.Key(KeyCode.Z, 10);
+            Fight.WaitForTheMenu();
+        }
+        Assert.Contains(Fight.Messages(), m => m.StartsWith("红狼号 的 ") && m.EndsWith(" 受损了！"));
+        for (int i = 0; i < 20 && Fight.InBattle; i++) { Fight.Choose(5); Fight.WaitForTheMenu(); }   // 逃跑
+        Game.Until(() => !GameManager.GetInstance().isPause, 10);
+        TheMechanicJoins();
+
         OpenSkills(1);
         Press(KeyCode.Z);
         Assert.Equal("要修理哪一个装备？", Aside());
-        Assert.Equal("V8引擎", Text("Canvas/SkillListPanel/RepairListPanel/Main/0/Name"));
         Assert.Equal("红狼号", Text("Canvas/SkillListPanel/RepairListPanel/Main/0/Tank"));
+        int damaged = Enumerable.Range(0, 8).Count(i => Active("Canvas/SkillListPanel/RepairListPanel/Main/" + i));
         Press(KeyCode.Z);
         Assert.Equal("修理成功", Aside());
         Press(KeyCode.Z);
-        Assert.Equal(TankEquipSituation.OK, tank.engine[0].tankSituation);
+        Assert.Equal(damaged - 1, Enumerable.Range(0, 8).Count(i => Active("Canvas/SkillListPanel/RepairListPanel/Main/" + i)));
         Assert.Equal(2, Skill("mechanic_0001").useTimesLeft);
         Assert.Equal(1, SaveManager.GetSavePlayer().items.Single().num);
-        Assert.False(Active("Canvas/SkillListPanel/RepairListPanel/Main/0"));
     }
 
     [Fact]

@@ -555,6 +555,7 @@ public partial class BattleManager : MonoBehaviour
             {
                 BattleHitReaction.Commit(damageInput);
                 var hpLeft = damageInput.defer.TakeDamage(damageInput.damage, damageInput.atker);
+                TankEquipHideSp hidden = ((damageInput.defer.tankStat != null && (hpLeft.Item2 > 0 || damageInput.forcePartBreak)) ? damageInput.defer.tankStat.OnGetOverDamage(Mathf.Max(0, hpLeft.Item2), damageInput.forcePartBreak) : null);
                 TeamBattleClient.BroadcastDamage(damageInput.defer, damageInput.atker, damageInput.damage, hpLeft.Item1, isMiss: false, damageInput.isBaoji, damageInput.isSuperCritical);
                 BattleDamageTally.Add(TeamBattleClient.WhoOf(damageInput.atker), damageInput.damage);
                 if (BattleRules.LocalArena)
@@ -583,7 +584,7 @@ public partial class BattleManager : MonoBehaviour
                 {
                     BattleMenuPanel.GetInstance().RefreshBottom();
                 }
-                ApplyDamageOnShowBaoji(damageInput, ref msgIndex, ref needRefresh, delegate
+                ApplyDamageOnShowBaoji(damageInput, ref msgIndex, ref needRefresh, ApplyDamageOnShowPartDamage(damageInput.defer, hidden, delegate
                 {
                     damageInput.AfterApplyDamage();
                     if (damageInput.defer.battlerTeam == BattlerTeam.Player)
@@ -597,7 +598,7 @@ public partial class BattleManager : MonoBehaviour
                         ApplyDamageCommonTakeDamageDead(damageInput, onFinishAction, needRefresh);
                     }
                     else ApplyDamageCommonTakeDamageNotDead(damageInput, onFinishAction, needRefresh);
-                });
+                }));
                 return;
             }
             if (damageInput.isShieldBroken)
@@ -718,6 +719,23 @@ public partial class BattleManager : MonoBehaviour
         {
             onfinish();
         }
+    }
+
+    // 打穿装甲的部件受损/破坏：跟在本次伤害的消息后面
+    private UnityAction ApplyDamageOnShowPartDamage(Battler defer, TankEquipHideSp hidden, UnityAction onfinish)
+    {
+        if (hidden == null)
+        {
+            return onfinish;
+        }
+        return delegate
+        {
+            defer.RefreshTankMaoyanAnim();
+            BattleMsgPanel.GetInstance().Open(hidden.GetMsgStr(), false, delegate
+            {
+                onfinish();
+            });
+        };
     }
 
     private void HandleEnemyExpGold(Battler atker, EnemyConfig enemyConfig, int legendLevel)

@@ -247,7 +247,7 @@ public class WorldBossTeamTests : IClassFixture<WorldBossServer>, IDisposable
         var tank = save.GetTankStatById("tank_jipu");   // the boss takes damage from weapons only: the party comes by tank
         tank.engine[0] = new ItemInstance("te_0002", 1);
         tank.holes[0] = new ItemInstance("ta_0008", 1) { ammoNum = 20 };
-        tank.sp = 150;
+        tank.sp = 150000;                                // armour the boss does not get through: a blow past it breaks a part (the gun) for the fight
         save.actors[0].tankId = tank.id;
 
         var invite = GameServerFixture.Pump(NetManager.Instance.RequestAsync(23, "{\"targetName\":\"wbt_mate\"}"));

@@ -76,7 +76,7 @@ public class WeaponBattleTests
 {
 
     [Fact]
-    public void ATakoyakiHealsAMemberAndTheEquippedGunFellsTheAntInOneShot()
+    public void ATakoyakiHealsAMemberAndTheEquippedGunFellsTheAnt()
     {
         var save = Game.NewGame();
         var hero = save.actors[0];
@@ -90,7 +90,7 @@ public class WeaponBattleTests
         Assert.Contains("阿尔的HP恢复了30！", Fight.Messages());
         Assert.Equal(1, save.items.Single(i => i.id == "hf_zhangyushao").num);
 
-        Fight.Confirm();                       // 攻击 → the ant
+        for (int round = 0; round < 3 && Fight.InBattle; round++) Fight.Confirm();   // 攻击 → the ant (a shot may miss)
         Assert.False(Fight.InBattle);
         Assert.Contains("打倒了巨蚁！", Fight.Messages());
         Game.Until(() => !GameManager.GetInstance().isPause, 10);

@@ -94,6 +94,34 @@ public class UpdownTests
     }
 
     [Fact]
+    public void AfterANightAtYierTownsInnTheTankStillStopsBeforeTheTavernDoor()
+    {
+        var save = Game.NewGame();
+        var gm = GameManager.GetInstance();
+        save.gold = 100;
+        gm.OnTP("伊尔镇", "inn-rest", false); // below the innkeeper
+        Game.Until(() => gm.activeGameSceneId == "伊尔镇" && gm.player.GetComponent<PlayerContorlNew>().MoveableNow, 10);
+        ParkUnderTheHero("tank_jipu", "红狼号");
+        Game.Wait(1);
+        Press(KeyCode.Q, KeyCode.Z);
+        Game.Wait(0.6f);
+        Town.FaceAndTalk(KeyCode.UpArrow);
+        Town.Choose("是的！");
+        Town.Next("祝你做个好梦"); // the inn wakes the party at inn-rest: a new hero object on the same map
+        Game.Until(() => !gm.isPause && gm.player.GetComponent<PlayerContorlNew>().MoveableNow, 10);
+        Town.Walk(KeyCode.LeftArrow, 10);
+        Town.Walk(KeyCode.UpArrow, 1); // below the tavern's door
+        Assert.Equal("tank_jipu", save.actors[0].tankId);
+
+        InputDevice.HoldKey(KeyCode.UpArrow, true); // was: the tank stood still and nobody got off (the hero object the
+        Game.Frames(4);                             // inn made had no map config)
+        InputDevice.HoldKey(KeyCode.UpArrow, false);
+        Game.Wait(0.6f);
+        Assert.Null(save.actors[0].tankId);
+        Assert.Equal(new[] { "tank_jipu" }, ParkedTanks());
+    }
+
+    [Fact]
     public void ATankTowsAParkedTankAndLetsItGoWhenEveryoneGetsOff()
     {
         var save = Game.NewGame();

@@ -176,7 +176,7 @@ public class GameManager : MonoBehaviour {
                 ChangeBgmOnChangeGameScene(locObj, false);
                 OnChangeGameSceneCreateStopTank();
                 UpdateTankWall();
-            }
+            } else player.GetComponent<PlayerContorlNew>().InitOnNewGameSceneLoad(sceneActive);
         }
         var tp_end = GameObject.FindGameObjectsWithTag("TP_END");
         GameObject tobj = null;
@@ -233,6 +233,7 @@ public class GameManager : MonoBehaviour {
         player.SetActive(false);
         player.GetComponent<PlayerContorlNew>().directionRecord = dr;
         player.GetComponent<PlayerContorlNew>().SwitchMoveable(false);
+        player.GetComponent<PlayerContorlNew>().InitOnNewGameSceneLoad(GetSceneActive());
 
         player.gameObject.transform.position = new Vector3(targetPos.x, targetPos.y, -1f);
         var teamorderlist = SaveManager.GetSavePlayer().GetTeamOrderList();

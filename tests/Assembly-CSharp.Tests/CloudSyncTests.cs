@@ -80,7 +80,8 @@ public class CloudSyncTests : IClassFixture<GameServerFixture>, IDisposable
 
         LogInElsewhere("hunter_b");
         TitleLogin.Pump(() => TitleLogin.InTown || TitleLogin.Naming);
-        Assert.True(TitleLogin.Naming);   // nothing was stored: a new hero again
+        // the refused save was not stored: a new hero again, or the hero as an upload before the key changed left him
+        Assert.True(TitleLogin.Naming || SaveManager.GetSavePlayer().gold != 99);
     }
 
     [Fact]

@@ -58,7 +58,7 @@ internal static class TitleLogin
         var sw = Stopwatch.StartNew();
         while (!done())
         {
-            if (sw.Elapsed.TotalSeconds > seconds) throw new TimeoutException("the game did not get there in " + seconds + "s");
+            if (sw.Elapsed.TotalSeconds > seconds) throw new TimeoutException("the game did not get there in " + seconds + "s (login tip: \"" + Tip + "\")");
             Program.Frame();
             Thread.Sleep(1);
         }

@@ -320,6 +320,7 @@ public class GarvimexTests
         Assert.True(Fight.InBattle);
         var boss = BattleManager.GetInstance().battlers.Single(b => b.battlerTeam == BattlerTeam.Enemy);
         Assert.Equal(("Wanted_0001", 1), (boss.id, boss.legendLevel));
+        Assert.NotNull(boss.GetBuffNum(boss.legendAffixId));   // the legend affix (高速, 破坏 …) the boss is named by acts
 
         Fight.DefendUntilWipedAndShockedBack();
         Assert.Equal(legend, save.legend);

@@ -599,7 +599,7 @@ public class WorldBossExchangeTests : IClassFixture<WorldBossServer>
         for (int i = 0; i < 4; i++) Game.Key(KeyCode.X);   // back out of the field menu
         Assert.Equal("ea_wb_residue_electric", save.actors[0].equiped[0]?.id);
         Fight.StepIntoTheYardUntilAnEncounter();
-        Fight.Confirm();
+        for (int round = 0; round < 3 && Fight.InBattle; round++) Fight.Confirm();   // a shot may miss
         Assert.Contains("打倒了巨蚁！", Fight.Messages());
         Game.Until(() => !GameManager.GetInstance().isPause, 10);
     }

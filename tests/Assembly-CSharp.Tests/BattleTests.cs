@@ -105,6 +105,7 @@ public class WeaponBattleTests
         tank.ammos.Add(new ItemInstance("tb_0001", 2));
         save.actors[0].tankId = tank.id;
         Fight.Seen.Clear();
+        UnityEngine.Random.InitState(1);       // the hit rolls of the shots below (a shot may miss)
         GameManager.GetInstance().OnBattleForEnemyGroup(PrefabUtil.GetEnemyGroupObj("EG_00034"));
         Fight.WaitForTheMenu();
         var bugs = BattleManager.GetInstance().battlers.Where(b => b.battlerTeam == BattlerTeam.Enemy).ToList();

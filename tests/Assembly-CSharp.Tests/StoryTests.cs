@@ -226,7 +226,8 @@ public class HotContentTests : IClassFixture<TwoZoneServerFixture>, System.IDisp
     void FaceThePartsMachine(int zone)
     {
         Town.OnlineNewGame(m_Server, zone);
-        Assert.True(HotContentRegistry.Apply(true));
+        TitleLogin.Pump(() => HunterRes.AssetService.Ready, 30);   // the title's resource update may still be running
+        Assert.True(HotContentRegistry.Apply(true), HotContentRegistry.LastMessage);
         Assert.True(HotStoryRegistry.Has("hs_qingbao"));
         StoryMaps.Enter("拉多工坊", "Door");
         Game.Walk(KeyCode.RightArrow, 2);
@@ -246,7 +247,8 @@ public class HotContentTests : IClassFixture<TwoZoneServerFixture>, System.IDisp
     public void TheInformationSellersPriceIsTakenAndKept()
     {
         var save = Town.OnlineNewGame(m_Server, 2);
-        Assert.True(HotContentRegistry.Apply(true));
+        TitleLogin.Pump(() => HunterRes.AssetService.Ready, 30);
+        Assert.True(HotContentRegistry.Apply(true), HotContentRegistry.LastMessage);
         save.gold = 80;
         Town.ReturnWithCloudSave();
         save = SaveManager.GetSavePlayer();

@@ -20,6 +20,7 @@ internal static class TitleLogin
     {
         Game.Boot();
         OnMainThread();
+        Leave();   // a new device: account ids restart with each server, so an earlier test's account binding would claim the new one's save
         Environment.SetEnvironmentVariable("PROGRAM_DATA", Path.Combine(Path.GetTempPath(), "program-tests-" + Guid.NewGuid().ToString("N")));
         PlayerPrefs.Reload();
         SetAddress(server.Port, "http://127.0.0.1:" + server.PatchPort);

@@ -40,8 +40,7 @@ internal static class Hot
     /// one on that port).</summary>
     public static (NetClient, long) Other(GameServerFixture server, string user, int zonePort = 0)
     {
-        var c = new NetClient();
-        Assert.True(GameServerFixture.Pump(c.ConnectAsync("127.0.0.1", zonePort > 0 ? zonePort : server.Port)));
+        var c = TitleLogin.Connect(server, zonePort);
         Assert.Equal(0, TitleLogin.Request(c, 1, new RegisterReq { username = user, password = "abc123", deviceId = "dev-" + user }).code);
         var login = JsonUtility.FromJson<LoginResult>(TitleLogin.Request(c, 2, new LoginReq { username = user, password = "abc123", version = "0.1" }).data);
         var zone = JsonUtility.FromJson<EnterZoneResult>(TitleLogin.Request(c, 6, new EnterZoneReq { token = login.token }).data);

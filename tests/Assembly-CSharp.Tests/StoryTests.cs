@@ -223,11 +223,18 @@ public class HotContentTests : IClassFixture<TwoZoneServerFixture>, System.IDisp
     public HotContentTests(TwoZoneServerFixture zones) { m_Server = zones.Server; }
     public void Dispose() { Town.GoOffline(); }
 
-    void FaceThePartsMachine(int zone)
+    /// <summary>A new hero online in the zone, the server's hot content applied.</summary>
+    SavePlayer OnlineWithHotContent(int zone)
     {
-        Town.OnlineNewGame(m_Server, zone);
+        var save = Town.OnlineNewGame(m_Server, zone);
         TitleLogin.Pump(() => HunterRes.AssetService.Ready, 30);   // the title's resource update may still be running
         Assert.True(HotContentRegistry.Apply(true), HotContentRegistry.LastMessage);
+        return save;
+    }
+
+    void FaceThePartsMachine(int zone)
+    {
+        OnlineWithHotContent(zone);
         Assert.True(HotStoryRegistry.Has("hs_qingbao"));
         StoryMaps.Enter("拉多工坊", "Door");
         Game.Walk(KeyCode.RightArrow, 2);
@@ -246,9 +253,7 @@ public class HotContentTests : IClassFixture<TwoZoneServerFixture>, System.IDisp
     [Fact]
     public void TheInformationSellersPriceIsTakenAndKept()
     {
-        var save = Town.OnlineNewGame(m_Server, 2);
-        TitleLogin.Pump(() => HunterRes.AssetService.Ready, 30);
-        Assert.True(HotContentRegistry.Apply(true), HotContentRegistry.LastMessage);
+        var save = OnlineWithHotContent(2);
         save.gold = 80;
         Town.ReturnWithCloudSave();
         save = SaveManager.GetSavePlayer();

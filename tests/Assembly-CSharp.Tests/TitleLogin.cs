@@ -152,10 +152,11 @@ internal static class TitleLogin
 
     // ---- a second client of the same server (another device): raw NetClient requests ----
 
-    public static NetClient Connect(GameServerFixture server)
+    /// <summary>Connects to the server's first zone, or to the zone on that port.</summary>
+    public static NetClient Connect(GameServerFixture server, int zonePort = 0)
     {
         var c = new NetClient();
-        Assert.True(GameServerFixture.Pump(c.ConnectAsync("127.0.0.1", server.Port)));
+        Assert.True(GameServerFixture.Pump(c.ConnectAsync("127.0.0.1", zonePort > 0 ? zonePort : server.Port)));
         return c;
     }
 

@@ -81,7 +81,7 @@ public class UpdownTests
         Assert.Equal("tank_jipu", save.actors[0].tankId);
         var door = HeroAt();
 
-        Press(KeyCode.UpArrow); // the tank can't go in: everyone gets off before the door
+        Game.Face(KeyCode.UpArrow); // the tank can't go in: everyone gets off before the door (held: a one-frame tap may fall between two FixedUpdates)
         Game.Wait(0.6f);
         Assert.Equal("伊尔镇", gm.activeGameSceneId);
         Assert.Null(save.actors[0].tankId);

@@ -199,7 +199,7 @@ namespace ProgramServer
         (string map, string town, int x, int y) WbTown(JObject c, long now)
         {
             long slot = m_WbAllDay ? WbDayOf(now) : WbDayOf(now) * 2 + ((now + WbChina) % WbDay >= 17 * 3600 ? 1 : 0);
-            return WbTowns[(int)((slot * 7 + (long)c["id"] * 3) % WbTowns.Length)];
+            return WbTowns[(int)((slot + (long)c["id"] * 3) % WbTowns.Length)];
         }
 
         // ---------------- damage records ----------------

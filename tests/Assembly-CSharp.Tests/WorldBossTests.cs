@@ -838,4 +838,24 @@ public class SkinLotteryPanelTests : IClassFixture<GameServerFixture>, IDisposab
         Game.Key(KeyCode.X);
         Assert.False(GameManager.GetInstance().isPause);
     }
+
+    // 皮肤图鉴 (TopList/11) hides the machine for the gallery; B shows the machine again.
+    [Fact]
+    public void TheGalleryOpensAndClosesBackToTheMachine()
+    {
+        Town.OnlineNewGame(m_Server);
+        Town.Settle(() => WorldBossOnlineServices.Current?.Live == true);
+        WorldBossSkinLotteryPanel.Open("crimson", null);
+        Town.Settle(() => Shown().Contains("每日1次免费"));
+        Game.Key(KeyCode.RightArrow);
+        Game.Key(KeyCode.DownArrow);
+        Game.Key(KeyCode.Z);
+        Assert.Contains("返回", Shown());
+        Assert.DoesNotContain("保底进度", Shown());
+        Game.Key(KeyCode.X);
+        Assert.Contains("保底进度", Shown());
+        Assert.Null(Game.Find("Canvas/VehicleSkinLotteryPanel/SkinLotteryGallery"));
+        Game.Key(KeyCode.X);
+        Assert.False(GameManager.GetInstance().isPause);
+    }
 }

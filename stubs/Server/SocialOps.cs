@@ -90,7 +90,7 @@ namespace ProgramServer
 
         IEnumerable<Session> SameMap(Session s)
         {
-            return Online.Where(x => x != s && x.Scene != null && (string)x.Scene["locId"] == (string)s.Scene["locId"]);
+            return Online.Where(x => x != s && x.Scene != null && x.ServerId == s.ServerId && (string)x.Scene["locId"] == (string)s.Scene["locId"]);
         }
 
         Reply EnterScene(Session s, JToken d)
@@ -98,7 +98,7 @@ namespace ProgramServer
             if (s.Account == null || !s.InZone) return NeedLogin();
             var loc = (string)d["locId"] ?? "";
             if (s.Scene != null && (string)s.Scene["locId"] != loc) PushScene(s, 4);
-            var others = Online.Where(x => x != s && x.Scene != null && (string)x.Scene["locId"] == loc).ToList();
+            var others = Online.Where(x => x != s && x.Scene != null && x.ServerId == s.ServerId && (string)x.Scene["locId"] == loc).ToList();
             if (others.Count >= SceneRoomSize) return Reply.Err(1309, "该地图人数已满");
             s.Scene = (JObject)d.DeepClone();
             PushScene(s, 1);

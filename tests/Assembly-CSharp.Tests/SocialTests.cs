@@ -84,7 +84,7 @@ public class ChatTests : IClassFixture<GameServerFixture>, IDisposable
     }
 }
 
-// Job 76 with two zones: a 区服 message (channel 2) reaches the players of its own zone only, and each zone keeps its
+// Jobs 76 and 31 with two zones: a 区服 message (channel 2) reaches the players of its own zone only, and each zone keeps its
 // own history (op 10).
 public class ZoneChatTests : IClassFixture<TwoZoneServerFixture>, IDisposable
 {
@@ -115,6 +115,19 @@ public class ZoneChatTests : IClassFixture<TwoZoneServerFixture>, IDisposable
         var history = JsonUtility.FromJson<ChatHistoryResult>(Hot.Ask(cara, 10, new ChatHistoryReq { channel = 2 }).data);
         Assert.Equal(new[] { "二区好" }, history.messages.Select(m => m.content));
         Hot.Click(W + "Channel/World");   // the window keeps its channel for the next test
+    }
+
+    // Job 31 with two zones: on one map the hero of zone 1 sees the player of his zone, not the one of zone 2.
+    [Fact]
+    public void OnOneMapOnlyThePlayersOfOneZoneSeeEachOther()
+    {
+        var (dan, danId) = Hot.Other(m_Zones.Server, "zone_dan");
+        var (eve, eveId) = Hot.Other(m_Zones.Server, "zone_eve", m_Zones.Zone2Port);
+        Hot.Enter(m_Zones.Server, 1);
+        Assert.Empty(JsonUtility.FromJson<EnterSceneResult>(Hot.Ask(eve, 12, new EnterSceneReq { locId = "主角家", x = -2.5f, y = -0.5f, dir = "Down", unitId = "main1" }).data).players);
+        Assert.Single(JsonUtility.FromJson<EnterSceneResult>(Hot.Ask(dan, 12, new EnterSceneReq { locId = "主角家", x = -1.5f, y = -0.5f, dir = "Down", unitId = "main1" }).data).players);
+        Town.Settle(() => GameObject.Find("Remote_" + danId) != null);
+        Assert.Null(GameObject.Find("Remote_" + eveId));
     }
 }
 

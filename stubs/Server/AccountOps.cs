@@ -18,9 +18,10 @@ namespace ProgramServer
         const long ResumeTtlMs = 10 * 60 * 1000;
         const int AccountsPerDevice = 5;
 
-        // tokens live as long as the server runs: login token -> account, resume token -> (account, expiry)
-        readonly Dictionary<string, long> m_Tokens = new Dictionary<string, long>();
-        readonly Dictionary<string, (long account, long until)> m_Resume = new Dictionary<string, (long, long)>();
+        // tokens are kept with the server's state, so a restarted server resumes the sessions: login token -> account,
+        // resume token -> (account, expiry)
+        Dictionary<string, long> m_Tokens => m_Store.tokens;
+        Dictionary<string, (long account, long until)> m_Resume => m_Store.resume;
 
         void RegisterAccountOps()
         {
@@ -89,6 +90,7 @@ namespace ProgramServer
             m_Tokens[token] = acct.id;
             s.Account = acct;
             s.Token = token;
+            Save();
             return Reply.Ok(new { token, accountId = acct.id, username = acct.username, inviteCode = acct.inviteCode, inviteeCount = acct.inviteeCount });
         }
 
@@ -109,6 +111,7 @@ namespace ProgramServer
             s.ServerId = ZoneAt(s);
             var resume = Store.NewToken();
             m_Resume[resume] = (acct.id, Store.NowMs() + ResumeTtlMs);
+            Save();
             return Reply.Ok(new
             {
                 accountId = acct.id, username = acct.username, serverId = s.ServerId, resumeToken = resume, udpPort = m_UdpPort,
@@ -122,6 +125,7 @@ namespace ProgramServer
             if (!m_Resume.TryGetValue(resume, out var r) || r.until < Store.NowMs()) return Reply.Err(1203, "会话已过期，请重新登录");
             var acct = m_Store.ById(r.account);
             m_Resume[resume] = (acct.id, Store.NowMs() + ResumeTtlMs);
+            Save();
             s.Account = acct;
             s.InZone = true;
             s.ServerId = ZoneAt(s);

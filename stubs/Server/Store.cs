@@ -35,6 +35,9 @@ namespace ProgramServer
         public List<Account> accounts = new List<Account>();
         /// <summary>Server-wide state (world boss, chat history, market ...).</summary>
         public JObject world = new JObject();
+        /// <summary>Login tokens (token -> account) and resume tokens (token -> account, expiry).</summary>
+        public Dictionary<string, long> tokens = new Dictionary<string, long>();
+        public Dictionary<string, (long account, long until)> resume = new Dictionary<string, (long, long)>();
 
         [JsonIgnore] string m_Path;
         [JsonIgnore] public readonly object Lock = new object();

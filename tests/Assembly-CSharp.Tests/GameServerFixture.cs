@@ -11,13 +11,26 @@ using UnityEngine;
 // engine's frame loop so the client's callbacks (posted to the main thread) run.
 public sealed class GameServerFixture : IDisposable
 {
-    readonly Process m_Server;
+    Process m_Server;
     public readonly int Port, PatchPort, UdpPort;
     public readonly string DataDir = Path.Combine(Path.GetTempPath(), "program-server-" + Guid.NewGuid().ToString("N"));
 
     public GameServerFixture()
     {
         Port = FreePort(); PatchPort = FreePort(); UdpPort = FreePort();
+        Start();
+    }
+
+    /// <summary>The server stops and starts again on its ports with its data.</summary>
+    public void Restart()
+    {
+        m_Server.Kill();
+        m_Server.WaitForExit();
+        Start();
+    }
+
+    void Start()
+    {
         var psi = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Server.dll"))
         {
             RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false

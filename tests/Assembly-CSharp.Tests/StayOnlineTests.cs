@@ -5,7 +5,7 @@ using Xunit;
 
 // Job 6: staying online while playing (NetManager): a dropped connection is resumed with the zone's resume token
 // (op 33); an expired token (1203) and a login from another device (push 9001, the kick dialog) end the session and
-// go back to the title; a new login clears the kick.
+// go back to the title; a new login clears the kick; the server keeps the tokens over a restart.
 public class StayOnlineTests : IClassFixture<GameServerFixture>, IDisposable
 {
     readonly GameServerFixture m_Server;
@@ -18,8 +18,8 @@ public class StayOnlineTests : IClassFixture<GameServerFixture>, IDisposable
 
     public void Dispose() { TitleLogin.Leave(); }
 
-    /// <summary>The connection drops (a dead socket); waits until NetManager has resumed the session.</summary>
-    static void DropAndResume()
+    /// <summary>The connection drops (a dead socket, or the server's restart); waits until NetManager has resumed the session.</summary>
+    static void DropAndResume(Action drop = null)
     {
         var net = NetManager.Instance;
         bool resumed = false;
@@ -27,7 +27,7 @@ public class StayOnlineTests : IClassFixture<GameServerFixture>, IDisposable
         net.OnReconnected += onResumed;
         try
         {
-            net.Client.AbortDeadConnection();
+            (drop ?? net.Client.AbortDeadConnection)();
             TitleLogin.Pump(() => resumed);
         }
         finally { net.OnReconnected -= onResumed; }
@@ -50,6 +50,19 @@ public class StayOnlineTests : IClassFixture<GameServerFixture>, IDisposable
         var pull = CloudSaveManager.PullAsync();
         TitleLogin.Pump(() => pull.IsCompleted);
         Assert.True(pull.Result.Ok, pull.Result.Message);
+    }
+
+    [Fact]
+    public void AfterAServerRestartThePlayingSessionIsResumedWithoutANewLogin()
+    {
+        TitleLogin.NewOnlineHero("hunter_r", "瑞拉");
+        DropAndResume(m_Server.Restart);
+
+        Assert.True(TitleLogin.InTown);
+        Assert.True(SaveManager.OnlineMode);
+        var said = NetManager.Instance.RequestAsync(9, new ChatSendReq { channel = 1, content = "回来了" });
+        TitleLogin.Pump(() => said.IsCompleted);
+        Assert.Equal(0, said.Result.code);
     }
 
     [Fact]

@@ -117,9 +117,11 @@ namespace ProgramServer
             var w = Wb(a);
             string key = "c" + cid;
             if (w[key] is JObject c) return c;
+            // the story bag's revision goes on from the account's earlier campaigns (the client keeps the highest it applied)
+            long bagRev = (w.Properties().Select(p => p.Value is JObject o ? (long?)o["bagRev"] : null).Max() ?? 0L) + 1;
             c = new JObject
             {
-                ["step"] = 0, ["hospitalClue"] = false, ["bag"] = new JObject(WbStoryItems.Select(i => new JProperty(i, 0))), ["bagRev"] = 1L,
+                ["step"] = 0, ["hospitalClue"] = false, ["bag"] = new JObject(WbStoryItems.Select(i => new JProperty(i, 0))), ["bagRev"] = bagRev,
                 ["granted"] = new JArray(), ["contribution"] = 0L, ["material"] = 0L, ["materialRev"] = 1L, ["personalMask"] = 0, ["tiersGranted"] = 0,
                 ["shadows"] = new JObject(), ["hidden"] = new JObject(), ["tickets"] = new JObject(), ["battles"] = new JObject(),
                 ["phase2"] = false, ["supplies"] = false, ["residueAmmo"] = 0, ["prelude"] = new JObject { ["results"] = new JObject() },

@@ -32,13 +32,13 @@ public class WorldBossServer : IDisposable
         EngineLoop.Init();
     }
 
-    /// <summary>A new account logged in and in the zone, as LoginPanel leaves it (ops 1, 2, 6).</summary>
-    public (NetClient net, long id) Hunter(string name = null)
+    /// <summary>A new account (or, not registered again, an earlier one) logged in and in the zone, as LoginPanel leaves it (ops 1, 2, 6).</summary>
+    public (NetClient net, long id) Hunter(string name = null, bool register = true)
     {
         name = name ?? "hunter" + (++m_Accounts);
         var c = new NetClient();
         Assert.True(GameServerFixture.Pump(c.ConnectAsync("127.0.0.1", Server.Port)));
-        Assert.Equal(0, Request(c, 1, new RegisterReq { username = name, password = "abc123", deviceId = "dev-" + name }).code);
+        if (register) Assert.Equal(0, Request(c, 1, new RegisterReq { username = name, password = "abc123", deviceId = "dev-" + name }).code);
         var login = JsonUtility.FromJson<LoginResult>(Request(c, 2, new LoginReq { username = name, password = "abc123" }).data);
         var zone = JsonUtility.FromJson<EnterZoneResult>(Request(c, 6, new EnterZoneReq { token = login.token }).data);
         return (c, zone.accountId);
@@ -437,6 +437,36 @@ public class WorldBossPreludeTests : IClassFixture<WorldBossServer>
         Assert.True(done.complete);
         Assert.Equal(8, done.step);
         Assert.False(WorldBossServer.Run(api.Red()).red);
+    }
+}
+
+// Job 68 in the next campaign (the same server data, its clock eight days on): a hero who reported campaign 1's prelude
+// wins campaign 2's swamp fight and its 无力之残念 comes into his bag.
+public class WorldBossNextCampaignTests : IClassFixture<WorldBossServer>
+{
+    readonly WorldBossServer m_Wb;
+    public WorldBossNextCampaignTests(WorldBossServer wb) { m_Wb = wb; }
+
+    [Fact]
+    public void AHeroOfTheFirstCampaignGetsTheSecondCampaignsSwampRemnant()
+    {
+        var save = Game.NewGame();
+        var wb = WorldBossServer.Client(m_Wb.Hunter("wb_next").net);
+        var api = new WorldBossPreludeApi(wb);
+        WorldBossServer.Unlock(wb);
+        var progress = WorldBossServer.Run(api.Progress());
+        Assert.True(WorldBossPreludeInventory.Apply(save, progress.storyFlowVersion, progress.inventoryRevision, progress.bagItems, progress.grantedInstances));
+
+        Environment.SetEnvironmentVariable("PROGRAM_WB_ANCHOR", (DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 12 * 86400).ToString());
+        try { m_Wb.Server.Restart(); }
+        finally { Environment.SetEnvironmentVariable("PROGRAM_WB_ANCHOR", null); }
+        api = new WorldBossPreludeApi(WorldBossServer.Client(m_Wb.Hunter("wb_next", register: false).net));
+        Assert.Equal(0, WorldBossServer.Run(api.Progress()).step);
+        WorldBossServer.Run(api.Step(1, "bar"));
+        WorldBossServer.Run(api.Step(2, "guild"));
+        var won = WorldBossServer.Run(api.Result(0, WorldBossServer.Run(api.Engage(0)).token, true, 3));
+        Assert.True(WorldBossPreludeInventory.ApplyBattle(save, won, "swamp-2", null));
+        Assert.Contains(save.items, i => i.id == "wb_remnant_weak" && i.num == 1);
     }
 }
 

@@ -227,7 +227,9 @@ public class TeamBattleTests : IClassFixture<GameServerFixture>, IDisposable
 // Job 70 (team): the party's leader, who has fought on his way (the ant of the yard), starts 组队挑战 as the hub does
 // (op 76, WorldBossBattle.Accept, the boss's group): the room's setup names the session the mate accepted from the
 // team-start frame (not the group of the leader's last fight), so the mate enters; his tank's gun fires at the boss at
-// his command, as his own unit (its hits count for his account).
+// his command, as his own unit (its hits count for his account). When the leader escapes, the fight ends on both sides
+// (the mate gets the end frame and the room closes) even if the leader reads the result for longer than the host's
+// 8 s token fallback.
 public class WorldBossTeamTests : IClassFixture<WorldBossServer>, IDisposable
 {
     readonly WorldBossServer m_Wb;
@@ -273,6 +275,46 @@ public class WorldBossTeamTests : IClassFixture<WorldBossServer>, IDisposable
         Assert.False(GameManager.GetInstance().BattleSceneBusy());
         Assert.Contains(acts, a => a.who == mine && a.kind == "TankWeapon");
         Assert.True(WorldBossServer.Run(WorldBossServer.Client(mate).Personal(activity.activityId)).teamDamage > 0);
+    }
+
+    [Fact]
+    public void TheLeaderEscapesTheTeamChallengeAndItEndsOnBothSides()
+    {
+        var (mate, mateId) = Online.Device(m_Wb.Server, "wbt_mate2", register: true);
+        var pushes = new System.Collections.Concurrent.ConcurrentQueue<NetMsg>();
+        var told = new System.Collections.Concurrent.ConcurrentQueue<NetMsg>();
+        mate.OnServerPush += m => { pushes.Enqueue(m); told.Enqueue(m); };
+        var save = Online.NewHero("wbt_leader2", register: true);
+        Online.Pump(() => Fight.Player.MoveableNow);
+        var invite = GameServerFixture.Pump(NetManager.Instance.RequestAsync(23, "{\"targetName\":\"wbt_mate2\"}"));
+        long teamId = (long)JObject.Parse(invite.data)["teamId"];
+        Assert.Equal(0, Online.Request(mate, 24, "{\"teamId\":" + teamId + ",\"accept\":true}").code);
+        var at = Fight.Player.transform.position;
+        Assert.Equal(0, Online.Request(mate, 12, new EnterSceneReq { locId = "主角家", x = at.x - 1, y = at.y, dir = "Down", unitId = "main1" }).code);
+        Online.Pump(() => TeamBattleClient.TeamMateCount == 1);
+        var wb = WorldBossServer.Client(NetManager.Instance);
+        var start = WorldBossServer.Run(wb.Team(WorldBossServer.Run(wb.Activity()).activityId, teamId, new[] { NetSession.AccountId, mateId }));
+        Assert.True(TorsaVia.WorldBoss.WorldBossBattle.Accept(wb, start, true, true));
+        GameManager.GetInstance().OnBattleForEnemyGroup(TorsaVia.WorldBoss.WorldBossBattle.EnemyGroup);
+        Online.Pump(() => TeamBattleClient.CurrentRoomId > 0 && pushes.Any(m => m.op == 9402));
+
+        // the leader chooses 逃跑 at his menu and reads the result for a while (longer than the host's 8 s token fallback)
+        UnityEngine.Random.InitState(3);
+        Online.PlayAsMate(mate, mateId, pushes, TeamBattleClient.CurrentRoomId, save, null,
+            () => JsonUtility.ToJson(new CmdPayload { who = mateId + ":main1", type = (int)BattleCommanType.Fangyu,
+                wbRound = TorsaVia.WorldBoss.WorldBossBreakBenefits.Round, wbPhase = TorsaVia.WorldBoss.WorldBossBreakBenefits.CommandPhase }), () =>
+            {
+                var menu = BattleMenuPanel.GetInstance();
+                if (menu != null && menu.activeUI == menu.gameObject) Fight.Choose(5);
+                if (BattleMsgPanel.LastMsg.StartsWith("本次挑战结束")) Game.Wait(10);
+                Online.Key(KeyCode.Z);
+            });
+        Assert.False(GameManager.GetInstance().BattleSceneBusy());
+        Assert.False(TorsaVia.WorldBoss.WorldBossBattle.Active);
+        Online.Pump(() => !GameManager.GetInstance().isPause, 10);
+        Assert.Equal("主角家", GameManager.GetInstance().activeGameSceneId);
+        Assert.Contains(told, m => m.op == 9403 && (int)JObject.Parse(m.data)["type"] == 12 && (int)JObject.Parse((string)JObject.Parse(m.data)["data"])["escaped"] == 1);
+        Assert.Contains(told, m => m.op == 9402 && (int)JObject.Parse(m.data)["action"] == 2);
     }
 }
 
@@ -328,9 +370,9 @@ file static class Online
 
     /// <summary>A mate device in the host's battle room (push 9403, op 31): hello with its team (here the host's own
     /// snapshot), ready on each setup, its command when a command window opens, receipts of what it has played; the
-    /// hero presses A meanwhile. Returns the acts it was sent and whether the end frame was a win.</summary>
+    /// hero presses A meanwhile (or does what <paramref name="hero"/> does). Returns the acts it was sent and whether the end frame was a win.</summary>
     internal static (System.Collections.Generic.List<ActPayload>, bool) PlayAsMate(NetClient mate, long mateId,
-        System.Collections.Concurrent.ConcurrentQueue<NetMsg> pushes, long room, SavePlayer save, Action<SetupPayload> onSetup, Func<string> command)
+        System.Collections.Concurrent.ConcurrentQueue<NetMsg> pushes, long room, SavePlayer save, Action<SetupPayload> onSetup, Func<string> command, Action hero = null)
     {
         var gm = GameManager.GetInstance();
         void Frame(int type, string data) => Assert.Equal(0, Request(mate, 31, new JObject { ["roomId"] = room, ["type"] = type, ["seq"] = 0, ["data"] = data }).code);
@@ -341,7 +383,7 @@ file static class Online
         bool ended = false, won = false;
         for (int round = 0; round < 160 && (gm.BattleSceneBusy() || !ended); round++)
         {
-            Key(KeyCode.Z);
+            (hero ?? (() => Key(KeyCode.Z)))();
             while (pushes.TryDequeue(out var m))
             {
                 if (m.op != 9403) continue;

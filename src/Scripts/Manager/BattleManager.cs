@@ -380,10 +380,10 @@ public partial class BattleManager : MonoBehaviour
         TeamBattleClient.BattleTick();
     }
 
-    // 令牌兜底：派发后迟迟未收尾 ⇒ 强制推进一次流转
+    // 令牌兜底：派发后迟迟未收尾 ⇒ 强制推进一次流转（战斗暂停时不算：世界 BOSS 收尾 / 挂起时流转本就停着）
     private void TickTokenGuard()
     {
-        if (!TeamBattleClient.IsHostMode || _flowCmdSeq <= 0 || _flowCmdClosedSeq == _flowCmdSeq)
+        if (!TeamBattleClient.IsHostMode || isPause || _flowCmdSeq <= 0 || _flowCmdClosedSeq == _flowCmdSeq)
         {
             _tokenMismatchSec = 0f;
             return;

@@ -96,6 +96,39 @@ public class WeaponBattleTests
         Game.Until(() => !GameManager.GetInstance().isPause, 10);
     }
 
+    // A team mate's side (and an energy shadow's attack) replays a 重机枪 hit through BattleFxReplay: its muzzle flash
+    // (AnimZhupao) plays to its end without an exception, and the gunner stands back where he stood.
+    [Fact]
+    public void AHeavyMachineGunHitReplayedPlaysItsMuzzleFlashWithoutAnException()
+    {
+        var save = Game.NewGame();
+        save.actors[0].equiped[0] = new ItemInstance("ea_0005", 1);
+        GameManager.GetInstance().OnBattleForEnemyGroup(PrefabUtil.GetEnemyGroupObj("EG_00001"));
+        Fight.WaitForTheMenu();
+        var battlers = BattleManager.GetInstance().battlers;
+        var hero = battlers.First(b => b.battlerTeam == BattlerTeam.Player);
+        var ant = battlers.First(b => b.battlerTeam == BattlerTeam.Enemy);
+        var exceptions = new System.Collections.Generic.List<string>();
+        Application.LogCallback note = (text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text); };
+        bool done = false;
+        System.Collections.IEnumerator Replay()
+        {
+            yield return BattleFxReplay.PlayAct(hero, "ea_0005", "HumanWeapon", new System.Collections.Generic.List<Battler> { ant }, 1, 0, "Action_Huoqiang");
+            done = true;
+        }
+        Application.logMessageReceived += note;
+        try
+        {
+            BattleManager.GetInstance().StartCoroutine(Replay());
+            Game.Until(() => done, 10);
+        }
+        finally { Application.logMessageReceived -= note; }
+        Assert.Empty(exceptions);
+        Assert.Equal(hero.startPos, hero.transform.position);
+        BattleFxReplay.CleanupHoldWeapon(hero);
+        Fight.AttackUntilTheBattleEnds();
+    }
+
     [Fact]
     public void ATankFiresARoundOfItsMainGunAndThenAShell()
     {

@@ -180,6 +180,11 @@ public static class BattleFxReplay
         {
             fx.transform.rotation = Quaternion.Euler(0, 180, 0);
         }
+        AnimZhupao zhupao = fx.GetComponent<AnimZhupao>();
+        if (zhupao != null)
+        {
+            zhupao.Init(() => { facing.Offset(new Vector3(0.1f, 0, 0)); }, () => { facing.Offset(new Vector3(0, 0, 0)); });
+        }
         yield return RunAnim(fx);
     }
 

@@ -332,6 +332,41 @@ public class WorldBossFightTests : IClassFixture<WorldBossServer>
     }
 }
 
+// Job 70: 逃跑 from a solo fight in the game ends it: the result waits for A (past the battle's 8-second token watchdog,
+// which waits while the battle is paused; else the boss acted over the result and lost it), then the hero is back in the world.
+public class WorldBossEscapeTests : IClassFixture<WorldBossServer>, IDisposable
+{
+    readonly WorldBossServer m_Wb;
+    public WorldBossEscapeTests(WorldBossServer wb) { m_Wb = wb; }
+    public void Dispose() { Online.Leave(); }
+
+    [Fact]
+    public void AnEscapeEndsTheFightOnceTheResultIsConfirmed()
+    {
+        var (_, save) = Online.Enter(m_Wb, "wb_escape");
+        var tank = save.GetTankStatById("tank_jipu");
+        tank.engine[0] = new ItemInstance("te_0002", 1);
+        tank.sp = 150000;                                // the boss's blows do not reach the hero while he tries to get away
+        save.actors[0].tankId = tank.id;
+        var wb = WorldBossServer.Client(NetManager.Instance);
+        Assert.True(WorldBossBattle.Accept(wb, WorldBossServer.Run(wb.Solo(0)), false, true));
+        GameManager.GetInstance().OnBattleForEnemyGroup(WorldBossBattle.EnemyGroup);
+        Online.Settle(() => Fight.InBattle, 10000);
+        Fight.WaitForTheMenu();
+        BattleMsgPanel.LastMsg = "";
+        for (int round = 0; round < 5 && !BattleMsgPanel.LastMsg.Contains("本次挑战结束"); round++)
+        {
+            Fight.Choose(5);                             // 逃跑 (one in ten fails: the round goes on)
+            Online.Settle(() => BattleMsgPanel.LastMsg.Contains("本次挑战结束")
+                || BattleMenuPanel.GetInstance()?.activeUI == BattleMenuPanel.GetInstance()?.gameObject, 20000);
+        }
+        Game.Wait(12);
+        Assert.Contains("本次挑战结束", BattleMsgPanel.LastMsg);
+        Game.Key(KeyCode.Z);
+        Online.Settle(() => !Fight.InBattle && !WorldBossBattle.Active, 10000);
+    }
+}
+
 // Job 71: activity chests (op 80): only 1, 5 or 10 at a time (the client refuses other counts), never more than are
 // held (2108); five chests open into five rewards sent by mail, and a repeated request id answers the same receipt.
 public class WorldBossChestTests : IClassFixture<WorldBossServer>

@@ -58,7 +58,7 @@ namespace ProgramServer
         static readonly (string map, string town, int x, int y)[] WbTowns =
         {
             ("拉多", "拉多", 0, -2), ("麦基", "麦基", -5, 3), ("波布", "波布", -4, 0), ("奥多C", "奥多", -1, 1),
-            ("罗克", "罗克", 8, -3), ("弗里", "弗里", -2, -10), ("伊尔镇", "伊尔", 5, -18)
+            ("罗克", "罗克", 8, -3), ("弗里", "弗里", -2, -10), ("伊尔镇", "伊尔", 5, -14)
         };
 
         static readonly (int id, int type, string name, double value)[] WbPunishPool =

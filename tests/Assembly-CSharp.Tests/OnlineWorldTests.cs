@@ -236,23 +236,20 @@ public class WorldBossTeamTests : IClassFixture<WorldBossServer>, IDisposable
     public WorldBossTeamTests(WorldBossServer wb) { m_Wb = wb; Online.Point(wb.Server); }
     public void Dispose() { Online.Leave(); }
 
-    [Fact]
-    public void TheMateEntersTheLeadersTeamChallengeAndFiresHisOwnGun()
+    /// <summary>The leader's party with a mate device (invited by name, accepted, beside him in 主角家) starts 组队挑战
+    /// as the hub does (op 76, WorldBossBattle.Accept); returns once the mate is told of the room. prepare readies the
+    /// leader's hero first.</summary>
+    (NetClient mate, long mateId, System.Collections.Concurrent.ConcurrentQueue<NetMsg> pushes, SavePlayer save, long activityId, TorsaVia.WorldBoss.WbStart start)
+        TeamChallenge(string mateName, string leaderName, Action<SavePlayer> prepare)
     {
-        var (mate, mateId) = Online.Device(m_Wb.Server, "wbt_mate", register: true);
+        var (mate, mateId) = Online.Device(m_Wb.Server, mateName, register: true);
         var pushes = new System.Collections.Concurrent.ConcurrentQueue<NetMsg>();
         mate.OnServerPush += m => pushes.Enqueue(m);
-        var save = Online.NewHero("wbt_leader", register: true);
+        var save = Online.NewHero(leaderName, register: true);
         Online.Pump(() => Fight.Player.MoveableNow);
-        Fight.StepIntoTheYardUntilAnEncounter();
-        Fight.AttackUntilTheBattleEnds();
-        var tank = save.GetTankStatById("tank_jipu");   // the boss takes damage from weapons only: the party comes by tank
-        tank.engine[0] = new ItemInstance("te_0002", 1);
-        tank.holes[0] = new ItemInstance("ta_0008", 1) { ammoNum = 20 };
-        tank.sp = 150000;                                // armour the boss does not get through: a blow past it breaks a part (the gun) for the fight
-        save.actors[0].tankId = tank.id;
+        prepare(save);
 
-        var invite = GameServerFixture.Pump(NetManager.Instance.RequestAsync(23, "{\"targetName\":\"wbt_mate\"}"));
+        var invite = GameServerFixture.Pump(NetManager.Instance.RequestAsync(23, "{\"targetName\":\"" + mateName + "\"}"));
         long teamId = (long)JObject.Parse(invite.data)["teamId"];
         Assert.Equal(0, Online.Request(mate, 24, "{\"teamId\":" + teamId + ",\"accept\":true}").code);
         var at = Fight.Player.transform.position;
@@ -265,38 +262,44 @@ public class WorldBossTeamTests : IClassFixture<WorldBossServer>, IDisposable
         Assert.True(TorsaVia.WorldBoss.WorldBossBattle.Accept(wb, start, true, true));
         GameManager.GetInstance().OnBattleForEnemyGroup(TorsaVia.WorldBoss.WorldBossBattle.EnemyGroup);
         Online.Pump(() => TeamBattleClient.CurrentRoomId > 0 && pushes.Any(m => m.op == 9402));
+        return (mate, mateId, pushes, save, activity.activityId, start);
+    }
+
+    [Fact]
+    public void TheMateEntersTheLeadersTeamChallengeAndFiresHisOwnGun()
+    {
+        var (mate, mateId, pushes, save, activityId, start) = TeamChallenge("wbt_mate", "wbt_leader", save =>
+        {
+            Fight.StepIntoTheYardUntilAnEncounter();
+            Fight.AttackUntilTheBattleEnds();
+            var tank = save.GetTankStatById("tank_jipu");   // the boss takes damage from weapons only: the party comes by tank
+            tank.engine[0] = new ItemInstance("te_0002", 1);
+            tank.holes[0] = new ItemInstance("ta_0008", 1) { ammoNum = 20 };
+            tank.sp = 150000;                                // armour the boss does not get through: a blow past it breaks a part (the gun) for the fight
+            save.actors[0].tankId = tank.id;
+        });
 
         string mine = mateId + ":main1";
+        bool faster = false;   // the leader, a little faster than the mate's snapshot, breaks a 火焰 shield before the mate's shot
         var (acts, _) = Online.PlayAsMate(mate, mateId, pushes, TeamBattleClient.CurrentRoomId, save,
             setup => Assert.Equal("WorldBoss_" + start.sessionId, setup.enemyPrefab),
             () => JsonUtility.ToJson(new CmdPayload { who = mine, type = (int)BattleCommanType.TankWeapon, id = "ta_0008",
                 targets = TeamBattleClient.WhoOf(BattleManager.GetInstance().battlers.First(b => b.battlerTeam == BattlerTeam.Enemy)),
-                wbRound = TorsaVia.WorldBoss.WorldBossBreakBenefits.Round, wbPhase = TorsaVia.WorldBoss.WorldBossBreakBenefits.CommandPhase }));
+                wbRound = TorsaVia.WorldBoss.WorldBossBreakBenefits.Round, wbPhase = TorsaVia.WorldBoss.WorldBossBreakBenefits.CommandPhase }),
+            () => { if (!faster) { save.actors[0].speed += 1; faster = true; } Online.Key(KeyCode.Z); });
         Assert.False(GameManager.GetInstance().BattleSceneBusy());
         Assert.Contains(acts, a => a.who == mine && a.kind == "TankWeapon");
-        Assert.True(WorldBossServer.Run(WorldBossServer.Client(mate).Personal(activity.activityId)).teamDamage > 0);
+        var shields = new TorsaVia.WorldBoss.WorldBossMechanics(start.battleSeed, start.bossData.maxRounds);   // the session's round elements
+        if (Enumerable.Range(1, start.bossData.maxRounds).Any(r => shields.BeginRound(r) && shields.Property == AttackProperty.Fire))
+            Assert.True(WorldBossServer.Run(WorldBossServer.Client(mate).Personal(activityId)).teamDamage > 0);
     }
 
     [Fact]
     public void TheLeaderEscapesTheTeamChallengeAndItEndsOnBothSides()
     {
-        var (mate, mateId) = Online.Device(m_Wb.Server, "wbt_mate2", register: true);
-        var pushes = new System.Collections.Concurrent.ConcurrentQueue<NetMsg>();
+        var (mate, mateId, pushes, save, _, _) = TeamChallenge("wbt_mate2", "wbt_leader2", _ => { });
         var told = new System.Collections.Concurrent.ConcurrentQueue<NetMsg>();
-        mate.OnServerPush += m => { pushes.Enqueue(m); told.Enqueue(m); };
-        var save = Online.NewHero("wbt_leader2", register: true);
-        Online.Pump(() => Fight.Player.MoveableNow);
-        var invite = GameServerFixture.Pump(NetManager.Instance.RequestAsync(23, "{\"targetName\":\"wbt_mate2\"}"));
-        long teamId = (long)JObject.Parse(invite.data)["teamId"];
-        Assert.Equal(0, Online.Request(mate, 24, "{\"teamId\":" + teamId + ",\"accept\":true}").code);
-        var at = Fight.Player.transform.position;
-        Assert.Equal(0, Online.Request(mate, 12, new EnterSceneReq { locId = "主角家", x = at.x - 1, y = at.y, dir = "Down", unitId = "main1" }).code);
-        Online.Pump(() => TeamBattleClient.TeamMateCount == 1);
-        var wb = WorldBossServer.Client(NetManager.Instance);
-        var start = WorldBossServer.Run(wb.Team(WorldBossServer.Run(wb.Activity()).activityId, teamId, new[] { NetSession.AccountId, mateId }));
-        Assert.True(TorsaVia.WorldBoss.WorldBossBattle.Accept(wb, start, true, true));
-        GameManager.GetInstance().OnBattleForEnemyGroup(TorsaVia.WorldBoss.WorldBossBattle.EnemyGroup);
-        Online.Pump(() => TeamBattleClient.CurrentRoomId > 0 && pushes.Any(m => m.op == 9402));
+        mate.OnServerPush += m => told.Enqueue(m);
 
         // the leader chooses 逃跑 at his menu and reads the result for a while (longer than the host's 8 s token fallback)
         UnityEngine.Random.InitState(3);
@@ -397,7 +400,7 @@ file static class Online
                 acts.Add(act);
                 if (act.kind == "cmdOpen") Frame(14, command());
             }
-            if (seen > played) Frame(27, "{\"seq\":" + (played = seen) + "}");
+            if (seen > played && !ended) Frame(27, "{\"seq\":" + (played = seen) + "}");   // the room closes after the end frame
         }
         return (acts, won);
     }

@@ -334,6 +334,7 @@ ItemType.TankMain, ItemType.TankSecond, ItemType.TankSpecial, ItemType.TankCompu
             RenderResult("没有选中任何东西");
             yield return new WaitForSeconds(1f);
             RenderBottom(0);
+            cursorIndex = curPageMaxCount > 0 ? 0 : -1;
             MenuPanel.GetInstance().activeUI = gameObject;
             RefreshCursor();
         }

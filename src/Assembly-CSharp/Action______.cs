@@ -27,7 +27,7 @@ public class Action_大象晃鼻子 : MonoBehaviour, I_Action
                     target.Offset(new Vector3(0.1f,0,0));
                 }
                 BattleManager.GetInstance().WaitCommon(0.3f,()=>{
-                     HandleDamage(damageInputs,()=>{
+                     HandleDamage(new List<(Battler, DamageInput)>(damageInputs),()=>{
                     foreach ((var target,_) in damageInputs)
                     {
                         target.Offset(new Vector3(0, 0, 0));

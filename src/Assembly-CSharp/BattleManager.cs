@@ -150,6 +150,7 @@ public partial class BattleManager : MonoBehaviour
         WaitMatePlaybackTip(true, "等待队友战斗演出");
         while (true)
         {
+            if (_battleEndStarted) yield break;
             if (TeamBattleClient.MatePlaybackCaughtUp)
             {
                 UnityEngine.Debug.Log("[TeamBattle] 队友已完整播完（完播水位 seq=" + TeamBattleClient.MaxRxSeq + " ≥ 主机已发 seq=" + TeamBattleClient.LastSentSeq + "）⇒ 开下一轮");

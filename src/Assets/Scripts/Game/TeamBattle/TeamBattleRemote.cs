@@ -1456,7 +1456,7 @@ public static class TeamBattleRemote
             if (parts.Length > 1)
             {
                 var xy = parts[1].Split(',');
-                if (xy.Length == 2 && float.TryParse(xy[0], out var px) && float.TryParse(xy[1], out var py))
+                if (xy.Length == 2 && float.TryParse(xy[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var px) && float.TryParse(xy[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var py))
                 {
                     x = px;
                     y = py;

@@ -138,15 +138,10 @@ public class NpcTradeClient : MonoBehaviour
             }
             if (s.StartsWith("{"))
             {
-                int di = s.IndexOf("\"data\"");
-                if (di < 0) return s;
-                int colon = s.IndexOf(':', di);
-                if (colon < 0) return s;
-                int q1 = s.IndexOf('"', colon + 1);
-                if (q1 < 0) return s;
-                int q2 = s.IndexOf('"', q1 + 1);
-                if (q2 < 0) return s;
-                s = s.Substring(q1 + 1, q2 - q1 - 1);
+                Newtonsoft.Json.Linq.JToken data = null;
+                try { data = Newtonsoft.Json.Linq.JObject.Parse(s)["data"]; } catch (Exception) { }
+                if (data == null || data.Type != Newtonsoft.Json.Linq.JTokenType.String) return s;
+                s = (string)data;
                 continue;
             }
             return s;

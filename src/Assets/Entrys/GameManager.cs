@@ -304,9 +304,9 @@ public class GameManager : MonoBehaviour {
         // 有车 → 车场景背景；
         // 已经在播这首就放着不动 —— 旧版一切图就 Stop()+重头 Play()，玩家一路上听到反复从开头重播。
         AudioClip current = restart ? null : GetComponent<AudioSource>().clip;
-        bool playedTankBgm = false;
-        if (gametemp.bgmIfOnTank != null
-            && SaveManager.GetSavePlayer().GetOnTankHumanNum() > 0
+        bool playedTankBgm = gametemp.bgmIfOnTank != null
+            && SaveManager.GetSavePlayer().GetOnTankHumanNum() > 0;
+        if (playedTankBgm
             && gametemp.bgmIfOnTank != current) {
             GetComponent<AudioSource>().clip = gametemp.bgmIfOnTank;
             GetComponent<AudioSource>().Play();

@@ -140,8 +140,10 @@ public class EnemyListPanel : MonoBehaviour
             if(openType == EnemyLsitOpenType.Youdi)
             {
                 AudioSEManager.GetInstance().OnCursorOK();
+                bool canLure = TeamRules.CanUseLure;
                 OnPressEnter();
-                MenuPanel.GetInstance().activeUI = null;
+                if (!canLure || !this.gameObject.activeSelf)
+                    MenuPanel.GetInstance().activeUI = null;
                 RefreshCursor();
             }
         }

@@ -205,20 +205,20 @@ namespace TorsaVia.WorldBoss
             command.targets = targets;
             bool done = false;
             if (!TryFire(command, () => done = true)) yield break;
-            while (!done && command.user != null) yield return null;
+            while (!done && command.user != null && command.user.gameObject.activeInHierarchy) yield return null;
             foreach (var target in targets)
             {
                 if (target == null || target.GetHp() <= 0) continue;
                 done = false;
                 TryTravel(command, target, () => done = true);
-                while (!done && target != null && command.user != null) yield return null;
+                while (!done && target != null && command.user != null && command.user.gameObject.activeInHierarchy) yield return null;
                 if (target == null) continue;
                 // A hit callback must occur exactly at the visible arrival, not
                 // after the attribute mark has finished animating.
                 impact?.Invoke(target);
                 done = false;
                 TryImpact(command, target, () => done = true);
-                while (!done && target != null && command.user != null) yield return null;
+                while (!done && target != null && command.user != null && command.user.gameObject.activeInHierarchy) yield return null;
             }
         }
 

@@ -27,7 +27,7 @@ public class Action_JiakechongBigLight : MonoBehaviour, I_Action
                         {
                             foreach (Battler battler in BattleManager.GetInstance().battlers)
                             {
-                                if (battler.battlerTeam == BattlerTeam.Enemy)
+                                if (battler.battlerTeam != BattlerTeam.Enemy)
                                 {
                                     battler.AddBuffWithIntensity(BuffID.hitDown, 2, 2);
                                 }

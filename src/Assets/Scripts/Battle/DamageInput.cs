@@ -182,7 +182,6 @@ public class DamageInput
 			BuffUtil.dadengtoukui(atker, defer, bc);
 			CalcDamage();
 			damage = WorldBossBreakBenefits.Amplify(damage, bc, defer);
-			damage = WorldBossFailureEffects.Damage(damage, atker, type);
 		}
 	}
 

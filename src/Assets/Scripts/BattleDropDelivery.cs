@@ -60,7 +60,7 @@ internal sealed class BattleDropDelivery
             if (!MarkGranted(d)) continue;
             ItemInstance item = BuildItem(d);
             if (item == null) continue;
-            BattleParam.getItems["SERVER:" + d.instanceId] = new BattleParamGetItem(item.num, item.affixStar > 0, 0, item.affixStar)
+            BattleParam.getItems[string.IsNullOrEmpty(d.instanceId) ? "SERVER#" + BattleParam.getItems.Count : "SERVER:" + d.instanceId] = new BattleParamGetItem(item.num, item.affixStar > 0, 0, item.affixStar)
             {
                 // 保留原实例词条与 instanceId
                 instanceId = item.instanceId,

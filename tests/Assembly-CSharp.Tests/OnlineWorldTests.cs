@@ -210,6 +210,39 @@ public class TeamBattleTests : IClassFixture<GameServerFixture>, IDisposable
     }
 
     [Fact]
+    public void AsTheMateTheHeroKeepsTheLootOfAFoeFelledJustBeforeTheEnd()
+    {
+        var (host, hostId) = Online.Device(m_Server, "hunter_t7", register: true);
+        var pushes = new System.Collections.Concurrent.ConcurrentQueue<NetMsg>();
+        host.OnServerPush += m => pushes.Enqueue(m);
+        var save = Online.NewHero("hunter_t8", register: true);
+        Online.Pump(() => Fight.Player.MoveableNow);
+        var at = Fight.Player.transform.position;
+        Assert.Equal(0, Online.Request(host, 12, new EnterSceneReq { locId = "主角家", x = at.x + 1, y = at.y, dir = "Down", unitId = "main1" }).code);
+        var invite = Online.Request(host, 23, "{\"targetName\":\"hunter_t8\"}");
+        long teamId = (long)JObject.Parse(invite.data)["teamId"];
+        Assert.Equal(0, GameServerFixture.Pump(NetManager.Instance.RequestAsync(24, "{\"teamId\":" + teamId + ",\"accept\":true}")).code);
+
+        // the other player meets a killer bug (Enemy_0034, which always leaves a 滑溜溜细胞); the hero joins as his mate
+        long room = (long)JObject.Parse(Online.Request(host, 29, new JObject { ["enemyPrefab"] = "EG_00001", ["enemies"] = "Enemy_0034@0@20", ["locId"] = "主角家", ["teamId"] = teamId }).data)["roomId"];
+        var hostSave = CloudSaveManager.DeserializeSave(CloudSaveManager.SerializeTeamSnapshot(save));
+        void Frame(int type, string data) => Assert.Equal(0, Online.Request(host, 32, new JObject { ["roomId"] = room, ["type"] = type, ["seq"] = 0, ["data"] = data }).code);
+        Online.Pump(() => pushes.Any(m => m.op == 9403 && (int)JObject.Parse(m.data)["type"] == 22));
+        Frame(1, JsonUtility.ToJson(new SetupPayload { accountId = hostId, enemyPrefab = "EG_00001", enemies = "Enemy_0034@0@20",
+            team = CloudSaveManager.SerializeTeamSnapshot(hostSave) }));
+        Online.Pump(() => BattleManager.GetInstance() != null && BattleMsgPanel.GetInstance() != null
+            && BattleManager.GetInstance().battlers.Any(b => b.battlerTeam == BattlerTeam.Enemy));
+        var foe = BattleManager.GetInstance().battlers.Single(b => b.battlerTeam == BattlerTeam.Enemy);
+
+        // the host's last blow fells the bug and the end frame follows at once, before the death has been played here
+        Frame(7, JsonUtility.ToJson(new DeadPayload { who = TeamBattleClient.WhoOf(foe) }));
+        Frame(12, JsonUtility.ToJson(new EndPayload { isWin = 1, exp = 6, gold = 12 }));
+        for (int i = 0; i < 20 && GameManager.GetInstance().BattleSceneBusy(); i++) Online.Key(KeyCode.Z);
+        Assert.False(GameManager.GetInstance().BattleSceneBusy());
+        Assert.Contains(save.items, i => i != null && i.id == "hualiuliuxibao");
+    }
+
+    [Fact]
     public void AnEncounterInvitesTheMateNearbyAndTheHostFinishesAloneWhenHeLeaves()
     {
         var (save, mate, _, _, room) = Encounter("hunter_t1", "hunter_t2");

@@ -1145,7 +1145,7 @@ public static class TeamBattleRemote
                 {
                     var soloOnline = SaveManager.OnlineMode && BattleParam.enemyGroupPrefab != null
                         && BattleParam.enemyGroupPrefab.name.StartsWith("EG_SOLU_", System.StringComparison.Ordinal);
-                    if (!soloOnline) _dropMsgs = GrantLocalDrops();
+                    if (!soloOnline) _dropMsgs = new List<string>();
                 }
             }
             catch { }
@@ -2227,6 +2227,7 @@ public static class TeamBattleRemote
             _dropMsgs = GrantLocalDrops();
             if (serverMsgs != null && serverMsgs.Count > 0) _dropMsgs.AddRange(serverMsgs);
         }
+        else if (win && p != null) _dropMsgs.AddRange(GrantLocalDrops());
         if (win && p != null)
         {
             var msgEnd = BattleMsgPanel.GetInstance();

@@ -78,4 +78,36 @@ public class NpcSellTests : IClassFixture<GameServerFixture>, IDisposable
         Town.Settle(() => save.tanks[0].GetAmmoHaveNum() == 3);
         Assert.Contains("卖出 2 件！\n金币 96 已发到邮箱", Town.Shown("Canvas/TankAmmoSellPanel/Bottom"));
     }
+
+    [Fact]
+    public void AfterConfirmingNothingTheCursorComesBackAndAPressStillMarksTheItem()
+    {
+        var save = Game.NewGame();
+        save.items.Add(new ItemInstance("ea_0005", 1));
+        Town.TalkTo("HumanShop");
+        Town.Choose("卖什么！");
+        Town.Choose("装备");
+        Game.Key(KeyCode.V);
+        Assert.Contains("没有选中任何东西", Town.Shown("Canvas/HumanItemSellPanel/Bottom"));
+        Game.Until(() => !Town.Shown("Canvas/HumanItemSellPanel/Bottom").Contains("没有选中任何东西"), 5);
+        Game.Key(KeyCode.Z);
+        Game.Key(KeyCode.V);
+        Game.Until(() => Town.Shown("Canvas/HumanItemSellPanel/Bottom").Contains("未连接服务器"), 5);
+    }
+
+    [Fact]
+    public void AnEmptyShellListIgnoresTheDetailButtonAndStillClosesWithB()
+    {
+        var save = Game.NewGame();
+        save.actors[0].tankId = save.tanks[0].id;
+        save.tanks[0].ammos.Clear();
+        Town.TalkTo("AmmoShop");
+        Town.Choose("卖什么！");
+        Town.Choose("tank_wenshi");
+        Assert.True(TankAmmoSellPanel.GetInstance().gameObject.activeInHierarchy);
+        Game.Key(KeyCode.DownArrow, 1);
+        Game.Key(KeyCode.C);
+        Game.Key(KeyCode.X);
+        Assert.False(TankAmmoSellPanel.GetInstance().gameObject.activeInHierarchy);
+    }
 }

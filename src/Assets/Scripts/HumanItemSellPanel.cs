@@ -421,6 +421,7 @@ public class HumanItemSellPanel : MonoBehaviour
             RenderResult("没有选中任何东西");
             yield return new WaitForSeconds(1f);
             RenderBottom(0);
+            cursorIndex = curPageMaxCount > 0 ? 0 : -1;
             MenuPanel.GetInstance().activeUI = gameObject;
             RefreshCursor();
             yield break;

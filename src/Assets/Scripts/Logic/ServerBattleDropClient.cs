@@ -20,6 +20,8 @@ public static class ServerBattleDropClient {
     static bool _pendingEscaped;
     static int _requestGeneration;
     static long chapterSceneRoom;
+    static string _openEnemyGroup;
+    static string _openEnemyIds;
     static string _lastServerDropText = "";
 
     public static string GoldSourceId {
@@ -177,6 +179,8 @@ public static class ServerBattleDropClient {
         if (string.IsNullOrEmpty(_battleNonce))
             _battleNonce = System.Guid.NewGuid().ToString("N");
         _openAttempts = 0;
+        _openEnemyGroup = enemyGroup;
+        _openEnemyIds = enemyIds;
         SendOpen(enemyGroup, enemyIds);
     }
 
@@ -268,9 +272,13 @@ public static class ServerBattleDropClient {
         Delivery.Reset();
         _pendingWin = false;
         _pendingEscaped = false;
+        _openEnemyGroup = null;
+        _openEnemyIds = null;
     }
 
     static void SendOpen(string enemyGroupOverride = null, string enemyIdsOverride = null) {
+        if (enemyGroupOverride == null) enemyGroupOverride = _openEnemyGroup;
+        if (enemyIdsOverride == null) enemyIdsOverride = _openEnemyIds;
         var netManager = TorsaVia.NetManager.Instance;
         if (netManager == null || !netManager.Connected) {
             _waiting = false;

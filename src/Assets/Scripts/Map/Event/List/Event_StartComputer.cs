@@ -330,7 +330,10 @@ public class Event_StartComputer : MonoBehaviour, I_Event
             {
                 var tag = "income-bounty-" + sp.gameZhoumu + ":" + wantedRecord.wantedId;
                 if (!VerifiedIncomeClient.Queue("bounty", config.gold, new[] { tag }))
+                {
+                    wantedRecord.receiveGold = false;
                     Debug.LogWarning("[赏金收益] 赏金尚未同步，请保留存档后重试");
+                }
                 SaveManager.Save();
                 TorsaVia.CloudSaveManager.PushCheckpointNow();
             }

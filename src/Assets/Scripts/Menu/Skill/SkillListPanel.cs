@@ -327,7 +327,7 @@ public class SkillListPanel: MonoBehaviour{
             return;
         }
 
-        (List<RepairListItem> repairList,int cur,int total) = SaveManager.GetSavePlayer().GetRepairListPage(this.pageIndex, 8);
+        (List<RepairListItem> repairList,int cur,int total) = SaveManager.GetSavePlayer().GetRepairListPage(0, 8);
 
         if(repairList.Count == 0){
             this.skillAsidePanel.Open("没有修理的必要", ()=>{}, ()=>{
@@ -370,7 +370,7 @@ public class SkillListPanel: MonoBehaviour{
         string skillUser = ActorNameLookup.Of(this.actorStat.id);
 
         if(has){
-            (List<EnemyListItem> enemyList, int cur, int total) = areaConfig.GetEnemyListPage(pageIndex, 8);
+            (List<EnemyListItem> enemyList, int cur, int total) = areaConfig.GetEnemyListPage(0, 8);
 
             this.skillAsidePanel.Open($"{skillUser}嗅到了怪物的味道，\n有 {total} 种怪物的味道。", () => { }, () =>
             {
@@ -404,7 +404,7 @@ public class SkillListPanel: MonoBehaviour{
         string skillUser = ActorNameLookup.Of(this.actorStat.id);
 
         if(has){
-            (List<EnemyListItem> enemyList, int cur, int total) = areaConfig.GetEnemyListPage(pageIndex, 8);
+            (List<EnemyListItem> enemyList, int cur, int total) = areaConfig.GetEnemyListPage(0, 8);
 
             this.skillAsidePanel.Open($"{skillUser}嗅到了怪物的味道，\n有 {total} 种怪物的味道。", () => { }, () =>
             {

@@ -268,8 +268,13 @@ public class SaveManager {
         string datafile = GetSaveFile(saveIndex);
         try {
             var formatter = new BinaryFormatter();
-            using(var file = File.Create(datafile))
+            string temporary = datafile + ".tmp";
+            using(var file = File.Create(temporary))
                 formatter.Serialize(file, instance.savePlayer);
+            if(File.Exists(datafile))
+                File.Replace(temporary, datafile, null);
+            else
+                File.Move(temporary, datafile);
             localCommittedWrites[datafile] = sequence;
             LocalPhysicalWrites++;
         } finally {

@@ -266,7 +266,7 @@ public class TankAmmoSellPanel : MonoBehaviour
             cursorIndex++;
             if (cursorIndex >= this.curPageMaxCount)
             {
-                cursorIndex = 0;
+                cursorIndex = this.curPageMaxCount > 0 ? 0 : -1;
             }
             RefreshCursor();
         }
@@ -331,6 +331,7 @@ public class TankAmmoSellPanel : MonoBehaviour
             RenderResult("没有选中任何东西");
             yield return new WaitForSeconds(1);
             RenderBottom(0);
+            cursorIndex = curPageMaxCount > 0 ? 0 : -1;
             MenuPanel.GetInstance().activeUI = this.gameObject;
             RefreshCursor();
             yield break;

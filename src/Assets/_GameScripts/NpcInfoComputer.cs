@@ -19,7 +19,12 @@ public class NpcInfoComputer : MonoBehaviour, I_Event
             talkCommon.talkList = talkList;
 
             TalkManager.GetInstance().StartTalk(go, () => {
+                onFinish?.Invoke();
             });
+        }
+        else
+        {
+            onFinish?.Invoke();
         }
     }
 }

@@ -247,7 +247,7 @@ public class TankStat
             list.Add(itemByTypes[i]);
         }
 
-        int totalPage = (int)Math.Ceiling(itemByTypes.Count / 7f);
+        int totalPage = (int)Math.Ceiling(itemByTypes.Count / (float)pageCount);
         return (list, totalPage);
     }
 
@@ -267,7 +267,7 @@ public class TankStat
             list.Add(itemByTypes[i]);
         }
 
-        int totalPage = (int)Math.Ceiling(itemByTypes.Count / 7f);
+        int totalPage = (int)Math.Ceiling(itemByTypes.Count / (float)pageCount);
         return (list, totalPage);
     }
 

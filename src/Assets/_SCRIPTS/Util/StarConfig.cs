@@ -22,13 +22,13 @@ public static class StarConfig
         {
             return value;
         }
-        string[] colors = ConstantSet.TEXT_COLOR_QUALITY;
+        string[] colors = _colors;
         if (star >= colors.Length - 1)
         {
             System.Text.StringBuilder rb = new System.Text.StringBuilder("<b>");
             for (int i = 0; i < value.Length; i++)
             {
-                rb.Append("<color=").Append(DefaultRainbow[i % DefaultRainbow.Length])
+                rb.Append("<color=").Append(_rainbow[i % _rainbow.Length])
                   .Append('>').Append(value[i]).Append("</color>");
             }
             return rb.Append("</b>").ToString();

@@ -45,6 +45,7 @@ namespace TorsaVia
         {
             if (Instance == null || _ran || _running) return;
             _running = true;
+            UnityEngine.SceneManagement.SceneManager.sceneLoaded -= Instance.OnSceneLoaded;
             UnityEngine.SceneManagement.SceneManager.sceneLoaded += Instance.OnSceneLoaded;
             Instance.StartCoroutine(Run());
         }

@@ -57,7 +57,8 @@ public sealed class BattleCombatText : MonoBehaviour
     public static BattleCombatText Watch(Battler actor)
     {
         if (actor == null) return null;
-        var text = actor.GetComponent<BattleCombatText>() ?? actor.gameObject.AddComponent<BattleCombatText>();
+        var text = actor.GetComponent<BattleCombatText>();
+        if (text == null) text = actor.gameObject.AddComponent<BattleCombatText>();
         text.actor = actor;
         return text;
     }

@@ -86,4 +86,15 @@ public class HumanBagTests
         Press(KeyCode.Z);
         Assert.Empty(Rows());
     }
+
+    [Fact]
+    public void AnEmptyTabIgnoresTheDetailButtonAndStillClosesWithB()
+    {
+        var save = Game.NewGame();
+        save.items.RemoveAll(i => i.itemType == ItemType.HumanRecover);
+        OpenTab(KeyCode.DownArrow);
+        Assert.Empty(Rows());
+        Press(KeyCode.DownArrow, KeyCode.C, KeyCode.X);
+        Assert.False(Active("Canvas/HumanItemListPanel"));
+    }
 }

@@ -180,7 +180,7 @@ public class HumanItemListPanel : MonoBehaviour
 		if (InputManager.GetInstance().myJoystickController.xBtn.IsClick())
 		{
 			//如果光标在道具列表中
-			if (cursorIndex >= 0)
+			if (cursorIndex >= 0 && cursorIndex < lsit.Count)
 			{
 				AudioSEManager.GetInstance().OnCursorOK();
 				//菜单不可操作，等待下面的窗口使用完成，再关闭

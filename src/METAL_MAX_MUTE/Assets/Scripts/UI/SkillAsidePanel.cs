@@ -78,8 +78,10 @@ public class SkillAsidePanel : MonoBehaviour
             yield return new WaitForFixedUpdate();
         }
         text.text = content;
-        isAniming = false;
-        onFinishAnim();
+        if (isAniming) {
+            isAniming = false;
+            onFinishAnim();
+        }
         textAniming = null;
         contetnAniming = null;
         EnableTip(true);

@@ -145,6 +145,7 @@ namespace HunterMirrorBattle
             if (_host != null) Object.Destroy(_host);
             _host = null;
             _manager = null;
+            _handlersReady = false;
             ResetSession();
         }
 

@@ -224,8 +224,16 @@ public sealed class VerifiedIncomeClient : MonoBehaviour
             {
                 var save = VerifiedIncomeClient.CurrentSave();
                 // Always reconcile an on-disk archive after restart, including when it already contains residual progress.
-                if (save == null || save.gameZhoumu != state.cycleTo)
+                if (save == null)
                     return;
+                if (save.gameZhoumu != state.cycleTo)
+                {
+                    // The cloud kept other progress, so the prepared zhoumu was never installed; retire it so income and a new cycle can proceed.
+                    state.cycleArchive = null;
+                    state.cycleFrom = -1;
+                    VerifiedIncomeClient.Persist(state);
+                    return;
+                }
                 if (!await TorsaVia.CloudSaveManager.PushVerifiedIncomeCheckpointAsync() || save != VerifiedIncomeClient.CurrentSave())
                     return;
                 state.cycleArchive = null;

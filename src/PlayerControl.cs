@@ -19,6 +19,8 @@ public class PlayerControl : MonoBehaviour
 
     private bool moveing = false;
 
+    private bool hasTarget = false;
+
     internal PlayerControlFace playerControlFace;
 
     public static PlayerControl GetInstance()
@@ -62,7 +64,7 @@ public class PlayerControl : MonoBehaviour
 
     private void FixedUpdate()
     {
-        if (movingVector != Vector3.zero && moveing)
+        if (hasTarget && moveing)
         {
             Vector3 newPos = Vector3.MoveTowards(transform.position, movingVector, moveSpeed * 10 * CONST_WALK_DELTATIME);
             this.GetComponent<Rigidbody2D>().MovePosition(newPos);
@@ -72,7 +74,7 @@ public class PlayerControl : MonoBehaviour
                 return;
             }
             float animSpeed = 4f;
-            Vector3 normalized = movingVector.normalized;
+            Vector3 normalized = (movingVector - transform.position).normalized;
             if (normalized == Vector3.up)
             {
                 spriteRender.sprite = walkSpriteConfig.spriteArrUp[(int)(Time.time * animSpeed * walkSpriteConfig.spriteArrUp.Length) % walkSpriteConfig.spriteArrUp.Length];
@@ -123,6 +125,7 @@ public class PlayerControl : MonoBehaviour
     public void PressDirection(string direction)
     {
         moveing = true;
+        hasTarget = true;
         onPressDirection = direction;
         directionRecord = onPressDirection;
         playerControlFace.SetDirection(onPressDirection);
@@ -184,6 +187,7 @@ public class PlayerControl : MonoBehaviour
     internal void StopMove()
     {
         movingVector = Vector3.zero;
+        hasTarget = false;
         moveing = true;
     }
 

@@ -10,6 +10,7 @@ public class Action_Penhuo : BaseAtkAction,I_Action {
     public void Excute(BattleCommand bc,UnityAction onActionFinish){
         if(bc.user.tankStat==null){
             onActionFinish();
+            return;
         }
         ActionUtil.FixOriginTimesByAmmoNum(bc);
         OnExcute(bc,onActionFinish,()=>{

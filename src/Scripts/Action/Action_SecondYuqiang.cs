@@ -8,6 +8,7 @@ public class Action_SecondYuqiang : BaseAtkAction,I_Action {
     public void Excute(BattleCommand bc,UnityAction onActionFinish){
         if(bc.user.tankStat==null){
             onActionFinish();
+            return;
         }
         ActionUtil.FixOriginTimesByAmmoNum(bc);
         OnExcute(bc,onActionFinish,()=>{

@@ -45,7 +45,7 @@ public static class BattleResult {
             Exp = BattleParam.exp;
             Gold = BattleParam.gold;
         }
-        DropsText = BuildDropsText();
+        if (!_fromServer || string.IsNullOrEmpty(DropsText)) DropsText = BuildDropsText();
         UnityEngine.Debug.Log($"[BattleResult] 本场结束 tag={Tag} 胜={isWin} 存活={isAlive} exp={Exp} gold={Gold} 掉落={(string.IsNullOrEmpty(DropsText) ? "无" : DropsText)}");
     }
 

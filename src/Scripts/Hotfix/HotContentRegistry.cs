@@ -771,7 +771,7 @@ public static class HotContentRegistry
             {
                 if (e.getItemList == null) e.getItemList = new List<EnemyGetItem>();
                 foreach (HotDropDto d in dto.getItems)
-                    if (d != null && !string.IsNullOrEmpty(d.id)) e.getItemList.Add(new EnemyGetItem { id = d.id, rate = d.rate.HasValue ? d.rate.Value : 0.5f });
+                    if (d != null && !string.IsNullOrEmpty(d.id)) { e.getItemList.RemoveAll(x => x.id == d.id); e.getItemList.Add(new EnemyGetItem { id = d.id, rate = d.rate.HasValue ? d.rate.Value : 0.5f }); }
             }
             if (dto.actionObjects != null && dto.actionObjects.Count > 0)
             {
@@ -780,7 +780,7 @@ public static class HotContentRegistry
                 {
                     if (string.IsNullOrEmpty(an)) continue;
                     GameObject ao = HotRes.LoadPrefab("Prefab/Action", an, true);
-                    if (ao != null) e.enemyActionObj.Add(ao);
+                    if (ao != null) { if (!e.enemyActionObj.Contains(ao)) e.enemyActionObj.Add(ao); }
                     else Debug.LogWarning("[HotContent] 怪物 " + dto.id + " 配的动作对象找不到（这只怪会退回兜底普通攻击）：" + an);
                 }
             }
@@ -788,7 +788,7 @@ public static class HotContentRegistry
             {
                 if (e.startBuff == null) e.startBuff = new List<StringIntConfig>();
                 foreach (HotBuffDto b in dto.startBuff)
-                    if (b != null && !string.IsNullOrEmpty(b.id)) e.startBuff.Add(new StringIntConfig { id = b.id, num = b.num.HasValue ? b.num.Value : 1 });
+                    if (b != null && !string.IsNullOrEmpty(b.id)) { e.startBuff.RemoveAll(x => x.id == b.id); e.startBuff.Add(new StringIntConfig { id = b.id, num = b.num.HasValue ? b.num.Value : 1 }); }
             }
             Debug.Log("[HotContent] 注册怪物 " + dto.id + " lv=" + e.level + " hp=" + e.hpMax + " 动作对象=" + (e.enemyActionObj != null ? e.enemyActionObj.Count : 0));
             n++;

@@ -432,7 +432,7 @@ public partial class BattleManager : MonoBehaviour
         battler.InitForEnemy(true);
         GoldBattleFacts.NewLife(battler.GetInstanceID());
         battler.battlerName = battler.battlerName + StringUtil.GetSortName(enemyNameDic[battler.id] - 1);
-        var data = $"{battler.id}|{battler.transform.localPosition.x.ToString("F2") + "," + battler.transform.localPosition.y.ToString("F2")}|{battler.battlerName}|{battler.legendLevel}";
+        var data = $"{battler.id}|{battler.transform.localPosition.x.ToString("F2", System.Globalization.CultureInfo.InvariantCulture) + "," + battler.transform.localPosition.y.ToString("F2", System.Globalization.CultureInfo.InvariantCulture)}|{battler.battlerName}|{battler.legendLevel}";
         TeamBattleClient.BroadcastAct(battler, "summon", data);
         battlers.Add(battler);
 

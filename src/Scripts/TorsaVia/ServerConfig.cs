@@ -36,6 +36,7 @@ namespace TorsaVia
         private static ServerAddress _current;
         private static bool _active;
         private static Task _loading;
+        private static string _dataPath;
 
         public static bool Active
         {
@@ -54,6 +55,7 @@ namespace TorsaVia
             Task loading;
             lock (_lock)
             {
+                if (_dataPath == null) _dataPath = Application.persistentDataPath;
                 if (_loading == null) _loading = Task.Run(() => EnsureLoaded());
                 loading = _loading;
             }
@@ -125,7 +127,7 @@ namespace TorsaVia
             var values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             try
             {
-                string path = Path.Combine(Application.persistentDataPath, IniFileName);
+                string path = Path.Combine(_dataPath ?? Application.persistentDataPath, IniFileName);
                 if (!File.Exists(path)) return values;
                 foreach (string raw in File.ReadAllLines(path))
                 {

@@ -69,7 +69,7 @@ public static class HotStoryRegistry
                 string key = !string.IsNullOrEmpty(c.hasTask) ? c.hasTask : c.noTask;
                 bool got = TaskHelper.GetTaskStat(key) != TaskStat.NotGet;
                 if (!string.IsNullOrEmpty(c.hasTask) && !got) return false;
-                if (!string.IsNullOrEmpty(c.noTask) && got) return false;
+                if (!string.IsNullOrEmpty(c.noTask) && TaskHelper.GetTaskStat(c.noTask) != TaskStat.NotGet) return false;
             }
             if (!string.IsNullOrEmpty(c.taskChild))
             {

@@ -15,7 +15,8 @@ public class ObjFlashAnim : MonoBehaviour
         if (timer >= 0.5f)
         {
             timer = 0;
-            gameObject.SetActive(!gameObject.activeInHierarchy);
+            foreach (Renderer r in GetComponentsInChildren<Renderer>(true)) r.enabled = !r.enabled;
+            foreach (UnityEngine.UI.Graphic g in GetComponentsInChildren<UnityEngine.UI.Graphic>(true)) g.enabled = !g.enabled;
         }
     }
 

@@ -1461,8 +1461,11 @@ public class Battler : MonoBehaviour
                 if (!string.IsNullOrEmpty(bi.animId))
                 {
                     Transform tr = this.transform.Find(bi.animId);
-                    tr.gameObject.SetActive(false);
-                    Destroy(tr.gameObject);
+                    if (tr != null)
+                    {
+                        tr.gameObject.SetActive(false);
+                        Destroy(tr.gameObject);
+                    }
                 }
             }
             else
@@ -1804,7 +1807,7 @@ public class Battler : MonoBehaviour
 
     internal float GetMissRate(BattleCommand bc)
     {
-        float missRate = 0.05f + WorldBossActivityRewards.FinalTitleCriticalBonus(this);
+        float missRate = 0.05f;
         if (battlerTeam == BattlerTeam.Enemy && !UsesActorBattleRules)
         {
             missRate = enemyConfig.missRate;

@@ -12,6 +12,7 @@ public class Action_07Jiguanqiang : BaseAtkAction, I_Action
         if (ts == null)
         {
             onActionFinish.Invoke();
+            return;
         }
 
         ActionUtil.FixOriginTimesByAmmoNum(bc);

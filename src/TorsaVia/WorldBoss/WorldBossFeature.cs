@@ -16,7 +16,7 @@ namespace TorsaVia.WorldBoss
         private WorldBossClient api;
         private WorldBossEpilogueClient epilogue;
         private WorldBossSettlementView settlement;
-        private bool epilogueOpening, epiloguePresented;
+        private bool epilogueOpening, epiloguePresented, epilogueAutoOpen;
         private float epilogueRetryAt;
         private WbMarkers worldMarkers;
         private UnityEngine.Events.UnityAction worldNoticeReturn;
@@ -631,11 +631,14 @@ namespace TorsaVia.WorldBoss
                 || (game.isPause && !pausedByPanel))
                 return;
             epilogueRetryAt = Time.unscaledTime + 5;
+            epilogueAutoOpen = true;
             Open();
         }
 
         private async void Open()
         {
+            var automatic = epilogueAutoOpen;
+            epilogueAutoOpen = false;
             if (Ready && epilogue != null && WorldBossEpilogueClient.CanQuery(api.Now))
             {
                 if (epilogueOpening || settlement != null) return;
@@ -648,7 +651,7 @@ namespace TorsaVia.WorldBoss
                     EnsureUI();
                     if (settlement != null) return;
                     var game = GameManager.GetInstance();
-                    wasPaused = game != null && game.isPause;
+                    if (!pausedByPanel) wasPaused = game != null && game.isPause;
                     if (game != null) game.isPause = true;
                     pausedByPanel = true;
                     var owner = epilogue;
@@ -676,7 +679,7 @@ namespace TorsaVia.WorldBoss
                     }
                     return;
                 }
-                catch (Exception e) { error = e.GetBaseException().Message; }
+                catch (Exception e) { error = e.GetBaseException().Message; if (automatic) return; }
                 finally { if (current == generation) epilogueOpening = false; }
             }
             OpenPage(Ready ? CatalogTab : WorldBossActivityGuide.Tabs[0]);

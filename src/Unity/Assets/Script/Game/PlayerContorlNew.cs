@@ -539,7 +539,7 @@ public class PlayerContorlNew : MonoBehaviour
         GameObject gameObjInteractionTrigger = null;
         foreach (GameObject gameObj in stayTriggerObj)
         {
-            if (gameObj == null) return;
+            if (gameObj == null) continue;
             if (gameObj.layer == LayerMask.NameToLayer("TpSite"))
             {
                 gameObjTp = gameObj;
@@ -689,7 +689,7 @@ public class PlayerContorlNew : MonoBehaviour
         List<GameObject> result = new List<GameObject>();
         foreach(var obj in stayTriggerObj)
         {
-            if (obj.activeInHierarchy)
+            if (obj != null && obj.activeInHierarchy)
             {
                 result.Add(obj);
             }

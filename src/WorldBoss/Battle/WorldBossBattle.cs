@@ -290,7 +290,9 @@ public static class WorldBossBattle
         if(hits!=null)await hits.Drain();
         if(!ReferenceEquals(Ledger,ledger))return;
         var state=await Client.Reconnect(ledger.SessionId);
-        if(!ReferenceEquals(Ledger,ledger)||state.sessionId!=ledger.SessionId)return;
+        if(!ReferenceEquals(Ledger,ledger))return;
+        if(state.sessionId!=ledger.SessionId)
+        {ledger.MarkUncertain();var endBm=BattleManager.GetInstance();if(endBm!=null)Finish(endBm,true,BossKilled,"挑战已结束，请查询累计记录");return;}
         BossKilled|=state.bossCurHp<=0;
         if(state.canResume.HasValue&&hits!=null)
         {

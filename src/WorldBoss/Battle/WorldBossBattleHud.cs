@@ -35,7 +35,8 @@ namespace TorsaVia.WorldBoss
             if (target == null || string.IsNullOrEmpty(text)) return;
             BattleManager bm = BattleManager.GetInstance();
             if (bm == null) return;
-            WorldBossBattleHud hud = bm.GetComponent<WorldBossBattleHud>() ?? bm.gameObject.AddComponent<WorldBossBattleHud>();
+            WorldBossBattleHud hud = bm.GetComponent<WorldBossBattleHud>();
+            if (hud == null) hud = bm.gameObject.AddComponent<WorldBossBattleHud>();
             hud.Add(target, text);
         }
 

@@ -651,7 +651,7 @@ public class BattleMenuPanel : MonoBehaviour
         }
 
         // 「二门齐射」（affix_ermenqishe）：按炮位顺序给每门可用武器各登记一发。
-        if (lastBC.originType == BattleCommanType.TankComputer)
+        if (lastBC.originType == BattleCommanType.TankComputer && "affix_ermenqishe".Equals(lastBC.originId))
         {
             BattleManager.GetInstance().ClearBattlerCommand(lastBC.user);
 

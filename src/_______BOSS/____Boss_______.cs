@@ -20,8 +20,9 @@ namespace TorsaVia.WorldBoss
         public static void Show(Battler target)
         {
             if (target == null) return;
-            var visual = target.GetComponent<WorldBossFreezeVisual>()
-                ?? target.gameObject.AddComponent<WorldBossFreezeVisual>();
+            var visual = target.GetComponent<WorldBossFreezeVisual>();
+            if (visual == null)
+                visual = target.gameObject.AddComponent<WorldBossFreezeVisual>();
             visual.Begin();
         }
 
@@ -156,7 +157,9 @@ namespace TorsaVia.WorldBoss
                         () => Open());
             }
             catch(System.Exception ex)
-            { if (service.Live)
+            { var game = GameManager.GetInstance();
+              if (game != null) game.isPause = false;
+              if (service.Live)
                   WorldBossPreludeScene.Message(ex.GetBaseException().Message); }
             finally { working = false; }
         }

@@ -243,6 +243,10 @@ public class TankSelectPanel : MonoBehaviour
         ItemData itemData = DataUtil.itemDataDic[item.id];
 
         TankStat tankStat = null;
+        if (cursorIndex < 0 || cursorIndex >= tanks.Count)
+        {
+            return;
+        }
         TankStat tankStatCurrentSelected = SaveManager.GetSavePlayer().GetTankStatById(tanks[cursorIndex]);
         if(openType == TankSelectPanelOpenType.UseArmor){
             tankStat = SaveManager.GetSavePlayer().GetTankStatById(originTankId);

@@ -289,7 +289,7 @@ public class WarehouseSavePanel : MonoBehaviour
 
             RenderBottom(null);
             MenuPanel.GetInstance().activeUI = gameObject;
-            RefreshCursor();
+            RefreshPage();
 
         }
         else

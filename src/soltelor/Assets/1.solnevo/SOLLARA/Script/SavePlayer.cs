@@ -648,9 +648,9 @@ public class SavePlayer
         int num = 0;
         int humanCount = GetHumanAliveCount();
         List<ActorStat> teamList = SaveManager.GetSavePlayer().GetTeamOrderList();
-        for (int i = 0; i < humanCount; i++)
+        for (int i = 0; i < teamList.Count; i++)
         {
-            if (!string.IsNullOrEmpty(teamList[i].tankId)) num++;
+            if (teamList[i].hp > 0 && DataUtil.actorConfigDic[teamList[i].id].race == ActorRace.People && !string.IsNullOrEmpty(teamList[i].tankId)) num++;
         }
         return num;
     }

@@ -294,7 +294,7 @@ public class HumanItemSellPanel : MonoBehaviour
 
         if (InputManager.GetInstance().myJoystickController.xBtn.IsClick())
         {
-            if (cursorIndex >= 0)
+            if (cursorIndex >= 0 && cursorIndex < lsit.Count)
             {
                 AudioSEManager.GetInstance().OnCursorOK();
                 MenuPanel.GetInstance().activeUI = null;

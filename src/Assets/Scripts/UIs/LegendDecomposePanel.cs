@@ -196,7 +196,7 @@ public class LegendDecomposePanel : MonoBehaviour
         }
         if (InputManager.GetInstance().myJoystickController.xBtn.IsClick())
         {
-            if (cursorIndex >= 0)
+            if (cursorIndex >= 0 && cursorIndex < lsit.Count)
             {
                 AudioSEManager.GetInstance().OnCursorOK();
                 MenuPanel.GetInstance().activeUI = null;

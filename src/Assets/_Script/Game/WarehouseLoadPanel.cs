@@ -169,7 +169,7 @@ public class WarehouseLoadPanel : MonoBehaviour
 
         if (InputManager.GetInstance().myJoystickController.xBtn.IsClick())
         {
-            if (cursorIndex >= 0)
+            if (cursorIndex >= 0 && cursorIndex < lsit.Count)
             {
                 AudioSEManager.GetInstance().OnCursorOK();
 

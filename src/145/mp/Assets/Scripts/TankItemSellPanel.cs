@@ -231,7 +231,7 @@ ItemType.TankMain, ItemType.TankSecond, ItemType.TankSpecial, ItemType.TankCompu
 
         if (InputManager.GetInstance().myJoystickController.xBtn.IsClick())
         {
-            if (cursorIndex >= 0)
+            if (cursorIndex >= 0 && cursorIndex < lsit.Count)
             {
                 AudioSEManager.GetInstance().OnCursorOK();
                 MenuPanel.GetInstance().activeUI = null;

@@ -189,7 +189,7 @@ public class LegendComposePanel : MonoBehaviour
             return;
         if (InputManager.GetInstance().myJoystickController.xBtn.IsClick())
         {
-            if (cursorIndex >= 0)
+            if (cursorIndex >= 0 && cursorIndex < lsit.Count)
             {
                 AudioSEManager.GetInstance().OnCursorOK();
                 MenuPanel.GetInstance().activeUI = null;

@@ -190,7 +190,7 @@ public class TankItemListPanel : MonoBehaviour
         {
             AudioSEManager.GetInstance().OnCursorOK();
 
-            if (cursorIndex >= 0)
+            if (cursorIndex >= 0 && cursorIndex < lsit.Count)
             {
                 AudioSEManager.GetInstance().OnCursorOK();
                 MenuPanel.GetInstance().activeUI = null;
@@ -203,7 +203,7 @@ public class TankItemListPanel : MonoBehaviour
         else if (InputManager.GetInstance().myJoystickController.aBtn.IsClick())
         {
             AudioSEManager.GetInstance().OnCursorOK();
-            if (cursorIndex >= 0)
+            if (cursorIndex >= 0 && cursorIndex < lsit.Count)
             {
                 OnPressEnter();
 

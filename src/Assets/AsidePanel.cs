@@ -223,11 +223,13 @@ public class AsidePanel : MonoBehaviour
             yield return new WaitForFixedUpdate();
         }
         text.text = content;
-        isAniming = false;
-        if(onFinishAnim != null){
-            onFinishAnim();
-        } else {
-            SelfCloseNoCallback("文字动画结束回调为空");
+        if(isAniming){
+            isAniming = false;
+            if(onFinishAnim != null){
+                onFinishAnim();
+            } else {
+                SelfCloseNoCallback("文字动画结束回调为空");
+            }
         }
         textAniming = null;
         contetnAniming = null;

@@ -185,7 +185,7 @@ public static class TeamBattleRemote
                 if (positions != null && i < positions.Length)
                 {
                     var xy = positions[i].Split(',');
-                    if (xy.Length == 2 && float.TryParse(xy[0], out var x) && float.TryParse(xy[1], out var y))
+                    if (xy.Length == 2 && float.TryParse(xy[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var x) && float.TryParse(xy[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var y))
                     {
                         unit.x = x;
                         unit.y = y;

@@ -148,4 +148,20 @@ public class UpdownTests
         Assert.Null(save.qianyinTankId);
         Assert.Equal(new[] { "tank_jipu", "tank_wenshi" }, ParkedTanks().OrderBy(t => t));
     }
+
+    // The dog joins before the mechanic (小黑 in 拉多, main2 through MQ002): the team order is main1, maindog1, main2,
+    // and the boarding rows are the humans'.
+    [Fact]
+    public void TheBoardingRowsAreTheHumansNotTheDog()
+    {
+        var save = Game.NewGame();
+        save.actors.Add(new ActorStat("maindog1", 1));
+        save.actors.Add(new ActorStat("main2", 1));
+        GameManager.GetInstance().EnsureTeamFollowers();
+        Press(KeyCode.C, KeyCode.RightArrow, KeyCode.Z);
+        Assert.True(Active("Canvas/MenuPanel/UpdownPanel"));
+        Assert.Equal(ActorNameLookup.Of("main1"), Text("Canvas/MenuPanel/UpdownPanel/1/ActorName"));
+        Assert.Equal(ActorNameLookup.Of("main2"), Text("Canvas/MenuPanel/UpdownPanel/2/ActorName")); // was the dog's row
+        Assert.Equal("", Text("Canvas/MenuPanel/UpdownPanel/3/ActorName"));
+    }
 }

@@ -50,6 +50,7 @@ public class UpdownPanel : MonoBehaviour
         var actorAlive = SaveManager.GetSavePlayer().GetHumanAliveCount();
 
         List<ActorStat> list = SaveManager.GetSavePlayer().GetTeamOrderList();
+        List<int> rows = HumanRows(list);
 
         List<(string newTankId, string oldTankId, int index)> result = new();
         bool tankChanged = false;
@@ -58,13 +59,13 @@ public class UpdownPanel : MonoBehaviour
         {
             if (i == 0)
             {
-                var oldTankId = (string.IsNullOrEmpty(list[i].tankId) ? "no" : list[i].tankId);
+                var oldTankId = (string.IsNullOrEmpty(list[rows[i]].tankId) ? "no" : list[rows[i]].tankId);
                 var newTankId = actorTank1[actorTankIndex[0]];
                 if (CheckTankNewOld(newTankId, oldTankId))
                 {
                     tankChanged = true;
                 }
-                result.Add((newTankId, oldTankId, i));
+                result.Add((newTankId, oldTankId, rows[i]));
                 if (!string.IsNullOrEmpty(newTankId) && !newTankId.Equals("no"))
                 {
                     newTankId_count++;
@@ -72,13 +73,13 @@ public class UpdownPanel : MonoBehaviour
             }
             else if (i == 1)
             {
-                var oldTankId = (string.IsNullOrEmpty(list[i].tankId) ? "no" : list[i].tankId);
+                var oldTankId = (string.IsNullOrEmpty(list[rows[i]].tankId) ? "no" : list[rows[i]].tankId);
                 var newTankId = actorTank2[actorTankIndex[1]];
                 if (CheckTankNewOld(newTankId, oldTankId))
                 {
                     tankChanged = true;
                 }
-                result.Add((newTankId, oldTankId, i));
+                result.Add((newTankId, oldTankId, rows[i]));
                 if (!string.IsNullOrEmpty(newTankId) && !newTankId.Equals("no"))
                 {
                     newTankId_count++;
@@ -86,13 +87,13 @@ public class UpdownPanel : MonoBehaviour
             }
             else if (i == 2)
             {
-                var oldTankId = (string.IsNullOrEmpty(list[i].tankId) ? "no" : list[i].tankId);
+                var oldTankId = (string.IsNullOrEmpty(list[rows[i]].tankId) ? "no" : list[rows[i]].tankId);
                 var newTankId = actorTank3[actorTankIndex[2]];
                 if (CheckTankNewOld(newTankId, oldTankId))
                 {
                     tankChanged = true;
                 }
-                result.Add((newTankId, oldTankId, i));
+                result.Add((newTankId, oldTankId, rows[i]));
                 if (!string.IsNullOrEmpty(newTankId) && !newTankId.Equals("no"))
                 {
                     newTankId_count++;
@@ -173,6 +174,17 @@ public class UpdownPanel : MonoBehaviour
         return true;
     }
 
+    // 队伍顺序里存活的人类的下标（狗/熊不坐车，可能排在人类之间）
+    static List<int> HumanRows(List<ActorStat> list)
+    {
+        List<int> rows = new List<int>();
+        for (var k = 0; k < list.Count; k++)
+        {
+            if (list[k].hp > 0 && DataUtil.actorConfigDic[list[k].id].race == ActorRace.People) rows.Add(k);
+        }
+        return rows;
+    }
+
     internal string InitData()
     {
         actorTankIndex = new int[3];
@@ -189,9 +201,10 @@ public class UpdownPanel : MonoBehaviour
 
         var actorAlive = SaveManager.GetSavePlayer().GetHumanAliveCount();
         List<ActorStat> list = SaveManager.GetSavePlayer().GetTeamOrderList();
+        List<int> rows = HumanRows(list);
         for (var i = 0; i < actorAlive; i++)
         {
-            var actorStat = list[i];
+            var actorStat = list[rows[i]];
             if (!string.IsNullOrEmpty(actorStat.tankId))
             {
                 tankCount++;
@@ -206,7 +219,7 @@ public class UpdownPanel : MonoBehaviour
                 }
                 else
                 {
-                    var list2 = GameManager.GetInstance().GetActorStepTank(i);
+                    var list2 = GameManager.GetInstance().GetActorStepTank(rows[i]);
                     foreach (var item in list2)
                     {
                         actorTank1.Add(item);
@@ -223,7 +236,7 @@ public class UpdownPanel : MonoBehaviour
                 }
                 else
                 {
-                    var list2 = GameManager.GetInstance().GetActorStepTank(i);
+                    var list2 = GameManager.GetInstance().GetActorStepTank(rows[i]);
                     foreach (var item in list2)
                     {
                         actorTank2.Add(item);
@@ -240,7 +253,7 @@ public class UpdownPanel : MonoBehaviour
                 }
                 else
                 {
-                    var list2 = GameManager.GetInstance().GetActorStepTank(i);
+                    var list2 = GameManager.GetInstance().GetActorStepTank(rows[i]);
                     foreach (var item in list2)
                     {
                         actorTank3.Add(item);
@@ -567,11 +580,12 @@ public class UpdownPanel : MonoBehaviour
 
         List<ActorStat> list = SaveManager.GetSavePlayer().GetTeamOrderList();
         int actorAlive = SaveManager.GetSavePlayer().GetHumanAliveCount();
+        List<int> rows = HumanRows(list);
         for (var i = 0; i < 3; i++)
         {
             if (i < actorAlive)
             {
-                var actorStat = list[i];
+                var actorStat = list[rows[i]];
                 transform.GetChild(i + 1).Find("ActorName").GetComponent<Text>().text = ActorNameLookup.Of(actorStat.id);
                 if (i == 0)
                 {

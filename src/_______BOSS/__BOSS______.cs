@@ -26,8 +26,9 @@ namespace TorsaVia.WorldBoss
                     yield return WorldBossSkillVisual.Play(caster, targets, 1);
                 yield break;
             }
-            var motion = caster.GetComponent<WorldBossGunMotion>()
-                ?? caster.gameObject.AddComponent<WorldBossGunMotion>();
+            var motion = caster.GetComponent<WorldBossGunMotion>();
+            if (motion == null)
+                motion = caster.gameObject.AddComponent<WorldBossGunMotion>();
             motion.ResetVisual();
             motion.Create(art);
             try { yield return motion.Sequence(targets, art); }

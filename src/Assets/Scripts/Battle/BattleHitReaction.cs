@@ -66,7 +66,8 @@ public sealed class BattleHitReaction : MonoBehaviour
     static bool Show(Battler target, Battler attacker, bool critical, float delay)
     {
         if (!Valid(target) || Guarded(target)) return false;
-        var reaction = target.GetComponent<BattleHitReaction>() ?? target.gameObject.AddComponent<BattleHitReaction>();
+        var reaction = target.GetComponent<BattleHitReaction>();
+        if (reaction == null) reaction = target.gameObject.AddComponent<BattleHitReaction>();
         reaction.pending.Add(new Pending
         {
             Wait = Mathf.Max(0f, delay),

@@ -20,7 +20,8 @@ namespace TorsaVia.WorldBoss
         public static void Begin(Battler actor, float duration, float facing)
         {
             if (actor == null) return;
-            WorldBossCastMotion motion = actor.GetComponent<WorldBossCastMotion>() ?? actor.gameObject.AddComponent<WorldBossCastMotion>();
+            WorldBossCastMotion motion = actor.GetComponent<WorldBossCastMotion>();
+            if (motion == null) motion = actor.gameObject.AddComponent<WorldBossCastMotion>();
             motion.Play(actor, duration, facing);
         }
 

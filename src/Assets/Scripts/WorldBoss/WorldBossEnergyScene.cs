@@ -126,7 +126,8 @@ namespace TorsaVia.WorldBoss {
             if(actor==null||actor.enemyConfig==null||actor.enemyConfig.id!=RuntimeId)return;
             var art=WorldBossArt.Load();
             if(art==null||!art.Ready)return;
-            (actor.GetComponent<WorldBossAppearance>()??actor.gameObject.AddComponent<WorldBossAppearance>()).Configure(actor,art);
+            var look=actor.GetComponent<WorldBossAppearance>();if(look==null)look=actor.gameObject.AddComponent<WorldBossAppearance>();
+            look.Configure(actor,art);
         }
         public static EnemyConfig Build(){
             WbRemnantNumbers numbers=Content?.monster;

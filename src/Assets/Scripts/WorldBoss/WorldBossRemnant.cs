@@ -312,12 +312,15 @@ namespace TorsaVia.WorldBoss
             var settings = WorldBossPreludeSettings.Load();
             var n = b.enemyConfig.id == MarshId ? settings?.marsh : settings?.hospital;
             if (n == null || !n.Ready) return;
-            var r = b.GetComponent<WorldBossRemnant>() ?? b.gameObject.AddComponent<WorldBossRemnant>();
+            var r = b.GetComponent<WorldBossRemnant>();
+            if (r == null) r = b.gameObject.AddComponent<WorldBossRemnant>();
             r.Weakness = b.enemyConfig.id == MarshId ? AttackProperty.Fire : AttackProperty.Ice;
             r.numbers = n;
             // 残影只使用外配置数值，不带传说词条与周目加成。
             b.legendLevel = 0; b.legendAffixId = null; b.zhoumuNum = 0;
-            (b.GetComponent<WorldBossAppearance>() ?? b.gameObject.AddComponent<WorldBossAppearance>()).Configure(b, WorldBossArt.Load());
+            var look = b.GetComponent<WorldBossAppearance>();
+            if (look == null) look = b.gameObject.AddComponent<WorldBossAppearance>();
+            look.Configure(b, WorldBossArt.Load());
         }
         public static void BeginRound(BattleManager manager, int round)
         {

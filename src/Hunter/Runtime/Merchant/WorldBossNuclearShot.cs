@@ -379,8 +379,9 @@ namespace TorsaVia.WorldBoss
         {
             if (manager == null || manager.battleCamera == null || manager.battleCanvas == null)
                 return null;
-            var surface = manager.GetComponent<WorldBossNuclearSurface>() ??
-                manager.gameObject.AddComponent<WorldBossNuclearSurface>();
+            var surface = manager.GetComponent<WorldBossNuclearSurface>();
+            if (surface == null)
+                surface = manager.gameObject.AddComponent<WorldBossNuclearSurface>();
             if (surface.active) return surface;
             Canvas.ForceUpdateCanvases();
             surface.source = manager.battleCamera;

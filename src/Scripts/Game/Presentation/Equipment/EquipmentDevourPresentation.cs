@@ -175,7 +175,9 @@ internal static class EquipmentDevourPresentation
         clip.pivot = clip.anchorMin = clip.anchorMax = new(0, .5f);
         clip.anchoredPosition = Vector2.zero; clip.sizeDelta = new(nameWidth, height);
         name.transform.SetParent(clip, false); name.rectTransform.anchoredPosition = Vector2.zero;
-        (clip.GetComponent<EquipmentNameScroll>() ?? clip.gameObject.AddComponent<EquipmentNameScroll>()).Bind(name, label.transform.parent);
+        var scroll = clip.GetComponent<EquipmentNameScroll>();
+        if (scroll == null) scroll = clip.gameObject.AddComponent<EquipmentNameScroll>();
+        scroll.Bind(name, label.transform.parent);
         Part("Star", nameWidth + 4, starWidth, star == 0 ? "" : StringUtil.GetQualityColorText(StringUtil.GetAffixStar(star), star));
         Part("Level", nameWidth + starWidth + 8, levelWidth, item.devourLevel > 0 ? "<color=#57E7FF>+" + item.devourLevel + "</color>" : "");
     }

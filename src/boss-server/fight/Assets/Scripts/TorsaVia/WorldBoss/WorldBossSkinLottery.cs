@@ -62,7 +62,7 @@ namespace TorsaVia.WorldBoss
             for(int i=0;i<4;i++)
             {
                 int index=i;var slot=top.Find(names[i]);buttons[i]=slot.gameObject;
-                var button=slot.GetComponent<Button>()??slot.gameObject.AddComponent<Button>();button.onClick.RemoveAllListeners();
+                var button=slot.GetComponent<Button>();if(button==null)button=slot.gameObject.AddComponent<Button>();button.onClick.RemoveAllListeners();
                 button.onClick.AddListener(()=>Activate(index));if(button.targetGraphic==null)button.targetGraphic=slot.GetComponent<Image>();
                 var cursor=Find(slot,"Cursor");if(cursor)cursor.gameObject.SetActive(false);
             }

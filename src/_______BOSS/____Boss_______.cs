@@ -155,6 +155,7 @@ namespace TorsaVia.WorldBoss
                     WorldBossPreludeScene.Message(service.Message +
                         "\n冒险指南“事件”已更新讨伐任务。",
                         () => Open());
+                else { var game = GameManager.GetInstance(); if (game != null) game.isPause = false; }
             }
             catch(System.Exception ex)
             { var game = GameManager.GetInstance();

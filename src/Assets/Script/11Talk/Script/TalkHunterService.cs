@@ -166,6 +166,7 @@ public class TalkHunterService : TalkBase
         {
             if (!VerifiedIncomeClient.Queue("bounty", wc.gold, new string[] { "income-bounty-" + owner.gameZhoumu.ToString() + ":" + wr.wantedId }))
             {
+                wr.receiveGold = false;
                 Debug.LogWarning("[赏金收益] 赏金尚未同步，请保留存档后重试");
             }
             SaveManager.Save();

@@ -20,8 +20,9 @@ namespace TorsaVia.WorldBoss
         public static void Show(Battler target)
         {
             if (target == null) return;
-            var visual = target.GetComponent<WorldBossFreezeVisual>()
-                ?? target.gameObject.AddComponent<WorldBossFreezeVisual>();
+            var visual = target.GetComponent<WorldBossFreezeVisual>();
+            if (visual == null)
+                visual = target.gameObject.AddComponent<WorldBossFreezeVisual>();
             visual.Begin();
         }
 
@@ -154,9 +155,12 @@ namespace TorsaVia.WorldBoss
                     WorldBossPreludeScene.Message(service.Message +
                         "\n冒险指南“事件”已更新讨伐任务。",
                         () => Open());
+                else { var game = GameManager.GetInstance(); if (game != null) game.isPause = false; }
             }
             catch(System.Exception ex)
-            { if (service.Live)
+            { var game = GameManager.GetInstance();
+              if (game != null) game.isPause = false;
+              if (service.Live)
                   WorldBossPreludeScene.Message(ex.GetBaseException().Message); }
             finally { working = false; }
         }

@@ -185,7 +185,7 @@ public static class TeamBattleRemote
                 if (positions != null && i < positions.Length)
                 {
                     var xy = positions[i].Split(',');
-                    if (xy.Length == 2 && float.TryParse(xy[0], out var x) && float.TryParse(xy[1], out var y))
+                    if (xy.Length == 2 && float.TryParse(xy[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var x) && float.TryParse(xy[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var y))
                     {
                         unit.x = x;
                         unit.y = y;
@@ -1145,7 +1145,7 @@ public static class TeamBattleRemote
                 {
                     var soloOnline = SaveManager.OnlineMode && BattleParam.enemyGroupPrefab != null
                         && BattleParam.enemyGroupPrefab.name.StartsWith("EG_SOLU_", System.StringComparison.Ordinal);
-                    if (!soloOnline) _dropMsgs = GrantLocalDrops();
+                    if (!soloOnline) _dropMsgs = new List<string>();
                 }
             }
             catch { }
@@ -1456,7 +1456,7 @@ public static class TeamBattleRemote
             if (parts.Length > 1)
             {
                 var xy = parts[1].Split(',');
-                if (xy.Length == 2 && float.TryParse(xy[0], out var px) && float.TryParse(xy[1], out var py))
+                if (xy.Length == 2 && float.TryParse(xy[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var px) && float.TryParse(xy[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var py))
                 {
                     x = px;
                     y = py;
@@ -2227,6 +2227,7 @@ public static class TeamBattleRemote
             _dropMsgs = GrantLocalDrops();
             if (serverMsgs != null && serverMsgs.Count > 0) _dropMsgs.AddRange(serverMsgs);
         }
+        else if (win && p != null) _dropMsgs.AddRange(GrantLocalDrops());
         if (win && p != null)
         {
             var msgEnd = BattleMsgPanel.GetInstance();

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Xunit;
 
-// Job 57: the speed quiz (Talk加速权限, src/compare/2.190). Four questions with shuffled answers; all right sets the
+// Job 57: the speed quiz (Talk加速权限). Four questions with shuffled answers; all right sets the
 // PlayerPrefs flag jiasu0 (SaveManager.SetPPValue), after which GameManager.ApplyGameSpeed allows the third speed
 // (2×) and the quiz master stays away; any wrong answer leaves the speed locked.
 public class GameSpeedQuizTests : IDisposable

@@ -140,9 +140,8 @@ public class EnemyListPanel : MonoBehaviour
             if(openType == EnemyLsitOpenType.Youdi)
             {
                 AudioSEManager.GetInstance().OnCursorOK();
-                bool canLure = TeamRules.CanUseLure;
                 OnPressEnter();
-                if (!canLure || !this.gameObject.activeSelf)
+                if (!TeamRules.CanUseLure || !this.gameObject.activeSelf)
                     MenuPanel.GetInstance().activeUI = null;
                 RefreshCursor();
             }

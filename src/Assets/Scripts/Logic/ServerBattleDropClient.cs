@@ -156,6 +156,7 @@ public static class ServerBattleDropClient {
         GoldBattleFacts.Reset();
         if (_settled) Reset();
         if (!string.IsNullOrEmpty(_battleId) || _waiting) return;
+        _openEnemyGroup = _openEnemyIds = null;
         _waiting = true;
     }
 

@@ -149,7 +149,7 @@ public class UpdownTests
         Assert.Equal(new[] { "tank_jipu", "tank_wenshi" }, ParkedTanks().OrderBy(t => t));
     }
 
-    // The dog joins before the mechanic (小黑 in 拉多, main2 through MQ002): the team order is main1, maindog1, main2,
+    // The dog of 林间小屋 may join before the mechanic (main2, MQ002): the team order is then main1, maindog1, main2,
     // and the boarding rows are the humans'.
     [Fact]
     public void TheBoardingRowsAreTheHumansNotTheDog()

@@ -646,7 +646,6 @@ public class SavePlayer
     internal int GetOnTankHumanNum()
     {
         int num = 0;
-        int humanCount = GetHumanAliveCount();
         List<ActorStat> teamList = SaveManager.GetSavePlayer().GetTeamOrderList();
         for (int i = 0; i < teamList.Count; i++)
         {

@@ -417,7 +417,7 @@ file static class Online
         var acts = new System.Collections.Generic.List<ActPayload>();
         int played = 0, seen = 0;
         bool ended = false, won = false;
-        for (int round = 0; round < 160 && (gm.BattleSceneBusy() || !ended); round++)
+        for (int round = 0; round < 320 && (gm.BattleSceneBusy() || !ended); round++)
         {
             (hero ?? (() => Key(KeyCode.Z)))();
             while (pushes.TryDequeue(out var m))

@@ -322,6 +322,7 @@ public class GarvimexTests
         save.dailyStatDic["legendChallenge"] = RuntimeTuning.LegendChallengeDailyLimit - 1;
         Game.Key(KeyCode.Z, 90);
         Game.Key(KeyCode.Z, 90);
+        UnityEngine.Random.InitState(3);          // the group is drawn at random: a seeded one, as one of them (EG_00034) wipes the party
         Game.Key(KeyCode.Z, 30);                  // 当心了！
         Fight.WaitForTheMenu();
         Assert.True(Fight.InBattle);
